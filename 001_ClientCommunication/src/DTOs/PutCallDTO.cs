@@ -1,0 +1,20 @@
+using ProtoBuf;
+
+namespace Client.Communication.DTOs
+{
+    /// <summary>
+    /// Member numbers are the wire identity; add new fields with fresh numbers only.
+    /// </summary>
+    [ProtoContract]
+    public class PutCallDTO
+    {
+        [ProtoMember(1)]
+        public string Name { get; set; }
+        [ProtoMember(2)]
+        public string Value { get; set; }
+        [ProtoMember(3)]
+        public long SeekInfo { get; set; }
+        [ProtoMember(4)]
+        public string ID { get; set; }
+    }
+}

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+using NetMQ;
+using NetMQ.Monitoring;
+using NetMQ.Sockets;
+
+using Client.Communication.Interfaces;
+
+namespace Client.Communication.Sockets
+{
+    /// <summary>
+    /// Router Socket for Listening Request and Sending Response to Client
+    /// </summary>
+    public class ResponseSocket : IDisposable
+    {
+        private readonly string address;
+        private readonly string endPointName;
+        private NetMQPoller poller;
+        private readonly IMessageHandler<byte[], byte[]> requestHandler;
+
+        private RouterSocket router = new RouterSocket();
+        public NetMQMonitor mQMonitor;
+        private PublisherSocket publisher;
+        private NetMqClientDisconnectEventWrapper eventWrapper;
+        private TimeSpan HeartbeatInterval;
+        private TimeSpan HeartbeatTimeout;
+
+        public ResponseSocket(string address, string endPointName, IMessageHandler<byte[], byte[]> requestHandler, 
+                              NetMqClientDisconnectEventWrapper eventWrapper, TimeSpan HeartbeatInterval, 
+                              TimeSpan HeartbeatTimeout)
+        {
+            this.address = address;
+            this.requestHandler = requestHandler;
+            this.address = address;
+            this.HeartbeatInterval = HeartbeatInterval;
+            this.HeartbeatTimeout = HeartbeatTimeout;
+            this.eventWrapper = eventWrapper;
+            this.endPointName = endPointName;
+        }
+
+        public void Run()
+        {          
+            new Thread(() =>
+                {
+                    router.Bind(address);
+                    router.Options.RouterHandover = true;
+                    router.Options.HeartbeatInterval = HeartbeatInterval;
+                    router.Options.HeartbeatTimeout = HeartbeatTimeout;
+                    router.ReceiveReady += OnRequestMessage;
+                    this.poller = new NetMQPoller {router};
+
+                    if (this.eventWrapper != null)
+                    {
+                        this.mQMonitor = new NetMQMonitor(this.router, $"inproc://"+this.endPointName+".inproc", SocketEvents.ClientDisconnected | SocketEvents.ClientAccepted); 
+                        this.mQMonitor.ClientDisconnected += (sender, e) =>
+                        {
+                            this.eventWrapper.FireClientDisconnectEvent(this, System.Text.Encoding.ASCII.GetString(e.Identity));
+                        };
+                        this.mQMonitor.ClientAccepted += (sender, e) =>
+                        {
+                            this.eventWrapper.FireClientConnectEvent(this, System.Text.Encoding.ASCII.GetString(e.Identity));
+                        };
+                        this.mQMonitor.AttachToPoller(poller);
+                    }
+                    poller.Run();
+                }).Start();
+        }
+
+        private void OnRequestMessage(object sender, NetMQSocketEventArgs e)
+        {
+            // 1st Part of the request message is Identity and 2 part is request Message.
+            NetMQMessage request = e.Socket.ReceiveMultipartMessage(4); 
+            IEnumerable<byte> body = request.Skip(1).SelectMany(x => x.Buffer);
+
+            byte[] response = requestHandler.ProcessMessage(body.ToArray(), request.First.Buffer);
+            SendResponse(response, request.First.Buffer);
+        }
+
+        public void SendResponse(byte[] response, byte[] identity)
+        {
+            if (response != null)
+            {
+                router.SendMoreFrame(identity).SendMoreFrameEmpty().SendFrame(response);
+            }
+        }
+
+        #region IDisposable Support
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool isDisposing)
+        {
+            poller?.Stop();
+            poller?.Dispose();
+            router?.Dispose();
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,35 @@
+using Client.UI.Services;
+using Client.UI.ViewModels;
+using DevExpress.Data.Filtering;
+using DevExpress.Data.Filtering.Helpers;
+using DevExpress.Xpf.Docking;
+using DevExpress.Xpf.Editors.Themes;
+using DevExpress.Xpf.Grid;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Client.UI.Views
+{
+    /// <summary>
+    /// Interaction logic for BlotterView.xaml
+    /// </summary>
+    public partial class BlotterView
+    {
+        #region Fields
+        #endregion
+
+        #region Constructors
+
+        public BlotterView()
+        {
+            // Keep this first. Elements named in the XAML stay null until InitializeComponent
+            // loads the markup into this view.
+            InitializeComponent();
+        }
+
+        #endregion
+
+        #region Methods
+        #endregion
+    }
+}

@@ -1,0 +1,18 @@
+using Client.Global.CommonEnumeration;
+using Client.Global.Utils;
+using Client.Global.WPGlobalCache;
+using Client.UI.Views.Utils;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Client.UI.Views
+{
+    public partial class ModifyPositionView
+    {
+        public ModifyPositionView()
+        {
+            // Builds the controls from XAML; named elements are unusable before this.
+            InitializeComponent();
+        }
+    }
+}

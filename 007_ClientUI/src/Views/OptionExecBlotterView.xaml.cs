@@ -1,0 +1,22 @@
+using Client.Global.CommonEnumeration;
+using Client.LibBO.Orders;
+using Client.UI.Utility;
+using Client.UI.ViewModels;
+using DevExpress.Xpf.Grid;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Client.UI.Views
+{
+    /// <summary>
+    /// Interaction logic for OptionExecBlotterView.xaml
+    /// </summary>
+    public partial class OptionExecBlotterView
+    {
+        public OptionExecBlotterView()
+        {
+            // Loads the XAML; any code that reads named elements must run after this call.
+            InitializeComponent();
+        }
+    }
+}

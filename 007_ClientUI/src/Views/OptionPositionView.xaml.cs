@@ -1,0 +1,19 @@
+using Client.Global.CommonEnumeration;
+using Client.Global.Utils;
+using Client.Global.WPGlobalCache;
+using Client.UI.ViewModels;
+using DevExpress.Xpf.Grid;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Client.UI.Views
+{
+    public partial class OptionPositionView
+    {
+        public OptionPositionView()
+        {
+            // Creates the controls declared in XAML; keep this the constructor's first statement.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Client.Global.CommonEnumeration;
+using Client.Global.Utils;
+using Client.Global.WPGlobalCache;
+using Client.UI.Views.Utils;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Client.UI.Views
+{
+    public partial class OptionQuickEntryView
+    {
+        public OptionQuickEntryView()
+        {
+            // Loads the XAML layout before anything may reference its named controls.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Client.Global.CommonEnumeration;
+using Client.Global.Utils;
+using Client.Global.WPGlobalCache;
+using Client.UI.ViewModels;
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace Client.UI.Views
+{
+    public partial class OptionsChainView
+    {
+        public OptionsChainView()
+        {
+            // Must run first: named controls from the XAML exist only afterwards.
+            InitializeComponent();
+        }
+    }
+}

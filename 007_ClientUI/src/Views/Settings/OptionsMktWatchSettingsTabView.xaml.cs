@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
+using DevExpress.Xpf.Grid;
+using Client.UI.ViewModels;
+using Client.UI.Views.Dialogs;
+using Client.UC.ProfileManagement;
+
+namespace Client.UI.Views.Settings
+{
+    /// <summary>
+    /// Interaction logic for OptionsMktWatchSettingsTabView.xaml
+    /// </summary>
+    public partial class OptionsMktWatchSettingsTabView : Client.UC.CustomView.CustomViewControl
+    {
+        public OptionsMktWatchSettingsTabView()
+        {
+            // Builds the tree declared in the XAML. Code that uses named elements must run after
+            // this call.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
+using DevExpress.Xpf.Grid;
+using Client.UI.ViewModels;
+using Client.UI.Views.Dialogs;
+using Client.UC.ProfileManagement;
+
+namespace Client.UI.Views.Settings
+{
+    /// <summary>
+    /// Interaction logic for PortfolioSummarySettingsTabView.xaml
+    /// </summary>
+    public partial class PortfolioSummarySettingsTabView : Client.UC.CustomView.CustomViewControl
+    {
+        public PortfolioSummarySettingsTabView()
+        {
+            // Builds the XAML-declared tree for this partial class. Named elements cannot be used
+            // before this call.
+            InitializeComponent();
+        }
+    }
+}
