@@ -9,5 +9,7 @@ public enum Status
     Success = 0,
     Information = 1,
     ServerError = 2,
-    OldClient = -5
+    OldClient = -5,
+    OK = Success,
+    ALREADY_LOGGED_IN = -2
 }

@@ -50,7 +50,7 @@ public abstract class EndPointBackUpManager : IDisposable
         _netMqMonitor.Disconnected += NetMQMonitor_DisConnected;
         _netMqMonitor.Listening += NetMqMonitorOnListening;
         _netMqMonitor.AcceptFailed += NetMqMonitorOnAcceptFailed;
-        _netMqMonitor.ClientDisconnected += NetMqMonitorOnClientDisconnected;
+        _netMqMonitor.Disconnected += NetMqMonitorOnClientDisconnected;
         _netMqMonitor.AttachToPoller(poller);
         _logger.Info("{Class} : {Method} End Point Backup Manager started working for [{Name}]  [{Endpoint}]",
             nameof(EndPointBackUpManager), nameof(StartWorking), ActiveEndPointName, ActiveEndPoint);
@@ -77,7 +77,7 @@ public abstract class EndPointBackUpManager : IDisposable
         }
     }
 
-    private void NetMqMonitorOnClientDisconnected(object sender, NetMQMonitorClientEventArgs e)
+    private void NetMqMonitorOnClientDisconnected(object sender, NetMQMonitorSocketEventArgs e)
     {
     }
 
@@ -138,9 +138,8 @@ public abstract class EndPointBackUpManager : IDisposable
         _netMqMonitor.Disconnected -= NetMQMonitor_DisConnected;
         _netMqMonitor.Listening -= NetMqMonitorOnListening;
         _netMqMonitor.AcceptFailed -= NetMqMonitorOnAcceptFailed;
-        _netMqMonitor.ClientDisconnected -= NetMqMonitorOnClientDisconnected;
+        _netMqMonitor.Disconnected -= NetMqMonitorOnClientDisconnected;
         _reconnectTimer.Enable = false;
-        _netMqMonitor.DetachFromPoller();
         _netMqMonitor?.Dispose();
     }
 }

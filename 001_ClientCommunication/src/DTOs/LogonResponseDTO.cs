@@ -1,5 +1,4 @@
 using System;
-using Client.Utilities;
 using ProtoBuf;
 
 namespace Client.Communication.DTOs;

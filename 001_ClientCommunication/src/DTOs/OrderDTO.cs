@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Client.Utilities;
 using ProtoBuf;
 
 namespace Client.Communication.DTOs;

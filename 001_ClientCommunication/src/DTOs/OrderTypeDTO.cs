@@ -1,4 +1,3 @@
-using Client.Utilities;
 using ProtoBuf;
 
 namespace Client.Communication.DTOs;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Client.Entities.DTO;
 using ProtoBuf;
 
 namespace Client.Communication.DTOs

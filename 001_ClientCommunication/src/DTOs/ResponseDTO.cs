@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Client.Entities.DTO;
 using Newtonsoft.Json;
 using ProtoBuf;
 
@@ -62,7 +61,6 @@ namespace Client.Communication.DTOs
     [ProtoInclude(24, typeof(DataItem<LocateSummaryDTO>))]
     [ProtoInclude(25, typeof(DataItem<AccountRelationWithDTO>))]
     [ProtoInclude(26, typeof(DataItem<BoothServerDTO>))]
-    [ProtoInclude(27, typeof(DataItem<BoothDTO>))]
     [ProtoInclude(28, typeof(DataItem<SelvatroDTO>))]
     [ProtoInclude(29, typeof(DataItem<CommTypeDTO>))]
     [ProtoInclude(30, typeof(DataItem<CoveredUncoveredDTO>))]
@@ -81,7 +79,6 @@ namespace Client.Communication.DTOs
     [ProtoInclude(43, typeof(DataItem<MarketTopPerfCatgDTO>))]
     [ProtoInclude(44, typeof(DataItem<MarketTopPerfExchangeDTO>))]
     [ProtoInclude(45, typeof(DataItem<TraderRelationWithDTO>))]
-    [ProtoInclude(46, typeof(DataItem<UserDTO>))]
     [ProtoInclude(47, typeof(DataItem<ServerDetailsDTO>))]
     [ProtoInclude(48, typeof(DataItem<CustomTimeZoneInfoDTO>))]
     [ProtoInclude(49, typeof(DataItem<TraderAccountRelationWithDTO>))]

@@ -16,7 +16,6 @@ using Client.Communication.BackUps;
 using Client.Communication.Configurations;
 using Client.Communication.Interfaces;
 using Global = Client.Common.Utilities.Global;
-using Client.Communication.Constants;
 using Microsoft.Win32.SafeHandles;
 using NetMQ;
 using NetMQ.Sockets;

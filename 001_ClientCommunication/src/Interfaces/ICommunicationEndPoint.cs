@@ -5,7 +5,7 @@ namespace Client.Communication.Interfaces;
 /// <summary>
 /// The untyped Send lets callers use endpoints without knowing their generic types.
 /// </summary>
-public interface ICommunicationEndPoint
+public interface ICommunicationEndPoint : IDisposable
 {
     void Run();
 

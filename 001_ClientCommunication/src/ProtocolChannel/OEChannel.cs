@@ -520,7 +520,7 @@ namespace Client.Communication.ProtocolChannel
                 var msec = Convert.ToInt32(responseBytes[bytesConsumed++]);
                 var year = BitConverter.ToInt16(responseBytes, bytesConsumed); bytesConsumed += 2;
 
-                return new DateTime(year, day, month, hour, min, sec, msec);
+                return new DateTime(year, month, day, hour, min, sec, msec);
             }
 
             // Configured metadata is used for every object type. Without it, members are reflected

@@ -25,6 +25,8 @@ namespace Client.Communication.Sockets
         public NetMQMonitor mQMonitor;
         private PublisherSocket publisher;
         private NetMqClientDisconnectEventWrapper eventWrapper;
+        // Stock NetMQ reports no client identity, so each accepted connection is named by its remote address.
+        private readonly Dictionary<AsyncIO.AsyncSocket, string> clients = new Dictionary<AsyncIO.AsyncSocket, string>();
         private TimeSpan HeartbeatInterval;
         private TimeSpan HeartbeatTimeout;
 
@@ -54,14 +56,14 @@ namespace Client.Communication.Sockets
 
                     if (this.eventWrapper != null)
                     {
-                        this.mQMonitor = new NetMQMonitor(this.router, $"inproc://"+this.endPointName+".inproc", SocketEvents.ClientDisconnected | SocketEvents.ClientAccepted); 
-                        this.mQMonitor.ClientDisconnected += (sender, e) =>
+                        this.mQMonitor = new NetMQMonitor(this.router, $"inproc://"+this.endPointName+".inproc", SocketEvents.Disconnected | SocketEvents.Accepted); 
+                        this.mQMonitor.Disconnected += (sender, e) =>
                         {
-                            this.eventWrapper.FireClientDisconnectEvent(this, System.Text.Encoding.ASCII.GetString(e.Identity));
+                            this.eventWrapper.FireClientDisconnectEvent(this, clients.Remove(e.Socket, out var identity) ? identity : null);
                         };
-                        this.mQMonitor.ClientAccepted += (sender, e) =>
+                        this.mQMonitor.Accepted += (sender, e) =>
                         {
-                            this.eventWrapper.FireClientConnectEvent(this, System.Text.Encoding.ASCII.GetString(e.Identity));
+                            this.eventWrapper.FireClientConnectEvent(this, clients[e.Socket] = e.Socket.RemoteEndPoint.ToString());
                         };
                         this.mQMonitor.AttachToPoller(poller);
                     }
