@@ -1,0 +1,62 @@
+// Compile-only stand-in for an unserved library (DevExpress WPF), written from its callers: DevExpress.Xpf.LayoutControl.
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Xml;
+
+namespace DevExpress.Xpf.LayoutControl
+{
+    public delegate void LayoutControlReadElementFromXMLEventHandler(object sender, LayoutControlReadElementFromXMLEventArgs e);
+    public delegate void LayoutControlWriteElementToXMLEventHandler(object sender, LayoutControlWriteElementToXMLEventArgs e);
+
+    public class LayoutGroup : Panel
+    {
+        public LayoutControl GetLayoutControl()
+        {
+            for (DependencyObject element = this; element != null; element = LogicalTreeHelper.GetParent(element))
+                if (element is LayoutControl layoutControl)
+                    return layoutControl;
+            return null;
+        }
+
+        public virtual LayoutGroup CreateGroup() => (LayoutGroup)Activator.CreateInstance(GetGroupType());
+        protected virtual Type GetGroupType() => typeof(LayoutGroup);
+        protected virtual FrameworkElement FindByXMLID(string id) => FindName(id) as FrameworkElement;
+        protected virtual FrameworkElement ReadChildFromXML(XmlReader xml, IList children, int index) => null;
+    }
+
+    public class LayoutControl : LayoutGroup
+    {
+        public ObservableCollection<FrameworkElement> AvailableItems { get; } = new ObservableCollection<FrameworkElement>();
+        public bool IsCustomization { get; set; }
+        public event EventHandler IsCustomizationChanged;
+        public event LayoutControlReadElementFromXMLEventHandler ReadElementFromXML;
+        public event LayoutControlWriteElementToXMLEventHandler WriteElementToXML;
+        public void OptimizeLayout() { }
+        public void UpdateWindowSize() { }
+        public void ReadFromXML(XmlReader xml) { }
+        public void WriteToXML(XmlWriter xml) { }
+    }
+
+    public class LayoutItem : ContentControl { }
+
+    public class LayoutControlReadElementFromXMLEventArgs : EventArgs
+    {
+        public FrameworkElement Element { get; set; }
+    }
+
+    public class LayoutControlWriteElementToXMLEventArgs : EventArgs
+    {
+        public FrameworkElement Element { get; }
+        public XmlWriter Xml { get; }
+    }
+}
+
+namespace DevExpress.Xpf.Core.Native
+{
+    public static class DependencyObjectXmlExtensions
+    {
+        public static void WritePropertyToXML(this DependencyObject obj, XmlWriter xml, DependencyProperty property, string propertyName) { }
+    }
+}
