@@ -8,5 +8,7 @@ public enum ENSide
 {
     Buy = 49,
     Sell = 50,
-    Short = 53
+    Short = 53,
+    SellLong = Sell,
+    SellShort = Short
 }

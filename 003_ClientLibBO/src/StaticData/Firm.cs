@@ -1,0 +1,7 @@
+namespace Client.LibBO.StaticData;
+
+public class Firm
+{
+    public string FirmID { get; set; }
+    public string IMID { get; set; }
+}
