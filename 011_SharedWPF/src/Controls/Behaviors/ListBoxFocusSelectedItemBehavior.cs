@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Mvvm.UI.Interactivity;
-using DevExpress.Xpf.Grid;
 
 namespace Shared.WPF.Controls.Behaviors;
 

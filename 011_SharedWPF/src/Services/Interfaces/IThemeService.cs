@@ -12,5 +12,5 @@ public interface IThemeService
     /// <summary>
     /// Themes are chosen by name, the same string form as CurrentlyAppliedTheme.
     /// </summary>
-    void ApplyTheme(string themeName);
+    void ApplyTheme(string themeName = null);
 }
