@@ -14,6 +14,6 @@ public class AppActivityServiceTests
         service.Init(1);
 
         Assert.Same(shutdown.Task, await Task.WhenAny(shutdown.Task, Task.Delay(5000)));
-        Assert.True(shutdown.Task.Result);
+        Assert.True(await shutdown.Task);
     }
 }
