@@ -3,12 +3,6 @@ namespace Client.MktLibBO.BusinessObjects
     using System;
     using DevExpress.Mvvm;
     using Client.Global;
-    using Client.LibBO.CommonBO;
-    using Client.LibBO.ConfigBO;
-    using Client.LibBO.MktBO;
-    using Client.LibBO.MktBO.Enums;
-    using Client.LibBO.SymbolBO;
-    using Client.LibBO.SymbolBO.Enums;
     using Entity.Attributes;
 
     /// <summary>

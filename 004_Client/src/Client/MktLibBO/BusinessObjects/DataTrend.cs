@@ -10,14 +10,6 @@ namespace Client.MktLibBO.BusinessObjects {
         UnDefined = 3,
     };
 
-    public enum OptionChainSide {
-        BuyPut,
-        SellPut,
-        BuyCall,
-        SellCall,
-        NoSide
-    }
-
     /// <summary>
     /// Access to properties by name; keys are the property names, as produced by nameof.
     /// </summary>

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using DevExpress.Mvvm;
 using DevExpress.XtraEditors.DXErrorProvider;
-using Client.LibBO.IAppHelper;
 using Entity.Attributes;
 
 #endregion

@@ -1,7 +1,6 @@
 using System;
 using DevExpress.Mvvm;
 using NLog;
-using Client.LibBO.Glob;
 using static System.Globalization.CultureInfo;
 
 namespace Client.MktLibBO.BusinessObjects
@@ -351,6 +350,15 @@ namespace Client.MktLibBO.BusinessObjects
         //
         // Summary:
         //     Actively Selling the option
-        OpenSellTicket = 4
+        OpenSellTicket = 4,
+        //
+        // Summary:
+        //     The option chain's marking of a complex-ticket leg: none, or the bid or ask side of
+        //     the call or the put
+        None = NoSide,
+        CallBid = 5,
+        CallAsk = 6,
+        PutBid = 7,
+        PutAsk = 8
     }
 }

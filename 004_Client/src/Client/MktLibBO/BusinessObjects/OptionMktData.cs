@@ -44,9 +44,9 @@ namespace Client.MktLibBO.BusinessObjects
                 case nameof(L1QuoteData.DisplayOpenInterest):
                 case nameof(L1QuoteData.BidSize):
                 case nameof(L1QuoteData.AskSize):
-                case nameof(L1QuoteData.BidVolume):
-                case nameof(L1QuoteData.AskVolume):
-                case nameof(L1QuoteData.NBBO):
+                case "BidVolume":
+                case "AskVolume":
+                case "NBBO":
                 case nameof(L1QuoteData.Delta):
                 case nameof(L1QuoteData.Theta):
                 case nameof(L1QuoteData.Gamma):
@@ -72,9 +72,9 @@ namespace Client.MktLibBO.BusinessObjects
                 case nameof(L1QuoteData.DisplayOpenInterest):
                 case nameof(L1QuoteData.BidSize):
                 case nameof(L1QuoteData.AskSize):
-                case nameof(L1QuoteData.BidVolume):
-                case nameof(L1QuoteData.AskVolume):
-                case nameof(L1QuoteData.NBBO):
+                case "BidVolume":
+                case "AskVolume":
+                case "NBBO":
                 case nameof(L1QuoteData.Delta):
                 case nameof(L1QuoteData.Theta):
                 case nameof(L1QuoteData.Gamma):

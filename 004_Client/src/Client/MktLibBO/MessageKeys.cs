@@ -1,0 +1,16 @@
+using Client.Global.Enums;
+using static Client.MktLibBO.BusinessObjects.MktLibCommAndBOEnums;
+
+namespace Client.MktLibBO
+{
+    /// <summary>
+    /// The option market-data message keys under the names the reports use.
+    /// </summary>
+    public enum MessageKeys
+    {
+        TRANSACTIONID = CFERequestCommand.GetL1Quote,
+        QUERY_KEY = CFEQueryCommand.L1QueryData,
+        SYMBOL = EncoderRequestQueryKeys.L1QueryResponse,
+        CLOSE_PRICE = FlexBufferProtocolField.Close
+    }
+}
