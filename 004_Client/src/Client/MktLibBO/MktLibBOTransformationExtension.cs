@@ -140,11 +140,11 @@ namespace Client.MktLibBO
             string[] splitRetVal = bBO10QuoteData.Symbol?.Split(new char[] { '.', '-' });
             string exPrefix = splitRetVal != null && splitRetVal.Length >= 2 ? splitRetVal[1] : "";
             PropertyDescriptorCollection propertyDescriptorList = PropertyDescriptorStore.GetPropertyDescriptorCollection(bBO10QuoteData);
-            // Properties Ask0..Ask9 and Bid0..Bid9 are read by name. A missing property or a zero
+            // Properties Ask1..Ask10 and Bid1..Bid10 are read by name, level i from Ask{i + 1}. A missing property or a zero
             // price skips that level, and a missing size or time defaults to 0 or zero.
             for (int i = 0; i < 10; i++)
             {
-                var askPrice = (double?)propertyDescriptorList.Find($"Ask{i}", false)?.GetValue(bBO10QuoteData) ?? 0;
+                var askPrice = (double?)propertyDescriptorList.Find($"Ask{i + 1}", false)?.GetValue(bBO10QuoteData) ?? 0;
                 if (askPrice != 0)
                 {
                     retVal.Add(new L2Data
@@ -155,13 +155,13 @@ namespace Client.MktLibBO
                         MakerDescription = ExchangeMapping.ContainsKey(exPrefix) ? ExchangeMapping[exPrefix] : exPrefix,
                         BidOrAsk = 'A',
                         Rank = i,
-                        Size = (long?)propertyDescriptorList.Find($"Ask{i}Size", false)?.GetValue(bBO10QuoteData) ?? 0,
-                        Time = (TimeSpan?)propertyDescriptorList.Find($"Ask{i}Time", false)?.GetValue(bBO10QuoteData) ?? TimeSpan.Zero,
+                        Size = (long?)propertyDescriptorList.Find($"Ask{i + 1}Size", false)?.GetValue(bBO10QuoteData) ?? 0,
+                        Time = (TimeSpan?)propertyDescriptorList.Find($"Ask{i + 1}Time", false)?.GetValue(bBO10QuoteData) ?? TimeSpan.Zero,
                         IsBook = false,
                     });
                 }
 
-                var bidPrice = (double?)propertyDescriptorList.Find($"Bid{i}", false)?.GetValue(bBO10QuoteData) ?? 0;
+                var bidPrice = (double?)propertyDescriptorList.Find($"Bid{i + 1}", false)?.GetValue(bBO10QuoteData) ?? 0;
                 if (bidPrice != 0)
                 {
                     retVal.Add(new L2Data
@@ -172,8 +172,8 @@ namespace Client.MktLibBO
                         MakerDescription = ExchangeMapping.ContainsKey(exPrefix) ? ExchangeMapping[exPrefix] : exPrefix,
                         BidOrAsk = 'B',
                         Rank = i,
-                        Size = (long?)propertyDescriptorList.Find($"Bid{i}Size", false)?.GetValue(bBO10QuoteData) ?? 0,
-                        Time = (TimeSpan?)propertyDescriptorList.Find($"Bid{i}Time", false)?.GetValue(bBO10QuoteData) ?? TimeSpan.Zero,
+                        Size = (long?)propertyDescriptorList.Find($"Bid{i + 1}Size", false)?.GetValue(bBO10QuoteData) ?? 0,
+                        Time = (TimeSpan?)propertyDescriptorList.Find($"Bid{i + 1}Time", false)?.GetValue(bBO10QuoteData) ?? TimeSpan.Zero,
                         IsBook = false,
                     });
                 }
