@@ -18,17 +18,14 @@ using Client.Global.CustomCollections;
 using Client.Providers;
 using Client.Providers.DataProviders;
 using Client.Providers.Interfaces;
-using Client.Providers.Providers;
 using Client.Providers.Utilities;
 using Client.UI.Data;
 using Client.UI.Managers;
 using Client.UI.Settings;
-using Client.UI.Verified;
 using DevExpress.Mvvm;
 using DynamicData;
 using Client.MktLibBO.BusinessObjects;
 using Client.LibBO.Transactional;
-using Client.ProtocolBuffers;
 
 using NLog;
 using System.ComponentModel;

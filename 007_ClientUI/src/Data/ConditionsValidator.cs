@@ -1,11 +1,5 @@
-using Client.LibBO.Fields;
-using Client.LibBO.Linq;
-using Client.LibBO.Posting;
-using Client.LibBO.Rejections;
 using Client.LibBO.Transactional;
-using Client.UI.Commands;
 using Client.UI.Managers;
-using Client.UI.Views.Transactional.Orders;
 using DevExpress.Xpf.Core;
 namespace Client.UI.Data
 {

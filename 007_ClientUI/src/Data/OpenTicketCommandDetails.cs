@@ -4,11 +4,9 @@ using Client.LibBO.Transactional;
 using Client.UI.Managers;
 using Client.MktLibBO.BusinessObjects;
 using Client.Providers.DataProviders;
-using Client.UI.Business;
 using Client.LibBO.StaticData;
 using System.Globalization;
 using Client.UI.Settings;
-using Client.Global.GlobalTracer;
 using System.Text.RegularExpressions;
 
 namespace Client.UI.Data

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using Client.MktLibBO;
-using Client.UI.UI_Helper;
 
 namespace Client.UI.Data
 {

@@ -19,7 +19,6 @@ using System.Reactive.Linq;
 using System.Windows.Media;
 using System.Timers;
 using NLog;
-using Client.Communication.Models;
 
 namespace Client.UI.Data
 {

@@ -1,7 +1,5 @@
-using Client.Communication.Streamers;
 using Client.Global.Constants;
 using Client.Global.Extensions;
-using Client.Global.Models;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -1,24 +1,14 @@
 using Client.Communication;
 using Client.Global.Extensions;
-using Client.Global.Utils;
-using Client.LibBO.Classes;
-using Client.LibBO.Common;
-using Client.UI.Commands;
 using Client.UI.Data;
-using Client.UI.Events;
-using Client.UI.Helper;
 using System;
-using Client.UI.Globals;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using Client.Global.CustomCollections;
-using Client.Global.Messages;
 using Client.UI.Helpers;
 using Client.UI.ViewModels;
 using DevExpress.Mvvm;
-using GenralLib.Data;
-using GenralLib.OESEQ;
 using Client.UI.Interfaces;
 using NLog;
 

@@ -1,16 +1,12 @@
 using Client.Global.Extensions;
 using Client.Global.Utilities;
-using Client.LibBO.Enum;
-using Client.LibBO.Log;
 using Client.LibBO.Transactional;
 using Client.MktLibBO;
 using Client.UI.Data;
 using Client.UI.Interfaces;
 using Client.UI.Settings;
-using Client.UI.Tab;
 using Client.UI.Utilities;
 using DevExpress.Mvvm;
-using DevExpress.Utils.Extensions;
 using DynamicData.Kernel;
 using System;
 using System.CodeDom;

@@ -1,10 +1,8 @@
 using AutoMapper;
 using Client.Global;
 using Client.Global.Extensions;
-using Client.Global.Helpers;
 using Client.Global.StaticStores;
 using Client.LibBO;
-using Client.UI.ViewModel;
 using DevExpress.Mvvm;
 
 using System;
@@ -15,7 +13,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using Client.UI.Interfaces;
 using Client.UI.ViewModels;
-using Client.Global.Models;
 using System.Linq;
 using NLog;
 using Client.UI.Data;

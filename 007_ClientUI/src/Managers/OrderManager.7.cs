@@ -1,7 +1,5 @@
 using Client.Global.Extensions;
-using Client.Providers.Helpers;
 using Client.UI.Data;
-using Client.UI.Data.FIX;
 using Client.UI.Interfaces;
 using Client.UI.ViewModels;
 using DevExpress.Mvvm;

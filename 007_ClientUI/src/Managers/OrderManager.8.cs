@@ -1,8 +1,5 @@
-using BookOfOrders;
 using Client.Global.Extensions;
 using Client.MktLibBO;
-using Client.MktLibOE;
-using Client.MktLibSS;
 using Client.UI.Data;
 using Client.UI.Interfaces;
 using DevExpress.Mvvm;

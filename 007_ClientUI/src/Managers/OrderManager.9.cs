@@ -3,21 +3,15 @@ using NLog;
 using AutoMapper;
 using Client.Global;
 using Client.Providers;
-using Client.LibBO.FIX;
-using Client.LibBO.Trasnactional;
-using Client.Providers.FIX;
 using Client.UI.Data;
 using Client.UI.ViewModels;
 using Client.UI.Services;
 using Client.Communication;
 using System.Windows;
 using Client.LibBO.Transactional;
-using Client.UI.Windows.ComplexTicketWindowTab;
-using Client.LibBO.Account;
 using System.Text.Json;
 using Client.UI.Managers;
 using Client.LibBO;
-using Client.Mapper;
 
 namespace Client.UI.Managers
 {

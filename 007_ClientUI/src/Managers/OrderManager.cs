@@ -1,7 +1,4 @@
-using Client.Global.Ext;
-using Client.Global.GFunc;
 using Client.UI.Data;
-using Client.UI.Data.Interaction;
 using Client.UI.Interfaces;
 using Client.UI.ViewModels;
 using DevExpress.Mvvm;
@@ -13,15 +10,12 @@ using System.Windows;
 using Client.UI.Windows;
 using Client.Providers.Utilities;
 using Client.LibBO.Transactional;
-using Client.UI.View.OPS;
 using Client.Global.Helper;
-using Client.UI.Notification.ViewModels;
 using System.Threading;
 using Client.Global.Extensions;
 using Client.UI.Helpers;
 using NLog;
 using Client.Communication;
-using Client.UI.UserPreferences.Services;
 
 namespace Client.UI.Managers
 {

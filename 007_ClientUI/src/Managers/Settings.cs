@@ -1,5 +1,4 @@
 using Client.Global.Helper;
-using Client.Global.HotKeys;
 using Client.Interfaces;
 using Client.LibBO.DTOs;
 using Client.UI.Data;

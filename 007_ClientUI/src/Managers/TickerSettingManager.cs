@@ -3,7 +3,6 @@ using System.IO;
 using Client.UI.Data;
 using Client.UI.Settings;
 using DevExpress.Mvvm;
-using DevExpress.Mvvm.Native;
 using System.Xml.Serialization;
 
 

@@ -1,6 +1,3 @@
-using Client.Communication.MessageHandlers;
-using Client.Communication.Utility;
-using Client.UI.Forms.Ranking;
 using Client.UI.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -9,7 +6,6 @@ using System.Linq.Expressions;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using Client.Communication.Enums;
 using Client.Global.CustomCollections;
 using Client.UI.Data;
 using Client.UI.Helpers;

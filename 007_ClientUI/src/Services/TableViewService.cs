@@ -1,5 +1,4 @@
 using DevExpress.Mvvm.UI;
-using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
 using System;
 using System.Collections.Generic;

@@ -7,11 +7,7 @@ using Client.Global.Helper;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows;
-using DevExpress.Xpf.Docking.Base;
 using System.Security.Cryptography;
-using Layout = DevExpress.Xpf.Docking.LayoutSerializationService.Layout;
-using DevExpress.Xpf.Docking;
-using DevExpress.Xpf.Docking.LayoutSerializationService;
 using Client.UI.BackwardCompatibility;
 
 namespace Client.UI.Settings

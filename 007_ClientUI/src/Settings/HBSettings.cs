@@ -1,7 +1,5 @@
 using System.Windows.Input;
 using Client.UI.Data;
-using Client.UI.HotKeyFeature;
-using Client.Victory3.Global;
 using DevExpress.Mvvm;
 using System.ComponentModel.DataAnnotations;
 

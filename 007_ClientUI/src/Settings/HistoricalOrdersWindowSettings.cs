@@ -1,8 +1,5 @@
 using Entity.Attributes;
 using Client.Global.Helper;
-using Client.UI.HotKeyFeature;
-using Client.UI.Managers.FontSettingManager;
-using Client.Victory3.Global;
 
 namespace Client.UI.Settings
 {

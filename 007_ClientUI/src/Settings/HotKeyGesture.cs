@@ -1,6 +1,4 @@
-using Client.UI.HotKeyFeature;
 using System;
-using Client.Victory3.Global;
 using Client.UI.Data;
 using DevExpress.Mvvm;
 

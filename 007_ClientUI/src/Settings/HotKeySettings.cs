@@ -1,7 +1,5 @@
 using Client.Global.Helper;
 using Client.UI.BackwardCompatibility;
-using Client.UI.HotKeyFeature;
-using Client.Victory3.Global;
 
 namespace Client.UI.Settings
 {

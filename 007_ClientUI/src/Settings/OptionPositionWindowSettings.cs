@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Client.Global.Helper;
-using Client.Global.Interface;
-using Client.UI.Attributes;
 using Client.UI.Data;
-using Client.UI.ViewModel;
 using DevExpress.Mvvm;
 using Entity.Attributes;
 using System.Windows.Input;

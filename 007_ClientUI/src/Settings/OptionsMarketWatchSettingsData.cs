@@ -2,8 +2,6 @@ using Entity.Attributes;
 using System.ComponentModel.DataAnnotations;
 using DevExpress.Mvvm;
 using Client.UI.Data;
-using Client.Global.Interface;
-using Client.UI.ViewModel;
 using Client.Global.Helper;
 
 namespace Client.UI.Settings

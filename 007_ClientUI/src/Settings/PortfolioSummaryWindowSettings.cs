@@ -1,24 +1,12 @@
-using Client.Communication.ServiceData;
-using Client.Global.BOImplementation;
 using Client.Global.Helper;
-using Client.Global.Reports.Equity;
 using Client.LibBO;
-using Client.UI.Popup;
-using Client.UI.Utility;
 using Client.UI.Windows;
 using DevExpress.Data;
-using DevExpress.DataProcessing;
 using DevExpress.Mvvm;
-using DevExpress.Xpf.Accordion;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core.ConditionalFormatting;
-using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Grid.Native;
 using Entity;
-using Mod.Interop;
-using Mod.StatusLine;
-using Mod.Trade.Trading;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -29,7 +17,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using SettingActions = Client.UI.Utility.SettingActions;
 
 namespace Client.UI.Settings
 {

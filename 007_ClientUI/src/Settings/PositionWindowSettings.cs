@@ -1,30 +1,21 @@
-using Client.UI.Utility;
 using Client.UI.Windows;
 using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
 using Entity;
 using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Client.Global.BOImplementation;
 using Client.LibBO;
 using System.Collections.Generic;
 using DevExpress.Mvvm;
 using System.ComponentModel;
 using Client.Global.Helper;
 using System.ComponentModel.DataAnnotations;
-using Client.UI.StickyNote;
 using DevExpress.Xpf.Editors;
-using SettingActions = Client.UI.Utility.SettingActions;
-using Client.UI.Popup;
-using Client.Communication.ServiceData;
-using DevExpress.Xpf.Grid.Native;
 using DevExpress.Data;
 using DevExpress.Xpf.Core.ConditionalFormatting;
 using System.Windows.Controls;
-using Mod.StatusLine;
 
 namespace Client.UI.Settings
 {

@@ -1,8 +1,6 @@
 using Client.Global.Helper;
-using DevExpress.Xpf.Docking;
 using Entity;
 using System;
-using Client.Global.BOImplementation;
 using DevExpress.Mvvm;
 using System.ComponentModel;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Windows.Media;
 using Entity.Attributes;
-using Client.BusinessObject;
 
 namespace Client.UI.Settings
 {

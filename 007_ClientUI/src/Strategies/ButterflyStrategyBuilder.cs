@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using DynamicData.Binding;
-using Client.Global.Managers;
 using Client.UI.Data;
 using Client.UI.Managers;
 using Client.MktLibBO.BusinessObjects;

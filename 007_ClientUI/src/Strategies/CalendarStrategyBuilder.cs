@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using DevExpress.Mvvm;
 using Client.UI.Data;
-using Client.Global.Managers;
 using Client.MktLibBO.BusinessObjects;
 
 namespace Client.UI.Strategies

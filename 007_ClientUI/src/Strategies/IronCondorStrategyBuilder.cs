@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using L2 = Client.MktLibBO.BusinessObjects.L2;
 
 namespace Client.UI.Strategies
 {

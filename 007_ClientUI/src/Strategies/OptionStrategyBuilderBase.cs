@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Client.UI.Data;
-using L2 = Client.MktLibBO.BusinessObjects.L2;
 using Client.UI.Managers;
 using Client.Providers.Utilities;
 using Client.Global.Extensions;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using L2 = Client.MktLibBO.BusinessObjects.L2;
 
 namespace Client.UI.Strategies
 {

@@ -1,8 +1,6 @@
 using Client.Global;
-using Client.Global.BlotterSettings;
 using Client.LibBO;
 using Client.UI.Managers;
-using Client.UI.Models;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.CodeGenerators;
 using DevExpress.Xpf.Grid;

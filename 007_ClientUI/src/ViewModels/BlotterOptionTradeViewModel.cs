@@ -1,7 +1,6 @@
 using Client.Communication;
 using Client.Global.Extensions;
 using Client.LibBO.Transactional;
-using Client.MktLibBO.Models;
 using Client.Providers;
 using Client.Providers.Interfaces;
 using Client.UI.Data;

@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
-using Client.Global.BlotterSettings;
 using Client.LibBO.Transactional;
 using Client.Providers.Utilities;
-using Client.UI.ViewModels.Commands;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.CodeGenerators;
 using DevExpress.Xpf.Grid;

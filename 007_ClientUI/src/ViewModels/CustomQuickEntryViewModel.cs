@@ -2,15 +2,10 @@
 using Client.Global;
 using Client.Global.CustomCollections;
 using Client.Global.Extensions;
-using Client.LibBO.BusinessObjects;
-using Client.LibBO.BusinessObjects.Enums;
-using Client.LibBO.BusinessObjects.Filters;
 using Client.LibBO.DTOs;
-using Client.LibBO.Identifiers;
 using Client.LibBO.StaticData;
 using Client.LibBO.Transactional;
 using Client.MktLibBO.BusinessObjects;
-using Client.MktLibBO.Enums;
 using Client.Providers;
 using Client.Providers.DataProviders;
 using Client.Providers.Utilities;

@@ -1,7 +1,6 @@
 using Client.LibBO.Transactional;
 using Client.Providers.Interfaces;
 using Client.Providers.Utilities;
-using Client.UI.Common;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.CodeGenerators;
 using System.Threading.Tasks;

@@ -9,7 +9,6 @@ using Client.Global.Extensions;
 using Client.LibBO.Transactional;
 using Client.Providers.Interfaces;
 using Client.Providers.Utilities;
-using Client.UI.AddOns;
 using Client.UI.Data;
 using Client.UI.Managers;
 using Client.UI.Services;
@@ -19,7 +18,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Grid;
 using DynamicData.Binding;
 using NLog;
-using Client.UI.ViewModels.AccountDetailViewModel;
 using Newtonsoft.Json;
 using Client.UI.Views;
 

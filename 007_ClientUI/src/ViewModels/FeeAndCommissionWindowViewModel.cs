@@ -1,9 +1,7 @@
 using Client.UI.Data;
-using Client.UI.Handler;
 using Client.UI.Interfaces;
 using Client.UI.Managers;
 using Client.UI.Services;
-using Client.UI.Common;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;

@@ -11,7 +11,6 @@ using NLog;
 using System.Windows.Input;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Grid.TreeList;
 using DevExpress.Mvvm;
 using Client.UI.Settings;
 using Client.UI.Data;

@@ -1,5 +1,4 @@
 using Client.UI.Data;
-using Client.UI.Extentions;
 using Client.UI.Interfaces;
 using Client.UI.Messages;
 using DevExpress.Mvvm;

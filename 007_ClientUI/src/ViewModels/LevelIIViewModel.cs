@@ -10,15 +10,12 @@ namespace Client.UI.ViewModels
     using Client.LibBO.Transactional;
     using Client.MktLibBO.BusinessObjects;
     using Client.Providers;
-    using Client.Providers.Contracts;
     using Client.Providers.Interfaces;
     using Client.Providers.Utilities;
     using Client.Services.Interfaces;
     using Client.Services.Services;
-    using Client.UI.BaseClasses;
     using Client.UI.CustomEvents;
     using Client.UI.Data;
-    using Client.UI.HighlightRules;
     using Client.UI.Interfaces;
     using Client.UI.Managers;
     using Client.UI.Services;
@@ -29,7 +26,6 @@ namespace Client.UI.ViewModels
     using DevExpress.Mvvm.POCO;
     using DevExpress.Mvvm.UI;
     using DevExpress.Xpf.Core.ConditionalFormatting;
-    using DevExpress.Xpf.Docking;
     using DevExpress.Xpf.Editors;
     using DevExpress.Xpf.Grid;
     using DynamicData;

@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Controls;
-using Client.UI.Data.Constants;
 using Client.Communication.DTOs;
 using System.Collections.Concurrent;
 using System.Windows.Threading;

@@ -1,8 +1,6 @@
 using Client.Communication;
-using Client.Global.Loggers;
 using Client.Providers;
 using Client.Providers.Interfaces;
-using Client.Services.AuthenticationHelpers.GenericAuthentication;
 using Client.UI.Managers;
 using DevExpress.Mvvm;
 using Microsoft.Extensions.Configuration;
@@ -13,8 +11,6 @@ using System.Dynamic;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Client.Common.Interfaces.Providers;
-using Client.Utilities.Logging;
 using DynamicData;
 
 namespace Client.UI.ViewModels

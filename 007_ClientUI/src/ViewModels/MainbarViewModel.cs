@@ -7,7 +7,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
-using Microsoft.Xaml.Behaviors.Core;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
@@ -19,10 +18,8 @@ using System;
 using System.Data;
 using System.Linq;
 
-using Client.UI.InputBinding;
 using System.Windows;
 using System.Security.Cryptography;
-using Client.UI.Data.ReportConfiguration;
 using Client.Global.Extensions;
 
 namespace Client.UI.ViewModels

@@ -7,7 +7,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
-using Microsoft.Xaml.Behaviors.Core;
 using System.ComponentModel;
 using System.Windows.Input;
 
@@ -16,7 +15,6 @@ using NLog;
 using System;
 
 
-using Client.UI.InputBinding;
 using System.Windows;
 using Client.UI.Views;
 using Client.Communication;

@@ -2,7 +2,6 @@ using Client.Global.CustomCollections;
 using Client.LibBO.DTOs;
 using Client.Services.Interfaces;
 using Client.Services.Services;
-using Client.UI.Constants;
 using Client.UI.CustomEvents;
 using Client.UI.Data;
 using Client.UI.Interfaces;

@@ -10,7 +10,6 @@ using System.Windows.Threading;
 
 using Client.Global.CustomCollections;
 using Client.Global.Extensions;
-using Client.Global.Helpers;
 using Client.UI.CustomEvents;
 using Client.UI.Data;
 using Client.UI.Interfaces;

@@ -10,7 +10,6 @@ using Client.UI.Settings;
 using Client.Providers.Utilities;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Mvvm.Native;
 using DevExpress.Mvvm.UI;
 using System;
 using System.Collections.Generic;
@@ -23,7 +22,6 @@ using Client.Services.Interfaces;
 using NLog;
 using DynamicData;
 using System.Globalization;
-using static Client.UI.Managers.UtilityExtensions;
 using Client.Global.CustomCollections;
 
 namespace Client.UI.ViewModels

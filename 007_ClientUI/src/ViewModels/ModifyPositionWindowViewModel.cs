@@ -10,9 +10,7 @@ using Client.UI.Settings;
 using Client.Providers.Utilities;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Mvvm.Native;
 using DevExpress.Mvvm.UI;
-using DevExpress.Xpf.Docking;
 using System.Collections.Generic;
 
 

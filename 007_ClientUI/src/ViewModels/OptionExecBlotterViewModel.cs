@@ -16,7 +16,6 @@ using DynamicData;
 using NLog;
 using Client.Global;
 using ReportExporter;
-using ReportExporter.Enum;
 using ReportExporter.Model;
 using System;
 using System.Collections.Generic;

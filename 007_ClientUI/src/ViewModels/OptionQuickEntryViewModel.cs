@@ -25,7 +25,6 @@ using Client.UI.Managers;
 using Client.UI.Settings;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Xpf.Docking;
 using DynamicData;
 using Microsoft.Win32;
 using NLog;

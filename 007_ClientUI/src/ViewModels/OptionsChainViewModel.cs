@@ -6,7 +6,6 @@ using Client.UI.Managers;
 using Client.UI.ViewModels.Complex;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Mvvm.Native;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.UI;
 using DevExpress.Xpf.Core;

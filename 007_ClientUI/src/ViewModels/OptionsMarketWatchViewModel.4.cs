@@ -1,13 +1,6 @@
 using Client.Communication;
-using Client.Global.Adapters;
-using Client.Global.Enumerations;
-using Client.Global.Factories;
 using Client.Global.Utilities;
-using Client.LibBO.CommonBOTypes;
 using Client.MktLibBO.BusinessObjects;
-using Client.MktLibBO.BusinessObjects.Request;
-using Client.MktLibBO.Converters;
-using Client.MktLibBO.LibBOBase;
 using Client.Providers;
 using Client.Providers.Utilities;
 using Client.UI.Data;

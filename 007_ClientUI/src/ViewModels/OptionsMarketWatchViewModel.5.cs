@@ -1,8 +1,6 @@
 using Client.Global.CustomCollections;
 using Client.Global.Extensions; 
 using Client.MktLibBO.BusinessObjects;
-using Client.UI.Core;
-using Client.UI.Core.ViewModels; 
 using Client.UI.Data;
 using Client.UI.Interfaces;
 using Client.UI.Managers;

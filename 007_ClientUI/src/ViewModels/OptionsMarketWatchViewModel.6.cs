@@ -1,12 +1,8 @@
-using Client.Global.Managers;
 using Client.LibBO.DTOs;
 using Client.MktLibBO.BusinessObjects;
-using Client.MktLibBO.StaticData;
 using Client.Providers;
 using Client.Providers.Utilities;
-using Client.UI.Commands;
 using Client.UI.Data;
-using Client.UI.Data.Converters;
 using Client.UI.Data.Messages;
 using Client.UI.Extensions;
 using Client.UI.Interfaces;

@@ -15,7 +15,6 @@ using Client.UI.Settings;
 using System.Collections.Generic;
 using Client.UI.ViewModels.Complex;
 using System.Reactive.Disposables;
-using Client.MktLibBO.Models;
 using DynamicData;
 using System;
 using DynamicData.Binding;

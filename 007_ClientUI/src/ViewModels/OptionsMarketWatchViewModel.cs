@@ -18,7 +18,6 @@ using Client.UI.Data;
 using Client.UI.Interfaces;
 using Client.UI.Services;
 using Client.UI.Utilities;
-using Client.UI.Validators;
 using Client.UI.ViewModels.Complex;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Grid;
@@ -32,13 +31,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Client.Providers.Interfaces;
 using Client.UI.Data.Messages;
-using Client.UI.FlyoutControl;
-using Client.UI.FlyoutControl.DataModels;
 using Client.UI.Settings;
-using Client.UI.Utility;
-using MessageBoxButton = DevExpress.Xpf.Core.MessageBoxButton;
-using MessageBoxImage = DevExpress.Xpf.Core.MessageBoxImage;
-using MessageBoxResult = DevExpress.Xpf.Core.MessageBoxResult;
 
 namespace Client.UI.ViewModels;
 

@@ -17,7 +17,6 @@ using DevExpress.Data;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Xpf.Editors.Helpers;
 using DynamicData;
 using NLog;
 using System;

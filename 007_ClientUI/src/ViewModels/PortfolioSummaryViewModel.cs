@@ -1,6 +1,5 @@
 using Client.Communication;
 using Client.Global.Extensions;
-using Client.LibBO.Administration;
 using Client.LibBO.StaticData;
 using Client.LibBO.Transactional;
 using Client.MktLibBO.BusinessObjects;

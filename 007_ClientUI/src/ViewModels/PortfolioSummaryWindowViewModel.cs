@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Dynamic;
 using System.Windows;
 using System.Windows.Input;
-using Client.UI.Controllers;
 using Client.UI.Managers;
 using DevExpress.Mvvm.CodeGenerators;
 

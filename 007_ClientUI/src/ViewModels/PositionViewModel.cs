@@ -1,7 +1,6 @@
 #pragma warning disable CA1416
 
 using Client.Communication;
-using Client.Global.Custom;
 using Client.Global.Extensions;
 using Client.LibBO.StaticData;
 using Client.LibBO.Transactional;
@@ -16,7 +15,6 @@ using Client.UI.Settings;
 using DevExpress.Data;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Utils.Localization.Internal;
 using DevExpress.Xpf.ChunkList;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;

@@ -1,6 +1,5 @@
 #region
 
-using Client.Communication.Extensions;
 using Client.Global.CustomCollections;
 using Client.Global.Extensions;
 using Client.LibBO.DTOs;

@@ -7,9 +7,7 @@ using Client.UI.Managers;
 using System;
 
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Mvvm.Native;
 
-using Environment = Client.UI.Managers.Environment;
 
 namespace Client.UI.ViewModels
 {

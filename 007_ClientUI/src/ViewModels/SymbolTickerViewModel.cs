@@ -1,14 +1,11 @@
-using Client.BO.PositionManagement;
 using Client.Common;
 using Client.Global;
 using Client.Global.CustomCollections;
 using Client.Global.Extensions;
 using Client.MktLibBO.BusinessObjects;
 using Client.UI.Data;
-using Client.UI.GuiHelper;
 using Client.UI.Managers;
 using Client.UI.Settings;
-using Client.UI.ViewModels.GridData;
 using Client.UC;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
@@ -29,7 +26,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 using NLog;
-using Client.UI.ViewModels.Overlays;
 
 namespace Client.UI.ViewModels
 {

@@ -10,11 +10,9 @@ using System.Windows.Media.Effects;
 using System.Runtime.CompilerServices;
 using System.Collections.Concurrent;
 
-using StickyWindows;
 
 using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Core;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;

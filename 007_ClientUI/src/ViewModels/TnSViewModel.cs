@@ -7,7 +7,6 @@ using DynamicData.Binding;
 using Client.Global.Extensions;
 using Client.LibBO.DTOs;
 using Client.MktLibBO.BusinessObjects;
-using Client.Providers.L1.Enums;
 using Client.Providers.Utilities;
 using Client.Services.Interfaces;
 using Client.Services.Services;

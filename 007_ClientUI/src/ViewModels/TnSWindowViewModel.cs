@@ -1,8 +1,6 @@
 using Client.Global.Extensions;
-using Client.UI.Controls.AdvancedOrderTicket;
 using Client.UI.Managers;
 using Client.UI.ViewModels;
-using Client.UI.ViewModels.Watchlists;
 using DevExpress.Mvvm.DataAnnotations;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -1,17 +1,13 @@
 using Client.Global.Extensions;
 using Client.UI.Data;
-using Client.UI.Data.ReportConfiguration;
-using Client.UI.InputBinding;
 using Client.UI.Managers;
 using DevExpress.Data;
-using DevExpress.Data.Helpers;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using Microsoft.Xaml.Behaviors.Core;
 using System.Collections.Generic;
 using System.Dynamic;
 

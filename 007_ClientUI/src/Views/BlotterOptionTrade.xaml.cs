@@ -1,5 +1,4 @@
 using DevExpress.Data.Filtering;
-using DevExpress.Xpf.Docking;
 using System.Windows;
 using System.Windows.Controls;
 

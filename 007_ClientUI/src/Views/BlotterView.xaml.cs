@@ -1,9 +1,6 @@
 using Client.UI.Services;
 using Client.UI.ViewModels;
 using DevExpress.Data.Filtering;
-using DevExpress.Data.Filtering.Helpers;
-using DevExpress.Xpf.Docking;
-using DevExpress.Xpf.Editors.Themes;
 using DevExpress.Xpf.Grid;
 using System.Windows;
 using System.Windows.Controls;

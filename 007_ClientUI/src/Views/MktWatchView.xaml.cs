@@ -1,10 +1,4 @@
-using Client.Global.CommonEnumeration;
-using Client.Global.Utils;
-using Client.Global.WPGlobalCache;
-using Client.Providers.MarketWatch;
-using Client.UI.Utils;
 using Client.UI.ViewModels;
-using Client.UI.Views.Utils;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,7 +1,3 @@
-using Client.Global.CommonEnumeration;
-using Client.Global.Utils;
-using Client.Global.WPGlobalCache;
-using Client.UI.Views.Utils;
 using System.Windows;
 using System.Windows.Controls;
 

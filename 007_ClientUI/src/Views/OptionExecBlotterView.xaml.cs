@@ -1,6 +1,3 @@
-using Client.Global.CommonEnumeration;
-using Client.LibBO.Orders;
-using Client.UI.Utility;
 using Client.UI.ViewModels;
 using DevExpress.Xpf.Grid;
 using System.Windows;

@@ -1,6 +1,3 @@
-using Client.Global.CommonEnumeration;
-using Client.Global.Utils;
-using Client.Global.WPGlobalCache;
 using Client.UI.ViewModels;
 using System.Windows;
 using System.Windows.Controls;

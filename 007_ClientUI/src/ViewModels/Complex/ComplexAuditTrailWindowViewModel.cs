@@ -1,7 +1,5 @@
 using Client.Providers;
-using Client.LibBO.Legacy;
 using DevExpress.Mvvm.DataAnnotations;
-using Client.Global.Authentication;
 using Client.UI.Data;
 using Client.Global.Extensions;
 using Client.LibBO.Transactional;

@@ -1,9 +1,5 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Mvvm.Native;
-using DevExpress.Utils.CommonDialogs.Internal;
-using DevExpress.XtraRichEdit.Fields;
-using Client.Communication.Configuration;
 using Client.Global.Extensions;
 using Client.UI.Managers;
 using NLog;

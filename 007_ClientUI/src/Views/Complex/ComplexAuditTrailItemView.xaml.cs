@@ -3,9 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using DevExpress.Xpf.Grid;
-using Client.Global.GlobalPropChanged;
-using Client.UC.ProfileManagement;
-using Client.UI.BindableBase;
 
 namespace Client.UI.Views.Complex
 {

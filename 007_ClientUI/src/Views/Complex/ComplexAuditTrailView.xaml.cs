@@ -6,7 +6,6 @@ using DevExpress.Xpf.Grid;
 using Client.Global;
 using DevExpress.Mvvm.UI.Interactivity;
 using System.Windows.Controls.Primitives;
-using Client.Global.GlobalPropChanged;
 
 namespace Client.UI.Views.Complex
 {

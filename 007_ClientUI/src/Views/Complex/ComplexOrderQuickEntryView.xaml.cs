@@ -5,7 +5,6 @@ using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Flyout;
-using DevExpress.Xpf.Editors.Settings;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
 

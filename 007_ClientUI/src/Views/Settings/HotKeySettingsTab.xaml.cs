@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Xpf.Grid;
-using Client.UC.ProfileManagement;
 using System.Windows.Media.Effects;
 
 

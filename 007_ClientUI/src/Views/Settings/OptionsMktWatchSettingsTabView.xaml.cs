@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using Client.UI.ViewModels;
-using Client.UI.Views.Dialogs;
-using Client.UC.ProfileManagement;
 
 namespace Client.UI.Views.Settings
 {

@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Input;
 
 
-namespace RALNOVEX.UI.CustomEvents
+namespace Client.UI.CustomEvents
 {
     public class LastRowLastCellTabKeyToCommand : KeyToCommand
     {

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace RALNOVEX.UI.Data
+namespace Client.UI.Data
 {
     public class SymbolData : INotifyPropertyChanged
     {

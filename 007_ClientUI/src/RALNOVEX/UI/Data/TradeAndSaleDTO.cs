@@ -1,7 +1,7 @@
 using System;
-using RALNOVEX.MktLibBO.BusinessObjects;
+using Client.MktLibBO.BusinessObjects;
 
-namespace RALNOVEX.UI.Data
+namespace Client.UI.Data
 {
     /// <summary>
     /// As a record, two instances are equal when all their properties are equal.
