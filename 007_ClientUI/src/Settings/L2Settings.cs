@@ -62,7 +62,7 @@ namespace Client.UI.Settings
             TicketSettings.SetDefaultValue();
             L2ChildOrderSettings.SetDefaultValue();
             // Replaces all scalar options with the values from L2SettingsData.NewItem, which turns
-            // both arrow-key options on and the other flags off.
+            // both arrow-key options off and the other flags on.
             CurrentSettingsDataObject(L2SettingsData.NewItem());
             ResetShortcutKeys();
             WindowFontSettings.SetDefaultValue();
