@@ -24,6 +24,7 @@ using Client.LibBO.Transactional;
 using Client.Providers;
 using Client.Providers.Interfaces;
 using Client.UI.Data;
+using PutCall = Client.UI.Data.PutCall;
 using Client.UI.Interfaces;
 using Client.UI.Managers;
 using Client.UI.Settings;
@@ -490,7 +491,7 @@ namespace Client.UI
 
             // Market and stop orders skip the price-distance checks because their entered price is
             // not a limit.
-            if (currOrder.OrdType != OrderTypes.Market && currOrder.OrdType != OrderTypes.Stop)
+            if (currOrder.OrdType != OrderTypes.MKT && currOrder.OrdType != OrderTypes.STP)
             {
 
                 if (PercentageAway > 0 && PercentageAway > (double)generalSttings.PercentageAway && generalSttings.AllowPercentageAway)
@@ -769,7 +770,7 @@ namespace Client.UI
         }
 
 
-        public static string GetPositionSummary(Position position, object setting, bool IsModify, bool isDel = false)
+        public static string GetPositionSummary(Position position, object setting, bool IsModify = false, bool isDel = false)
         {
             string MsgText = "";
             string MsgDes = "";
@@ -1187,7 +1188,7 @@ namespace Client.UI
             }
             return accounts;
         }
-        public static string GetFilterQueryForPagination(string Symbol, List<object> Account, List<object> OrdType, List<object> Destination, List<object> BoothID = null)
+        public static string GetFilterQueryForPagination(string Symbol, List<object> Account, List<object> OrdType = null, List<object> Destination = null, List<object> BoothID = null)
         {
             string Filter = "";
             string SymbolWithoutSfx = Symbol;
@@ -1316,7 +1317,7 @@ namespace Client.UI
             } while ( !(allExpiry.Contains(nextDay)) );
             return true;
         }
-        public static bool IsPut(string putOrCall)
+        public static bool IsPut(this string putOrCall)
         {
             if (string.IsNullOrEmpty(putOrCall))
                 return false;
@@ -1329,14 +1330,14 @@ namespace Client.UI
                 return false;
             return (putOrCall.Trim().ToLower() == "call" || putOrCall == "1");
         }
-        public static bool IsBuyOptionSide(string sideOpenClose)
+        public static bool IsBuyOptionSide(this string sideOpenClose)
         {
             if (string.IsNullOrEmpty(sideOpenClose))
                 return false;
             // The "C" forms are not trimmed, so surrounding spaces prevent a match on them.
             return (sideOpenClose.Trim() == "BO" || sideOpenClose.Trim() == "1O" || sideOpenClose == "1C");
         }
-        public static bool IsSellOptionSide(string sideOpenClose)
+        public static bool IsSellOptionSide(this string sideOpenClose)
         {
             if (string.IsNullOrEmpty(sideOpenClose))
                 return false;

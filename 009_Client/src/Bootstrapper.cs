@@ -603,7 +603,7 @@ namespace Client
 
         private void UnsubscribeEtbHtbProvider(bool notifyUnsubscriptionErrors = true)
         {
-            var parameter = UI.Data.QueryGenerator.Instance.GetContinousQuery(UI.Data.QueryType.EtbHtb);
+            var parameter = UI.Data.QueryGenerator.Instance.GetContinousQuery(UI.Data.QueryType.ETBHTB);
             var request = UI.Data.QueryGenerator.Instance.GetUnsubscribeQuery(parameter.GetValue<QueryType>("QueryType"), "");
             IStreamableDataProvider orderProvider =
                     GlobalProvider.Instance.GetProvider<IStreamableDataProvider>(parameter.GetValue<string>("Provider"));

@@ -97,4 +97,54 @@ namespace DevExpress.Mvvm
 
         private static T Convert(object parameter) => parameter == null ? default : (T)parameter;
     }
+    /// <summary>
+    /// Command over an asynchronous method; IsExecuting is true while its task runs.
+    /// </summary>
+    public class AsyncCommand : DelegateCommandBase
+    {
+        private readonly Func<Task> _execute;
+        private readonly Func<bool> _canExecute;
+
+        public AsyncCommand(Func<Task> executeMethod, Func<bool> canExecuteMethod = null, bool useCommandManager = true) : base(useCommandManager)
+        {
+            _execute = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
+            _canExecute = canExecuteMethod;
+        }
+
+        public bool IsExecuting { get; private set; }
+
+        protected override bool CanExecuteCore(object parameter) => _canExecute == null || _canExecute();
+
+        protected override async void ExecuteCore(object parameter)
+        {
+            IsExecuting = true;
+            try { await _execute(); }
+            finally { IsExecuting = false; }
+        }
+    }
+
+    public class AsyncCommand<T> : DelegateCommandBase
+    {
+        private readonly Func<T, Task> _execute;
+        private readonly Func<T, bool> _canExecute;
+
+        public AsyncCommand(Func<T, Task> executeMethod, Func<T, bool> canExecuteMethod = null, bool useCommandManager = true) : base(useCommandManager)
+        {
+            _execute = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
+            _canExecute = canExecuteMethod;
+        }
+
+        public bool IsExecuting { get; private set; }
+
+        protected override bool CanExecuteCore(object parameter) => _canExecute == null || _canExecute(Convert(parameter));
+
+        protected override async void ExecuteCore(object parameter)
+        {
+            IsExecuting = true;
+            try { await _execute(Convert(parameter)); }
+            finally { IsExecuting = false; }
+        }
+
+        private static T Convert(object parameter) => parameter == null ? default : (T)parameter;
+    }
 }

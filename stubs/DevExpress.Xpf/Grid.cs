@@ -13,6 +13,7 @@ namespace DevExpress.Xpf.Grid
     public abstract class DataControlBase : Control
     {
         public object CurrentItem { get; set; }
+        public DevExpress.Data.Filtering.CriteriaOperator FilterCriteria { get; set; }
         public object ItemsSource { get; set; }
         public object SelectedItem { get; set; }
         public event SelectedItemChangedEventHandler SelectedItemChanged;
@@ -32,6 +33,7 @@ namespace DevExpress.Xpf.Grid
         public void ClearGrouping() { }
         public void CollapseAllGroups() { }
         public void ExpandAllGroups() { }
+        public void GroupBy(string fieldName, bool clearOtherGrouping) { }
         public bool ExpandGroupRow(int rowHandle) => false;
         public int GetRowVisibleIndexByHandle(int rowHandle) => rowHandle;
         public void RefreshData() { }
@@ -75,6 +77,9 @@ namespace DevExpress.Xpf.Grid
         public event StartRecordDragEventHandler StartRecordDrag;
         public event GridCellValidationEventHandler ValidateCell;
         public IList<GridCell> GetSelectedCells() => new List<GridCell>();
+        public void ExportToCsv(string filePath, DevExpress.XtraPrinting.CsvExportOptionsEx options) { }
+        public void ExportToXls(string filePath, DevExpress.XtraPrinting.XlsExportOptionsEx options) { }
+        public void ExportToXlsx(string filePath, DevExpress.XtraPrinting.XlsxExportOptionsEx options) { }
     }
 
     public class TreeListView : DataViewBase { }
@@ -90,6 +95,7 @@ namespace DevExpress.Xpf.Grid
         public double ActualWidth { get; }
         public int VisibleIndex { get; set; }
         public bool ShowInColumnChooser { get; set; }
+        public DevExpress.Utils.DefaultBoolean AllowEditing { get; set; }
     }
 
     public class GridColumn : ColumnBase { }
@@ -119,7 +125,12 @@ namespace DevExpress.Xpf.Grid
 
     public class RowData
     {
-        public int RowHandle { get; }
+        public RowHandle RowHandle { get; }
+    }
+
+    public class RowHandle
+    {
+        public int Value { get; }
     }
 
     public class CellEditorBase : Control
@@ -196,6 +207,7 @@ namespace DevExpress.Xpf.Grid
     {
         public CellValue Cell { get; }
         public object CellValue { get; }
+        public void SetError(object errorContent, DevExpress.XtraEditors.DXErrorProvider.ErrorType errorType) { }
     }
 
     public class GridRowValidationEventArgs : RowEventArgs
@@ -233,6 +245,8 @@ namespace DevExpress.Xpf.Grid
     public enum GridMenuType { Column }
     public enum ExceptionMode { Ignore }
     public enum GridControlStringId { GridRecordWithoutCaptionMessage }
+
+    public class GridControlLocalizer : DevExpress.Utils.Localization.XtraLocalizer<GridControlStringId> { }
 
     public class TableViewCommands
     {

@@ -12,6 +12,8 @@ namespace DevExpress.Xpf.LayoutControl
 
     public class LayoutGroup : Panel
     {
+        public Orientation Orientation { get; set; }
+
         public LayoutControl GetLayoutControl()
         {
             for (DependencyObject element = this; element != null; element = LogicalTreeHelper.GetParent(element))

@@ -27,7 +27,7 @@ namespace Client.Providers.Utilities
 
         #region MER Data
 
-        public static TResult GetMERDataFromProvider<TResult>(string symbol, List<string> permissions)
+        public static TResult GetMERDataFromProvider<TResult>(this string symbol, List<string> permissions)
         {
             var data = GetDataForMarketDataQuery(symbol ?? "", "L1", symbol, string.Empty, permissions);
             return GetDataFromDataProvider<TResult>("MERDataProvider", data);
@@ -384,13 +384,13 @@ namespace Client.Providers.Utilities
             return GlobalProvider.Instance.GetProvider<IStreamableDataProvider>("MktProvider");
         }
 
-        public static TResult GetL1QuoteDataFromProvider<TResult>(string symbol, List<string> permissions)
+        public static TResult GetL1QuoteDataFromProvider<TResult>(this string symbol, List<string> permissions)
         {
             var data = GetDataForMarketDataQuery(symbol ?? "", "L1", symbol, string.Empty, permissions);
             return GetDataFromDataProvider<TResult>("MktProvider", data);
         }
 
-        public static void UnSubscribeL1QuoteDataFromProvider(string symbol, List<string> permissions)
+        public static void UnSubscribeL1QuoteDataFromProvider(this string symbol, List<string> permissions)
         {
             var data = GetDataForMarketDataQuery(symbol ?? "", "L1", symbol, string.Empty, permissions);
             UnSubscribeFromStreamableDataProvider("MktProvider", data);
@@ -451,7 +451,7 @@ namespace Client.Providers.Utilities
         /// The query key comes from activSymbol. When activSymbol is null, the key falls back to
         /// omsSymbol, which is also sent as OSISymbol.
         /// </summary>
-        public static TResult GetOptionL1QuoteDataFromProvider<TResult>(string activSymbol, string omsSymbol, List<string> permissions)
+        public static TResult GetOptionL1QuoteDataFromProvider<TResult>(this string activSymbol, string omsSymbol, List<string> permissions)
         {
             var data = GetDataForOptionMarketDataQuery(activSymbol ?? "", "optl1", activSymbol, omsSymbol, string.Empty, permissions);
             return GetDataFromDataProvider<TResult>("OptMktProvider", data);
@@ -474,7 +474,7 @@ namespace Client.Providers.Utilities
         /// Builds its query with request type "OPTIONS" and the same activSymbol/omsSymbol key rule
         /// as the subscribe call.
         /// </summary>
-        public static void UnSubscribeOptionL1QuoteDataFromProvider(string activSymbol, string omsSymbol, List<string> permissions)
+        public static void UnSubscribeOptionL1QuoteDataFromProvider(this string activSymbol, string omsSymbol, List<string> permissions)
         {
             var data = GetDataForOptionMarketDataQuery(activSymbol ?? "", "OPTIONS", activSymbol, omsSymbol, string.Empty, permissions);
             UnSubscribeFromStreamableDataProvider("OptMktProvider", data);

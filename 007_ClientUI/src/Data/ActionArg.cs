@@ -7,6 +7,7 @@ namespace Client.UI.Data
     {
         Add = 0,
         Modify = 1,
-        Remove = 2
+        Remove = 2,
+        ClearAddUpdate = 3
     }
 }

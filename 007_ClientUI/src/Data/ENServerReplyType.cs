@@ -9,6 +9,7 @@ namespace Client.UI.Data
         SERVER_REPLY_WARNING,
         SERVER_REPLY_QUESTION,
         SERVER_REPLY_ERROR,
-        SERVER_REPLY_SUCCESS
+        SERVER_REPLY_SUCCESS,
+        SERVER_REPLY_INFO
     }
 }

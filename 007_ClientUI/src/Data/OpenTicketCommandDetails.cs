@@ -311,13 +311,13 @@ namespace Client.UI.Data
                 Order order = (Order)commandInfo.Args[1];
 
                 commandDetails.Account = order.Account;
-                commandDetails.OpenClose = order.OpenClose;
+                commandDetails.OpenClose = (char)order.OpenClose;
                 commandDetails.CommType = order.CommType;
                 commandDetails.Destination = order.Destination;
                 commandDetails.OrderID = order.QOrderID;
                 commandDetails.OrderType = order.OrdType;
                 commandDetails.Price = order.Price;
-                commandDetails.StrikePrice = order.StrikePrice;
+                commandDetails.StrikePrice = (decimal)order.StrikePrice;
                 commandDetails.CustomerOrFirm = order.CustomerOrFirm.ToString();
                 commandDetails.CoveredOrUncovered = order.CoveredOrUncovered.ToString();
                 commandDetails.Selvatro = order.Selvatro;
@@ -330,7 +330,7 @@ namespace Client.UI.Data
                     ? order.CompleteQty
                     : (int)order.CompleteQty;
                 commandDetails.Side = order.Side;
-                commandDetails.StopPx = order.StopPx;
+                commandDetails.StopPx = (double)order.StopPx;
                 commandDetails.Symbol = order.Symbol;
                 commandDetails.StatusDesc = order.StatusDesc;
                 commandDetails.ExpireTime = order.ExpireTime;

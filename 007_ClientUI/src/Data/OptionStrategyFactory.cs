@@ -32,7 +32,7 @@ namespace Client.UI.Data
                 return true;
             }
 
-            if (askForConfirmation && Settings.Instance.OptMktWatchSettings.IsConfirmationMessageboxAllowed
+            if (askForConfirmation && Managers.Settings.Instance.OptMktWatchSettings.IsConfirmationMessageboxAllowed
                 && new CustomMessageBoxService().Show("Replace existing option strategy?", "Confirmation Required",
                     System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Warning) ==
                 System.Windows.MessageBoxResult.No)

@@ -17,6 +17,7 @@ namespace Client.UI.Data
         InvalidArgument = 9,
         LocateRequest = 10,
         CommandNotFound = 11,
-        OrderNotAllowed = 12
+        OrderNotAllowed = 12,
+        OrderRejected = 13
     }
 }

@@ -99,7 +99,7 @@ namespace Client.UI.Data
                 || queryType == QueryType.PaginationFilterEquityPositions || queryType == QueryType.PaginationOptionPositions
                 || queryType == QueryType.PaginationFilterOptionPositions || queryType == QueryType.PortfolioSummaryPositions
                 || queryType == QueryType.FilteredPortfolioSummaryPositionRecords || queryType == QueryType.PaginationPortfolioSummaryPositions
-                || queryType == QueryType.PaginationFilterPortfolioSummaryPositions)
+                || queryType == QueryType.PaginationFilterPortfolioSummaryPositions || queryType == QueryType.Positions)
             {
                 dynamic dynamicQuery = newQueryRequest;
                 dynamicQuery.MarketDataAggrements = StaticData.Instance.MarketDataAggrementsAccepted;
@@ -138,6 +138,8 @@ namespace Client.UI.Data
             queryDatas.Add(QueryType.ComplexAuditTrail, new QueryData { Columns = "*", Provider = "OrderAuditTrailDTO", Cache = "AuditTrail", Table = "AUDITTRAIL", Condition = "(IsOptionTrade=TRUE OR IsComplexTrade=TRUE)", Predicate = "", ApplyAccountsConstraints = true });
             queryDatas.Add(QueryType.EquityPositions, new QueryData { Columns = "*", Provider = "PositionProviderDTO", Cache = "Positions", Table = "POSITION", Condition = "IsOptionTrade=FALSE AND ( PositionOperation IN (1, 2) )", Predicate = "IsOptionTrade=FALSE AND ( PositionOperation IN (1, 2) )", ApplyAccountsConstraints = true });
             queryDatas.Add(QueryType.OptionPositions, new QueryData { Columns = "*", Provider = "PositionProviderDTO", Cache = "Positions", Table = "POSITION", Condition = "IsOptionTrade=TRUE AND ( PositionOperation IN (1, 2) )", Predicate = "IsOptionTrade=TRUE AND ( PositionOperation IN (1, 2) )", ApplyAccountsConstraints = true });
+            queryDatas.Add(QueryType.Positions, new QueryData { Columns = "*", Provider = "PositionProviderDTO", Cache = "Positions", Table = "POSITION", Condition = "( PositionOperation IN (1, 2) )", Predicate = "( PositionOperation IN (1, 2) )", ApplyAccountsConstraints = true });
+            queryDatas.Add(QueryType.CombinedOrders, new QueryData { Columns = "*", Provider = "OrderDataProviderDTO", Cache = "Orders", Table = "\"ORDER\"", Condition = "", Predicate = "", ApplyAccountsConstraints = true });
             queryDatas.Add(QueryType.PortfolioSummaryPositions, new QueryData { Columns = "*", Provider = "PositionProviderDTO", Cache = "Positions", Table = "POSITION", Condition = "( PositionOperation IN (1, 2) )", Predicate = "( PositionOperation IN (1, 2) )", ApplyAccountsConstraints = true });
             queryDatas.Add(QueryType.EquityFirmPositions, new QueryData { Columns = "*", Provider = "PositionProviderDTO", Cache = "Positions", Table = "POSITION", Condition = "IsOptionTrade=FALSE AND ( PositionOperation IN (1, 2) )", Predicate = "IsOptionTrade=FALSE AND ( PositionOperation IN (1, 2) )", ApplyAccountsConstraints = false });
             queryDatas.Add(QueryType.PositionTrails, new QueryData { Columns = "*", Provider = "PositionTrailsDTO", Cache = "PositionTrails", Table = "POSITIONTRAIL", Condition = "", Predicate = "", ApplyAccountsConstraints = true });
@@ -401,7 +403,7 @@ namespace Client.UI.Data
                     || queryType == QueryType.PaginationFilterEquityPositions || queryType == QueryType.PaginationOptionPositions
                     || queryType == QueryType.PaginationFilterOptionPositions || queryType == QueryType.PortfolioSummaryPositions
                     || queryType == QueryType.FilteredPortfolioSummaryPositionRecords || queryType == QueryType.PaginationPortfolioSummaryPositions
-                    || queryType == QueryType.PaginationFilterPortfolioSummaryPositions)
+                    || queryType == QueryType.PaginationFilterPortfolioSummaryPositions || queryType == QueryType.Positions)
             {
                 newQueryRequest.QueryObject.InnerQuery = GetContinousQueryRequest(QueryType.LocateSummary, false, "", "", "");
                 newQueryRequest.QueryObject.MarketDataAggrements = StaticData.Instance.MarketDataAggrementsAccepted;

@@ -91,6 +91,8 @@ namespace Client.UI.Data
         PaginationPortfolioSummaryPositions,
         PaginationFilterPortfolioSummaryPositions,
         PortfolioSummaryPositions,
-        FilteredPortfolioSummaryPositionRecords
+        FilteredPortfolioSummaryPositionRecords,
+        Positions,
+        CombinedOrders
     }
 }

@@ -24,6 +24,10 @@ namespace Client.UI.Data
 {
     public class StaticData : BindableBase
     {
+        /// <summary>
+        /// Command and permission names of the position actions.
+        /// </summary>
+        public const string AddPosition = nameof(AddPosition), UpdatePosition = nameof(UpdatePosition), DeletePosition = nameof(DeletePosition);
         private ExpandoObject aggrementsAccepted;
         private readonly ILogger _logger = LogManager.GetLogger("ClientUILogger");
 

@@ -25,7 +25,7 @@ namespace Client.UI.Interfaces
         /// </summary>
         void ShowWindow(Action<Window> windowAction, string windowKey,
             object dataContext = null, bool bShowNearMouse = false, bool isDialog = false, bool byPassPackageRequirement = false,
-            string referenceId = "", bool showMessage = true, Window owner = null);
+            string referenceId = "", bool showMessage = true, Window owner = null, bool needToActivateIfAlreadyOpened = false);
 
         void ShowWindow(string windowKey, object dataContext = null, bool bShowNearMouse = false, bool isDialog = false, 
             bool byPassPackageRequirement = false, string referenceId = "", bool showMessage = true, Window owner = null);

@@ -278,7 +278,7 @@ namespace Client.UI.Managers
         {
             // Hot keys are ignored completely while they are disabled, including the forwarding to
             // quick entry and Level II below.
-            if (!Settings.Settings.Instance.ShortcutHotKeysSettings.IsHotKeysEnabled)
+            if (!Settings.Instance.ShortcutHotKeysSettings.IsHotKeysEnabled)
                 return;
 
             string keyType = commandInfo.Args[0].ToString();
@@ -311,7 +311,7 @@ namespace Client.UI.Managers
             // A mode set on the gesture wins unless it is empty or "Default"; in those cases the
             // global hot-key mode applies. Only "Load and Go" sends directly, and every other mode
             // opens the ticket.
-            var mode = !string.IsNullOrEmpty(hotKeyGesture.Mode) && hotKeyGesture.Mode != "Default" ? hotKeyGesture.Mode : Settings.Settings.Instance.ShortcutHotKeysSettings.Mode;
+            var mode = !string.IsNullOrEmpty(hotKeyGesture.Mode) && hotKeyGesture.Mode != "Default" ? hotKeyGesture.Mode : Settings.Instance.ShortcutHotKeysSettings.Mode;
             if (mode == "Load and Go")
             {
                 IDictionary<string, dynamic> errors = new ExpandoObject();
@@ -321,7 +321,7 @@ namespace Client.UI.Managers
                 validationResult = UIHelper.ValidateEquityFieldldsAndFillData(ref errors, BindableOEMessage.properties, bindableOEMessage);
                 // A failed validation falls back to opening the ticket only when ShowEquityTicket
                 // is on. When it is off, the order is sent whatever the validation result.
-                if(Settings.Settings.Instance.ShortcutHotKeysSettings.ShowEquityTicket && !string.IsNullOrEmpty(validationResult))
+                if(Settings.Instance.ShortcutHotKeysSettings.ShowEquityTicket && !string.IsNullOrEmpty(validationResult))
                 {
                     OpenTicketWindowFromHotKey(commandInfo);
                     return;
@@ -368,7 +368,7 @@ namespace Client.UI.Managers
             var allowTicket = PackageManager.Instance.CheckIsWindowAllowed(nameof(TicketWindow));
             var allowLocateRoute = PackageManager.Instance.WindowPermissionIsEnable(nameof(TicketWindow), nameof(IPermissionWindowProperties.IsLocateAllowed));
             var allowOrderCreation = PackageManager.Instance.WindowPermissionIsEnable(nameof(TicketWindow), nameof(IPermissionWindowProperties.IsOrderCreationAllowed));
-            var stockTicketSettings = Settings.Settings.Instance.StockTicketSettings.TicketSettings;
+            var stockTicketSettings = Settings.Instance.StockTicketSettings.TicketSettings;
             bool isEmailConfirmationPopUp = true;
             bool allowFractionalOrder = PackageManager.Instance.WindowPermissionIsVisible(nameof(TicketWindow), nameof(IPermissionWindowProperties.IsFractionalOrdersAllowed));
             // The prompt appears only when fractional orders are not permitted and the message is

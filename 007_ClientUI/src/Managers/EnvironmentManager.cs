@@ -127,7 +127,7 @@ namespace Client.UI.Managers
             {
                 {
                     "LocateEndPointDTO",
-                    new StreamableQueryEndPointConfiguration<string, QueryRequestDTO, Data, ResponseDTO, long> 
+                    new StreamableQueryEndPointConfiguration<string, QueryRequestDTO, Client.Communication.DTOs.Data, ResponseDTO, long> 
                     {
                         EndPointTypeName = "Client.Communication.EndPoints.SubscriberEndPoint`5[[System.String, mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089],[Client.Communication.DTOs.QueryRequestDTO, Client.Communication, Version=2.2.2.0, Culture=neutral, PublicKeyToken=null],[Client.Communication.DTOs.Data, Client.Communication, Version=2.2.2.0, Culture=neutral, PublicKeyToken=null],[Client.Communication.DTOs.ResponseDTO, Client.Communication, Version=2.2.2.0, Culture=neutral, PublicKeyToken=null],[System.Int64, mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089]]",
                         Name = "LocateEndPointDTO",
@@ -271,7 +271,7 @@ namespace Client.UI.Managers
                 },
                 {
                     "QueryEndPointDTO",
-                    new StreamableQueryEndPointConfiguration<string, QueryRequestDTO, Data, ResponseDTO, long> 
+                    new StreamableQueryEndPointConfiguration<string, QueryRequestDTO, Client.Communication.DTOs.Data, ResponseDTO, long> 
                     {
                         EndPointTypeName = "Client.Communication.EndPoints.SubscriberEndPoint`5[[System.String, mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089],[Client.Communication.DTOs.QueryRequestDTO, Client.Communication, Version=2.2.2.0, Culture=neutral, PublicKeyToken=null],[Client.Communication.DTOs.Data, Client.Communication, Version=2.2.2.0, Culture=neutral, PublicKeyToken=null],[Client.Communication.DTOs.ResponseDTO, Client.Communication, Version=2.2.2.0, Culture=neutral, PublicKeyToken=null],[System.Int64, mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089]]",
                         Name = "QueryEndPointDTO",
@@ -289,7 +289,7 @@ namespace Client.UI.Managers
                 },
                 {
                     "StaticDataDTOEndPoint",
-                    new StreamableQueryEndPointConfiguration<string, QueryRequestDTO, Data, ResponseDTO, long> 
+                    new StreamableQueryEndPointConfiguration<string, QueryRequestDTO, Client.Communication.DTOs.Data, ResponseDTO, long> 
                     {
                         EndPointTypeName = "Client.Communication.EndPoints.SubscriberEndPoint`5[[System.String, mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089],[Client.Communication.DTOs.QueryRequestDTO, Client.Communication, Version=2.2.2.0, Culture=neutral, PublicKeyToken=null],[Client.Communication.DTOs.Data, Client.Communication, Version=2.2.2.0, Culture=neutral, PublicKeyToken=null],[Client.Communication.DTOs.ResponseDTO, Client.Communication, Version=2.2.2.0, Culture=neutral, PublicKeyToken=null],[System.Int64, mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089]]",
                         Name = "StaticDataDTOEndPoint",

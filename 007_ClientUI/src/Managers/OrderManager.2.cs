@@ -24,7 +24,7 @@ namespace Client.UI.Managers
 		/// [3] parent, [4] extra message text, [5]/[6] price override flag and price. Wrong types
 		/// in [0] or [1] yield InvalidArgument.
 		/// </summary>
-		OrderManagerResponse SendOptionOrder(CommandInfo commandInfo, bool bMessageBoxshown = false)
+		internal OrderManagerResponse SendOptionOrder(CommandInfo commandInfo, bool bMessageBoxshown = false)
 		{
 			if (commandInfo != null && commandInfo.Args.Length >= 2)
 			{
@@ -59,8 +59,7 @@ namespace Client.UI.Managers
 
 						// An empty return string means validation passed; anything else is shown
 						// to the trader as the error text.
-						string returnString = UIHelper.ValidateFeildsAndFillData(ref dict, BindableOEMessage.properties, optionMessage, bPrice, newPrice, validateSymbol: true, validatePrice: false,
-							validateClOrdID: true);
+						string returnString = UIHelper.ValidateFeildsAndFillData(ref dict, BindableOEMessage.properties, optionMessage, bPrice, newPrice, IsOptionOrder: true);
 						if (string.IsNullOrEmpty(returnString))
 						{
 							if (optionMessage.IsOptionTrade)

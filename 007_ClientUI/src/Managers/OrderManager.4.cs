@@ -144,7 +144,7 @@ namespace Client.UI.Managers
         /// </summary>
         /// <param name="commandInfo"></param>
         /// <returns></returns>
-        private OrderManagerResponse CancelOrder(CommandInfo commandInfo, Func<Order, bool> filterPredicate)
+        internal OrderManagerResponse CancelOrder(CommandInfo commandInfo, Func<Order, bool> filterPredicate)
         {
             if (commandInfo != null && commandInfo.Args.Length >= 2)
             {

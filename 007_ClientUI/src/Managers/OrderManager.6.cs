@@ -27,7 +27,7 @@ namespace Client.UI.Managers
         /// summary, [4] and [5] optional stop-price flag and stop price. Fewer than two args gives
         /// LessArgument; a wrong type in [0] or [1] gives InvalidArgument.
         /// </summary>
-        private OrderManagerResponse ReplaceOptionOrder(CommandInfo commandInfo)
+        internal OrderManagerResponse ReplaceOptionOrder(CommandInfo commandInfo)
         {
             bool bShowConfirmation = true, bStopPriceEnable = false;
             decimal dStopPrice = 0;
@@ -66,7 +66,7 @@ namespace Client.UI.Managers
 
                         IDictionary<string, object> messageToSend = new System.Dynamic.ExpandoObject();
                         string error = UIHelper.ValidateFeildsAndFillData(ref messageToSend, PropertyDescriptorStore.GetPropertyDescriptorCollection(selectedOrder), selectedOrder,
-                            bStopPriceEnable, dStopPrice, doNotInitailizaeProperties: true, checkMarketClosed: false, isMessageToSend: true);
+                            bStopPriceEnable, dStopPrice);
                         // warningMessage is never assigned after this, so the branches below
                         // always see it empty.
                         string warningMessage = "";

@@ -61,7 +61,7 @@ namespace Client.UI.Managers
             }
         }
 
-        private OrderManagerResponse SendLocateRequest(CommandInfo commandInfo)
+        internal OrderManagerResponse SendLocateRequest(CommandInfo commandInfo)
         {
             // Args must hold symbol, server response and account, in that order, at indexes 0 to
             // 2.

@@ -343,9 +343,16 @@ namespace Client.UI.Managers
             ShowWindow(null, windowKey, dataContext, bShowNearMouse, isDialog, byPassPackageRequirement, referenceId, showMessage, owner);
         }
 
-        public void ShowWindow(Action<Window> windowAction, string windowKey, object dataContext = null, bool bShowNearMouse = false, bool isDialog = false, bool byPassPackageRequirement = false, string referenceId = "", bool showMessage = true, Window owner = null)
+        public void ShowWindow(Action<Window> windowAction, string windowKey, object dataContext = null, bool bShowNearMouse = false, bool isDialog = false, bool byPassPackageRequirement = false, string referenceId = "", bool showMessage = true, Window owner = null, bool needToActivateIfAlreadyOpened = false)
         {
             WindowInfo windowInfo = null;
+            // An open window of this key is brought to the front and given the action instead of a new one.
+            if (needToActivateIfAlreadyOpened && windowInfoCollection.FirstOrDefault(x => x.WindowKey == windowKey)?.Window is Window openWindow)
+            {
+                openWindow.Activate();
+                windowAction?.Invoke(openWindow);
+                return;
+            }
             try
             {
                 // A refused package check, an unknown key and a failed build all end here and are

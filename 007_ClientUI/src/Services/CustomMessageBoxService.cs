@@ -30,6 +30,8 @@ public sealed class CustomMessageBoxService : DXMessageBoxService, ICustomMessag
         }
     }
 
+    public MessageResult ShowMessage(string messageBoxText, string caption, MessageButton button, MessageIcon icon) => MessageBoxServiceExtensions.ShowMessage(this, messageBoxText, caption, button, icon);
+
     public MessageResult Show(string messageBoxText, string caption, MessageButton button, MessageIcon icon, MessageResult defaultResult)
     {
         // Both log entries carry the message text, which is what ties the question to its answer

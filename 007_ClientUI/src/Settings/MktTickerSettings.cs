@@ -97,7 +97,7 @@ namespace Client.UI.Settings
         /// This clone shares the same SymbolList instance with the original. Adding or removing
         /// symbols on one copy is seen by the other.
         /// </summary>
-        object ICloneable.Clone() => new MktTickerSettings()
+        public object Clone() => new MktTickerSettings()
         {
             SymbolForeground = SymbolForeground,
             TickerType = TickerType,

@@ -274,6 +274,11 @@ namespace Client.UI.Settings
         }
 
         /// <summary>
+        /// Decimal places of the price format ("n2" gives 2), 0 when it names none.
+        /// </summary>
+        private int GetExceptedDecimalPlace() => int.TryParse(new string(PriceDecimalPlaces?.Where(char.IsDigit).ToArray()), out var places) ? places : 0;
+
+        /// <summary>
         /// Exec Inst
         /// </summary>
         [Display(Name = "Exec Inst.", Description = "Set the default Exec Inst.")]

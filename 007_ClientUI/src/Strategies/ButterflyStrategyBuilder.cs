@@ -75,7 +75,7 @@ namespace Client.UI.Strategies
                     // with a QtyIncrement of 100 the body quantity is 200, while the wings keep
                     // the quantity set earlier.
                     order.LegInfo.Ratio = 2;
-                    order.LegInfo.Quantity = order.LegInfo.Ratio * Settings.Instance.ComplexOrderTicketSettings.TicketSettings.QtyIncrement;
+                    order.LegInfo.Quantity = order.LegInfo.Ratio * Managers.Settings.Instance.ComplexOrderTicketSettings.TicketSettings.QtyIncrement;
                     order.LegInfo.SideOpenClose = "2O";
                     order.LegInfo.AllowStrikeChange = true;
                     // The body is sold here, so it starts at the bid.
@@ -122,7 +122,7 @@ namespace Client.UI.Strategies
                     // ratio 1.
                     order.LegInfo.SideOpenClose = "1O";
                     order.LegInfo.Ratio = 2;
-                    order.LegInfo.Quantity = order.LegInfo.Ratio * Settings.Instance.ComplexOrderTicketSettings.TicketSettings.QtyIncrement;
+                    order.LegInfo.Quantity = order.LegInfo.Ratio * Managers.Settings.Instance.ComplexOrderTicketSettings.TicketSettings.QtyIncrement;
                     order.LegInfo.AllowStrikeChange = true;
                     order.LegInfo.SideOpenClose = "1O";
                 }
@@ -164,7 +164,7 @@ namespace Client.UI.Strategies
                 {
                     order.LegInfo.SideOpenClose = "1O";
                     order.LegInfo.Ratio = 2;
-                    order.LegInfo.Quantity = order.LegInfo.Ratio * Settings.Instance.ComplexOrderTicketSettings.TicketSettings.QtyIncrement;
+                    order.LegInfo.Quantity = order.LegInfo.Ratio * Managers.Settings.Instance.ComplexOrderTicketSettings.TicketSettings.QtyIncrement;
                     order.LegInfo.Price = (decimal)order.OptionL1Data.Ask.GetValueOrDefault();
                     order.LegInfo.AllowStrikeChange = true;
                 }

@@ -80,14 +80,14 @@ namespace Client.UI.Strategies
         {
             switch (e.PropertyName)
             {
-                case nameof(OptionL1Data.Ask):
+                case nameof(L1QuoteData.Ask):
                     if (_optionStrategyType == OptionStrategyType.BuyCalendarCall || _optionStrategyType == OptionStrategyType.BuyCalendarPut)
                     {
                         complexOrderSecondLeg.OptionL1Data.PropertyChanged -= optionL1Data_PropertyChanged;
                         complexOrderSecondLeg.LegInfo.Price = (decimal)complexOrderSecondLeg.OptionL1Data.Ask.GetValueOrDefault();
                     }
                     break;
-                case nameof(OptionL1Data.Bid):
+                case nameof(L1QuoteData.Bid):
                     if (_optionStrategyType == OptionStrategyType.SellCalendarCall || _optionStrategyType == OptionStrategyType.SellCalendarPut)
                     {
                         complexOrderSecondLeg.OptionL1Data.PropertyChanged -= optionL1Data_PropertyChanged;

@@ -36,7 +36,7 @@ namespace Client.UI.Strategies
             complexOrder.LegInfo.ExpiryDate = contractData.Expiry;
             complexOrder.LegInfo.StrikePrice = contractData.StrikePrice;
             complexOrder.LegInfo.OptionDesc = contractsDescription;
-            complexOrder.LegInfo.Quantity = Settings.Instance.ComplexOrderTicketSettings.TicketSettings.QtyIncrement;
+            complexOrder.LegInfo.Quantity = Managers.Settings.Instance.ComplexOrderTicketSettings.TicketSettings.QtyIncrement;
             complexOrder.OptionL1Data = RegisterSymbolForL1OptionMarketData(contractData.Symbol, contractData.OSISymbol);
         }
 

@@ -254,7 +254,7 @@ namespace Client.UI.ViewModels
             DestinationType =
                 isFractional
                     ? DestinationType.Fractional
-                    : DestinationType.All;
+                    : DestinationType.Equity;
         }
 
         public void ChangeOrderTypeForFractionalQuantity()

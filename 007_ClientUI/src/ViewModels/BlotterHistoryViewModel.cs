@@ -349,7 +349,7 @@ namespace Client.UI.ViewModels
 
             isLoaded = true;
 
-            Routes = Utilities.StaticDataUtility.GetRoutesAssignedToAccounts();
+            Routes = StaticDataUtility.GetRoutesAssignedToAccounts();
         }
 
         [GenerateCommand]

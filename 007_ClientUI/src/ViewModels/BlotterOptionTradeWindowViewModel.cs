@@ -72,7 +72,7 @@ namespace Client.UI.ViewModels
             UpdateParamQuery = query;
             // A view with no saved query and the Default type is treated as the stored
             // option-order view; a non-default type or a named query keeps its own type.
-            if (BlotterType == BlotterViewType.Default && query == "Default")
+            if (BlotterType == BlotterViewType.None && query == "Default")
             {
                 BlotterType = BlotterViewType.OptionOrderBlotterPersisted;
             }

@@ -6,6 +6,7 @@ using Client.LibBO.DTOs;
 using Client.LibBO.StaticData;
 using Client.LibBO.Transactional;
 using Client.MktLibBO.BusinessObjects;
+using SymbolData = Client.MktLibBO.BusinessObjects.SymbolData;
 using Client.Providers;
 using Client.Providers.DataProviders;
 using Client.Providers.Utilities;
@@ -732,7 +733,7 @@ namespace Client.UI.ViewModels
         {
             // Changing DestinationType triggers OnDestinationTypeChanged, which rebuilds the route
             // list when the ticket is not in modify mode.
-            DestinationType = isFractional ? DestinationType.EquityFractional : DestinationType.Equity;
+            DestinationType = isFractional ? DestinationType.Fractional : DestinationType.Equity;
         }
 
         private void ListenToMessages()

@@ -266,7 +266,7 @@ namespace Client.UI.ViewModels
             {
                 dynamic args = new ExpandoObject();
                 args.Symbol = ((Execution)e.NewRow).Symbol;
-                LinkedWindowManager.Instance.PublishLinkedWindowData(selectedColor, "ExecutionBlotter", args);
+                LinkedWindowManager.Instance.PublishLinkedWindowData(selectedColor, args);
             }
         }
 #pragma warning restore
@@ -281,7 +281,7 @@ namespace Client.UI.ViewModels
             switch (e.PropertyName)
             {
                 case nameof(GeneralSettings.TimeZone):
-                case nameof(GeneralSettingsWindowSettings.UseUTCTimeZone):
+                case "UseUTCTimeZone":
                     UpdateTransactTimeExpression();
                     break;
             }

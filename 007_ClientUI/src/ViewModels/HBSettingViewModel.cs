@@ -45,7 +45,7 @@ public class HBSettingViewModel : ISupportParentViewModel
         BtnShortCut1 = SetShortCut(Settingfields.HBShortCut1);
         BtnShortCut2 = SetShortCut(Settingfields.HBShortCut2);
 
-        // Equity is the starting point; OnCompleteQtyChanged later switches the type to OTC for
+        // Equity is the starting point; OnCompleteQtyChanged later switches the type to Fractional for
         // fractional quantities.
         DestinationType = DestinationType.Equity; // Default for HB
 
@@ -316,7 +316,7 @@ public class HBSettingViewModel : ISupportParentViewModel
 
     private void HBAttributes_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName == nameof(HBAtributeCloneObject.CompleteQty))
+        if (e.PropertyName == nameof(BindableOEMessage.CompleteQty))
         {
             OnCompleteQtyChanged();
         }
@@ -693,7 +693,7 @@ public class HBSettingViewModel : ISupportParentViewModel
         // fraction counts. Negative quantities give a negative product and are treated as whole.
         IsQuantityValueFractional = ((Settingfields.HBAttributes.CompleteQty - decimal.Truncate(Settingfields.HBAttributes.CompleteQty)) * 1000000) > 0;
 
-        // Fractional quantities switch the destination type to OTC. That change fires
+        // Fractional quantities switch the destination type to Fractional. That change fires
         // OnDestinationTypeChanged, which reloads Routes for the account.
         UpdateRoutesForFractionalQuantity(IsQuantityValueFractional);
 
@@ -713,7 +713,7 @@ public class HBSettingViewModel : ISupportParentViewModel
 
     public void UpdateRoutesForFractionalQuantity(bool isFractional)
     {
-        DestinationType = isFractional ? DestinationType.OTC : DestinationType.Equity;
+        DestinationType = isFractional ? DestinationType.Fractional : DestinationType.Equity;
     }
 
     public void OnDestinationTypeChanged()

@@ -103,7 +103,7 @@ namespace Client.UI.ViewModels
         {
             if (e.Key == Key.Up || e.Key == Key.Down)
             {
-                if (Settings.Instance.L2Settings.IsUpDownArrowKeysAllowed && IsPriceUpDownArrowKeysRestricted)
+                if (Managers.Settings.Instance.L2Settings.IsUpDownArrowKeysAllowed && IsPriceUpDownArrowKeysRestricted)
                 {
                     e.Handled = true;
                     UpdatePrice(e.Key);
@@ -111,7 +111,7 @@ namespace Client.UI.ViewModels
             }
             else if (e.Key == Key.Left || e.Key == Key.Right)
             {
-                if (Settings.Instance.L2Settings.IsLeftRightArrowKeysAllowed && IsQuantityLeftRightArrowKeysRestricted)
+                if (Managers.Settings.Instance.L2Settings.IsLeftRightArrowKeysAllowed && IsQuantityLeftRightArrowKeysRestricted)
                 {
                     e.Handled = true;
                     UpdateQuantity(e.Key);

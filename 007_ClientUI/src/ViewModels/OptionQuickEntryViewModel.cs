@@ -16,6 +16,7 @@ using Client.LibBO.DTOs;
 using Client.LibBO.Transactional;
 using Client.MktLibBO;
 using Client.MktLibBO.BusinessObjects;
+using SymbolData = Client.MktLibBO.BusinessObjects.SymbolData;
 using Client.Providers.DataProviders;
 using Client.Services.Interfaces;
 using Client.Services.Services;
@@ -127,8 +128,8 @@ namespace Client.UI.ViewModels
             Dispatcher.CurrentDispatcher.ShutdownStarted += CurrentDispatcher_ShutdownStarted;
 
             MruList= new ObservableCollection<SymbolLookupDetail>();
-            GeneralWindowSettings = Settings.Instance.GeneralSettings;
-            OptionTicketSetting = Settings.Instance.OptionStockTicketSettings;
+            GeneralWindowSettings = Managers.Settings.Instance.GeneralSettings;
+            OptionTicketSetting = Managers.Settings.Instance.OptionStockTicketSettings;
             IsOptionTicketAllowed = PackageManager.Instance.CheckIsWindowAllowed("OptionTicketWindow");
             DefaultSELVATROObj = new ExpandoObject();
             DefaultSELVATROObj.Value = defaultSELVATRO;
@@ -298,7 +299,7 @@ namespace Client.UI.ViewModels
             {
                 if (SourceType == WindowSourceType.OptionsMarketWatch)
                 {
-                    BarFontSetting = Settings.Instance.OptMktWatchSettings.WindowFontSettings;
+                    BarFontSetting = Managers.Settings.Instance.OptMktWatchSettings.WindowFontSettings;
                 }
                 else
                 {

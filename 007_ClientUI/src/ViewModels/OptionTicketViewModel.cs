@@ -89,7 +89,7 @@ namespace Client.UI.ViewModels
             OrderInfo = new BindableOEMessage();
             IsModify = false;
             IsShowSymbolAndText = true;
-            OptionTicketSettings = Settings.Instance.OptionStockTicketSettings;
+            OptionTicketSettings = Managers.Settings.Instance.OptionStockTicketSettings;
             RequestClearFields = new Subject<bool>();
             FontSettings = OptionTicketSettings.WindowFontSettings;
             QuotesData = new ObservableCollection<L1QuoteData>();

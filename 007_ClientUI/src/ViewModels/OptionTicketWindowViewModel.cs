@@ -1,6 +1,7 @@
 using Client.UI.Data;
 using Client.UI.Interfaces;
 using Client.UI.Managers;
+using Client.UI.Settings;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Core;
@@ -44,17 +45,17 @@ namespace Client.UI.ViewModels
         public virtual List<string> FirmAccount { get; set; }
         public virtual string FilteredFirm { get; set; }
         public virtual double Height { get; set; } = 220;
-        public bool IsConfirmationMessageboxAllowed { get; set; } = Settings.Instance.OptionStockTicketSettings.IsConfirmationMessageboxAllowed;
+        public bool IsConfirmationMessageboxAllowed { get; set; } = Managers.Settings.Instance.OptionStockTicketSettings.IsConfirmationMessageboxAllowed;
 
         public OptionTicketWindowViewModel()
         {
             DefaultHeight = Height;
             Name = "optionTicketWindowViewModel";
             WindowTitle = BaseTitle;
-            TicketSettings = Settings.Instance.OptionStockTicketSettings.TicketSettings;
+            TicketSettings = Managers.Settings.Instance.OptionStockTicketSettings.TicketSettings;
             sizeToContent = SizeToContent.Height;
             sizeToContent = SizeToContent.Manual;
-            var fontSettings = Settings.Instance.OptionStockTicketSettings.WindowFontSettings as INotifyPropertyChanged;
+            var fontSettings = Managers.Settings.Instance.OptionStockTicketSettings.WindowFontSettings as INotifyPropertyChanged;
             if (fontSettings != null)
             {
                 fontSettings.PropertyChanged += NotifyProperty_PropertyChanged;

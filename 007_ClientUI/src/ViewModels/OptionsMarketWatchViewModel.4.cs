@@ -186,7 +186,7 @@ namespace Client.UI.ViewModels
                                                        .Transform(x => (DiffSort: Math.Abs((decimal)GetMarketPrice() - x.StrikePrice), Data: x),
                                                                   StrikePriceRangeFilter.Select(_ => Unit.Default))
                                                        .Sort(_marketValueComparer, SortOptimisations.None, 100)
-                                                       .Transform(x => x.Data)
+                                                       .Transform(x => x.Item2)
                                                        .IgnoreSameReferenceUpdate()
                                                        .AsObservableCache()
                             })

@@ -66,7 +66,7 @@ namespace Client.UI.ViewModels
             System.Threading.Thread.CurrentThread.CurrentCulture = CultureInfoCurrency;
             // Must follow the culture setup, because SetCurrencyFormat reads CultureInfoCurrency.
             SetCurrencyFormat();
-            Settings.Instance.PortfolioSummaryWindowSettings.Textformat.PropertyChanged += TextformatOnPropertyChanged;
+            Managers.Settings.Instance.PortfolioSummaryWindowSettings.Textformat.PropertyChanged += TextformatOnPropertyChanged;
             // LoadData turns this string into a QueryRequest before subscribing.
             QueryParameter = "Default";
 
@@ -98,7 +98,7 @@ namespace Client.UI.ViewModels
                     case "_Decrease":
                     case "_Flatten":
                         commandInfo.Command = "PopulateQOE";
-                        commandInfo.Args = new object[] { "Position", commandType, FocusedRowUnderlyingObjectCopy, Settings.Instance.PortfolioSummaryWindowSettings?.IsConfirmationMessageBoxAllowed, PackageManager.Instance.WindowPermissionIsEnable("PortfolioSummaryWindow", "IsOrderCreationAllowed") };
+                        commandInfo.Args = new object[] { "Position", commandType, FocusedRowUnderlyingObjectCopy, Managers.Settings.Instance.PortfolioSummaryWindowSettings?.IsConfirmationMessageBoxAllowed, PackageManager.Instance.WindowPermissionIsEnable("PortfolioSummaryWindow", "IsOrderCreationAllowed") };
                         break;
                     case "Open _Level II":
                         commandInfo.Command = "PopulateL2";
@@ -114,7 +114,7 @@ namespace Client.UI.ViewModels
                         break;
                     case "_Delete":
                         commandInfo.Command = "DeleteEquityPosition";
-                        commandInfo.Args = new object[] { "DeletePosition", FocusedRowUnderlyingObjectCopy, commandType, Settings.Instance.PortfolioSummaryWindowSettings?.IsConfirmationMessageBoxAllowed, new CustomMessageBoxService(), Settings.Instance.PortfolioSummaryWindowSettings?.Textformat, PackageManager.Instance.WindowPermissionIsEnable("PortfolioSummaryWindow", "DeletePosition"), false };
+                        commandInfo.Args = new object[] { "DeletePosition", FocusedRowUnderlyingObjectCopy, commandType, Managers.Settings.Instance.PortfolioSummaryWindowSettings?.IsConfirmationMessageBoxAllowed, new CustomMessageBoxService(), Managers.Settings.Instance.PortfolioSummaryWindowSettings?.Textformat, PackageManager.Instance.WindowPermissionIsEnable("PortfolioSummaryWindow", "DeletePosition"), false };
                         break;
                 }
             }
@@ -128,7 +128,7 @@ namespace Client.UI.ViewModels
                         commandInfo.Command = "OpenOptionQOE";
                         commandInfo.Args = new object[] { "Position", commandType, FocusedRowUnderlyingObjectCopy, null, null, null, PackageManager.Instance.WindowPermissionIsEnable("PortfolioSummaryWindow", "IsOrderCreationAllowed")};
                         // Index 3 carries the confirmation flag, filled after the array is built.
-                        commandInfo.Args[3] = Settings.Instance.PortfolioSummaryWindowSettings?.IsConfirmationMessageBoxAllowed;
+                        commandInfo.Args[3] = Managers.Settings.Instance.PortfolioSummaryWindowSettings?.IsConfirmationMessageBoxAllowed;
                         break;
                     case "_Add":
                         commandInfo.Command = "OpenOptionMPForAdd";
@@ -141,11 +141,11 @@ namespace Client.UI.ViewModels
                     case "_Delete":
                         commandInfo.Command = "DeleteOptionPosition";
                         commandInfo.Args = new object[] { "DeletePosition", FocusedRowUnderlyingObjectCopy, commandType, null, null, null, PackageManager.Instance.WindowPermissionIsEnable("PortfolioSummaryWindow", "DeletePosition") };
-                        commandInfo.Args[3] = Settings.Instance.PortfolioSummaryWindowSettings?.IsConfirmationMessageBoxAllowed;
+                        commandInfo.Args[3] = Managers.Settings.Instance.PortfolioSummaryWindowSettings?.IsConfirmationMessageBoxAllowed;
                         // Indexes 3 to 5 carry the confirmation flag, the message box service and
                         // the text format.
                         commandInfo.Args[4] = new CustomMessageBoxService();
-                        commandInfo.Args[5] = Settings.Instance.PortfolioSummaryWindowSettings?.Textformat;
+                        commandInfo.Args[5] = Managers.Settings.Instance.PortfolioSummaryWindowSettings?.Textformat;
                         break;
                 }
             }          
@@ -232,20 +232,20 @@ namespace Client.UI.ViewModels
                 _logger.Info("{Class} : {Method}, Double click on row.", nameof(PortfolioSummaryViewModel), nameof(RowDoubleClick));
                 if (SelectedPosType == "Equity")
                 {
-                    if (Settings.Instance.PortfolioSummaryWindowSettings?.CommandForEquityDblClick == "PopulateQOE")
+                    if (Managers.Settings.Instance.PortfolioSummaryWindowSettings?.CommandForEquityDblClick == "PopulateQOE")
                     {
                         commandInfo = new CommandInfo();
                         commandInfo.Command = "PopulateQOE";
                         // The double-clicked cell element and the flyout context are passed along
                         // with the row copy.
-                        commandInfo.Args = new object[] { "Position", string.Empty, FocusedRowUnderlyingObjectCopy, e.Source.GetCellElementByRowHandleAndColumn(e.HitInfo.RowHandle, e.HitInfo.Column), FlyoutDataContext, Settings.Instance.PortfolioSummaryWindowSettings.IsConfirmationMessageBoxAllowed, WindowSourceType.PortfolioSummary };
+                        commandInfo.Args = new object[] { "Position", string.Empty, FocusedRowUnderlyingObjectCopy, e.Source.GetCellElementByRowHandleAndColumn(e.HitInfo.RowHandle, e.HitInfo.Column), FlyoutDataContext, Managers.Settings.Instance.PortfolioSummaryWindowSettings.IsConfirmationMessageBoxAllowed, WindowSourceType.PortfolioSummary };
                         CommandInfo info = commandInfo;
                         _logger.Info("{Class} : {Method}, Double Click Action: {Command}.", nameof(PortfolioSummaryViewModel), nameof(RowDoubleClick), info.Command);
                         ActionManager.Instance.PerformAction(info);
                     }
-                    else if (Settings.Instance.PortfolioSummaryWindowSettings?.CommandForEquityDblClick == "PopulateL2")
+                    else if (Managers.Settings.Instance.PortfolioSummaryWindowSettings?.CommandForEquityDblClick == "PopulateL2")
                         ExecuteOptionCommand("Open _Level II");
-                    else if (Settings.Instance.PortfolioSummaryWindowSettings?.CommandForEquityDblClick == "PopulateChart"
+                    else if (Managers.Settings.Instance.PortfolioSummaryWindowSettings?.CommandForEquityDblClick == "PopulateChart"
                         && PackageManager.Instance.CheckIsWindowAllowed("ChartWindow"))
                     {
                         commandInfo = new CommandInfo();
@@ -255,14 +255,14 @@ namespace Client.UI.ViewModels
                         ActionManager.Instance.PerformAction(info);
                     }
                 }
-                else if (Settings.Instance.PortfolioSummaryWindowSettings?.CommandForOptionDblClick == "OpenOptionQOE")
+                else if (Managers.Settings.Instance.PortfolioSummaryWindowSettings?.CommandForOptionDblClick == "OpenOptionQOE")
                 {
                     // FirstOrDefault on the setting string gives its first char, or null when the
                     // setting is null. Convert.ToInt32 yields that char's code (e.g. '1' gives
                     // 49), or 0 for null or an empty string.
-                    var defaultCustFirm = Settings.Instance.OptionStockTicketSettings.TicketSettings.DefaultCustFirm?.FirstOrDefault();
+                    var defaultCustFirm = Managers.Settings.Instance.OptionStockTicketSettings.TicketSettings.DefaultCustFirm?.FirstOrDefault();
                     int defaultCustFirmIntValue = Convert.ToInt32(defaultCustFirm);
-                    var defaultCoveredOrUncoved = Settings.Instance.OptionStockTicketSettings.TicketSettings.DefaultCovUncov?.FirstOrDefault();
+                    var defaultCoveredOrUncoved = Managers.Settings.Instance.OptionStockTicketSettings.TicketSettings.DefaultCovUncov?.FirstOrDefault();
                     int defaultCoveredOrUncoveredIntValue = Convert.ToInt32(defaultCoveredOrUncoved);
                     ActionManager actionManager = ActionManager.Instance;
                     commandInfo = new CommandInfo();
@@ -273,7 +273,7 @@ namespace Client.UI.ViewModels
                         Account = FocusedRowUnderlyingObjectCopy?.Position.Account,
                         IsOptionTrade = true,
                         PutOrCall = FocusedRowUnderlyingObjectCopy?.Position.PutOrCall ?? 0,
-                        StrikePrice = FocusedRowUnderlyingObjectCopy?.Position.StrikePrice ?? 0,
+                        StrikePrice = (double)(FocusedRowUnderlyingObjectCopy?.Position.StrikePrice ?? 0),
                         MaturityDay = FocusedRowUnderlyingObjectCopy?.Position.MaturityDay ?? 0,
                         MaturityMonthYearDesc = FocusedRowUnderlyingObjectCopy?.Position.MaturityMonthYearDesc,
                         CustomerOrFirm = defaultCustFirmIntValue != 0 ? defaultCustFirmIntValue : 48,
@@ -406,7 +406,7 @@ namespace Client.UI.ViewModels
 
         private void SetCurrencyFormat()
         {
-            CurrencyFormat = GenerateCurrencyFormat(Settings.Instance.PortfolioSummaryWindowSettings.Textformat.CurrencyFormat, CultureInfoCurrency);
+            CurrencyFormat = GenerateCurrencyFormat(Managers.Settings.Instance.PortfolioSummaryWindowSettings.Textformat.CurrencyFormat, CultureInfoCurrency);
         }
 
         /// <summary>

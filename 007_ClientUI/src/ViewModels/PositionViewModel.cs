@@ -440,8 +440,8 @@ namespace Client.UI.ViewModels
                                         .Instance
                                         .GetContinousQueryRequest(
                                             QueryType.PaginationFilterEquityPositions,
-                                            args: FilterKeyword,
-                                            key: $"{QueryType.PaginationFilterEquityPositions}_{FilterKeyword}");
+                                            updateQuery: FilterKeyword,
+                                            customQueryKey: $"{QueryType.PaginationFilterEquityPositions}_{FilterKeyword}");
                     }
 
                     else if ((string)Parameter == SelectedFirm)
@@ -453,8 +453,8 @@ namespace Client.UI.ViewModels
 
                         Parameter = QueryGenerator.Instance.GetContinousQueryRequest(
                                             QueryType.EquityFirmPositions,
-                                            args: UpdateParamQuery,
-                                            key: $"{QueryType.EquityFirmPositions}_{SelectedFirm}");
+                                            updateQuery: UpdateParamQuery,
+                                            customQueryKey: $"{QueryType.EquityFirmPositions}_{SelectedFirm}");
                     }
                     else
                     {
@@ -465,8 +465,8 @@ namespace Client.UI.ViewModels
                                         .Instance
                                         .GetContinousQueryRequest(
                                             QueryType.FilteredPositionRecords,
-                                            args: UpdateParamQuery,
-                                            key: $"{QueryType.FilteredPositionRecords}_{Predicate}");
+                                            updateQuery: UpdateParamQuery,
+                                            customQueryKey: $"{QueryType.FilteredPositionRecords}_{Predicate}");
                     }
                 }
                 else

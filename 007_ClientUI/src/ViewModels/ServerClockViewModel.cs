@@ -1,5 +1,6 @@
 using System;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using DevExpress.Mvvm.DataAnnotations;
 using NLog;
 using Client.UI.Data;

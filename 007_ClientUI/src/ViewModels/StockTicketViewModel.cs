@@ -71,7 +71,7 @@ namespace Client.UI.ViewModels
             OrderInfo = new BindableOEMessage();
             IsModify = false;
             IsShowSymbolAndText = true;
-            StockTicketSettings = Settings.Instance.StockTicketSettings;
+            StockTicketSettings = Managers.Settings.Instance.StockTicketSettings;
             RequestClearFields = new Subject<bool>();
             FontSettings = StockTicketSettings.WindowFontSettings;
             QuotesData = new ObservableCollection<L1QuoteData>();

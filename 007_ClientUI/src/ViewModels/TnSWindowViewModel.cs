@@ -37,7 +37,7 @@ namespace Client.UI.ViewModels
             dynamic binding = base.GetState();
             // Only a change raised by a PopupColorEdit yields a colour; any other source, or no
             // change since load, saves null.
-            binding.SymbolLinkedColor = this.ColorArgs?.Source is DevExpress.Xpf.Editors.PopupColorEdit ? ((DevExpress.Xpf.Editors.PopupColorEdit)this.ColorArgs.Source).Color : null;           
+            binding.SymbolLinkedColor = this.ColorArgs?.Source is DevExpress.Xpf.Editors.PopupColorEdit ? (object)((DevExpress.Xpf.Editors.PopupColorEdit)this.ColorArgs.Source).Color : null;           
             return binding;
         }
 

@@ -702,7 +702,7 @@ namespace Client.UI.ViewModels.Complex {
                 return false;
             if ((ParentViewModel is OptionsMarketWatchViewModel) &&
                 !PackageManager.Instance.WindowPermissionIsEnable("OptionsMarketWatchWindow",
-                    nameof(OptionsMarketWatchViewModel.IsOrderCreationAllowed)))
+                    nameof(IPermissionWindowProperties.IsOrderCreationAllowed)))
                 return false;
             return true;
         }

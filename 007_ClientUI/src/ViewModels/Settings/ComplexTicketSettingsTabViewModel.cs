@@ -4,7 +4,7 @@ using Client.Global.Extensions;
 using Client.UI.Managers;
 using NLog;
 
-namespace Client.UI.ViewModels.Settings
+namespace Client.UI.ViewModels.SettingTabs
 {
     /// <summary>
     /// Settings tab that reaches the shared settings state through its parent SettingTabsViewModel.

@@ -4,7 +4,7 @@ using Client.Global.Extensions;
 using Client.UI.Managers;
 using NLog;
 
-namespace Client.UI.ViewModels.Settings
+namespace Client.UI.ViewModels.SettingTabs
 {
     /// <summary>
     /// Portfolio summary settings tab working against the parent SettingTabsViewModel.
