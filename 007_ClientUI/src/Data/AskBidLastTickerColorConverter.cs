@@ -1,4 +1,3 @@
-using DevExpress.Xpf.Core;
 using System;
 using System.Globalization;
 using System.Windows.Data;

@@ -1,6 +1,5 @@
 using Client.LibBO.Transactional;
 using Client.UI.Managers;
-using DevExpress.Xpf.Core;
 namespace Client.UI.Data
 {
     public class ConditionsValidator

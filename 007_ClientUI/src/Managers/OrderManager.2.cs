@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using Client.Global.CustomCollections;
-using Client.UI.Helpers;
 using Client.UI.ViewModels;
 using DevExpress.Mvvm;
 using Client.UI.Interfaces;

@@ -13,7 +13,6 @@ using Client.LibBO.Transactional;
 using Client.Global.Helper;
 using System.Threading;
 using Client.Global.Extensions;
-using Client.UI.Helpers;
 using NLog;
 using Client.Communication;
 

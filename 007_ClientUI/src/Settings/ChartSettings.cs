@@ -1,7 +1,5 @@
 using Client.Global.Helper;
 using Client.UI.Data;
-using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Grid;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,6 +1,5 @@
 using System;
 using Client.UI.Data;
-using DevExpress.Mvvm;
 
 namespace Client.UI.Settings
 {

@@ -5,7 +5,6 @@ using Client.Global.Helper;
 using Client.LibBO;
 using Client.Providers;
 using Client.UI.Data;
-using DevExpress.Mvvm;
 using Entity.Attributes;
 using System.Windows;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Client.Global.Helper;
 using Client.UI.Data;
-using DevExpress.Mvvm;
 using Entity.Attributes;
 using System.Windows.Input;
 

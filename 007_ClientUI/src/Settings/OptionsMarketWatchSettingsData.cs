@@ -1,6 +1,5 @@
 using Entity.Attributes;
 using System.ComponentModel.DataAnnotations;
-using DevExpress.Mvvm;
 using Client.UI.Data;
 using Client.Global.Helper;
 

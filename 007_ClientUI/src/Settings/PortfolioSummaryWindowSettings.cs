@@ -1,11 +1,6 @@
 using Client.Global.Helper;
 using Client.LibBO;
 using Client.UI.Windows;
-using DevExpress.Data;
-using DevExpress.Mvvm;
-using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Core.ConditionalFormatting;
-using DevExpress.Xpf.Grid;
 using Entity;
 using System;
 using System.Collections.Generic;

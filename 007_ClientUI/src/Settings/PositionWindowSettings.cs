@@ -1,6 +1,4 @@
 using Client.UI.Windows;
-using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Grid;
 using Entity;
 using System;
 using System.Windows;
@@ -8,13 +6,9 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Client.LibBO;
 using System.Collections.Generic;
-using DevExpress.Mvvm;
 using System.ComponentModel;
 using Client.Global.Helper;
 using System.ComponentModel.DataAnnotations;
-using DevExpress.Xpf.Editors;
-using DevExpress.Data;
-using DevExpress.Xpf.Core.ConditionalFormatting;
 using System.Windows.Controls;
 
 namespace Client.UI.Settings

@@ -1,7 +1,6 @@
 using Client.Global.Helper;
 using Entity;
 using System;
-using DevExpress.Mvvm;
 using System.ComponentModel;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using Client.Global.Helper;
-using DevExpress.Mvvm;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Windows.Media;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using DevExpress.Mvvm;
 using Client.UI.Data;
 using Client.MktLibBO.BusinessObjects;
 

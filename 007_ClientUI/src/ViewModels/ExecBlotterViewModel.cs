@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 using Client.UI.Data;
-using Client.UI.Helpers;
 using Client.UI.Interfaces;
 using Client.UI.Managers;
 using Client.UI.Services;

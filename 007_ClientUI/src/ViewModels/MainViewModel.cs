@@ -85,7 +85,7 @@ namespace Client.UI.ViewModels
                 expando.Query = "SELECT * FROM \"Orders\".\"ORDER\"";
                 expando.Cache = "Orders";
             }
-            expando.RequestType = DataRequestType.InitialSnapshotAndUpdate;
+            expando.RequestType = (int)Client.UI.Data.RequestType.Continuos;
             return ((IDataProvider<ExpandoObject>)dataProvider).GetData<IObservableCache<ExpandoObject, string>>(expando);
         }
     }

@@ -103,7 +103,7 @@ namespace Client.UI.ViewModels
             this.OptionPositionWindowSettings.Textformat.PropertyChanged += OnPositionWindowSettings_PropertyChanged;
 #pragma warning restore CS8622
             GridControlLocalizerEx.Active = new GridControlLocalizerEx();
-            this.PropertyChanged += OptionPositionViewModel_PropertyChanged;
+            ((INotifyPropertyChanged)this).PropertyChanged += OptionPositionViewModel_PropertyChanged;
         }
 
 

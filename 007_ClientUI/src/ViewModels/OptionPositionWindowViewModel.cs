@@ -1,6 +1,5 @@
 using Client.Global.Extensions;
 using Client.UI.Data;
-using Client.UI.Helpers;
 using Client.UI.Managers;
 using DevExpress.Data;
 using DevExpress.Mvvm;

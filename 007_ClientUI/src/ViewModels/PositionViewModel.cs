@@ -267,7 +267,7 @@ namespace Client.UI.ViewModels
             // follows setting edits while the window is open.
             PositionWindowSettings.Textformat.PropertyChanged += OnPositionWindowSettings_PropertyChanged;
 
-            PropertyChanged += PositionViewModel_PropertyChanged;
+            ((INotifyPropertyChanged)this).PropertyChanged += PositionViewModel_PropertyChanged;
 
             DevExpress.Utils.Localization.XtraLocalizer<GridControlStringId>.Active = new GridControlLocalizerEx();
         }

@@ -1,4 +1,3 @@
-using DevExpress.Data.Filtering;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,7 +1,5 @@
 using Client.UI.Services;
 using Client.UI.ViewModels;
-using DevExpress.Data.Filtering;
-using DevExpress.Xpf.Grid;
 using System.Windows;
 using System.Windows.Controls;
 

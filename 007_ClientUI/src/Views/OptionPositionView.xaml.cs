@@ -1,5 +1,4 @@
 using Client.UI.ViewModels;
-using DevExpress.Xpf.Grid;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -3,15 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Client.Communication;
-using Client.UC;
 using Client.UC.CustomView;
-using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Grid;
 using Client.Global.Constants;
 using Client.LibBO;
 using Client.MktLibBO;
 using Client.Providers;
-using DevExpress.Xpf.LayoutControl;
 using Client.UI.Views;
 
 namespace Client.UI.Views;

@@ -1,6 +1,5 @@
 using System.CodeDom.Compiler;
 using System.Windows.Controls;
-using DevExpress.Xpf.Grid;
 using Client.UC.CustomView;
 
 

@@ -35,7 +35,6 @@ using ProtoBuf;
 using System.Windows.Media.Animation;
 using System.Diagnostics.Eventing.Reader;
 using Client.Services;
-using Client.UI.Data.Messages;
 using Client.Providers.Utilities;
 using AutoMapper.Execution;
 using System.Windows.Media.Media3D;

@@ -1,10 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Grid;
 using Client.Global;
-using DevExpress.Mvvm.UI.Interactivity;
 using System.Windows.Controls.Primitives;
 
 namespace Client.UI.Views.Complex

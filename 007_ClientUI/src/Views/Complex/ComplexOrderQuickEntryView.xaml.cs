@@ -1,10 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Mvvm.UI.Interactivity;
-using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Flyout;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
 

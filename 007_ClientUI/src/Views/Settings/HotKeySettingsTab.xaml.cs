@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Mvvm.UI.Interactivity;
-using DevExpress.Xpf.Grid;
 using System.Windows.Media.Effects;
 
 

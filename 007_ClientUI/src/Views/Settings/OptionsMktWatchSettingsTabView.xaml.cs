@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Xpf.Grid;
 using Client.UI.ViewModels;
 
 namespace Client.UI.Views.Settings
