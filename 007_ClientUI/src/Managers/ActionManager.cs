@@ -5,6 +5,7 @@ using Client.Global.Extensions;
 using Client.LibBO.Transactional;
 using Client.Providers.DataProviders;
 using Client.UI.Data;
+using Client.UI.Windows;
 using Client.UI.Interfaces;
 using Client.UI.Services;
 using Client.UI.Settings;

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Client.Global.CustomCollections;
 using Client.UI.Data;
+using Client.UI.Windows;
 using Client.UI.Helpers;
 using Client.UI.Interfaces;
 using DevExpress.Mvvm;
