@@ -498,7 +498,7 @@ namespace Client
                         window.Closing += MainWindow_Closing;
                     }
 
-                }, "MainbarWindow", showAsDialog: false, hideCurrentWindow: false);
+                }, "MainbarWindow", isDialog: false);
             }
         }
 

@@ -38,8 +38,8 @@ namespace Client.UI.ViewModels
             }
         }
         public virtual string WindowTitle { get; set; }
-        public virtual double Width { get; set; } = LevelIIWindow.Width;
-        public virtual double Height { get; set; } = LevelIIWindow.Height;
+        public virtual double Width { get; set; } = Constants.LevelIIWindow.Width;
+        public virtual double Height { get; set; } = Constants.LevelIIWindow.Height;
         public virtual OpenTicketCommandDetails OpenTicketCommandDetails { get; set; }
         public virtual RoutedEventArgs ColorArgs { get; set; }
         public virtual InputBindingCollection MyInputBindings { get; set; }
