@@ -4,8 +4,6 @@ using Client.Communication.DTOs;
 using Client.Communication.EndPoints;
 using Client.Communication.Interfaces;
 using Client.Global.Extensions;
-using Client.Global.ProviderData;
-using Client.LibBO.Main;
 using Client.LibBO.Transactional;
 using DynamicData;
 using Client.Providers.Interfaces;
@@ -114,7 +112,7 @@ namespace Client.Providers.DataProviders
                 {
                     // AddOrUpdate is keyed by the cache's key, so a repeated record replaces the
                     // earlier one instead of duplicating it.
-                    state.AddOrUpdate(item.ToObject<Execution>(mapper));
+                    mapper.Map<List<Execution>>(item.EventData?.Value).ForEach(execution => state.AddOrUpdate(execution, execution.ID));
                     return state;
                 })
                 .Do(state => postChanges.OnNext(state))
@@ -136,7 +134,7 @@ namespace Client.Providers.DataProviders
         public bool Initialize(IReadOnlyEndPointManager endPointManager)
         {
             // Gets end point required for provider from EndPointManager
-            endPoint = endPointManager.GetEndPoint(nameof(QueryEndPointDTO)) as ICommunicationEndPoint<QueryRequestDTO, Data>;
+            endPoint = endPointManager.GetEndPoint("QueryEndPointDTO") as ICommunicationEndPoint<QueryRequestDTO, Data>;
             
             if (null == endPoint) {
                 _logger.Error("{Class} : {Method}, QueryEndPointDTO is null.", nameof(ExecutionProviderDTO), nameof(Initialize));

@@ -2,8 +2,6 @@ using Client.Communication;
 using Client.Communication.EndPoints;
 using Client.Communication.Interfaces;
 using Client.Global.Extensions;
-using Client.Global.ProviderData;
-using Client.LibBO.Main;
 using Client.LibBO.Transactional;
 using System.Collections.Concurrent;
 using DynamicData;
@@ -123,7 +121,7 @@ namespace Client.Providers.DataProviders
                     // ToObject maps the dynamic reply onto Execution. The cache key comes from
                     // that object, so a record arriving again with the same key overwrites the
                     // earlier one.
-                    state.AddOrUpdate(exObj.ToObject<Execution>());
+                    state.AddOrUpdate(exObj.ToObject<Execution>(), keySelector(exObj));
                     return state;
                 })
                 .Do(state => postChanges.OnNext(state))                

@@ -136,7 +136,7 @@ namespace Client.Providers.DataProviders
                 serverState.ConnectionState.Subscribe (x => connectionState.OnNext (x));
             }
 
-            mapper = new Mapper (configurationProvider: new MapperConfiguration (cfg =>
+            mapper = new Mapper (new MapperConfiguration (cfg =>
                                                                        {
                                                                            cfg.CreateMap<QueryDetail, QueryRequestDTO>();
                                                                            cfg.CreateMap<LocateDetailsDTO, LocateDetails>();

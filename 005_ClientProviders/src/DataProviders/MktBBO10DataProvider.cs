@@ -5,6 +5,7 @@ using Client.MktLibBO.BusinessObjects;
 using Client.Providers.Interfaces;
 using Client.Providers.Utilities;
 using DynamicData;
+using Newtonsoft.Json.Linq;
 using NLog;
 using System;
 using System.Collections.Concurrent;
@@ -132,13 +133,13 @@ namespace Client.Providers.DataProviders
 
                     // These Adds throw if the server message already carries a Symbol, Maker or
                     // Type field.
-                    msg.Value.Add("Symbol", sd.Symbol);
+                    msg.Value.Add("Symbol", symbol);
                     msg.Value.Add("Maker", sd.Maker);
-                    msg.Value.Add("Type", sd.Type);
+                    msg.Value.Add("Type", sd.L2DataType);
 
                     foreach (var keyValurPair in msg.Value)
                     {
-                        sd.UpdateFromSource(keyValurPair.Key, keyValurPair.Value);
+                        sd.SetValue(keyValurPair.Key, keyValurPair.Value);
                     }
                     state.AddOrUpdate(sd, finalKey);
                 }
@@ -147,9 +148,10 @@ namespace Client.Providers.DataProviders
                     msg.Value.Add("Symbol", symbol);
                     msg.Value.Add("Maker", maker);
                     msg.Value.Add("BidMMID", msg.Key);
-                    // New rows are created through the shared cache handler and then updated in
-                    // place on later messages.
-                    var sd = MainProvider.Instance.CacheHandler.GetOrCreateObject(msg.Value, false, null);
+                    msg.Value.Add("MapKey", finalKey);
+                    // New rows are created from the message fields and then updated in place on
+                    // later messages.
+                    var sd = JObject.FromObject(msg.Value).ToObject<L2Data>();
                     state.AddOrUpdate(sd, finalKey);
 
                 }

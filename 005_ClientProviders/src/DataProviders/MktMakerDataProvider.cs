@@ -84,6 +84,7 @@ namespace Client.Providers.DataProviders
             /// Cache to retrieve the data received from communicator
             /// </summary>
             var state = new ChangeAwareCache<MarketMakerQuoteData, string>();
+            var postChanges = new Subject<bool>();
 
             IObservableCache<MarketMakerQuoteData, string> retVal = null;
 
@@ -107,7 +108,6 @@ namespace Client.Providers.DataProviders
                 {
                     queryDisposables.Add(queryKey, new CompositeDisposable());
                 }
-                var postChanges = new Subject<bool>();
                 postChanges.DisposeWith(queryDisposables[queryKey]);
                 // Only true values on postChanges push a change set captured from the state cache.
                 // The subject and the cache are built here, before any data arrives.
@@ -119,7 +119,7 @@ namespace Client.Providers.DataProviders
             // Sent outside the lock, and only by the first subscriber of the key. Message key 1
             // starts the server subscription on the L2 endpoint, and the subscription is disposed
             // with the key's other resources.
-            endPoint2.Send(new Dictionary<uint, string>{{1,queryKey}}).SubscribeOn(scheduler).Subscribe(x => this.DataObserver(x, state)).DisposeWith(queryDisposables[queryKey]);
+            endPoint2.Send(new Dictionary<uint, string>{{1,queryKey}}).SubscribeOn(scheduler).Subscribe(x => { this.DataObserver(x, state); postChanges.OnNext(true); }).DisposeWith(queryDisposables[queryKey]);
 
             return retVal;
         }

@@ -2,7 +2,6 @@ using Client.Communication;
 using Client.Communication.Interfaces;
 using Client.Global.Extensions;
 using Client.MktLibBO.BusinessObjects;
-using Client.MktLibBO.Interface;
 using Client.Providers.Interfaces;
 using DynamicData;
 using NLog;
@@ -179,9 +178,9 @@ namespace Client.Providers.DataProviders
                                 // that entry reaches the cache for each message.
                                 foreach (string s in entries.Split(","))
                                 {
-                                    data.Entrie = s;
+                                    data.L2DataType = s;
 
-                                    data.EventData = new KeyValuePair<string, Dictionary<string, object>>(mapObject.GetValue<string>("expandoKey"), mapObject.GetValue<Dictionary<string,object>>("TagName"));
+                                    mapObject.GetValue<Dictionary<string,object>>("TagName").ToList().ForEach(tag => data.SetValue(tag.Key, tag.Value));
 
                                 switch (type)
                                 {

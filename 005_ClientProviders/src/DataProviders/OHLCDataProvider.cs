@@ -13,6 +13,7 @@ using Client.Global.Extensions;
 using Client.MktLibBO;
 using Client.MktLibBO.BusinessObjects;
 using Client.Providers.Interfaces;
+using Client.Providers.Utilities;
 using DynamicData;
 using NLog;
 using static Client.Global.Extensions.ExpandoExtensions;

@@ -1,6 +1,5 @@
 using Client.Communication;
 using Client.Communication.Interfaces;
-using Client.LibBO.BusinessObjects;
 using Client.MktLibBO.BusinessObjects;
 using Client.Providers.Interfaces;
 using NLog;

@@ -1,3 +1,4 @@
+using Client.Communication;
 using Client.Communication.Interfaces;
 using Client.Global.Extensions;
 using Client.MktLibBO;

@@ -1,7 +1,6 @@
 #nullable enable 
 using Client.Communication.Interfaces;
 using Client.Global.Extensions;
-using Client.LibBO.BusinessObjects;
 using Client.MktLibBO.BusinessObjects;
 using Client.Providers.Interfaces;
 using DynamicData;

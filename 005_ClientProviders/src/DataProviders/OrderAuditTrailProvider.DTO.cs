@@ -126,7 +126,7 @@ namespace Client.Providers.DataProviders
                 {
                     // Each batch is merged by key, so a resent trail replaces the earlier one
                     // instead of duplicating it.
-                    ExpandoData.DTOData.ToList().ForEach(trail => state.AddOrUpdate(mapper.Map<AuditTrail>(trail)));
+                    mapper.Map<List<AuditTrail>>(ExpandoData.EventData?.Value).ForEach(trail => state.AddOrUpdate(trail, trail.ID));
                     return state;
                 })
             .Do(postChanges.OnNext, postChanges.OnCompleted)

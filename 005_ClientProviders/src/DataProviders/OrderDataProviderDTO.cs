@@ -119,6 +119,7 @@ namespace Client.Providers.DataProviders
                 .Scan(new ChangeAwareCache<Order, string>(), (state, rsp) =>
                 {
                     _logger.Debug("{Class} : {Method}, Received data message for {reqQuery}.", nameof(OrderDataProviderDTO), nameof(GetData), querykey);
+                    mapper.Map<List<Order>>(rsp.EventData?.Value).ForEach(order => state.AddOrUpdate(order, order.ID));
                     _logger.Info("{Class} : {Method}, Received data message for {reqQuery}.", nameof(OrderDataProviderDTO), nameof(GetData), querykey);
                     return state;
                 })

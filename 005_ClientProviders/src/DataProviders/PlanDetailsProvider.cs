@@ -9,9 +9,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Client.Global.Extensions;
-using Client.Global.Feeds.FeedEvents;
-using Client.Global.Feeds.FeedEvents.MarketData;
-using Client.Global.Feeds.FeedEvents.Orders;
 
 namespace Client.Providers.DataProviders;
 

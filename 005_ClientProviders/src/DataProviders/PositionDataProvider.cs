@@ -152,7 +152,7 @@ namespace Client.Providers.DataProviders
                                        // If position has exercised then we no need to fill the market data to option transactions.
                                        var marketDataObject = position.IsOptionTrade && position.Exercised ? null : GetMarketDataObject(position, requestInfo.GetValueOrDefault<List<string>>("MarketDataAggrements"));
 
-                                       PositionWithMKTData posWithMktData = new PositionWithMKTData(position, marketDataObject);
+                                       PositionWithMKTData posWithMktData = new PositionWithMKTData(position, marketDataObject, change.locate.HasValue ? change.locate.Value : null);
                                        // The request object is attached to each row as
                                        // DisposableObj.
                                        posWithMktData.DisposableObj = requestInfo;
@@ -170,8 +170,7 @@ namespace Client.Providers.DataProviders
 
                                        // Quotes are registered on every update of a position,
                                        // while UnSubscribe unregisters each cached item only once.
-                                       // RegisterSymbol is not defined in this class.
-                                       RegisterSymbol(position, requestInfo.GetValueOrDefault<List<string>>("MarketDataAggrements"));
+                                       GetMarketDataObject(position, requestInfo.GetValueOrDefault<List<string>>("MarketDataAggrements"));
                                    }
 
                                    return state;

@@ -119,13 +119,13 @@ namespace Client.Providers.DataProviders
                                     var data = e.Current.Position;
                                     var L1Quote = GetMarketDataObject(data, requestInfo.MarketDataAggrements);
                                     PositionWithMKTDataObject positionData = new PositionWithMKTDataObject(data, L1Quote, e.Current.locate.HasValue ? e.Current.locate.Value : new LocateSummary());
-                                    state.AddOrUpdate(positionData, positionData.Symbol);
+                                    state.AddOrUpdate(positionData, positionData.Position.Symbol);
                                     break;
                                 case ChangeReason.Update:
                                     var data1 = e.Current.Position;
                                     var L1Quote1 = GetMarketDataObject(data1, requestInfo.MarketDataAggrements);
                                     PositionWithMKTDataObject positionData1 = new PositionWithMKTDataObject(data1, L1Quote1, e.Current.locate.HasValue ? e.Current.locate.Value : new LocateSummary());
-                                    state.AddOrUpdate(positionData1, positionData1.Symbol);
+                                    state.AddOrUpdate(positionData1, positionData1.Position.Symbol);
                                     break;
                                 // The quote subscription for the symbol is released here, when the
                                 // position leaves. Option positions and blank symbols are skipped
@@ -138,7 +138,7 @@ namespace Client.Providers.DataProviders
                                     // Removal matches on the key of positionDataToBeRemoved, which
                                     // is its Symbol, so building a fresh object here is enough to
                                     // find the stored entry.
-                                    state.Remove(positionDataToBeRemoved);
+                                    state.Remove(positionDataToBeRemoved.Position.Symbol);
                                     break;
                                 // Refresh and Moved leave the state unchanged, so a quote or
                                 // locate is only rebuilt when the position itself is added or

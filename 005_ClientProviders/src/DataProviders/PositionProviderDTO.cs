@@ -99,14 +99,15 @@ namespace Client.Providers.DataProviders
                 .ObserveOn(scheduler)
                 .Scan(new ChangeAwareCache<Position, string>(), (state, dataDTO) =>
                 {
-                    switch (dataDTO.TYPE)
+                    switch (dataDTO.EventType)
                     {
                         // Only a snapshot with records is handled. Any other type, or a snapshot
-                        // with null RECORDS, falls through and throws, which ends the stream for
+                        // with null EventData, falls through and throws, which ends the stream for
                         // this key.
-                        case Snapshot when dataDTO is { RECORDS: not null }:
-                            // Load replaces all the contents of the cache with the mapped records.
-                            state.Load((IQueryable<Position>)mapper.Map<IEnumerable<Position>>(dataDTO.RECORDS));
+                        case EventType.CompleteData when dataDTO is { EventData: not null }:
+                            // The mapped records replace all the contents of the cache.
+                            state.Clear();
+                            mapper.Map<List<Position>>(dataDTO.EventData.Value).ForEach(position => state.AddOrUpdate(position, position.ID));
                             break;
 
                         default:

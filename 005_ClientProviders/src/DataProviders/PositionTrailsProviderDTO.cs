@@ -1,8 +1,6 @@
 using Client.Communication;
 using Client.Communication.DTOs;
-using Client.Communication.EndPoints.Abstractions.DTOEndPoints;
 using Client.Communication.Interfaces;
-using Client.Global.CacheManager;
 using Client.Global.Extensions;
 using Client.Providers.Interfaces;
 using Client.LibBO.Transactional;
@@ -129,11 +127,13 @@ namespace Client.Providers.DataProviders
                 .ObserveOn(scheduler)
                 .Scan(new ChangeAwareCache<PositionTrail, string>(), (cache, latest) =>
                 {
-                    // Every message must be a PositionTrailDTO; any other Data subtype throws
-                    // InvalidCastException inside Scan and ends this stream.
-                    var positionTrailDTO = (PositionTrailDTO)latest;
-
+                    // Every message must carry PositionTrailDTOs; any other Data subtype throws
+                    // InvalidCastException inside Scan and ends this stream. Each trail takes the
+                    // message's event type.
+                    foreach (var positionTrailDTO in (IList<PositionTrailDTO>)latest.EventData?.Value ?? new List<PositionTrailDTO>())
+                    {
                     var positionTrail = mapper.Map<PositionTrail>(positionTrailDTO);
+                    positionTrail.EventType = latest.EventType;
 
                     switch (positionTrail.EventType)
                     {
@@ -151,8 +151,8 @@ namespace Client.Providers.DataProviders
                                     cache.AddOrUpdate(positionTrail, positionTrail.ID);
                                     break;
                                 case EventType.ILEvent:
-                                    // Clears everything once per ILEvent message, unlike the
-                                    // ExpandoObject provider which clears once per item.
+                                    // Clears everything once per ILEvent item, like the
+                                    // ExpandoObject provider.
                                     cache.Clear();
                                     break;
                                 case EventType.Update:
@@ -171,6 +171,7 @@ namespace Client.Providers.DataProviders
                             break;
                         default:
                             break;
+                    }
                     }
                     return cache;
                 })

@@ -16,6 +16,8 @@ public class PositionWithMKTData : BindableBase, IDisposable
     public Position Position { get; private set; }
     public L1QuoteData L1Data { get; private set; }
     public ExpandoObject Locate { get; set; }
+    public object DisposableObj { get; set; }
+    public LocateData LocateList { get; set; }
 
     public PositionWithMKTData(Position position,
         L1QuoteData mktData, ExpandoObject locateSummary)

@@ -132,23 +132,23 @@ namespace Client.Providers.DataProviders
                             {
                                 foreach (var _item in eventData)
                                 {
-                                    state.AddOrUpdate(_item, keySelector);
+                                    state.AddOrUpdate((ExpandoObject)_item, keySelector);
                                 }
                             }
                             break;
                         case 2: // add a new object
                             // Types 2, 3 and 4 are all treated as an upsert by ID, so an add for a
                             // key that already exists overwrites it.
-                            state.AddOrUpdate(eventData, keySelector);
+                            state.AddOrUpdate((ExpandoObject)eventData, keySelector);
                             break;
                         case 3: // update the object
-                            state.AddOrUpdate(eventData, keySelector);
+                            state.AddOrUpdate((ExpandoObject)eventData, keySelector);
                             break;
                         case 4: // update the object
-                            state.AddOrUpdate(eventData, keySelector);
+                            state.AddOrUpdate((ExpandoObject)eventData, keySelector);
                             break;
                         case 5: // remove the object
-                            state.RemoveKey(eventData, keySelector);
+                            state.RemoveKey((ExpandoObject)eventData, keySelector);
                             break;
                         default:
                             // An unknown event type throws inside Scan. That ends the stream for

@@ -1,7 +1,5 @@
 using Client.Communication;
-using Client.Communication.EndPoints.Abstractions.POCOEndPoints;
 using Client.Communication.Interfaces;
-using Client.Global.CacheManager;
 using Client.Global.Extensions;
 using Client.MktLibBO.BusinessObjects;
 using Client.Providers.Interfaces;

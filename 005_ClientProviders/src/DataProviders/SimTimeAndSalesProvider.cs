@@ -157,7 +157,7 @@ namespace Client.Providers.DataProviders
         /// </summary>
         public bool Initialize(IReadOnlyEndPointManager endPointManager)
         {
-            endPoint = endPointManager.GetEndPoint(nameof(SimMktEndPoint)) as ICommunicationEndPoint<ExpandoObject, ExpandoObject>;
+            endPoint = endPointManager.GetEndPoint("SimMktEndPoint") as ICommunicationEndPoint<ExpandoObject, ExpandoObject>;
             return true;
         }
     }

@@ -176,7 +176,7 @@ namespace Client.Providers.DataProviders
 
         public bool Initialize(IReadOnlyEndPointManager endPointManager)
         {
-            endPoint = endPointManager.GetEndPoint(nameof(StaticDataEndPoint)) as ICommunicationEndPoint<ExpandoObject, ExpandoObject>;
+            endPoint = endPointManager.GetEndPoint("StaticDataEndPoint") as ICommunicationEndPoint<ExpandoObject, ExpandoObject>;
 
             if (endPoint == null)
             {

@@ -143,7 +143,7 @@ namespace Client.Providers.DataProviders
 
         public bool Initialize(IReadOnlyEndPointManager endPointManager)
         {
-            endPointQuery = endPointManager.GetEndPoint(nameof(MktQueryEndPoint)) as ICommunicationEndPoint<Dictionary<UInt32, string>, ExpandoObject>;
+            endPointQuery = endPointManager.GetEndPoint("MktQueryEndPoint") as ICommunicationEndPoint<Dictionary<UInt32, string>, ExpandoObject>;
 
             if (endPointQuery == null)
             {

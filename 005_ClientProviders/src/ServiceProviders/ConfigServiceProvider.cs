@@ -4,6 +4,7 @@ using Client.Communication.Interfaces;
 using Client.Global.Extensions;
 using Client.Providers.Interfaces;
 using NLog;
+using IServiceProvider = Client.Providers.Interfaces.IServiceProvider;
 
 namespace Client.Providers.ServiceProviders
 {
