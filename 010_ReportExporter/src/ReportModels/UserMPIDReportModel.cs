@@ -3,7 +3,6 @@ using Client.LibBO.StaticData;
 using NLog;
 using ReportExporter.Model;
 using ReportExporter.Services;
-using ReportExporter.ViewModel;
 using System;
 using Client.Global.CustomCollections;
 using ReportExporter.ReportViews;
@@ -106,7 +105,7 @@ public class UserMPIDReportModel
                            {
                                // A null name part concatenates as empty, e.g. "Ann" and null give
                                // "Ann ". FirmName is filled from the booth name.
-                               UserName = user.user.FirstName + " " + user.user.LastName,
+                               UserName = user.FirstName + " " + user.LastName,
                                FirmName = boothdata.BoothName,
                                IMID = userfirmdata.IMID
                            };
