@@ -81,7 +81,7 @@ namespace ReportExporter.Services
             // ExportTo still returns fileName.
             switch (fileType)
             {
-                case "Xlsx":
+                case "XLSX":
                     Report.ExportToXlsx(fileName);
                     break;
                 case "PDF":
