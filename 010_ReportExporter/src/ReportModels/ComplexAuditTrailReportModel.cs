@@ -1,3 +1,9 @@
+using System;
+using System.Dynamic;
+using System.Threading.Tasks;
+using Client.Global.CustomCollections;
+using Client.LibBO.Transactional;
+using ReportExporter.Model;
 using ReportExporter.ReportViews;
 
 namespace ReportExporter.ReportModels;
@@ -27,10 +33,11 @@ public class ComplexAuditTrailReportModel : BaseReportModel<ComplexAuditTrailRep
     }
 
     /// <summary>
-    /// Sets the report that ExportTo fills.
+    /// A fresh report on every call, so no rows from an earlier export carry over.
     /// </summary>
-    public ComplexAuditTrailReportModel()
+    public override Task<string> ExportTo(string fileName, string exportType, QueryRequest query, QueryRequest unSubQuery, ReportProgressBarModel reportProgressBarModel, ReadOnlyKeyedObservableCollection<string, ExpandoObject> Destinations, TimeSpan timeout)
     {
         Report = new ComplexAuditTrailReport();
+        return base.ExportTo(fileName, exportType, query, unSubQuery, reportProgressBarModel, Destinations, timeout);
     }
 }
