@@ -23,7 +23,7 @@ public sealed class NetMQCleanup : IDisposable
 }
 
 // The endpoints the jobs rest on, each against a peer on 127.0.0.1; where 001 has the server side, it is the peer.
-public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
+public partial class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
 {
     private const string LogonTypeName = "Client.Communication.EndPoints.RequestPullEndPoint`3[[System.String, mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089],[Client.Communication.DTOs.LogonRequestDTO, Client.Communication, Version=2.2.2.0, Culture=neutral, PublicKeyToken=null],[Client.Communication.DTOs.LogonResponseDTO, Client.Communication, Version=2.2.2.0, Culture=neutral, PublicKeyToken=null]]";
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
@@ -176,9 +176,9 @@ public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
         Data = new Data { EventType = eventType, EventData = DataItem.Create(new List<PositionDTO> { new() { ID = id, Symbol = "AAPL" } }) }
     };
 
-    private (SubscriberEndPoint<string, QueryRequestDTO, Data, ResponseDTO, long>, Handler<QueryRequestDTO, ResponseDTO>) PositionsEndPoint()
+    private (SubscriberEndPoint<string, QueryRequestDTO, Data, ResponseDTO, long>, Handler<QueryRequestDTO, ResponseDTO>) PositionsEndPoint(Func<QueryRequestDTO, ResponseDTO> answer = null)
     {
-        var handler = new Handler<QueryRequestDTO, ResponseDTO>(request => PositionsReply(request.QueryKey, 1, EventType.CurrentState, "p1"));
+        var handler = new Handler<QueryRequestDTO, ResponseDTO>(answer ?? (request => PositionsReply(request.QueryKey, 1, EventType.CurrentState, "p1")));
         var client = Subscriber(new StreamableQueryEndPointConfiguration<string, QueryRequestDTO, Data, ResponseDTO, long>
         {
             RequestsKeySelectorStr = "it.QueryKey", ReplyKeySelectorStr = "it.QueryKey", ReplySeekInfoSelectorStr = "it.SeekInfo",
