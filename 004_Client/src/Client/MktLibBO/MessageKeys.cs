@@ -8,7 +8,8 @@ namespace Client.MktLibBO
     /// </summary>
     public enum MessageKeys
     {
-        TRANSACTIONID = CFERequestCommand.GetL1Quote,
+        // Key 0: the market-data endpoints treat a request under it as a one-time snapshot.
+        TRANSACTIONID = 0,
         QUERY_KEY = CFEQueryCommand.L1QueryData,
         SYMBOL = EncoderRequestQueryKeys.L1QueryResponse,
         CLOSE_PRICE = FlexBufferProtocolField.Close
