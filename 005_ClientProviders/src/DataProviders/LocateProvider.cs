@@ -23,7 +23,7 @@ namespace Client.Providers.DataProviders
     /// Streams short-locate data per query key. Snapshots seed the cache and updates upsert single
     /// rows by their "ID" field, with subscriber counting shared across callers of the same key.
     /// </summary>
-    public class LocateProvider : IStreamableDataProvider<ExpandoObject>
+    public class LocateProvider : IStreamableDataProvider, IStreamableDataProvider<ExpandoObject>
     {
 
         private readonly ILogger _logger = LogManager.GetLogger("ClientProviderLogger");

@@ -23,7 +23,7 @@ namespace Client.Providers.DataProviders
     /// <summary>
     /// This class offers L1 information
     /// </summary>
-    internal class MktL1Provider : IStreamableDataProvider<ExpandoObject>
+    internal class MktL1Provider : IStreamableDataProvider, IStreamableDataProvider<ExpandoObject>
     {
         /// <summary>
         /// Logger

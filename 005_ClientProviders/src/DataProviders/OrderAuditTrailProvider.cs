@@ -19,7 +19,7 @@ namespace Client.Providers.DataProviders
     /// Streams audit trails for dynamic query requests; callers sharing a QueryKey share one
     /// observable cache, released when the last caller unsubscribes.
     /// </summary>
-    public class OrderAuditTrailProvider : IStreamableDataProvider<ExpandoObject>
+    public class OrderAuditTrailProvider : IStreamableDataProvider, IStreamableDataProvider<ExpandoObject>
     {
         #region Private Member(s)
         private readonly Logger _logger = LogManager.GetLogger("ClientProviderLogger");

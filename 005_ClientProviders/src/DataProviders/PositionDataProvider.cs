@@ -19,7 +19,7 @@ using System.Reactive.Subjects;
 
 namespace Client.Providers.DataProviders
 {
-    public class PositionDataProvider : IStreamableDataProvider<ExpandoObject>
+    public class PositionDataProvider : IStreamableDataProvider, IStreamableDataProvider<ExpandoObject>
     {
         private readonly ILogger _logger = LogManager.GetLogger("ClientProviderLogger");
         private Dictionary<string, IObservableCache<PositionWithMKTData, string>> queries = new Dictionary<string, IObservableCache<PositionWithMKTData, string>>();

@@ -23,7 +23,7 @@ namespace Client.Providers.DataProviders
     /// Streams time-and-sales rows per query key; one list per key is shared by all subscribers and
     /// torn down only when the subscriber count for that key drops to zero.
     /// </summary>
-    public class TimeAndSalesProvider : IStreamableDataProvider<ExpandoObject>
+    public class TimeAndSalesProvider : IStreamableDataProvider, IStreamableDataProvider<ExpandoObject>
     {
         private readonly ILogger _logger = LogManager.GetLogger("ClientProviderLogger");
         /// <summary>
