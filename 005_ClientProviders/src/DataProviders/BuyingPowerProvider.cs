@@ -121,7 +121,7 @@ public class BuyingPowerProvider :
             .ObserveOn(scheduler)
             .Scan(
                 new ChangeAwareCache<LibBO.Transactional.NetLimitSummary, string>(),
-                (state, value) => state)
+                (state, value) => { eventDataSelector(value)?.ToList().ForEach(row => state.AddOrUpdate((ExpandoObject)row, keySelector)); return state; })
             .Do<ChangeAwareCache<LibBO.Transactional.NetLimitSummary, string>>(
                 state => postChanges.OnNext(state))
             .Subscribe()

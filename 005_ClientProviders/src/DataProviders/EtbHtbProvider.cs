@@ -121,7 +121,7 @@ public class EtbHtbProvider :
             .ObserveOn(scheduler)
             .Scan(
                 new ChangeAwareCache<ExpandoObject, string>(),
-                (state, value) => state)
+                (state, value) => { EventDataSelector(value)?.ToList().ForEach(row => state.AddOrUpdate((ExpandoObject)row, keySelector((ExpandoObject)row))); return state; })
             .Do<ChangeAwareCache<ExpandoObject, string>>(
                 state => postChanges.OnNext(state))
             .Subscribe()

@@ -109,7 +109,7 @@ namespace Client.Providers.DataProviders
             // Server updates are moved onto this provider's single event-loop thread before being
             // pushed into the cache, so cache changes run one at a time. The subscription is added
             // to the key's disposables, so it ends when the last subscriber leaves.
-            endPoint.Send (request).ObserveOn (scheduler).Scan (new ChangeAwareCache<LocateDetails, string>(), (state, update) => state).Do (state => postChanges.OnNext (state)).Subscribe().DisposeWith (queryDisposable[key: queryKey]);
+            endPoint.Send (request).ObserveOn (scheduler).Scan (new ChangeAwareCache<LocateDetails, string>(), (state, update) => { mapper.Map<List<LocateDetails>>(update.EventData?.Value).ForEach(locate => state.AddOrUpdate(locate, locate.ID)); return state; }).Do (state => postChanges.OnNext (state)).Subscribe().DisposeWith (queryDisposable[key: queryKey]);
             return value;
         }
 

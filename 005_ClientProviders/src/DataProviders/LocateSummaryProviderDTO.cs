@@ -107,7 +107,7 @@ namespace Client.Providers.DataProviders
             // Updates are moved onto a single event-loop thread before reaching the cache, so
             // changes arrive in order. The stream subscription ends when the key's composite is
             // disposed.
-            endPoint.Send (request).ObserveOn (scheduler).Scan (new ChangeAwareCache<LocateSummary, string>(), (state, update) => state).Do (state => postChanges.OnNext (state)).Subscribe().DisposeWith (queryDisposable[key: queryKey]);
+            endPoint.Send (request).ObserveOn (scheduler).Scan (new ChangeAwareCache<LocateSummary, string>(), (state, update) => { mapper.Map<List<LocateSummary>>(update.EventData?.Value).ForEach(locate => state.AddOrUpdate(locate, locate.ID)); return state; }).Do (state => postChanges.OnNext (state)).Subscribe().DisposeWith (queryDisposable[key: queryKey]);
             return value;
         }
 
