@@ -247,9 +247,8 @@ namespace Client.Providers.DataProviders
                         // subscriber.
                         if (number == 1)
                         {
-                            // The whole requestInfo is sent to the server here, not the dictionary
-                            // form that GetData sends.
-                            endPoint.Send(requestInfo);
+                            // Message key 3 stops the subscription that key 1 started in GetData.
+                            endPoint.Send(new Dictionary<uint, string> { { 3, reqQuery } });
                             if (query.ContainsKey(reqQuery))
                             {
                                 _logger.Debug("{Class} : {Method}, Disposing the data for {reqQuery} from cache.", nameof(MktRankingProvider), nameof(UnSubscribe), reqQuery);
