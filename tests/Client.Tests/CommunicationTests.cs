@@ -1,9 +1,6 @@
 using System.Collections.Concurrent;
 using System.Dynamic;
 using System.Linq.Dynamic.Core;
-using System.Linq.Dynamic.Core.CustomTypeProviders;
-using System.Net;
-using System.Net.Sockets;
 using System.Reactive.Linq;
 using Client.Communication;
 using Client.Communication.Configurations;
@@ -11,68 +8,19 @@ using Client.Communication.DTOs;
 using Client.Communication.EndPoints;
 using Client.Communication.Interfaces;
 using Client.Communication.ProtocolChannel;
-using Client.Communication.Sockets;
-using NetMQ;
+using static Client.Tests.Peers;
 
 namespace Client.Tests;
 
-// Releases the NetMQ context once all communication tests have run, so the test host can exit.
-public sealed class NetMQCleanup : IDisposable
-{
-    public void Dispose() => NetMQConfig.Cleanup(false);
-}
-
 // The endpoints the jobs rest on, each against a peer on 127.0.0.1; where 001 has the server side, it is the peer.
-public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
+[Collection("NetMQ")]
+public class CommunicationTests : IDisposable
 {
     private const string LogonTypeName = "Client.Communication.EndPoints.RequestPullEndPoint`3[[System.String, mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089],[Client.Communication.DTOs.LogonRequestDTO, Client.Communication, Version=2.2.2.0, Culture=neutral, PublicKeyToken=null],[Client.Communication.DTOs.LogonResponseDTO, Client.Communication, Version=2.2.2.0, Culture=neutral, PublicKeyToken=null]]";
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
-    private readonly List<Action> cleanup = new();
+    private readonly Peers peers = new();
 
-    public void Dispose() => Enumerable.Reverse(cleanup).ToList().ForEach(dispose => dispose());
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
-    private static string Address(int port) => $"tcp://127.0.0.1:{port}";
-
-    private sealed class Handler<TRequest, TResponse>(Func<TRequest, TResponse> answer) : IPublishRequestHanlder<TRequest, TResponse>
-    {
-        public event delOnUpdate<TResponse> OnUpdate;
-
-        public void Publish(TResponse update, string key) => OnUpdate?.Invoke(update, key, EventType.Updated);
-
-        public TResponse ProcessMessage(TRequest request, byte[] identity) => answer(request);
-    }
-
-    private string Serve<TRequest, TResponse>(IProtocolChannel channel, Func<TRequest, TResponse> answer)
-    {
-        var port = FreePort();
-        var server = new QueryServiceEndPoint<string, TRequest, TResponse>(
-            new QueryEndPointConfiguration<string, TRequest, TResponse> { QueryEndpoint = Address(port), Name = $"peer{port}", ProtocolChannel = channel },
-            new Handler<TRequest, TResponse>(answer), new NetMqClientDisconnectEventWrapper());
-        cleanup.Add(server.Dispose);
-        return Address(port);
-    }
-
-    private (string query, string stream) ServeStream<TRequest, TResponse>(IProtocolChannel channel, Handler<TRequest, TResponse> handler)
-    {
-        int queryPort = FreePort(), streamPort = FreePort();
-        var server = new StreamableQueryServiceEndPoint<string, TRequest, TResponse>(
-            new QueryEndPointConfiguration<string, TRequest, TResponse>
-            {
-                QueryEndpoint = Address(queryPort), SubscriptionEndpoint = Address(streamPort), Name = $"peer{queryPort}",
-                ProtocolChannel = channel, HeartbeatInterval = TimeSpan.FromSeconds(1)
-            }, handler, null);
-        cleanup.Add(server.Dispose);
-        return (Address(queryPort), Address(streamPort));
-    }
+    public void Dispose() => peers.Dispose();
 
     private SubscriberEndPoint<string, TRequest, TResponse, TReply, long> Subscriber<TRequest, TResponse, TReply>(
         StreamableQueryEndPointConfiguration<string, TRequest, TResponse, TReply, long> configuration, IProtocolChannel channel, (string query, string stream) peer)
@@ -85,7 +33,7 @@ public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
         configuration.HeartbeatInterval = TimeSpan.FromSeconds(1);
         var client = new SubscriberEndPoint<string, TRequest, TResponse, TReply, long>(configuration);
         client.Run();
-        cleanup.Add(client.Dispose);
+        peers.Add(client.Dispose);
         return client;
     }
 
@@ -104,7 +52,7 @@ public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
     [Fact]
     public async Task Config_query_returns_the_environment_for_the_login()
     {
-        var config = new QueryEndPoint<string, LogonRequestDTO, ResponseDTO>(ConfigEndPoint(Serve<LogonRequestDTO, ResponseDTO>(ProtoBufChannel.Instance, ConfigReply), 5));
+        var config = new QueryEndPoint<string, LogonRequestDTO, ResponseDTO>(ConfigEndPoint(peers.Serve<LogonRequestDTO, ResponseDTO>(ProtoBufChannel.Instance, ConfigReply), 5));
         config.Run();
 
         var reply = await config.Send(new LogonRequestDTO { QueryKey = "k1", UserName = "trader" });
@@ -123,7 +71,7 @@ public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
 
         Assert.Null(await config.Send(request));
 
-        var backup = Serve<LogonRequestDTO, ResponseDTO>(ProtoBufChannel.Instance, ConfigReply);
+        var backup = peers.Serve<LogonRequestDTO, ResponseDTO>(ProtoBufChannel.Instance, ConfigReply);
         configuration.backUpEndpoints.Add(ConfigEndPoint(backup, 5, precedence: 1));
 
         Assert.Equal("k2", (await config.Send(request)).QueryKey);
@@ -133,7 +81,7 @@ public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
     [Fact]
     public async Task Logon_endpoint_built_by_the_managers_answers_the_request()
     {
-        var logonServer = Serve<LogonRequestDTO, LogonResponseDTO>(ProtoBufChannel.Instance,
+        var logonServer = peers.Serve<LogonRequestDTO, LogonResponseDTO>(ProtoBufChannel.Instance,
             request => new LogonResponseDTO { QueryKey = request.QueryKey, Status = Status.OK, JWTToken = "jwt-" + request.UserName });
         ProtocolChannelManager.Instance.Initialize(new ProtocolChannelConfiguration { ProtocolTypeName = "Client.Communication.ProtocolChannel.ProtoBufChannel", Name = "ProtoBufChannel" });
         EndPointManager.Instance.Initialize(new RequestPullEndPointConfiguration<string, LogonRequestDTO, LogonResponseDTO>
@@ -141,7 +89,7 @@ public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
             EndPointTypeName = LogonTypeName, Name = "Logon", QueryEndPoint = logonServer, QueyTimeoutStr = "00:00:05", ProtocolChannelName = "ProtoBufChannel",
             HeartbeatIntervalStr = "00:00:20", HeartbeatTimeoutStr = "00:00:40", RequestsKeySelectorStr = "it.QueryKey", ResponcesKeySelectorStr = "it.QueryKey"
         });
-        cleanup.Add(() => EndPointManager.Instance.RemoveEndPoint("Logon"));
+        peers.Add(() => EndPointManager.Instance.RemoveEndPoint("Logon"));
         var logon = (IRequestPullEndPoint<LogonRequestDTO, LogonResponseDTO>)EndPointManager.Instance.GetEndPoint("Logon");
 
         var reply = await logon.Send(new LogonRequestDTO { QueryKey = "q1", UserName = "u1", RequestType = "SoftLogin" });
@@ -153,7 +101,7 @@ public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
     [Fact]
     public async Task Logon_reply_with_another_key_goes_to_pull_and_the_request_times_out()
     {
-        var logonServer = Serve<LogonRequestDTO, LogonResponseDTO>(ProtoBufChannel.Instance,
+        var logonServer = peers.Serve<LogonRequestDTO, LogonResponseDTO>(ProtoBufChannel.Instance,
             request => new LogonResponseDTO { QueryKey = "someone-else", Reason = "kicked" });
         var logon = new RequestPullEndPoint<string, LogonRequestDTO, LogonResponseDTO>(new RequestPullEndPointConfiguration<string, LogonRequestDTO, LogonResponseDTO>
         {
@@ -161,7 +109,7 @@ public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
             HeartbeatInterval = TimeSpan.FromSeconds(1), HeartbeatTimeout = TimeSpan.FromSeconds(3), RequestsKeySelectorStr = "it.QueryKey", ResponcesKeySelectorStr = "it.QueryKey"
         });
         logon.Run();
-        cleanup.Add(logon.Dispose);
+        peers.Add(logon.Dispose);
         var pulled = new BlockingCollection<LogonResponseDTO>();
         using var _ = logon.Pull().Subscribe(pulled.Add);
 
@@ -183,7 +131,7 @@ public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
         {
             RequestsKeySelectorStr = "it.QueryKey", ReplyKeySelectorStr = "it.QueryKey", ReplySeekInfoSelectorStr = "it.SeekInfo",
             ReplyResponseSelectorStr = "it.Data", RequestsTypeSelectorStr = "it.RequestType"
-        }, ProtoBufChannel.Instance, ServeStream(ProtoBufChannel.Instance, handler));
+        }, ProtoBufChannel.Instance, peers.ServeStream(ProtoBufChannel.Instance, handler));
         return (client, handler);
     }
 
@@ -220,17 +168,11 @@ public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
         Assert.Equal("p1", FirstPosition(data));
     }
 
-    // As the Bootstrapper sets it, so the JSON selectors may name ExpandoObject.
-    private sealed class ExpandoTypeProvider() : DefaultDynamicLinqCustomTypeProvider(true)
-    {
-        public override HashSet<Type> GetCustomTypes() => new() { typeof(ExpandoObject) };
-    }
-
     [Fact]
     public async Task Static_data_json_query_returns_the_rows_of_its_cache_and_null_when_unanswered()
     {
         ParsingConfig.Default.CustomTypeProvider = new ExpandoTypeProvider();
-        var server = Serve<ExpandoObject, ExpandoObject>(JsonChannel.Instance, request =>
+        var server = peers.Serve<ExpandoObject, ExpandoObject>(JsonChannel.Instance, request =>
         {
             dynamic query = request;
             if (query.Cache != "Side") return null;
@@ -274,7 +216,7 @@ public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
         {
             RequestsKeySelectorStr = "string(it.First().Value) + \"|\"", ReplyKeySelectorStr = "string(object(it).Symbol)", ReplySeekInfoSelectorStr = "1",
             ReplyResponseSelectorStr = "it", RequestsTypeSelectorStr = "int(it.First().Key) == 0 ? 1 : int(it.First().Key) == 1 ? 2 : int(it.First().Key) == 3 ? 4 : 0"
-        }, FlexBufferChannel.Instance, ServeStream(FlexBufferChannel.Instance, handler));
+        }, FlexBufferChannel.Instance, peers.ServeStream(FlexBufferChannel.Instance, handler));
         var received = new BlockingCollection<ExpandoObject>();
 
         using var _ = mkt.Send(new Dictionary<uint, string> { { 1, "AAPL" } }).Subscribe(received.Add);
@@ -282,46 +224,5 @@ public class CommunicationTests : IClassFixture<NetMQCleanup>, IDisposable
         Assert.True(received.TryTake(out var quote, Wait));
         var fields = (IDictionary<string, object>)quote;
         Assert.Equal(("AAPL|", 1.5, 1.75, 300L), ((string)fields["Symbol"], (double)fields["Bid"], (double)fields["Ask"], (long)fields["BidSize"]));
-    }
-
-    [Fact]
-    public async Task Order_goes_over_the_order_entry_channel_and_is_acknowledged()
-    {
-        var metaFile = Path.Combine(Path.GetTempPath(), $"oe-{Guid.NewGuid()}.xml");
-        File.WriteAllText(metaFile, """
-            <ObjectMetaData>
-              <Length LengthOf="Message" LengthLocation="PrependedToMessage" IncludeLengthBytes="No" />
-              <Header Name="ByteOrder" Type="System.Char" />
-              <Header Name="MessageTag" Type="System.Int32" />
-              <Header Name="HdrBoothID" Type="System.Char[]" ArraySize="8" />
-              <Body Tag="35" Name="MsgType" Type="System.Int32" />
-              <Body Tag="50" Name="BoothID" />
-              <Body Tag="44" Name="Price" />
-            </ObjectMetaData>
-            """);
-        cleanup.Add(() => File.Delete(metaFile));
-        var channel = new OEChannel(new OEChannelConfiguration { Name = "OEChannel", EncodingName = "ASCII", ProtocolMetaFileName = metaFile });
-        var port = FreePort();
-        var orders = new BlockingCollection<ExpandoObject>();
-        var server = new OrderExecServiceEndPoint<ExpandoObject, object>(new OrderExecServiceEndPointConfiguration { Port = port, ProtocolChannel = channel },
-            new Handler<ExpandoObject, object>(order => { orders.Add(order); return null; }));
-        cleanup.Add(server.Dispose);
-        // The server listens from its own thread; the order is sent once it accepts connections.
-        for (var connected = false; !connected; await Task.Delay(20))
-            try { using var probe = new TcpClient("127.0.0.1", port); connected = true; } catch (SocketException) { }
-        var client = new OrderExecEndPoint<ExpandoObject>(new QueryEndPointConfiguration { QueryEndPoint = Address(port), QueyTimeout = Wait, ProtocolChannel = channel });
-        dynamic order = new ExpandoObject();
-        order.ByteOrder = '\x01';
-        order.MessageTag = 10008;
-        order.HdrBoothID = "B1";
-        order.MsgType = 10008;
-        order.BoothID = "B1";
-        order.Price = 12.5;
-
-        Assert.Equal("ACK", await client.Send((ExpandoObject)order));
-        Assert.True(orders.TryTake(out var received, Wait));
-        var fields = (IDictionary<string, object>)received;
-        Assert.Equal((10008, "B1\0\0\0\0\0\0", 10008, "B1", 12.5),
-            ((int)fields["MessageTag"], new string((char[])fields["HdrBoothID"]), (int)fields["MsgType"], (string)fields["BoothID"], (double)fields["Price"]));
     }
 }

@@ -1,0 +1,99 @@
+using System.Dynamic;
+using System.Linq.Dynamic.Core.CustomTypeProviders;
+using System.Net;
+using System.Net.Sockets;
+using Client.Communication;
+using Client.Communication.Configurations;
+using Client.Communication.EndPoints;
+using Client.Communication.Interfaces;
+using Client.Communication.Sockets;
+using NetMQ;
+
+namespace Client.Tests;
+
+// Releases the NetMQ context once every test of the collection has run, so the test host can exit.
+public sealed class NetMQCleanup : IDisposable
+{
+    public void Dispose() => NetMQConfig.Cleanup(false);
+}
+
+// The tests that open NetMQ sockets run one class at a time and share one cleanup.
+[CollectionDefinition("NetMQ")]
+public class NetMQCollection : ICollectionFixture<NetMQCleanup>
+{
+}
+
+// As the Bootstrapper sets it, so the JSON selectors may name ExpandoObject.
+public sealed class ExpandoTypeProvider() : DefaultDynamicLinqCustomTypeProvider(true)
+{
+    public override HashSet<Type> GetCustomTypes() => new() { typeof(ExpandoObject) };
+}
+
+// Answers each request with a reply computed from it. Push sends one more message to the requester (only from
+// within the answer, on the server's thread); Publish streams an update under a key.
+public sealed class Handler<TRequest, TResponse>(Func<TRequest, TResponse> answer) : IPublishRequestHanlder<TRequest, TResponse>
+{
+    private byte[] identity;
+
+    public event delOnUpdate<TResponse> OnUpdate;
+
+    public QueryServiceEndPoint<string, TRequest, TResponse> Server { get; set; }
+
+    public void Publish(TResponse update, string key) => OnUpdate?.Invoke(update, key, EventType.Updated);
+
+    public void Push(TResponse message) => Server.SendMessageToClient(message, identity);
+
+    public TResponse ProcessMessage(TRequest request, byte[] identity)
+    {
+        this.identity = identity;
+        return answer(request);
+    }
+}
+
+// Servers on 127.0.0.1 played by 001's own server-side endpoints; everything added is disposed in reverse order.
+public sealed class Peers : IDisposable
+{
+    private readonly List<Action> cleanup = new();
+
+    public void Add(Action dispose) => cleanup.Add(dispose);
+
+    public void Dispose() => Enumerable.Reverse(cleanup).ToList().ForEach(dispose => dispose());
+
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    public static string Address(int port) => $"tcp://127.0.0.1:{port}";
+
+    public string Serve<TRequest, TResponse>(IProtocolChannel channel, Func<TRequest, TResponse> answer) => Serve(channel, new Handler<TRequest, TResponse>(answer));
+
+    public string Serve<TRequest, TResponse>(IProtocolChannel channel, Handler<TRequest, TResponse> handler)
+    {
+        var port = FreePort();
+        var server = new QueryServiceEndPoint<string, TRequest, TResponse>(
+            new QueryEndPointConfiguration<string, TRequest, TResponse> { QueryEndpoint = Address(port), Name = $"peer{port}", ProtocolChannel = channel },
+            handler, new NetMqClientDisconnectEventWrapper());
+        handler.Server = server;
+        Add(server.Dispose);
+        return Address(port);
+    }
+
+    public (string query, string stream) ServeStream<TRequest, TResponse>(IProtocolChannel channel, Handler<TRequest, TResponse> handler)
+    {
+        int queryPort = FreePort(), streamPort = FreePort();
+        var server = new StreamableQueryServiceEndPoint<string, TRequest, TResponse>(
+            new QueryEndPointConfiguration<string, TRequest, TResponse>
+            {
+                QueryEndpoint = Address(queryPort), SubscriptionEndpoint = Address(streamPort), Name = $"peer{queryPort}",
+                ProtocolChannel = channel, HeartbeatInterval = TimeSpan.FromSeconds(1)
+            }, handler, null);
+        handler.Server = server;
+        Add(server.Dispose);
+        return (Address(queryPort), Address(streamPort));
+    }
+}
