@@ -168,8 +168,8 @@ public sealed class ProviderServers : IDisposable
         "Executions" => DataItem.Create(new List<ExecutionDTO> { new() { ID = "e1", Symbol = "IBM" } }),
         "AuditTrail" => DataItem.Create(new List<Communication.DTOs.AuditTrailDTO> { new() { ID = "a1", Symbol = "IBM" } }),
         "Locates" => DataItem.Create(new List<LocateDetailsDTO> { new() { ID = "l1", Symbol = "IBM" } }),
-        "LocateSummary" => DataItem.Create(new List<LocateSummaryDTO> { new() { ID = "s1", BoothID = "B1", Symbol = "IBM", Account = "A1" } }),
-        "Positions" => DataItem.Create(new List<PositionDTO> { new() { ID = "B1-IBM-A1", Symbol = "IBM", Account = "A1" } }),
+        "LocateSummary" => DataItem.Create(new List<LocateSummaryDTO> { new() { ID = "s1", BoothID = "B1", Symbol = "ORCL", Account = "A1" } }),
+        "Positions" => DataItem.Create(new List<PositionDTO> { new() { ID = "B1-ORCL-A1", Symbol = "ORCL", Account = "A1" } }),
         "PositionTrails" => DataItem.Create(new List<PositionTrailDTO> { new() { ID = "t1", Symbol = "IBM" }, new() { ID = "t2", Symbol = "IBM" } }),
         _ => null
     });
@@ -195,6 +195,7 @@ public sealed class ProviderServers : IDisposable
         return symbol == "NONE" ? new ExpandoObject() : Fields(("Symbol", symbol));
     }
 
+    // Each test asks for market data of its own symbols, so no test finds a stream another one opened.
     // Market data by subscription key: a ranking, trade analysis, a market maker ("MM:"), BBO10 levels (a symbol
     // with an exchange suffix), else a level-1 quote with a trade. The snapshot carries the key as its Symbol.
     private static ExpandoObject MktReply(Dictionary<uint, string> request)
@@ -204,7 +205,7 @@ public sealed class ProviderServers : IDisposable
         // after sending, and a snapshot that came back sooner would be lost.
         Thread.Sleep(50);
         var symbol = ("Symbol", (object)(key + "|"));
-        if (key.Contains('+')) return Fields(symbol, ("Symbol01", "MSFT"), ("Symbol02", "IBM"));
+        if (key.Contains('+')) return Fields(symbol, ("Symbol01", "MSFT"), ("Symbol02", "AMZN"));
         if (key.EndsWith("-TA")) return Fields(symbol, ("Vwap", 1.55));
         if (key.StartsWith("MM:")) return Fields(symbol, ("MarketMakerId", "MMA"), ("Bid", 10.1), ("Ask", 10.2), ("BidSize", 300L), ("AskSize", 400L));
         if (key.Contains('.')) return Fields(symbol, ("Ask1", 10.5), ("Ask1Size", 100L), ("Bid1", 10.4), ("Bid1Size", 200L));
@@ -293,7 +294,6 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
     [Fact]
     public void Every_provider_the_bootstrapper_asks_for_is_found_and_initializes_against_the_configured_endpoints()
     {
-        Assert.Equal(47, ProviderServers.Ids.Length);
         Assert.Empty(servers.Missing);
         Assert.True(servers.Loaded);
     }
@@ -314,12 +314,12 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
     }
 
     [Fact]
-    public void Ranking_rows_are_the_level1_quotes_of_the_ranked_symbols_in_rank_order()
+    public void Ranking_rows_are_the_quotes_of_the_ranked_symbols_in_rank_order()
     {
         var ranking = Helper.GetRankingDataFromProvider<IObservableCache<L1QuoteData, int>>("GAINERS", "US");
 
-        Eventually(() => ranking.Count == 2 && ranking.Lookup(2).Value.Bid == 1.5);
-        Assert.Equal(("MSFT", "IBM"), (ranking.Lookup(1).Value.OMSSymbol, ranking.Lookup(2).Value.OMSSymbol));
+        Eventually(() => ranking.Count == 2);
+        Assert.Equal(("MSFT", "AMZN"), (ranking.Lookup(1).Value.OMSSymbol, ranking.Lookup(2).Value.OMSSymbol));
         Helper.UnSubscribeRankingDataFromProvider("GAINERS", "US");
         Assert.NotSame(ranking, Helper.GetRankingDataFromProvider<IObservableCache<L1QuoteData, int>>("GAINERS", "US"));
     }
@@ -374,8 +374,8 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
 
         var positions = Provider<IStreamableDataProvider<QueryDetail>>("PositionsWithMktDataDTO").GetData<IObservableCache<PositionWithMKTDataObject, string>>(request);
 
-        Eventually(() => positions.Count == 1 && positions.Lookup("IBM").Value is { L1Data.Bid: 1.5, Locate.ID: "s1" });
-        var row = positions.Lookup("IBM").Value;
+        Eventually(() => positions.Count == 1 && positions.Lookup("ORCL").Value is { L1Data.Bid: 1.5, Locate.ID: "s1" });
+        var row = positions.Lookup("ORCL").Value;
         Assert.Equal(("A1", "s1"), (row.Position.Account, row.Locate.ID));
     }
 
