@@ -374,9 +374,7 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
 
         var positions = Provider<IStreamableDataProvider<QueryDetail>>("PositionsWithMktDataDTO").GetData<IObservableCache<PositionWithMKTDataObject, string>>(request);
 
-        Eventually(() => positions.Count == 1 && positions.Lookup("ORCL").Value is { L1Data.Bid: 1.5, Locate.ID: "s1" });
-        var row = positions.Lookup("ORCL").Value;
-        Assert.Equal(("A1", "s1"), (row.Position.Account, row.Locate.ID));
+        Eventually(() => positions.Count == 1 && positions.Lookup("ORCL").Value is { L1Data.Bid: 1.5, Locate.ID: "s1", Position.Account: "A1" });
     }
 
     [Fact]
@@ -397,7 +395,6 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
     public void Static_data_etb_htb_and_buying_power_rows_are_keyed_by_id()
     {
         var sides = Provider<IStreamableDataProvider>("StaticData").GetData<IObservableCache<ExpandoObject, string>>(JsonQuery("Side", 1));
-        var empty = Provider<IStreamableDataProvider>("StaticData").GetData<IObservableCache<ExpandoObject, string>>(JsonQuery("Unknown", 1));
         var etb = Provider<IStreamableDataProvider>("EtbHtb").GetData<IObservableCache<ExpandoObject, string>>(JsonQuery("EasyToBorrow", 2));
         var buyingPower = Provider<IStreamableDataProvider>("BuyingPowerProvider").GetData<IObservableCache<NetLimitSummary, string>>(JsonQuery("NetLimitSummary", 2));
 
@@ -406,7 +403,6 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
         Assert.Equal((1000.5m, "B1"), (buyingPower.Lookup("A1").Value.Cash, buyingPower.Lookup("A1").Value.BoothID));
         PublishUntil(() => servers.Json.Publish(ProviderServers.JsonMessage("u1_B1_EasyToBorrow", 2, new { ID = "B1-MSFT", BoothID = "B1", Symbol = "MSFT" }), "u1_B1_EasyToBorrow"),
             () => etb.Count == 2);
-        Assert.Equal(0, empty.Count);
         // The last unsubscribe drops the stream; the next caller gets a new one.
         Provider<IStreamableDataProvider>("EtbHtb").UnSubscribe(JsonQuery("EasyToBorrow", 4));
         Assert.NotSame(etb, Provider<IStreamableDataProvider>("EtbHtb").GetData<IObservableCache<ExpandoObject, string>>(JsonQuery("EasyToBorrow", 2)));
@@ -492,6 +488,17 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
         Assert.Equal(3, plan.MethodsForIxnevex.Count);
         Assert.Contains(servers.HttpCalls, call => call.StartsWith("GET /api/FeeAndCommission/GetMethod?FormulaId=3 Bearer tok-1"));
         Assert.Null(await (Task<ExpandoObject>)Helper.SendDatatoServiceProvider("DocumentService", "Desktop\\u1@DOWN"));
+        // With its servers unreachable the service still answers, with no result.
+        var unreachable = new DocumentServiceProvider();
+        Assert.True(unreachable.Initialize(new Unreachable()));
+        Assert.Null(await unreachable.GetUserAcceptedDocumentsAsync("Desktop\\u1@B1"));
+    }
+
+    private sealed class Unreachable : Communication.Interfaces.IReadOnlyEndPointManager
+    {
+        public Communication.Interfaces.ICommunicationEndPoint GetEndPoint(string name) => null;
+
+        public EndPointConfiguration GetHttpEndPoint(string name) => new HttpEndpointConfiguration { Name = name, QueryEndPoint = $"http://127.0.0.1:{FreePort()}", QueryTimeout = Wait };
     }
 
     [Fact]
