@@ -55,7 +55,7 @@ public partial class CommunicationTests
         {
             Assert.True(provider.Initialize(EndPointManager.Instance));
             GlobalProvider.Instance.AddProvider(provider);
-            cleanup.Add(() => GlobalProvider.Instance.RemoveProvider(provider.ProviderID));
+            peers.Add(() => GlobalProvider.Instance.RemoveProvider(provider.ProviderID));
         }
     }
 
@@ -74,7 +74,7 @@ public partial class CommunicationTests
     private string TempFile(string extension)
     {
         var file = Path.Combine(Path.GetTempPath(), $"report-{Guid.NewGuid()}.{extension}");
-        cleanup.Add(() => File.Delete(file));
+        peers.Add(() => File.Delete(file));
         return file;
     }
 
