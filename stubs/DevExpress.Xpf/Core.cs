@@ -1,10 +1,11 @@
-// Compile-only stand-in for an unserved library (DevExpress WPF), written from its callers: DevExpress.Xpf.Core.
+// Compile-only stand-in for an unserved library (DevExpress WPF), written from its callers: DevExpress.Xpf.Core; only the splash screen runs.
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;
+using System.Windows.Threading;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.UI;
 
@@ -104,13 +105,50 @@ namespace DevExpress.Xpf.Core
         public static bool TryCreateShortcut(string applicationId, string name) => false;
     }
 
+    public interface ISplashScreen
+    {
+        void Progress(double value);
+    }
+
+    /// <summary>
+    /// Runs one splash window on its own STA thread: progress goes to its ISplashScreen.Progress
+    /// in percent, the state becomes its DataContext.
+    /// </summary>
     public static class DXSplashScreen
     {
-        public static void Show<T>() { }
-        public static void Close() { }
-        public static void Progress(double value, double maxValue) { }
-        public static void SetState(object state) { }
-        public static void CallSplashScreenMethod<T>(Action<T> action) { }
+        private static Window splash;
+
+        public static void Show<T>() where T : Window, new()
+        {
+            using var shown = new ManualResetEventSlim();
+            var thread = new Thread(() =>
+            {
+                splash = new T();
+                splash.Show();
+                shown.Set();
+                Dispatcher.Run();
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            shown.Wait();
+        }
+
+        public static void Close()
+        {
+            Invoke(window => { window.Close(); window.Dispatcher.BeginInvokeShutdown(DispatcherPriority.Background); });
+            splash = null;
+        }
+
+        public static void Progress(double value, double maxValue) => Invoke(window => (window as ISplashScreen)?.Progress(value * 100 / maxValue));
+        public static void SetState(object state) => Invoke(window => window.DataContext = state);
+        public static void CallSplashScreenMethod<T>(Action<T> action) => Invoke(window => action((T)(object)window));
+
+        private static void Invoke(Action<Window> action)
+        {
+            var window = splash;
+            window?.Dispatcher.Invoke(() => action(window));
+        }
     }
 
     public class DXTabControl : ItemsControl

@@ -14,7 +14,8 @@ namespace DevExpress.Xpf.Editors
     public class BaseEdit : Control
     {
         public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register(
-            "EditValue", typeof(object), typeof(BaseEdit));
+            "EditValue", typeof(object), typeof(BaseEdit),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public object EditValue
         {
@@ -53,8 +54,26 @@ namespace DevExpress.Xpf.Editors
 
     public class LookUpEditBase : PopupBaseEdit
     {
-        public IEnumerable ItemsSource { get; set; }
-        public object SelectedItem { get; set; }
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
+            "ItemsSource", typeof(IEnumerable), typeof(LookUpEditBase));
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(
+            "SelectedItem", typeof(object), typeof(LookUpEditBase),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public IEnumerable ItemsSource
+        {
+            get => (IEnumerable)GetValue(ItemsSourceProperty);
+            set => SetValue(ItemsSourceProperty, value);
+        }
+
+        public object SelectedItem
+        {
+            get => GetValue(SelectedItemProperty);
+            set => SetValue(SelectedItemProperty, value);
+        }
+
+        public string DisplayMember { get; set; }
+        public string ValueMember { get; set; }
         public event RoutedEventHandler SelectedIndexChanged;
     }
 

@@ -12,10 +12,36 @@ namespace DevExpress.Xpf.Grid
 {
     public abstract class DataControlBase : Control
     {
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
+            "ItemsSource", typeof(object), typeof(DataControlBase));
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(
+            "SelectedItem", typeof(object), typeof(DataControlBase),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register(
+            "SelectedItems", typeof(IList), typeof(DataControlBase),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
         public object CurrentItem { get; set; }
         public DevExpress.Data.Filtering.CriteriaOperator FilterCriteria { get; set; }
-        public object ItemsSource { get; set; }
-        public object SelectedItem { get; set; }
+
+        public object ItemsSource
+        {
+            get => GetValue(ItemsSourceProperty);
+            set => SetValue(ItemsSourceProperty, value);
+        }
+
+        public object SelectedItem
+        {
+            get => GetValue(SelectedItemProperty);
+            set => SetValue(SelectedItemProperty, value);
+        }
+
+        public IList SelectedItems
+        {
+            get => (IList)GetValue(SelectedItemsProperty);
+            set => SetValue(SelectedItemsProperty, value);
+        }
+
         public event SelectedItemChangedEventHandler SelectedItemChanged;
         public object GetRow(int rowHandle) => null;
         public void RestoreLayoutFromStream(Stream stream) { }
@@ -41,6 +67,15 @@ namespace DevExpress.Xpf.Grid
 
     public abstract class DataViewBase : Control
     {
+        public static readonly DependencyProperty AllowEditingProperty = DependencyProperty.Register(
+            "AllowEditing", typeof(bool), typeof(DataViewBase), new PropertyMetadata(true));
+
+        public bool AllowEditing
+        {
+            get => (bool)GetValue(AllowEditingProperty);
+            set => SetValue(AllowEditingProperty, value);
+        }
+
         public static readonly DependencyProperty FocusedRowHandleProperty = DependencyProperty.Register(
             "FocusedRowHandle", typeof(int), typeof(DataViewBase), new FrameworkPropertyMetadata(int.MinValue));
 
@@ -70,7 +105,17 @@ namespace DevExpress.Xpf.Grid
 
     public class TableView : GridViewBase
     {
+        public static readonly DependencyProperty ShowSearchPanelModeProperty = DependencyProperty.Register(
+            "ShowSearchPanelMode", typeof(ShowSearchPanelMode), typeof(TableView));
+
+        public ShowSearchPanelMode ShowSearchPanelMode
+        {
+            get => (ShowSearchPanelMode)GetValue(ShowSearchPanelModeProperty);
+            set => SetValue(ShowSearchPanelModeProperty, value);
+        }
+
         public bool AllowColumnMoving { get; set; }
+        public NewItemRowPosition NewItemRowPosition { get; set; }
         public event CellValueChangedEventHandler CellValueChanged;
         public event CompleteRecordDragDropEventHandler CompleteRecordDragDrop;
         public event GridMenuEventHandler ShowGridMenu;
@@ -82,7 +127,13 @@ namespace DevExpress.Xpf.Grid
         public void ExportToXlsx(string filePath, DevExpress.XtraPrinting.XlsxExportOptionsEx options) { }
     }
 
-    public class TreeListView : DataViewBase { }
+    public class TreeListView : DataViewBase
+    {
+        public IChildNodesSelector ChildNodesSelector { get; set; }
+        public TreeDerivationMode TreeDerivationMode { get; set; }
+    }
+
+    public enum TreeDerivationMode { Selfreference, HierarchicalDataTemplate, ChildNodesSelector }
 
     public abstract class ColumnBase : FrameworkContentElement
     {
@@ -96,6 +147,7 @@ namespace DevExpress.Xpf.Grid
         public int VisibleIndex { get; set; }
         public bool ShowInColumnChooser { get; set; }
         public DevExpress.Utils.DefaultBoolean AllowEditing { get; set; }
+        public DataTemplate CellTemplate { get; set; }
     }
 
     public class GridColumn : ColumnBase { }
@@ -242,6 +294,7 @@ namespace DevExpress.Xpf.Grid
     }
 
     public enum ShowSearchPanelMode { Default, Always, Never, SearchBox }
+    public enum NewItemRowPosition { None, Top, Bottom }
     public enum GridMenuType { Column }
     public enum ExceptionMode { Ignore }
     public enum GridControlStringId { GridRecordWithoutCaptionMessage }

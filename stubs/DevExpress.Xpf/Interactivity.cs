@@ -1,5 +1,10 @@
-// Compile-only stand-in for an unserved library (DevExpress WPF), written from its callers: behaviours and services.
+// Compile-only stand-in for an unserved library (DevExpress WPF), written from its callers: behaviours and services; the XAML view-model source and parent view model work.
+using Expression = System.Linq.Expressions.Expression;
+using System.Reflection;
 using System.Windows;
+using System.Windows.Input;
+using System.Windows.Markup;
+using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.UI.Interactivity;
 
 namespace DevExpress.Mvvm.UI.Interactivity
@@ -60,4 +65,60 @@ namespace DevExpress.Mvvm.UI
     }
 
     public class NotificationService : ServiceBase, INotificationService { }
+
+    public class EventToCommand : Behavior<FrameworkElement>
+    {
+        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(
+            "Command", typeof(ICommand), typeof(EventToCommand));
+        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register(
+            "CommandParameter", typeof(object), typeof(EventToCommand));
+
+        public string EventName { get; set; }
+        public bool PassEventArgsToCommand { get; set; }
+
+        public ICommand Command
+        {
+            get => (ICommand)GetValue(CommandProperty);
+            set => SetValue(CommandProperty, value);
+        }
+
+        public object CommandParameter
+        {
+            get => GetValue(CommandParameterProperty);
+            set => SetValue(CommandParameterProperty, value);
+        }
+    }
+
+    /// <summary>
+    /// Creates the view model of Type the way ViewModelSource.Create does, through its
+    /// parameterless constructor (a protected one included).
+    /// </summary>
+    public class ViewModelSourceExtension : MarkupExtension
+    {
+        public Type Type { get; set; }
+
+        public override object ProvideValue(IServiceProvider serviceProvider)
+        {
+            var constructor = Type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes);
+            var create = typeof(ViewModelSource).GetMethod(nameof(ViewModelSource.Create)).MakeGenericMethod(Type);
+            return create.Invoke(null, new object[] { Expression.Lambda(Expression.New(constructor)) });
+        }
+    }
+
+    /// <summary>
+    /// ParentViewModel set on a view is handed to the view's DataContext when that supports a
+    /// parent view model.
+    /// </summary>
+    public static class ViewModelExtensions
+    {
+        public static readonly DependencyProperty ParentViewModelProperty = DependencyProperty.RegisterAttached(
+            "ParentViewModel", typeof(object), typeof(ViewModelExtensions), new PropertyMetadata(null, (d, e) =>
+            {
+                if ((d as FrameworkElement)?.DataContext is ISupportParentViewModel viewModel)
+                    viewModel.ParentViewModel = e.NewValue;
+            }));
+
+        public static object GetParentViewModel(DependencyObject obj) => obj.GetValue(ParentViewModelProperty);
+        public static void SetParentViewModel(DependencyObject obj, object value) => obj.SetValue(ParentViewModelProperty, value);
+    }
 }
