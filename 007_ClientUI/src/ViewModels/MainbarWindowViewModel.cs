@@ -48,6 +48,13 @@ namespace Client.UI.ViewModels
         public virtual int LocateConnectionState { get; set; }
         private double DefaultValue { get; set; }
 
+        public MainbarWindowViewModel()
+        {
+            SubscribeConnectionState();
+            if (Managers.Settings.Instance.GeneralSettings.WindowFontSettings is INotifyPropertyChanged notifyProperty)
+                notifyProperty.PropertyChanged += NotifyProperty_PropertyChanged;
+            ThemeManager.ApplicationThemeChanged += ThemeManager_ApplicationThemeChanged;
+        }
 
         public void OnLoad()
         {
