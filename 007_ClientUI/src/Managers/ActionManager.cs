@@ -2010,7 +2010,7 @@ namespace Client.UI.Managers
             {
                 guid = (Guid)commandInfo.Args[0];
                 var window = ViewModelSource.Create(() => new LayoutCustomizationWindowViewModel() { UniqueKey = guid });
-                WindowManager.Instance.ShowWindow(nameof(Views.LayoutCustomizationWindow), window);
+                WindowManager.Instance.ShowWindow(nameof(LayoutCustomizationWindow), window);
             }
         }
     }
