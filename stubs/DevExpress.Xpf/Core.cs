@@ -115,6 +115,16 @@ namespace DevExpress.Xpf.Core
 
     public class DXTabControl : ItemsControl
     {
+        public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register(
+            "SelectedIndex", typeof(int), typeof(DXTabControl));
+
+        public int SelectedIndex
+        {
+            get => (int)GetValue(SelectedIndexProperty);
+            set => SetValue(SelectedIndexProperty, value);
+        }
+
+        public DataTemplate ItemHeaderTemplate { get; set; }
         public object SelectedItem { get; set; }
         public DXTabItem SelectedContainer { get; }
         public event EventHandler<TabControlSelectionChangedEventArgs> SelectionChanged;

@@ -53,8 +53,26 @@ namespace DevExpress.Xpf.Editors
 
     public class LookUpEditBase : PopupBaseEdit
     {
-        public IEnumerable ItemsSource { get; set; }
-        public object SelectedItem { get; set; }
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
+            "ItemsSource", typeof(IEnumerable), typeof(LookUpEditBase));
+
+        public IEnumerable ItemsSource
+        {
+            get => (IEnumerable)GetValue(ItemsSourceProperty);
+            set => SetValue(ItemsSourceProperty, value);
+        }
+
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(
+            "SelectedItem", typeof(object), typeof(LookUpEditBase));
+
+        public object SelectedItem
+        {
+            get => GetValue(SelectedItemProperty);
+            set => SetValue(SelectedItemProperty, value);
+        }
+
+        public string DisplayMember { get; set; }
+        public string ValueMember { get; set; }
         public event RoutedEventHandler SelectedIndexChanged;
     }
 

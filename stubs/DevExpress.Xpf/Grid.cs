@@ -14,8 +14,33 @@ namespace DevExpress.Xpf.Grid
     {
         public object CurrentItem { get; set; }
         public DevExpress.Data.Filtering.CriteriaOperator FilterCriteria { get; set; }
-        public object ItemsSource { get; set; }
-        public object SelectedItem { get; set; }
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
+            "ItemsSource", typeof(object), typeof(DataControlBase));
+
+        public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register(
+            "SelectedItems", typeof(IList), typeof(DataControlBase));
+
+        public object ItemsSource
+        {
+            get => GetValue(ItemsSourceProperty);
+            set => SetValue(ItemsSourceProperty, value);
+        }
+
+        public IList SelectedItems
+        {
+            get => (IList)GetValue(SelectedItemsProperty);
+            set => SetValue(SelectedItemsProperty, value);
+        }
+
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(
+            "SelectedItem", typeof(object), typeof(DataControlBase));
+
+        public object SelectedItem
+        {
+            get => GetValue(SelectedItemProperty);
+            set => SetValue(SelectedItemProperty, value);
+        }
+
         public event SelectedItemChangedEventHandler SelectedItemChanged;
         public object GetRow(int rowHandle) => null;
         public void RestoreLayoutFromStream(Stream stream) { }

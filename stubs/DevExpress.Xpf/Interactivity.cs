@@ -1,5 +1,8 @@
 // Compile-only stand-in for an unserved library (DevExpress WPF), written from its callers: behaviours and services.
+using Expression = System.Linq.Expressions.Expression;
 using System.Windows;
+using System.Windows.Input;
+using System.Windows.Markup;
 using DevExpress.Mvvm.UI.Interactivity;
 
 namespace DevExpress.Mvvm.UI.Interactivity
@@ -60,4 +63,62 @@ namespace DevExpress.Mvvm.UI
     }
 
     public class NotificationService : ServiceBase, INotificationService { }
+
+    public class EventToCommand : Behavior<DependencyObject>
+    {
+        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(
+            "Command", typeof(ICommand), typeof(EventToCommand));
+
+        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register(
+            "CommandParameter", typeof(object), typeof(EventToCommand));
+
+        public ICommand Command
+        {
+            get => (ICommand)GetValue(CommandProperty);
+            set => SetValue(CommandProperty, value);
+        }
+
+        public object CommandParameter
+        {
+            get => GetValue(CommandParameterProperty);
+            set => SetValue(CommandParameterProperty, value);
+        }
+
+        public string EventName { get; set; }
+        public bool PassEventArgsToCommand { get; set; }
+    }
+
+    /// <summary>{dxmvvm:ViewModelSource Type={x:Type T}} builds T the way ViewModelSource.Create does, protected constructors included.</summary>
+    public class ViewModelSourceExtension : MarkupExtension
+    {
+        public ViewModelSourceExtension() { }
+        public ViewModelSourceExtension(Type type) => Type = type;
+
+        public Type Type { get; set; }
+
+        public override object ProvideValue(IServiceProvider serviceProvider) =>
+            typeof(DevExpress.Mvvm.POCO.ViewModelSource).GetMethod(nameof(DevExpress.Mvvm.POCO.ViewModelSource.Create))
+                .MakeGenericMethod(Type).Invoke(null, new object[] { Expression.Lambda(Expression.New(Type.GetConstructor(
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, Type.EmptyTypes))) });
+    }
+
+    public static class ViewModelExtensions
+    {
+        public static readonly DependencyProperty ParentViewModelProperty = DependencyProperty.RegisterAttached(
+            "ParentViewModel", typeof(object), typeof(ViewModelExtensions), new PropertyMetadata((d, e) =>
+            {
+                if ((d as FrameworkElement)?.DataContext is ISupportParentViewModel viewModel) viewModel.ParentViewModel = e.NewValue;
+            }));
+
+        public static readonly DependencyProperty ParameterProperty = DependencyProperty.RegisterAttached(
+            "Parameter", typeof(object), typeof(ViewModelExtensions), new PropertyMetadata((d, e) =>
+            {
+                if ((d as FrameworkElement)?.DataContext is ISupportParameter viewModel) viewModel.Parameter = e.NewValue;
+            }));
+
+        public static object GetParentViewModel(DependencyObject obj) => obj.GetValue(ParentViewModelProperty);
+        public static void SetParentViewModel(DependencyObject obj, object value) => obj.SetValue(ParentViewModelProperty, value);
+        public static object GetParameter(DependencyObject obj) => obj.GetValue(ParameterProperty);
+        public static void SetParameter(DependencyObject obj, object value) => obj.SetValue(ParameterProperty, value);
+    }
 }

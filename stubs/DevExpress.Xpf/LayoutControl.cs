@@ -31,7 +31,15 @@ namespace DevExpress.Xpf.LayoutControl
     public class LayoutControl : LayoutGroup
     {
         public ObservableCollection<FrameworkElement> AvailableItems { get; } = new ObservableCollection<FrameworkElement>();
-        public bool IsCustomization { get; set; }
+        public static readonly DependencyProperty IsCustomizationProperty = DependencyProperty.Register(
+            "IsCustomization", typeof(bool), typeof(LayoutControl));
+
+        public bool IsCustomization
+        {
+            get => (bool)GetValue(IsCustomizationProperty);
+            set => SetValue(IsCustomizationProperty, value);
+        }
+
         public event EventHandler IsCustomizationChanged;
         public event LayoutControlReadElementFromXMLEventHandler ReadElementFromXML;
         public event LayoutControlWriteElementToXMLEventHandler WriteElementToXML;
@@ -41,7 +49,17 @@ namespace DevExpress.Xpf.LayoutControl
         public void WriteToXML(XmlWriter xml) { }
     }
 
-    public class LayoutItem : ContentControl { }
+    public class LayoutItem : ContentControl
+    {
+        public static readonly DependencyProperty LabelProperty = DependencyProperty.Register(
+            "Label", typeof(object), typeof(LayoutItem));
+
+        public object Label
+        {
+            get => GetValue(LabelProperty);
+            set => SetValue(LabelProperty, value);
+        }
+    }
 
     public class LayoutControlReadElementFromXMLEventArgs : EventArgs
     {
