@@ -1089,7 +1089,7 @@ namespace Client.UI.Managers
                     FlyoutViewModel flyoutVM = commandInfo.Args[4] as FlyoutViewModel;
                     if (flyoutVM == null) return;
 
-                    FlyoutManager.Instance.ShowFlyout(nameof(QuickEntryView), source, flyoutVM, ticketWindowViewModel);
+                    FlyoutManager.Instance.ShowFlyout(nameof(CustomQuickEntryView), source, flyoutVM, ticketWindowViewModel);
                 }
             }
         }
