@@ -21,6 +21,7 @@ using Client.UI.Services;
 using DynamicData;
 using DynamicData.Binding;
 using Client.Global;
+using ComplexTicketWindow = Client.UI.ComplexOrderTicketWindow;
 
 
 namespace Client.UI.ViewModels
