@@ -53,14 +53,41 @@ namespace DevExpress.Xpf.Editors
 
     public class LookUpEditBase : PopupBaseEdit
     {
-        public IEnumerable ItemsSource { get; set; }
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
+            "ItemsSource", typeof(IEnumerable), typeof(LookUpEditBase));
+
+        public IEnumerable ItemsSource
+        {
+            get => (IEnumerable)GetValue(ItemsSourceProperty);
+            set => SetValue(ItemsSourceProperty, value);
+        }
+
         public object SelectedItem { get; set; }
         public event RoutedEventHandler SelectedIndexChanged;
     }
 
     public class ComboBoxEdit : LookUpEditBase { }
 
-    public class DateEdit : PopupBaseEdit { }
+    public class DateEdit : PopupBaseEdit
+    {
+        public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register(
+            "MinValue", typeof(DateTime?), typeof(DateEdit));
+
+        public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register(
+            "MaxValue", typeof(DateTime?), typeof(DateEdit));
+
+        public DateTime? MinValue
+        {
+            get => (DateTime?)GetValue(MinValueProperty);
+            set => SetValue(MinValueProperty, value);
+        }
+
+        public DateTime? MaxValue
+        {
+            get => (DateTime?)GetValue(MaxValueProperty);
+            set => SetValue(MaxValueProperty, value);
+        }
+    }
 
     public class CheckEdit : BaseEdit
     {
@@ -72,7 +99,14 @@ namespace DevExpress.Xpf.Editors
         public static readonly RoutedEvent ColorChangedEvent = EventManager.RegisterRoutedEvent(
             "ColorChanged", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(PopupColorEdit));
 
-        public Color Color { get; set; }
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(
+            "Color", typeof(Color), typeof(PopupColorEdit));
+
+        public Color Color
+        {
+            get => (Color)GetValue(ColorProperty);
+            set => SetValue(ColorProperty, value);
+        }
 
         public event RoutedEventHandler ColorChanged
         {

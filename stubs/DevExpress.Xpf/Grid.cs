@@ -12,9 +12,18 @@ namespace DevExpress.Xpf.Grid
 {
     public abstract class DataControlBase : Control
     {
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
+            "ItemsSource", typeof(object), typeof(DataControlBase));
+
         public object CurrentItem { get; set; }
         public DevExpress.Data.Filtering.CriteriaOperator FilterCriteria { get; set; }
-        public object ItemsSource { get; set; }
+
+        public object ItemsSource
+        {
+            get => GetValue(ItemsSourceProperty);
+            set => SetValue(ItemsSourceProperty, value);
+        }
+
         public object SelectedItem { get; set; }
         public event SelectedItemChangedEventHandler SelectedItemChanged;
         public object GetRow(int rowHandle) => null;
@@ -50,6 +59,7 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(FocusedRowHandleProperty, value);
         }
 
+        public bool AllowEditing { get; set; } = true;
         public DataControlBase DataControl { get; }
         public ColumnBase FocusedColumn { get; set; }
         public object FocusedRow { get; set; }
@@ -86,6 +96,16 @@ namespace DevExpress.Xpf.Grid
 
     public abstract class ColumnBase : FrameworkContentElement
     {
+        public static readonly DependencyProperty UnboundExpressionProperty = DependencyProperty.Register(
+            "UnboundExpression", typeof(string), typeof(ColumnBase));
+
+        public string UnboundExpression
+        {
+            get => (string)GetValue(UnboundExpressionProperty);
+            set => SetValue(UnboundExpressionProperty, value);
+        }
+
+        public Type UnboundDataType { get; set; }
         public string FieldName { get; set; }
         public object Header { get; set; }
         public bool Visible { get; set; } = true;

@@ -1,5 +1,9 @@
 // Compile-only stand-in for an unserved library (DevExpress WPF), written from its callers: behaviours and services.
+using Expression = System.Linq.Expressions.Expression;
 using System.Windows;
+using System.Windows.Input;
+using System.Windows.Markup;
+using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.UI.Interactivity;
 
 namespace DevExpress.Mvvm.UI.Interactivity
@@ -60,4 +64,66 @@ namespace DevExpress.Mvvm.UI
     }
 
     public class NotificationService : ServiceBase, INotificationService { }
+
+    public class EventToCommand : Behavior<FrameworkElement>
+    {
+        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(
+            "Command", typeof(ICommand), typeof(EventToCommand));
+
+        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register(
+            "CommandParameter", typeof(object), typeof(EventToCommand));
+
+        public ICommand Command
+        {
+            get => (ICommand)GetValue(CommandProperty);
+            set => SetValue(CommandProperty, value);
+        }
+
+        public object CommandParameter
+        {
+            get => GetValue(CommandParameterProperty);
+            set => SetValue(CommandParameterProperty, value);
+        }
+
+        public string EventName { get; set; }
+        public bool PassEventArgsToCommand { get; set; }
+    }
+
+    // Hands the bound values to the view model that is the element's DataContext.
+    public static class ViewModelExtensions
+    {
+        public static readonly DependencyProperty ParameterProperty = DependencyProperty.RegisterAttached(
+            "Parameter", typeof(object), typeof(ViewModelExtensions), new PropertyMetadata(null, (d, e) =>
+            {
+                if ((d as FrameworkElement)?.DataContext is ISupportParameter viewModel)
+                    viewModel.Parameter = e.NewValue;
+            }));
+
+        public static readonly DependencyProperty ParentViewModelProperty = DependencyProperty.RegisterAttached(
+            "ParentViewModel", typeof(object), typeof(ViewModelExtensions), new PropertyMetadata(null, (d, e) =>
+            {
+                if ((d as FrameworkElement)?.DataContext is ISupportParentViewModel viewModel)
+                    viewModel.ParentViewModel = e.NewValue;
+            }));
+
+        public static object GetParameter(DependencyObject obj) => obj.GetValue(ParameterProperty);
+        public static void SetParameter(DependencyObject obj, object value) => obj.SetValue(ParameterProperty, value);
+        public static object GetParentViewModel(DependencyObject obj) => obj.GetValue(ParentViewModelProperty);
+        public static void SetParentViewModel(DependencyObject obj, object value) => obj.SetValue(ParentViewModelProperty, value);
+    }
+
+    // Creates the view model of the given type through ViewModelSource.Create.
+    public class ViewModelSourceExtension : MarkupExtension
+    {
+        public ViewModelSourceExtension() { }
+        public ViewModelSourceExtension(Type type) => Type = type;
+
+        public Type Type { get; set; }
+
+        public override object ProvideValue(IServiceProvider serviceProvider)
+        {
+            var constructor = Expression.Lambda(typeof(Func<>).MakeGenericType(Type), Expression.New(Type));
+            return typeof(ViewModelSource).GetMethod(nameof(ViewModelSource.Create)).MakeGenericMethod(Type).Invoke(null, new object[] { constructor });
+        }
+    }
 }
