@@ -39,6 +39,7 @@ namespace DevExpress.Xpf.Editors
 
     public class ButtonEdit : TextEdit
     {
+        public bool? AllowDefaultButton { get; set; }
         public ObservableCollection<ButtonInfoBase> Buttons { get; } = new ObservableCollection<ButtonInfoBase>();
     }
 
@@ -56,13 +57,23 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
             "ItemsSource", typeof(IEnumerable), typeof(LookUpEditBase));
 
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(
+            "SelectedItem", typeof(object), typeof(LookUpEditBase));
+
         public IEnumerable ItemsSource
         {
             get => (IEnumerable)GetValue(ItemsSourceProperty);
             set => SetValue(ItemsSourceProperty, value);
         }
 
-        public object SelectedItem { get; set; }
+        public object SelectedItem
+        {
+            get => GetValue(SelectedItemProperty);
+            set => SetValue(SelectedItemProperty, value);
+        }
+
+        public string DisplayMember { get; set; }
+        public string ValueMember { get; set; }
         public event RoutedEventHandler SelectedIndexChanged;
     }
 

@@ -1,0 +1,20 @@
+using Client.UI.ViewModels;
+using DevExpress.Mvvm.POCO;
+using DevExpress.Xpf.Core;
+
+namespace Client.UI
+{
+    /// <summary>
+    /// Interaction logic for OptionPositionWindow.xaml
+    /// </summary>
+    public partial class OptionPositionWindow : ThemedWindow
+    {
+        public OptionPositionWindow()
+        {
+            // Set before the markup loads, so the view finds its parent at once; a data context
+            // passed to WindowManager replaces it when the window is shown.
+            DataContext = ViewModelSource.Create(() => new OptionPositionWindowViewModel());
+            InitializeComponent();
+        }
+    }
+}
