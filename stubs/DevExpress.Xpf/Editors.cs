@@ -40,6 +40,7 @@ namespace DevExpress.Xpf.Editors
 
     public class ButtonEdit : TextEdit
     {
+        public bool? AllowDefaultButton { get; set; }
         public ObservableCollection<ButtonInfoBase> Buttons { get; } = new ObservableCollection<ButtonInfoBase>();
     }
 
@@ -79,7 +80,26 @@ namespace DevExpress.Xpf.Editors
 
     public class ComboBoxEdit : LookUpEditBase { }
 
-    public class DateEdit : PopupBaseEdit { }
+    public class DateEdit : PopupBaseEdit
+    {
+        public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register(
+            "MinValue", typeof(DateTime?), typeof(DateEdit));
+
+        public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register(
+            "MaxValue", typeof(DateTime?), typeof(DateEdit));
+
+        public DateTime? MinValue
+        {
+            get => (DateTime?)GetValue(MinValueProperty);
+            set => SetValue(MinValueProperty, value);
+        }
+
+        public DateTime? MaxValue
+        {
+            get => (DateTime?)GetValue(MaxValueProperty);
+            set => SetValue(MaxValueProperty, value);
+        }
+    }
 
     public class CheckEdit : BaseEdit
     {
@@ -91,7 +111,14 @@ namespace DevExpress.Xpf.Editors
         public static readonly RoutedEvent ColorChangedEvent = EventManager.RegisterRoutedEvent(
             "ColorChanged", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(PopupColorEdit));
 
-        public Color Color { get; set; }
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(
+            "Color", typeof(Color), typeof(PopupColorEdit));
+
+        public Color Color
+        {
+            get => (Color)GetValue(ColorProperty);
+            set => SetValue(ColorProperty, value);
+        }
 
         public event RoutedEventHandler ColorChanged
         {

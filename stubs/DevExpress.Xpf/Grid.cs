@@ -85,6 +85,7 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(FocusedRowHandleProperty, value);
         }
 
+        public bool AllowEditing { get; set; } = true;
         public DataControlBase DataControl { get; }
         public ColumnBase FocusedColumn { get; set; }
         public object FocusedRow { get; set; }
@@ -137,6 +138,16 @@ namespace DevExpress.Xpf.Grid
 
     public abstract class ColumnBase : FrameworkContentElement
     {
+        public static readonly DependencyProperty UnboundExpressionProperty = DependencyProperty.Register(
+            "UnboundExpression", typeof(string), typeof(ColumnBase));
+
+        public string UnboundExpression
+        {
+            get => (string)GetValue(UnboundExpressionProperty);
+            set => SetValue(UnboundExpressionProperty, value);
+        }
+
+        public Type UnboundDataType { get; set; }
         public string FieldName { get; set; }
         public object Header { get; set; }
         public bool Visible { get; set; } = true;
