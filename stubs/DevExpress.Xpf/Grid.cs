@@ -85,7 +85,6 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(FocusedRowHandleProperty, value);
         }
 
-        public bool AllowEditing { get; set; } = true;
         public DataControlBase DataControl { get; }
         public ColumnBase FocusedColumn { get; set; }
         public object FocusedRow { get; set; }
