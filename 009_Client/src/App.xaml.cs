@@ -11,7 +11,6 @@ using Shared.WPF.Services;
 using DevExpress.Data;
 using DevExpress.Xpf.Core;
 using ConfigServiceProvider = Client.Providers.ServiceProviders.ConfigServiceProvider;
-using OMSClient = Client.UI.MainWindow;
 using DevExpress.Mvvm;
 using Microsoft.Extensions.DependencyInjection;
 using DevExpress.Xpf.Bars;

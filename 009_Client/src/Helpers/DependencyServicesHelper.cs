@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Client.Providers;
 using DevExpress.Mvvm;
+using IServiceProvider = System.IServiceProvider;
 
 namespace Client.Helpers
 {
