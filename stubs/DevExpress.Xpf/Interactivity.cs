@@ -1,4 +1,4 @@
-// Compile-only stand-in for an unserved library (DevExpress WPF), written from its callers: behaviours and services; the XAML view-model source and parent view model work.
+// Stand-in for an unserved library (DevExpress WPF), written from its callers: behaviours attach, services register with their view model, EventToCommand runs its command; the XAML view-model source and parent view model work.
 using Expression = System.Linq.Expressions.Expression;
 using System.Windows;
 using System.Windows.Input;
@@ -9,7 +9,13 @@ namespace DevExpress.Mvvm.UI.Interactivity
 {
     public abstract class Behavior : Freezable
     {
-        public DependencyObject AssociatedObject { get; }
+        public DependencyObject AssociatedObject { get; private set; }
+
+        internal void Attach(DependencyObject obj)
+        {
+            AssociatedObject = obj;
+            OnAttached();
+        }
 
         protected virtual void OnAttached() { }
         protected virtual void OnDetaching() { }
@@ -34,6 +40,9 @@ namespace DevExpress.Mvvm.UI.Interactivity
             if (behaviors == null)
             {
                 behaviors = new BehaviorCollection();
+                // Each behaviour added from XAML is attached to the element that holds the collection.
+                ((System.Collections.Specialized.INotifyCollectionChanged)behaviors).CollectionChanged += (_, e) =>
+                    e.NewItems?.OfType<Behavior>().ToList().ForEach(behavior => behavior.Attach(obj));
                 obj.SetValue(BehaviorsProperty, behaviors);
             }
             return behaviors;
@@ -43,7 +52,17 @@ namespace DevExpress.Mvvm.UI.Interactivity
 
 namespace DevExpress.Mvvm.UI
 {
-    public abstract class ServiceBase : Behavior<FrameworkElement> { }
+    // A service registers itself with the view model of the element it is attached to.
+    public abstract class ServiceBase : Behavior<FrameworkElement>
+    {
+        protected override void OnAttached()
+        {
+            Register(AssociatedObject.DataContext);
+            AssociatedObject.DataContextChanged += (_, e) => Register(e.NewValue);
+        }
+
+        private void Register(object dataContext) => (dataContext as ISupportServices)?.ServiceContainer.RegisterService(this);
+    }
 
     public class KeyToCommand : Behavior<FrameworkElement>
     {
@@ -86,6 +105,20 @@ namespace DevExpress.Mvvm.UI
 
         public string EventName { get; set; }
         public bool PassEventArgsToCommand { get; set; }
+
+        // Runs Command when the element raises EventName, with the event args or CommandParameter.
+        protected override void OnAttached()
+        {
+            var eventInfo = AssociatedObject.GetType().GetEvent(EventName ?? "Loaded");
+            var handler = GetType().GetMethod(nameof(OnEvent), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            eventInfo?.AddEventHandler(AssociatedObject, Delegate.CreateDelegate(eventInfo.EventHandlerType, this, handler));
+        }
+
+        private void OnEvent(object sender, EventArgs e)
+        {
+            var parameter = PassEventArgsToCommand ? e : CommandParameter;
+            if (Command?.CanExecute(parameter) == true) Command.Execute(parameter);
+        }
     }
 
     /// <summary>{dxmvvm:ViewModelSource Type={x:Type T}} builds T the way ViewModelSource.Create does, protected constructors included.</summary>
