@@ -47,6 +47,8 @@ namespace DevExpress.Xpf.LayoutControl
         public void UpdateWindowSize() { }
         public void ReadFromXML(XmlReader xml) { }
         public void WriteToXML(XmlWriter xml) { }
+        // Found by name through reflection (LayoutControlHelper): names an element read back from XML.
+        private void SetID(FrameworkElement element, string id) => element.Name = id;
     }
 
     public class LayoutItem : ContentControl
