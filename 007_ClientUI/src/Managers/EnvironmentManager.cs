@@ -532,11 +532,11 @@ namespace Client.UI.Managers
                             endpoint.backUpEndpoints.Add(config);
                             return;
                         }
-                        // The backup is filled from the shared default for its Type. If the main
-                        // endpoint uses the same Type, the main endpoint's settings in that same
-                        // object are overwritten by the backup's.
-                        this.ExtractConfigurations(defaultConfig, y, typeof(EndPointConfigurationDTO));
-                        EndPointConfiguration config2 = defaultConfig[y.Type];
+                        // The backup is filled from a fresh default for its Type, so a main
+                        // endpoint of the same Type keeps its own settings.
+                        var defaults = new EnvironmentManager().defaultConfig;
+                        this.ExtractConfigurations(defaults, y, typeof(EndPointConfigurationDTO));
+                        EndPointConfiguration config2 = defaults[y.Type];
                         config2.Name = y.Name;
                         config2.precedence = y.precedence;
                         endpoint.backUpEndpoints.Add(config2);
