@@ -245,18 +245,21 @@ public class StartupJobTests(TradingDay day) : IClassFixture<TradingDay>
         Assert.Equal(("ComplexAuditTrail_B1", "SELECT * FROM \"AuditTrail\".AUDITTRAIL WHERE (IsOptionTrade=TRUE OR IsComplexTrade=TRUE) Order By VersionMaj ASC"), (complex.QueryKey, complex.Query));
     }
 
-    // J62: the clock message goes to the booth's order server, and its time, moved by its offset, comes back.
+    // J62: the clock message goes to the booth's order server, and its time, moved by its offset and half the round
+    // trip, comes back.
     [Fact]
     public void The_server_clock_shows_the_order_servers_time_moved_by_its_offset()
     {
         var command = new CommandInfo { Command = "GetServerTime", Args = new object[1] };
 
+        var roundTrip = Stopwatch.StartNew();
         ActionManager.Instance.PerformAction(command);
+        roundTrip.Stop();
 
         Assert.True(day.Orders.TryTake(out var message, TimeSpan.FromSeconds(5)));
         Assert.Equal((10008, "B1"), (message.GetValue<int>("MsgType"), message.GetValue<string>("BoothID")));
         var time = Assert.IsType<DateTime>(command.Args[0]);
-        Assert.InRange(time - new DateTime(2025, 1, 2, 10, 30, 0), TimeSpan.Zero, TimeSpan.FromSeconds(5));
+        Assert.InRange(time - new DateTime(2025, 1, 2, 10, 30, 0), TimeSpan.Zero, roundTrip.Elapsed / 2);
     }
 }
 

@@ -1873,7 +1873,7 @@ namespace Client.UI.Managers
                 string serverResponse = Client.Providers.Utilities.Helper.SendDatatoServiceProvider("OrderExec", inputData) as string;
                 // The elapsed count is read before Stop, so it covers only the send call and the
                 // wait for its reply, not the parsing that follows.
-                long elapsedWatchTicks = watch.ElapsedTicks;
+                long elapsedWatchTicks = watch.Elapsed.Ticks;
                 watch.Stop();
                 _logger.Info("{Class} : {Method}, Parsing Server Response for Time.", nameof(ActionManager), nameof(GetServerTime));
 
