@@ -72,7 +72,8 @@ public sealed class TradingDay : IDisposable
                 new() { Name = "Logon", Type = "Logon", QueryIP = logon },
                 new() { Name = "StaticDataEndPoint", Type = "StaticDataEndPoint", QueryIP = json.query, StreamIP = json.stream, QueyTimeoutStr = "00:00:05" },
                 new() { Name = "QueryEndPointDTO", Type = "QueryEndPointDTO", QueryIP = dto.query, StreamIP = dto.stream, QueyTimeoutStr = "00:00:05" },
-                new() { Name = "B1VT", Type = "OrderExec", QueryIP = Address(((IPEndPoint)orderServer.LocalEndpoint).Port), QueyTimeoutStr = "00:00:05" }
+                new() { Name = "B1VT", Type = "OrderExec", QueryIP = Address(((IPEndPoint)orderServer.LocalEndpoint).Port), QueyTimeoutStr = "00:00:05" },
+                new() { Name = "ProfileServer", Type = "http", QueryIP = "http://127.0.0.1:5080" }
             }
         };
         var config = Peers.Serve<LogonRequestDTO, ResponseDTO>(ProtoBufChannel.Instance, request => request.UserName == Session.User
@@ -185,8 +186,8 @@ public class StartupJobTests(TradingDay day) : IClassFixture<TradingDay>
         Assert.Contains(day.Logons, logon => logon.QueryKey == day.Logon.QueryKey && logon.BoothID == Session.Booth);
     }
 
-    // J6: after the login every endpoint of the config is built, and the booths' easy- and hard-to-borrow list
-    // streams into StaticData.
+    // J6: after the login every endpoint of the config is built (an http one with the default time-out), and the
+    // booths' easy- and hard-to-borrow list streams into StaticData.
     [Fact]
     public void The_trading_day_loads_the_etb_htb_list_of_the_traders_booths()
     {
@@ -197,6 +198,8 @@ public class StartupJobTests(TradingDay day) : IClassFixture<TradingDay>
         Eventually(() => StaticData.Instance.ETBHTBSymbolList.Count == 2);
         Assert.Equal("MSFT", StaticData.Instance.ETBHTBSymbolList["B1_MSFT"].GetValue<string>("Symbol"));
         Assert.Contains(day.JsonQueries, query => query.GetValue<string>("Query") == "SELECT * FROM \"EasyToBorrow\".EasyToBorrow WHERE  ( BoothID IN ( 'B1') )");
+        var profileServer = (HttpEndpointConfiguration)EndPointManager.Instance.GetHttpEndPoint("ProfileServer");
+        Assert.Equal(("http://127.0.0.1:5080", TimeSpan.FromSeconds(30)), (profileServer.QueryEndPoint, profileServer.QueryTimeout));
     }
 
     private sealed class SaveDialog(string file) : ISaveFileDialogService
