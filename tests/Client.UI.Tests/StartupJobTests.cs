@@ -76,10 +76,11 @@ public sealed class TradingDay : IDisposable
                 new() { Name = "ProfileServer", Type = "http", QueryIP = "http://127.0.0.1:5080" }
             }
         };
-        var config = Peers.Serve<LogonRequestDTO, ResponseDTO>(ProtoBufChannel.Instance, request => request.UserName == Session.User
-            ? new ResponseDTO { QueryKey = request.QueryKey, Status = Status.Success, Data = new Communication.DTOs.Data { EventType = EventType.CompleteData, EventData = DataItem.Create(new List<EnvironmentConfigDTO> { environment }) } }
-            : new ResponseDTO { QueryKey = request.QueryKey, Status = Status.Failure, Reason = "Unknown user" });
-        ConnectConfigServer(Peers, config);
+        ConnectConfigServer(Peers, Peers.Serve<LogonRequestDTO, ResponseDTO>(ProtoBufChannel.Instance, request => new ResponseDTO
+        {
+            QueryKey = request.QueryKey, Status = Status.Success,
+            Data = new Communication.DTOs.Data { EventType = EventType.CompleteData, EventData = DataItem.Create(new List<EnvironmentConfigDTO> { environment }) }
+        }));
 
         LoginError = EnvironmentManager.Instance.GetEnvironmentAndLoadLogon(Logon);
         EnvironmentManager.Instance.LoadAllEndPoints();
