@@ -1,0 +1,227 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Dynamic;
+using System.Linq.Dynamic.Core;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Client.Communication;
+using Client.Communication.Configurations;
+using Client.Communication.DTOs;
+using Client.Communication.EndPoints;
+using Client.Communication.ProtocolChannel;
+using Client.Global.CustomCollections;
+using Client.Global.Extensions;
+using Client.Providers;
+using Client.Providers.Interfaces;
+using Client.UI.Data;
+using Client.UI.Interfaces;
+using DevExpress.Mvvm;
+using static Client.Tests.Peers;
+
+namespace Client.UI.Tests;
+
+// The servers the order-entry, blotter, position and market-data jobs reach, played on 127.0.0.1, with every
+// provider of Client.Providers registered against them, and StaticData holding what the login and the static-data
+// load would have put there for one trader (that load itself ends at a WPF colour palette).
+public sealed class UIServers : IDisposable
+{
+    public const string Account = "ACC12", Booth = "BTH12", Route = "DST12", VtID = "BTH12VT";
+    public static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+
+    public readonly Client.Tests.Peers Peers = new();
+    public readonly BlockingCollection<ExpandoObject> Orders = new();
+    public readonly ConcurrentQueue<QueryRequestDTO> Queries = new();
+    public readonly Client.Tests.Handler<QueryRequestDTO, ResponseDTO> Dto;
+    public readonly Client.Tests.Handler<Dictionary<uint, string>, ExpandoObject> Mkt = new(MktReply);
+    private readonly List<string> names = new();
+
+    private readonly string metaFile = Path.Combine(Path.GetTempPath(), $"oe-{Guid.NewGuid()}.xml");
+
+    public UIServers()
+    {
+        Dto = new(DtoReply);
+        try
+        {
+            Start();
+        }
+        catch (Exception)
+        {
+            Dispose();
+            throw;
+        }
+    }
+
+    private void Start()
+    {
+        ParsingConfig.Default.CustomTypeProvider = new Client.Tests.ExpandoTypeProvider();
+        foreach (var (name, type) in new[] { ("ProtoBufChannel", "ProtoBufChannel"), ("FlexBuffer", "FlexBufferChannel") })
+            ProtocolChannelManager.Instance.Initialize(new ProtocolChannelConfiguration { ProtocolTypeName = "Client.Communication.ProtocolChannel." + type, Name = name });
+        // The order server's wire layout: the header tags, then the FIX-tagged fields the tests read back.
+        File.WriteAllText(metaFile, """
+            <ObjectMetaData>
+              <Length LengthOf="Message" LengthLocation="PrependedToMessage" IncludeLengthBytes="No" />
+              <Header Name="MessageTag" Type="System.Int32" />
+              <Header Name="SubMessageTag" Type="System.Int32" />
+              <Body Tag="1" Name="Account" /><Body Tag="11" Name="QOrderID" /><Body Tag="38" Name="OrderQty" />
+              <Body Tag="40" Name="OrdType" /><Body Tag="44" Name="Price" /><Body Tag="50" Name="BoothID" />
+              <Body Tag="54" Name="Side" /><Body Tag="55" Name="Symbol" /><Body Tag="59" Name="TimeInForce" />
+              <Body Tag="77" Name="OpenClose" /><Body Tag="100" Name="Destination" /><Body Tag="109" Name="ClientID" />
+              <Body Tag="201" Name="PutOrCall" /><Body Tag="202" Name="StrikePrice" /><Body Tag="204" Name="CustomerOrFirm" />
+              <Body Tag="9000" Name="ComplexOrderFields" /><Body Tag="9001" Name="OriginatingUserDesc" />
+            </ObjectMetaData>
+            """);
+        ProtocolChannelManager.Instance.Initialize(new OEChannelConfiguration
+        {
+            ProtocolTypeName = "Client.Communication.ProtocolChannel.OEChannel", Name = "OEChannel", EncodingName = "ASCII", ProtocolMetaFileName = metaFile
+        });
+
+        var dto = Peers.ServeStream(ProtoBufChannel.Instance, Dto);
+        var mkt = Peers.ServeStream(FlexBufferChannel.Instance, Mkt);
+        foreach (var name in new[] { "QueryEndPointDTO", "LocateEndPointDTO" })
+            Add(Stream<QueryRequestDTO, Communication.DTOs.Data, ResponseDTO>(name, "ProtoBufChannel", dto,
+                new[] { "it.QueryKey", "it.QueryKey", "it.SeekInfo", "it.Data", "it.RequestType" }));
+        Add(Stream<Dictionary<uint, string>, ExpandoObject, ExpandoObject>("MktEndPoint", "FlexBuffer", mkt,
+            new[] { "string(it.First().Value) + \"|\"", "string(object(it).Symbol)", "1", "it", "int(it.First().Key) == 0 ? 1 : int(it.First().Key) == 1 ? 2 : int(it.First().Key) == 3 ? 4 : 0" }));
+        Add(new QueryEndPointConfiguration
+        {
+            EndPointType = typeof(QueryEndPoint<string, Dictionary<uint, string>, ExpandoObject>), Name = "MktQueryEndPoint", QueyTimeout = TimeSpan.FromSeconds(2), ProtocolChannelName = "FlexBuffer",
+            QueryEndPoint = Peers.Serve<Dictionary<uint, string>, ExpandoObject>(FlexBufferChannel.Instance, request => Row(("Symbol", request[4].Split(';')[1])))
+        });
+
+        // The booth's order server, reached under the booth's VtID as OrderManager names it.
+        var port = FreePort();
+        var server = new OrderExecServiceEndPoint<ExpandoObject, object>(new OrderExecServiceEndPointConfiguration { Port = port, ProtocolChannel = ProtocolChannelManager.Instance.GetChannel("OEChannel") },
+            new Client.Tests.Handler<ExpandoObject, object>(order => { Orders.Add(order); return null; }));
+        Peers.Add(server.Dispose);
+        Add(new QueryEndPointConfiguration { EndPointType = typeof(OrderExecEndPoint<ExpandoObject>), Name = VtID, QueryEndPoint = Address(port), QueyTimeout = Wait, ProtocolChannelName = "OEChannel" });
+        Eventually(() => { try { new System.Net.Sockets.TcpClient("127.0.0.1", port).Dispose(); return true; } catch (System.Net.Sockets.SocketException) { return false; } });
+
+        // As DependencyServicesHelper finds them; each one initializes against the endpoints above, or stays unused.
+        GlobalProvider.Instance.ClearAllProvider();
+        var providers = Assembly.Load("Client.Providers").GetTypes()
+            .Where(type => type.IsClass && !type.IsAbstract && type.GetInterfaces().Contains(typeof(IProvider)))
+            .Select(type => (IProvider)Activator.CreateInstance(type)).ToList();
+        providers.ForEach(GlobalProvider.Instance.AddProvider);
+        foreach (var provider in providers)
+            try { provider.Initialize(EndPointManager.Instance); } catch (Exception) { }
+        SeedStaticData();
+    }
+
+    public void Dispose()
+    {
+        GlobalProvider.Instance.ClearAllProvider();
+        names.ForEach(EndPointManager.Instance.RemoveEndPoint);
+        Peers.Dispose();
+        File.Delete(metaFile);
+    }
+
+    public static void Eventually(Func<bool> condition)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed < Wait) Thread.Sleep(20);
+        Assert.True(condition());
+    }
+
+    private void Add(EndPointConfiguration configuration)
+    {
+        EndPointManager.Instance.Initialize(configuration);
+        names.Add(configuration.Name);
+    }
+
+    private static StreamableQueryEndPointConfiguration<string, TRequest, TResponse, TReply, long> Stream<TRequest, TResponse, TReply>(
+        string name, string channel, (string query, string stream) peer, string[] selectors) => new()
+    {
+        EndPointType = typeof(SubscriberEndPoint<string, TRequest, TResponse, TReply, long>), Name = name, QueryEndPoint = peer.query, StreamEndpoint = peer.stream,
+        ProtocolChannelName = channel, QueyTimeout = TimeSpan.FromSeconds(2), HeartbeatInterval = TimeSpan.FromSeconds(1),
+        RequestsKeySelectorStr = selectors[0], ReplyKeySelectorStr = selectors[1], ReplySeekInfoSelectorStr = selectors[2], ReplyResponseSelectorStr = selectors[3], RequestsTypeSelectorStr = selectors[4]
+    };
+
+    // The query servers answer from the query they are sent: one row per account the query is restricted to.
+    private ResponseDTO DtoReply(QueryRequestDTO request)
+    {
+        Queries.Enqueue(request);
+        var accounts = Regex.Match(request.Query ?? "", @"Account IN \(([^)]*)\)", RegexOptions.IgnoreCase).Groups[1].Value
+            .Split(',').Select(account => account.Trim(' ', '\'')).Where(account => account != "").ToList();
+        DataItem rows = request.Cache switch
+        {
+            "Orders" => DataItem.Create(accounts.Select(account => new OrderDTO { ID = $"o-{account}", Account = account, Symbol = "IBM", BoothID = Booth }).ToList()),
+            "Executions" => DataItem.Create(accounts.Select(account => new ExecutionDTO { ID = $"e-{account}", Account = account, Symbol = "IBM" }).ToList()),
+            "AuditTrail" => DataItem.Create(accounts.Select(account => new Communication.DTOs.AuditTrailDTO { ID = $"a-{account}", Account = account, Symbol = "IBM" }).ToList()),
+            "PositionTrails" => DataItem.Create(accounts.Select(account => new PositionTrailDTO { ID = $"t-{account}", Account = account, Symbol = "IBM" }).ToList()),
+            "LocateSummary" => DataItem.Create(accounts.Select(account => new LocateSummaryDTO { ID = $"s-{account}", Account = account, BoothID = Booth, Symbol = "ORCL" }).ToList()),
+            "Positions" => DataItem.Create(accounts.Select(account => new PositionDTO { ID = $"{Booth}-ORCL-{account}", Account = account, BoothID = Booth, Symbol = "ORCL" }).ToList()),
+            _ => null
+        };
+        return new ResponseDTO { QueryKey = request.QueryKey, SeekInfo = 1, Status = Status.Success, Data = new Communication.DTOs.Data { EventType = EventType.CompleteData, EventData = rows } };
+    }
+
+    // A level-1 quote for the symbol subscribed (after a server's latency, so the provider has subscribed).
+    private static ExpandoObject MktReply(Dictionary<uint, string> request)
+    {
+        Thread.Sleep(50);
+        return Row(("Symbol", request.First().Value + "|"), ("Bid", 1.5), ("Ask", 1.75), ("Last", 1.6), ("Close", 1.4));
+    }
+
+    public static ExpandoObject Row(params (string Key, object Value)[] fields)
+    {
+        var row = new ExpandoObject();
+        foreach (var (key, value) in fields)
+            row.AddOrUpdate(key, value);
+        return row;
+    }
+
+    // What the login (user, booth) and the static-data load leave in StaticData for this trader; kept when another
+    // test has put the same rows there already.
+    private static void SeedStaticData()
+    {
+        var data = StaticData.Instance;
+        if (string.IsNullOrEmpty(data.BoothID))
+        {
+            typeof(StaticData).GetProperty(nameof(StaticData.BoothID))!.SetValue(data, Booth);
+            typeof(StaticData).GetProperty(nameof(StaticData.OriginatingUserDesc))!.SetValue(data, "trader12");
+        }
+        Fill("cmbSides", Row(("Value", "1"), ("Name", "Buy"), ("ShortDesc", "B")), Row(("Value", "2"), ("Name", "Sell"), ("ShortDesc", "S")),
+            Row(("Value", "5"), ("Name", "Short"), ("ShortDesc", "SS")));
+        Fill("cmbAccounts", Row(("Value", Account), ("Name", "Account 12"), ("Booth", Booth)));
+        Fill("cmbOrderTypes", Row(("Value", "1"), ("Name", "Mkt")), Row(("Value", "2"), ("Name", "Lmt")));
+        Fill("cmbOptionOrderTypes", Row(("Value", "2"), ("Name", "Lmt")));
+        Fill("cmbTIF", Row(("Value", "0"), ("Name", "Day")));
+        Fill("cmbOptionTIF", Row(("Value", "0"), ("Name", "Day")));
+        Fill("cmbPutCall", Row(("Value", "0"), ("Name", "Put")), Row(("Value", "1"), ("Name", "Call")));
+        Fill("cmbCustomerOrFirm", Row(("Value", "0"), ("Name", "Customer")));
+        Fill("cmbDestinations", Row(("Value", Route), ("Name", "Route 12")));
+        Fill("cmbBoothList", Row(("Value", Booth), ("BoothID", Booth), ("VtID", VtID)));
+        var relation = Row(("Account", Account), ("RecordID", Route), ("Name", "Route 12"), ("Value", Route));
+        foreach (var field in new[] { "cmbEquityDestinationsAccountRelationWith", "cmbOptionsDestinationsAccountRelationWith", "cmbComplexDestinationsAccountRelationWith" })
+        {
+            var byAccount = (Dictionary<string, ObservableKeyedCollection<string, ExpandoObject>>)Field(field);
+            if (!byAccount.ContainsKey(Account))
+                byAccount[Account] = new(x => x.GetValue<string>("Account") + "_" + x.GetValue<string>("RecordID")) { relation };
+        }
+    }
+
+    private static object Field(string name) => typeof(StaticData).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(StaticData.Instance);
+
+    private static void Fill(string field, params ExpandoObject[] rows)
+    {
+        var collection = (ObservableKeyedCollection<string, ExpandoObject>)Field(field);
+        foreach (var row in rows.Where(row => !collection.Contains(row.GetValue<string>(field == "cmbBoothList" ? "BoothID" : "Value"))))
+            collection.Add(row);
+    }
+}
+
+// The message boxes the order manager shows, answered as the trader would.
+public sealed class Trader : ICustomMessageBoxService
+{
+    public readonly List<string> Shown = new();
+    public MessageResult Answer = MessageResult.Yes;
+
+    public MessageResult ShowMessage(string messageBoxText, string caption, MessageButton button, MessageIcon icon)
+    {
+        Shown.Add(messageBoxText);
+        return Answer;
+    }
+
+    public MessageResult Show(string messageBoxText, string caption, MessageButton button, MessageIcon icon, MessageResult defaultResult) =>
+        ShowMessage(messageBoxText, caption, button, icon);
+}
