@@ -136,20 +136,22 @@ public sealed class UIServers : IDisposable
         RequestsKeySelectorStr = selectors[0], ReplyKeySelectorStr = selectors[1], ReplySeekInfoSelectorStr = selectors[2], ReplyResponseSelectorStr = selectors[3], RequestsTypeSelectorStr = selectors[4]
     };
 
-    // The query servers answer from the query they are sent: one row per account the query is restricted to.
+    // The query servers answer from the query they are sent: one row for each account it is restricted to (not one
+    // it excludes), and one for each order it names.
     private ResponseDTO DtoReply(QueryRequestDTO request)
     {
         Queries.Enqueue(request);
-        var accounts = Regex.Match(request.Query ?? "", @"Account IN \(([^)]*)\)", RegexOptions.IgnoreCase).Groups[1].Value
-            .Split(',').Select(account => account.Trim(' ', '\'')).Where(account => account != "").ToList();
+        var keys = Regex.Matches(request.Query ?? "", @"(?<!NOT\()Account IN \(([^)]*)\)|QOrderID = (\d+)", RegexOptions.IgnoreCase)
+            .SelectMany(match => (match.Groups[1].Success ? match.Groups[1].Value : match.Groups[2].Value).Split(','))
+            .Select(key => key.Trim(' ', '\'')).Where(key => key != "").ToList();
         DataItem rows = request.Cache switch
         {
-            "Orders" => DataItem.Create(accounts.Select(account => new OrderDTO { ID = $"o-{account}", Account = account, Symbol = "IBM", BoothID = Booth }).ToList()),
-            "Executions" => DataItem.Create(accounts.Select(account => new ExecutionDTO { ID = $"e-{account}", Account = account, Symbol = "IBM" }).ToList()),
-            "AuditTrail" => DataItem.Create(accounts.Select(account => new Communication.DTOs.AuditTrailDTO { ID = $"a-{account}", Account = account, Symbol = "IBM" }).ToList()),
-            "PositionTrails" => DataItem.Create(accounts.Select(account => new PositionTrailDTO { ID = $"t-{account}", Account = account, Symbol = "IBM" }).ToList()),
-            "LocateSummary" => DataItem.Create(accounts.Select(account => new LocateSummaryDTO { ID = $"s-{account}", Account = account, BoothID = Booth, Symbol = "ORCL" }).ToList()),
-            "Positions" => DataItem.Create(accounts.Select(account => new PositionDTO { ID = $"{Booth}-ORCL-{account}", Account = account, BoothID = Booth, Symbol = "ORCL" }).ToList()),
+            "Orders" => DataItem.Create(keys.Select(key => new OrderDTO { ID = $"o-{key}", Account = key, Symbol = "IBM", BoothID = Booth }).ToList()),
+            "Executions" => DataItem.Create(keys.Select(key => new ExecutionDTO { ID = $"e-{key}", Account = key, Symbol = "IBM" }).ToList()),
+            "AuditTrail" => DataItem.Create(keys.Select(key => new Communication.DTOs.AuditTrailDTO { ID = $"a-{key}", Symbol = "IBM" }).ToList()),
+            "PositionTrails" => DataItem.Create(keys.Select(key => new PositionTrailDTO { ID = $"t-{key}", Account = key, Symbol = "IBM" }).ToList()),
+            "LocateSummary" => DataItem.Create(keys.Select(key => new LocateSummaryDTO { ID = $"s-{key}", Account = key, BoothID = Booth, Symbol = "ORCL" }).ToList()),
+            "Positions" => DataItem.Create(keys.Select(key => new PositionDTO { ID = $"{Booth}-ORCL-{key}", Account = key, BoothID = Booth, Symbol = "ORCL" }).ToList()),
             _ => null
         };
         return new ResponseDTO { QueryKey = request.QueryKey, SeekInfo = 1, Status = Status.Success, Data = new Communication.DTOs.Data { EventType = EventType.CompleteData, EventData = rows } };
@@ -180,6 +182,11 @@ public sealed class UIServers : IDisposable
             typeof(StaticData).GetProperty(nameof(StaticData.BoothID))!.SetValue(data, Booth);
             typeof(StaticData).GetProperty(nameof(StaticData.OriginatingUserDesc))!.SetValue(data, "trader12");
         }
+        // The market-data agreements the trader has accepted.
+        data.MarketDataAggrementsAccepted ??= new List<string> { "P12" };
+        // The Bootstrapper builds the query table once the user and booth are known.
+        if (QueryGenerator.Instance.queryDatas.Count == 0)
+            QueryGenerator.Instance.LoadData();
         Fill("cmbSides", Row(("Value", "1"), ("Name", "Buy"), ("ShortDesc", "B")), Row(("Value", "2"), ("Name", "Sell"), ("ShortDesc", "S")),
             Row(("Value", "5"), ("Name", "Short"), ("ShortDesc", "SS")));
         Fill("cmbAccounts", Row(("Value", Account), ("Name", "Account 12"), ("Booth", Booth)));

@@ -1,0 +1,62 @@
+using Client.LibBO.Transactional;
+using Client.Providers;
+using Client.Providers.DataProviders;
+using Client.Providers.Interfaces;
+using Client.UI.Data;
+using DynamicData;
+
+namespace Client.UI.Tests;
+
+// Blotters, audit trails and positions: the query each window's view model sets as its Parameter, through the
+// provider it names, to the rows the window's grid is bound to. The view models themselves need WPF.
+[Collection("NetMQ")]
+public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
+{
+    private static IObservableCache<T, string> Rows<T>(QueryRequest request) =>
+        GlobalProvider.Instance.GetProvider<IStreamableDataProvider<QueryDetail>>(request.Provider).GetData<IObservableCache<T, string>>(request.QueryObject);
+
+    private string QueryOf(string queryKey) => servers.Queries.Last(query => query.QueryKey == queryKey).Query;
+
+    [Fact]
+    public void Order_blotters_ask_for_the_traders_accounts_and_the_unknown_account_blotter_for_the_others()
+    {
+        QueryGenerator.Instance.GlobalQueryCondition = QueryGenerator.Instance.GlobalQueryPredicate = null;
+        // As TabsViewModel builds them for the equity and option blotters, and for the unknown-account blotter with the
+        // BlotterWindowViewModel's parameter.
+        var orders = Rows<Order>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.Orders));
+        var options = Rows<Order>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.OpenOrdersOptionTrade));
+        var executions = Rows<Execution>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.Executions));
+        Rows<Order>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.UnknownAccountAllOrders, false, $"((NOT(ACCOUNT IN ('{UIServers.Account}')) AND BOOTHID = '{UIServers.Booth}' ))", "", "unknown"));
+
+        UIServers.Eventually(() => orders.Lookup("o-ACC12").HasValue && options.Lookup("o-ACC12").HasValue && executions.Lookup("e-ACC12").HasValue
+            && servers.Queries.Any(query => query.QueryKey == "unknown"));
+        Assert.Equal("SELECT * FROM \"Orders\".\"ORDER\" WHERE IsOptionTrade=FALSE AND  ( Account IN (  'ACC12' ) )", QueryOf("trader12_BTH12_Orders"));
+        Assert.StartsWith("SELECT * FROM \"Orders\".\"ORDER\" WHERE IsOptionTrade=TRUE AND ( StatusDesc NOT IN (", QueryOf("trader12_BTH12_OpenOrdersOptionTrade"));
+        Assert.Equal("SELECT * FROM \"Orders\".\"ORDER\" WHERE IsOptionTrade='false' AND ((NOT(ACCOUNT IN ('ACC12')) AND BOOTHID = 'BTH12' ))", QueryOf("unknown"));
+    }
+
+    [Fact]
+    public void Audit_trails_follow_the_order_in_version_order_and_position_trails_the_traders_accounts()
+    {
+        // As OrderAuditTrailViewModel and ComplexAuditTrailViewModel build them for order 77, and PositionAuditTrailViewModel.
+        var trail = Rows<AuditTrail>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.AuditTrail, false, "(QOrderID = 77 ) AND (BoothID = 'BTH12')", "VersionMaj ASC", "AuditTrail_BTH12_77"));
+        var complex = Rows<AuditTrail>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.ComplexAuditTrail, false, "(QOrderID = 78 ) AND (BoothID = 'BTH12')", "VersionMaj ASC", "ComplexAuditTrail_BTH12_78"));
+        var positionTrails = Rows<PositionTrail>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.PositionTrails));
+
+        UIServers.Eventually(() => trail.Lookup("a-77").HasValue && complex.Lookup("a-78").HasValue && positionTrails.Lookup("t-ACC12").HasValue);
+        Assert.Equal("SELECT * FROM \"AuditTrail\".AUDITTRAIL WHERE (QOrderID = 77 ) AND (BoothID = 'BTH12') Order By VersionMaj ASC", QueryOf("AuditTrail_BTH12_77"));
+        Assert.StartsWith("SELECT * FROM \"AuditTrail\".AUDITTRAIL WHERE (IsOptionTrade=TRUE OR IsComplexTrade=TRUE) AND (QOrderID = 78 )", QueryOf("ComplexAuditTrail_BTH12_78"));
+    }
+
+    [Fact]
+    public void Position_window_gets_each_position_with_its_quote_and_locate_summary()
+    {
+        // As PositionViewModel subscribes: the provider of the outer request, with the positions query inside it.
+        var request = QueryGenerator.Instance.GetContinousQueryRequest(QueryType.EquityPositions);
+        var positions = GlobalProvider.Instance.GetProvider<IStreamableDataProvider<QueryDetail>>(request.Provider)
+            .GetData<IObservableCache<PositionWithMKTDataObject, string>>(request.QueryObject.InnerQuery.QueryObject);
+
+        UIServers.Eventually(() => positions.Items.Any(row => row is { Position.ID: "BTH12-ORCL-ACC12", Locate.ID: "s-ACC12", L1Data.Bid: 1.5 }));
+        Assert.EndsWith("IsOptionTrade=FALSE AND ( PositionOperation IN (1, 2) ) AND  ( Account IN (  'ACC12' ) )", QueryOf("trader12_BTH12_EquityPositions"));
+    }
+}
