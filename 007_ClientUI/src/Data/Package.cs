@@ -65,6 +65,7 @@ namespace Client.UI.Data
 
     public enum PackageRequestType
     {
-        PositionDeletion = 2
+        // A request with a reply on the query endpoint (RequestType.Set), as 2 would open a subscription.
+        PositionDeletion = 3
     }
 }
