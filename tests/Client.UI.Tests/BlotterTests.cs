@@ -1,4 +1,10 @@
+using Client.Communication.DTOs;
+using Client.LibBO.DTOs;
 using Client.LibBO.Transactional;
+using Client.UI.Managers;
+using Client.UI.ViewModels;
+using DevExpress.Mvvm;
+using DevExpress.Mvvm.POCO;
 using Client.Providers;
 using Client.Providers.DataProviders;
 using Client.Providers.Interfaces;
@@ -58,5 +64,30 @@ public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
 
         UIServers.Eventually(() => positions.Items.Any(row => row is { Position.ID: "BTH12-ORCL-ACC12", Locate.ID: "s-ACC12", L1Data.Bid: 1.5 }));
         Assert.EndsWith("IsOptionTrade=FALSE AND ( PositionOperation IN (1, 2) ) AND  ( Account IN (  'ACC12' ) )", QueryOf("trader12_BTH12_EquityPositions"));
+    }
+
+    [Fact]
+    public void Position_is_added_from_its_window_and_deleted_from_the_portfolio_summary()
+    {
+        var trader = new Trader();
+        var window = ViewModelSource.Create(() => new ModifyPositionViewModel { IsConfirmationMessageboxAllowed = true });
+        ((ISupportServices)window).ServiceContainer.RegisterService(trader);
+        window.Position = new Position { Symbol = "ORCL", Account = UIServers.Account, AvgPrice = 12.5m, PositionString = "SHORT" };
+        window.DisplayPositiveQty = 300;
+
+        window.AddPosition();
+
+        var added = ((RequestData<PositionDTO>)servers.Queries.Last(query => query.Cache == "Positions").Data).Value.Single();
+        Assert.Equal((-300m, UIServers.Booth, "Account 12", (int)PositionOperation.Add, "trader12"), (added.CompleteExecQty, added.BoothID, added.ClientID, added.PositionOperation, added.OriginatingUserDesc));
+        Assert.True(trader.Closed);
+
+        // As PortfolioSummaryViewModel's context menu sends it for the focused row.
+        var row = new PositionWithMKTDataObject(new Position { ID = "BTH12-ORCL-ACC12", Symbol = "ORCL", Account = UIServers.Account, CompleteExecQty = -300, AvgPrice = 12.5m }, null, null);
+        ActionManager.Instance.PerformAction(new CommandInfo { Command = "DeleteEquityPosition", Args = new object[] { "DeletePosition", row, "_Delete", true, trader, null, true, false } });
+
+        var deleted = servers.Queries.Last(query => query.Cache == "Positions");
+        Assert.Equal(("BTH12-ORCL-ACC12", (int)PackageRequestType.PositionDeletion, (int)PositionOperation.Delete),
+            (deleted.Key, deleted.RequestType, ((RequestData<PositionDTO>)deleted.Data).Value.Single().PositionOperation));
+        Assert.StartsWith("Are you sure you want to delete following position ?", trader.Shown.Last());
     }
 }

@@ -217,11 +217,14 @@ public sealed class UIServers : IDisposable
     }
 }
 
-// The message boxes the order manager shows, answered as the trader would.
-public sealed class Trader : ICustomMessageBoxService
+// The message boxes the managers and view models show, answered as the trader would, and the window they close.
+public sealed class Trader : ICustomMessageBoxService, ICurrentWindowService
 {
     public readonly List<string> Shown = new();
     public MessageResult Answer = MessageResult.Yes;
+    public bool Closed;
+
+    public void Close() => Closed = true;
 
     public MessageResult ShowMessage(string messageBoxText, string caption, MessageButton button, MessageIcon icon)
     {
