@@ -1,8 +1,12 @@
 using System.Dynamic;
+using System.Runtime.CompilerServices;
 using Client.Global.Extensions;
 using Client.LibBO.Transactional;
 using Client.UI.Data;
+using Client.MktLibBO.BusinessObjects;
 using Client.UI.Managers;
+using Client.UI.Settings;
+using DevExpress.Mvvm;
 
 namespace Client.UI.Tests;
 
@@ -125,6 +129,87 @@ public class OrderEntryTests(UIServers servers) : IClassFixture<UIServers>
         Assert.Equal(new[] { 1L, 4L }, cancels.Select(cancel => cancel.GetValue<long>("QOrderID")));
         Assert.All(cancels, cancel => Assert.Equal((510, (int)'F', "trader12"), (cancel.GetValue<int>("MessageTag"), cancel.GetValue<int>("SubMessageTag"), cancel.GetValue<string>("OriginatingUserDesc"))));
         Assert.Equal("Do you want to cancel selected orders ?", trader.Shown.Single());
+        Assert.False(servers.Orders.TryTake(out _, 300));
+    }
+
+    private static string Errors(Action<BindableOEMessage> change, bool option = false)
+    {
+        var order = Buy();
+        change(order);
+        IDictionary<string, object> fields = new ExpandoObject();
+        return option ? UIHelper.ValidateFeildsAndFillData(ref fields, BindableOEMessage.properties, order, IsOptionOrder: true)
+            : UIHelper.ValidateEquityFieldldsAndFillData(ref fields, BindableOEMessage.properties, order);
+    }
+
+    [Fact]
+    public void Stock_order_validation_names_each_field_the_trader_may_not_use()
+    {
+        Assert.Equal("You are not permitted for the Account\r", Errors(order => order.Account = "OTHER"));
+        Assert.Equal("You are not permitted for the Side\rInvalid Quantity Provided!\r", Errors(order => (order.Side, order.OrderQty) = ("9", 0)));
+        Assert.Equal("Max Floor is equal to Quantity!\rInvalid Price Provided!\r", Errors(order => (order.MaxFloor, order.Price) = (100, null)));
+        Assert.Equal("Invalid Stop Price Provided!\rYou are not permitted for the Order Type\rYou are not permitted for the Time In Force\r",
+            Errors(order => (order.OrdType, order.TimeInForce) = ("4", "9")));
+        Assert.Equal("You are not permitted for the Destination\r", Errors(order => order.Destination = "DST99"));
+        Assert.Equal("", Errors(order => order.Destination = "L"));
+        Assert.Equal("Away Trade Order cannot be created with Mkt Order!\rOrder Type LMT is supported for Away Trade.\r",
+            Errors(order => (order.Destination, order.IsFillFields, order.OrdType) = ("L", "8=1|", "1")));
+        Assert.Equal("You are not permitted for the Destination\rFractional Order cannot be created with Lmt Order!\rOrder Type Mkt is supported for fractional quantity.\r",
+            Errors(order => order.CompleteQty = 10.5m));
+    }
+
+    [Fact]
+    public void Option_order_validation_checks_the_contract_capacity_and_selvatro()
+    {
+        Assert.Equal(new[] { "Capacity Not Provided!", "Invalid Expiry Date!", "Invalid Strike Price Provided!", "Put/Call Not Provided!", "SELVATRO Not Provided!", "Ticker Symbol Not Provided!", "Underlying Symbol Not Provided!" },
+            Errors(order => order.ExpiryDate = DateTime.Today.AddDays(-1), option: true).Split('\r', StringSplitOptions.RemoveEmptyEntries).Order());
+        Assert.Equal("You are not permitted for the Capacity\rYou are not permitted for the Put/Call\r", Errors(order =>
+        {
+            (order.StrikePrice, order.UnderlyingSymbol, order.OptionSymbol, order.PutOrCall, order.ExpiryDate) = (150m, "IBM", "IBM", "7", DateTime.Today);
+            (order.CustomerOrFirm, order.Selvatro) = ("9", "S1");
+        }, option: true));
+    }
+
+    [Fact]
+    public void Complex_order_lists_each_leg_error_once_and_sends_nothing()
+    {
+        var trader = new Trader();
+        var order = Buy();
+        order.IsComplexTrade = true;
+        var legs = new List<ComplexLegData>
+        {
+            new() { Symbol = "IBM", OptionSymbol = "IBM", Side = "5", PutOrCall = "P", StrikePrice = 0, ExpiryDate = DateTime.Today, Quantity = 1, Ratio = 1 },
+            new() { Symbol = "IBM", OptionSymbol = "IBM", Side = "2", PutOrCall = "Call", StrikePrice = 0, ExpiryDate = DateTime.Today.AddDays(-1), Quantity = 0, Ratio = 1 },
+            new() { Symbol = "IBM", Side = "9", IsEquityLeg = true, Quantity = 100, Ratio = 1 }
+        };
+
+        Assert.Equal(OrderManagerResponse.OrderError, OrderManager.Instance.PerformAction(new CommandInfo { Command = "SendComplexOrder", Args = new object[] { order, legs, trader } }));
+
+        Assert.Equal(new[] { "Invalid Leg Expiry Date(s)!", "Invalid Leg Quantity(s) Provided!", "Invalid Leg Strike Price(s) Provided!", "You are not permitted for the Leg Side(s)" },
+            trader.Shown.Single().Split('\r', StringSplitOptions.RemoveEmptyEntries).Order());
+        Assert.False(servers.Orders.TryTake(out _, 300));
+    }
+
+    [Fact]
+    public void Fat_finger_checks_warn_of_price_size_duplicates_and_uncovered_sales_and_the_trader_can_stop_the_order()
+    {
+        // GeneralSettings' constructor builds WPF key gestures; the checks read only its plain limits.
+        var limits = (GeneralSettings)RuntimeHelpers.GetUninitializedObject(typeof(GeneralSettings));
+        (limits.AllowPercentageAway, limits.PercentageAway, limits.AllowCentsAway, limits.CentsAway) = (true, 10m, true, 50m);
+        (limits.AllowMaxShares, limits.MaxShares, limits.AllowDuplicateOrder, limits.AllowLongSalesBypassLocateReq) = (true, 500, false, false);
+        var quote = new L1Quote { Quote = new L1QuoteData { Bid = 8, Ask = 12 } };
+        var order = Buy();
+        (order.Price, order.CompleteQty) = (10m, 1000);
+
+        var warning = UIHelper.OrderFatFingerChecks(order, order, quote, limits, null, null);
+
+        Assert.Equal("Price % away exceeded by : 25 %  !\rCents away exceeded by : 200 cents  ! \rMax shares exceeded by : 500 ! \rDuplicate order !\r", warning);
+        (order.Side, order.OrdType, order.CompleteQty) = ("2", "1", 100);
+        Assert.Equal("Long sales are bypassing the locate requirement  !\r", UIHelper.OrderFatFingerChecks(order, null, quote, limits, new Position { CompleteExecQty = 50 }, null));
+
+        // With the confirmation off, the ticket still asks about the warning alone, and No stops the order.
+        var trader = new Trader { Answer = MessageResult.No };
+        Assert.Equal(OrderManagerResponse.OrderNotConfirm, OrderManager.Instance.PerformAction(new CommandInfo { Command = "SendOrder", Args = new object[] { Buy(), trader, false, null, warning, false, 0m, true } }));
+        Assert.Equal("\n\n" + warning, trader.Shown.Single());
         Assert.False(servers.Orders.TryTake(out _, 300));
     }
 }
