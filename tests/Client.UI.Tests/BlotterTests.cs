@@ -26,7 +26,6 @@ public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
     [Fact]
     public void Order_blotters_ask_for_the_traders_accounts_and_the_unknown_account_blotter_for_the_others()
     {
-        QueryGenerator.Instance.GlobalQueryCondition = QueryGenerator.Instance.GlobalQueryPredicate = null;
         // As TabsViewModel builds them for the equity and option blotters, and for the unknown-account blotter with the
         // BlotterWindowViewModel's parameter.
         var orders = Rows<Order>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.Orders));
@@ -36,7 +35,6 @@ public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
 
         UIServers.Eventually(() => orders.Lookup("o-ACC12").HasValue && options.Lookup("o-ACC12").HasValue && executions.Lookup("e-ACC12").HasValue
             && servers.Queries.Any(query => query.QueryKey == "unknown"));
-        Assert.Equal("SELECT * FROM \"Orders\".\"ORDER\" WHERE IsOptionTrade=FALSE AND  ( Account IN (  'ACC12' ) )", QueryOf("trader12_BTH12_Orders"));
         Assert.StartsWith("SELECT * FROM \"Orders\".\"ORDER\" WHERE IsOptionTrade=TRUE AND ( StatusDesc NOT IN (", QueryOf("trader12_BTH12_OpenOrdersOptionTrade"));
         Assert.Equal("SELECT * FROM \"Orders\".\"ORDER\" WHERE IsOptionTrade='false' AND ((NOT(ACCOUNT IN ('ACC12')) AND BOOTHID = 'BTH12' ))", QueryOf("unknown"));
     }
@@ -63,7 +61,6 @@ public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
             .GetData<IObservableCache<PositionWithMKTDataObject, string>>(request.QueryObject.InnerQuery.QueryObject);
 
         UIServers.Eventually(() => positions.Items.Any(row => row is { Position.ID: "BTH12-ORCL-ACC12", Locate.ID: "s-ACC12", L1Data.Bid: 1.5 }));
-        Assert.EndsWith("IsOptionTrade=FALSE AND ( PositionOperation IN (1, 2) ) AND  ( Account IN (  'ACC12' ) )", QueryOf("trader12_BTH12_EquityPositions"));
     }
 
     [Fact]

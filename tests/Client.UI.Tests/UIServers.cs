@@ -97,11 +97,11 @@ public sealed class UIServers : IDisposable
         Eventually(() => { try { new System.Net.Sockets.TcpClient("127.0.0.1", port).Dispose(); return true; } catch (System.Net.Sockets.SocketException) { return false; } });
 
         // As DependencyServicesHelper finds them; each one initializes against the endpoints above, or stays unused.
-        GlobalProvider.Instance.ClearAllProvider();
         var providers = Assembly.Load("Client.Providers").GetTypes()
             .Where(type => type.IsClass && !type.IsAbstract && type.GetInterfaces().Contains(typeof(IProvider)))
             .Select(type => (IProvider)Activator.CreateInstance(type)).ToList();
         providers.ForEach(GlobalProvider.Instance.AddProvider);
+        Peers.Add(() => providers.ForEach(provider => GlobalProvider.Instance.RemoveProvider(provider.ProviderID)));
         foreach (var provider in providers)
             try { provider.Initialize(EndPointManager.Instance); } catch (Exception) { }
         SeedStaticData();
@@ -109,7 +109,6 @@ public sealed class UIServers : IDisposable
 
     public void Dispose()
     {
-        GlobalProvider.Instance.ClearAllProvider();
         names.ForEach(EndPointManager.Instance.RemoveEndPoint);
         Peers.Dispose();
         File.Delete(metaFile);
@@ -172,21 +171,23 @@ public sealed class UIServers : IDisposable
         return row;
     }
 
-    // What the login (user, booth) and the static-data load leave in StaticData for this trader; kept when another
-    // test has put the same rows there already.
-    private static void SeedStaticData()
+    // What the login (user, booth, accepted agreements) and the static-data load leave in StaticData for this trader;
+    // all of it is taken out again when the servers stop.
+    private void SeedStaticData()
     {
         var data = StaticData.Instance;
-        if (string.IsNullOrEmpty(data.BoothID))
+        var (booth, user, agreements) = (data.BoothID, data.OriginatingUserDesc, data.MarketDataAggrementsAccepted);
+        LogIn(Booth, "trader12");
+        data.MarketDataAggrementsAccepted = new List<string> { "P12" };
+        Peers.Add(() =>
         {
-            typeof(StaticData).GetProperty(nameof(StaticData.BoothID))!.SetValue(data, Booth);
-            typeof(StaticData).GetProperty(nameof(StaticData.OriginatingUserDesc))!.SetValue(data, "trader12");
-        }
-        // The market-data agreements the trader has accepted.
-        data.MarketDataAggrementsAccepted ??= new List<string> { "P12" };
+            data.MarketDataAggrementsAccepted = agreements;
+            LogIn(booth, user);
+        });
         // The Bootstrapper builds the query table once the user and booth are known.
-        if (QueryGenerator.Instance.queryDatas.Count == 0)
-            QueryGenerator.Instance.LoadData();
+        lock (QueryGenerator.Instance)
+            if (QueryGenerator.Instance.queryDatas.Count == 0)
+                QueryGenerator.Instance.LoadData();
         Fill("cmbSides", Row(("Value", "1"), ("Name", "Buy"), ("ShortDesc", "B")), Row(("Value", "2"), ("Name", "Sell"), ("ShortDesc", "S")),
             Row(("Value", "5"), ("Name", "Short"), ("ShortDesc", "SS")));
         Fill("cmbAccounts", Row(("Value", Account), ("Name", "Account 12"), ("Booth", Booth)));
@@ -198,22 +199,32 @@ public sealed class UIServers : IDisposable
         Fill("cmbCustomerOrFirm", Row(("Value", "0"), ("Name", "Customer")));
         Fill("cmbDestinations", Row(("Value", Route), ("Name", "Route 12")));
         Fill("cmbBoothList", Row(("Value", Booth), ("BoothID", Booth), ("VtID", VtID)));
-        var relation = Row(("Account", Account), ("RecordID", Route), ("Name", "Route 12"), ("Value", Route));
         foreach (var field in new[] { "cmbEquityDestinationsAccountRelationWith", "cmbOptionsDestinationsAccountRelationWith", "cmbComplexDestinationsAccountRelationWith" })
         {
             var byAccount = (Dictionary<string, ObservableKeyedCollection<string, ExpandoObject>>)Field(field);
-            if (!byAccount.ContainsKey(Account))
-                byAccount[Account] = new(x => x.GetValue<string>("Account") + "_" + x.GetValue<string>("RecordID")) { relation };
+            byAccount[Account] = new(x => x.GetValue<string>("Account") + "_" + x.GetValue<string>("RecordID")) { Row(("Account", Account), ("RecordID", Route), ("Name", "Route 12")) };
+            Peers.Add(() => byAccount.Remove(Account));
         }
+    }
+
+    // As the login dialog sets them; the account restriction of the queries is worked out again for the new trader.
+    private static void LogIn(string booth, string user)
+    {
+        typeof(StaticData).GetProperty(nameof(StaticData.BoothID))!.SetValue(StaticData.Instance, booth);
+        typeof(StaticData).GetProperty(nameof(StaticData.OriginatingUserDesc))!.SetValue(StaticData.Instance, user);
+        QueryGenerator.Instance.GlobalQueryCondition = QueryGenerator.Instance.GlobalQueryPredicate = null;
     }
 
     private static object Field(string name) => typeof(StaticData).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(StaticData.Instance);
 
-    private static void Fill(string field, params ExpandoObject[] rows)
+    private void Fill(string field, params ExpandoObject[] rows)
     {
         var collection = (ObservableKeyedCollection<string, ExpandoObject>)Field(field);
         foreach (var row in rows.Where(row => !collection.Contains(row.GetValue<string>(field == "cmbBoothList" ? "BoothID" : "Value"))))
+        {
             collection.Add(row);
+            Peers.Add(() => collection.Remove(row));
+        }
     }
 }
 
