@@ -87,4 +87,20 @@ public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
             (deleted.Key, deleted.RequestType, ((RequestData<PositionDTO>)deleted.Data).Value.Single().PositionOperation));
         Assert.StartsWith("Are you sure you want to delete following position ?", trader.Shown.Last());
     }
+
+    // The option blotter's menu: modify is offered for one selected order that is not an even complex package; the
+    // ticket items are hidden for any other caller or argument shape.
+    [Fact]
+    public void Option_blotter_menu_offers_modify_for_one_order_that_is_not_an_even_package()
+    {
+        var validator = ConditionsValidator.Instance;
+        object[] Args(string action, object count, Order order) => new object[] { null, nameof(WindowSourceType.OptionsOrderBlotter), action, count, order };
+        var even = new Order { IsComplexTrade = true, Side = "5", Price = 0 };
+
+        Assert.True(validator.BarItemEnable(Args("ReplaceOrder", 1, new Order { IsComplexTrade = true, Side = "1", Price = 1.2 })));
+        Assert.False(validator.BarItemEnable(Args("ReplaceOrder", 1, even)));
+        Assert.False(validator.BarItemEnable(Args("ReplaceOrder", 2, new Order())));
+        Assert.False(validator.BarItemEnable(Args("CancelOrder", 1, new Order())));
+        Assert.False(validator.BarItemVisibility(new object[] { null, "OrderBlotter", "PopulateOptionOrComplexTicketWindow", new Order { IsOptionTrade = true } }));
+    }
 }
