@@ -1,5 +1,6 @@
 using Client.Communication.DTOs;
 using Client.LibBO.DTOs;
+using Client.LibBO.StaticData;
 using Client.LibBO.Transactional;
 using Client.UI.Managers;
 using Client.UI.ViewModels;
@@ -24,17 +25,19 @@ public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
     private string QueryOf(string queryKey) => servers.Queries.Last(query => query.QueryKey == queryKey).Query;
 
     [Fact]
-    public void Order_blotters_ask_for_the_traders_accounts_and_the_unknown_account_blotter_for_the_others()
+    public void Order_and_locate_lists_ask_for_the_traders_accounts_and_the_unknown_account_blotter_for_the_others()
     {
-        // As TabsViewModel builds them for the equity and option blotters, and for the unknown-account blotter with the
-        // BlotterWindowViewModel's parameter.
+        // As TabsViewModel builds them for the equity and option blotters, StockLocateViewModel for its two lists, and
+        // the unknown-account blotter with the BlotterWindowViewModel's parameter.
         var orders = Rows<Order>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.Orders));
         var options = Rows<Order>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.OpenOrdersOptionTrade));
         var executions = Rows<Execution>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.Executions));
+        var locates = Rows<LocateDetails>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.Locates));
+        var summary = Rows<LocateSummary>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.LocateSummary));
         Rows<Order>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.UnknownAccountAllOrders, false, $"((NOT(ACCOUNT IN ('{UIServers.Account}')) AND BOOTHID = '{UIServers.Booth}' ))", "", "unknown"));
 
         UIServers.Eventually(() => orders.Lookup("o-ACC12").HasValue && options.Lookup("o-ACC12").HasValue && executions.Lookup("e-ACC12").HasValue
-            && servers.Queries.Any(query => query.QueryKey == "unknown"));
+            && locates.Lookup("l-ACC12").HasValue && summary.Items.Any(row => row.ID == "s-ACC12") && servers.Queries.Any(query => query.QueryKey == "unknown"));
         Assert.StartsWith("SELECT * FROM \"Orders\".\"ORDER\" WHERE IsOptionTrade=TRUE AND ( StatusDesc NOT IN (", QueryOf("trader12_BTH12_OpenOrdersOptionTrade"));
         Assert.Equal("SELECT * FROM \"Orders\".\"ORDER\" WHERE IsOptionTrade='false' AND ((NOT(ACCOUNT IN ('ACC12')) AND BOOTHID = 'BTH12' ))", QueryOf("unknown"));
     }
@@ -102,5 +105,19 @@ public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
         Assert.False(validator.BarItemEnable(Args("ReplaceOrder", 2, new Order())));
         Assert.False(validator.BarItemEnable(Args("CancelOrder", 1, new Order())));
         Assert.False(validator.BarItemVisibility(new object[] { null, "OrderBlotter", "PopulateOptionOrComplexTicketWindow", new Order { IsOptionTrade = true } }));
+    }
+
+    // As the position window's symbol box searches (the tickets, Level II and the locate window search the same way).
+    [Fact]
+    public void Symbol_search_ends_with_the_matches_of_the_last_text_typed_while_a_search_ran()
+    {
+        var window = ViewModelSource.Create(() => new ModifyPositionViewModel { Position = new Position() });
+
+        window.SearchSymbol("B");
+        window.SearchSymbol("BRK");
+
+        UIServers.Eventually(() => window.MruList is List<SymbolLookupDetail> { Count: 2 } matches && matches[0].SymbolTitle == "BRK.B");
+        Assert.Equal(new[] { "B", "BRK" }, servers.Searches.TakeLast(2));
+        Assert.Equal("BRK", window.Position.Symbol);
     }
 }

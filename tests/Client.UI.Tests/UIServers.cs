@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Dynamic;
 using System.Linq.Dynamic.Core;
+using System.Net;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Client.Communication;
@@ -31,6 +32,7 @@ public sealed class UIServers : IDisposable
     public readonly Client.Tests.Peers Peers = new();
     public readonly BlockingCollection<ExpandoObject> Orders = new();
     public readonly ConcurrentQueue<QueryRequestDTO> Queries = new();
+    public readonly ConcurrentQueue<string> Searches = new();
     public readonly Client.Tests.Handler<QueryRequestDTO, ResponseDTO> Dto;
     public readonly Client.Tests.Handler<Dictionary<uint, string>, ExpandoObject> Mkt = new(MktReply);
     private readonly List<string> names = new();
@@ -96,6 +98,29 @@ public sealed class UIServers : IDisposable
         Add(new QueryEndPointConfiguration { EndPointType = typeof(OrderExecEndPoint<ExpandoObject>), Name = VtID, QueryEndPoint = Address(port), QueyTimeout = Wait, ProtocolChannelName = "OEChannel" });
         Eventually(() => { try { new System.Net.Sockets.TcpClient("127.0.0.1", port).Dispose(); return true; } catch (System.Net.Sockets.SocketException) { return false; } });
 
+        // The symbol lookup server: the symbols starting with the text typed, answered after a while, so that a search
+        // is still running when the next text is typed.
+        var lookup = new HttpListener();
+        var http = $"http://127.0.0.1:{FreePort()}";
+        lookup.Prefixes.Add(http + "/");
+        lookup.Start();
+        Peers.Add(lookup.Close);
+        _ = Task.Run(async () =>
+        {
+            while (lookup.IsListening)
+            {
+                var context = await lookup.GetContextAsync().ContinueWith(task => task.IsCompletedSuccessfully ? task.Result : null);
+                if (context == null) return;
+                var typed = context.Request.QueryString["t"];
+                Searches.Enqueue(typed);
+                await Task.Delay(300);
+                var symbols = new[] { "BRK-B|Berkshire Hathaway|NYSE", "BRKR|Bruker|NASDAQ", "BA|Boeing|NYSE" }.Where(symbol => symbol.StartsWith(typed));
+                await context.Response.OutputStream.WriteAsync(System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(new { symbols, search_time = 0.1 })));
+                context.Response.Close();
+            }
+        });
+        EndPointManager.Instance.Initialize(new HttpEndpointConfiguration { Name = "SymbolLookupServer", QueryEndPoint = http, QueryTimeout = Wait });
+
         // As DependencyServicesHelper finds them; each one initializes against the endpoints above, or stays unused.
         var providers = Assembly.Load("Client.Providers").GetTypes()
             .Where(type => type.IsClass && !type.IsAbstract && type.GetInterfaces().Contains(typeof(IProvider)))
@@ -149,6 +174,7 @@ public sealed class UIServers : IDisposable
             "Executions" => DataItem.Create(keys.Select(key => new ExecutionDTO { ID = $"e-{key}", Account = key, Symbol = "IBM" }).ToList()),
             "AuditTrail" => DataItem.Create(keys.Select(key => new Communication.DTOs.AuditTrailDTO { ID = $"a-{key}", Symbol = "IBM" }).ToList()),
             "PositionTrails" => DataItem.Create(keys.Select(key => new PositionTrailDTO { ID = $"t-{key}", Account = key, Symbol = "IBM" }).ToList()),
+            "Locates" => DataItem.Create(keys.Select(key => new LocateDetailsDTO { ID = $"l-{key}", Account = key, Symbol = "ORCL" }).ToList()),
             "LocateSummary" => DataItem.Create(keys.Select(key => new LocateSummaryDTO { ID = $"s-{key}", Account = key, BoothID = Booth, Symbol = "ORCL" }).ToList()),
             "Positions" => DataItem.Create(keys.Select(key => new PositionDTO { ID = $"{Booth}-ORCL-{key}", Account = key, BoothID = Booth, Symbol = "ORCL" }).ToList()),
             _ => null
