@@ -948,7 +948,7 @@ namespace Client.UI
             // Keys and values may be bare or quoted with ' or ", and a backslash escapes
             // characters inside quotes. Both separators are regex-escaped, so characters such as
             // "|" are matched literally.
-            var pattern = String.Format(@"(?:(?:(?:(?:([""'])(?<Key>(?:(?=(\\?))\2.)*?)\1)|(?<Key>[^""{0}{1}]*))({0})(?:(?:([""'])(?<Value>(?:(?=(\\?))\2.)*?)\1)|(?<Value>[^""{1}]*)))({1}|$))+", Regex.Escape(KeyValueSeparator), Regex.Escape(ItemSeparator));
+            var pattern = String.Format(@"(?:(?:(?:(?:([""'])(?<Key>(?:(?=(\\?))\2.)*?)\1)|(?<Key>[^""{0}{1}]*))({0})(?:(?:([""'])(?<Value>(?:(?=(\\?))\5.)*?)\4)|(?<Value>[^""{1}]*)))({1}|$))+", Regex.Escape(KeyValueSeparator), Regex.Escape(ItemSeparator));
             var m = (new Regex(pattern, RegexOptions.Compiled)).Match(stResponse);
             if (m.Groups["Key"].Captures.Count != m.Groups["Value"].Captures.Count)
                 return d;
