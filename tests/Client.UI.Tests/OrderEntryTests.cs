@@ -212,4 +212,20 @@ public class OrderEntryTests(UIServers servers) : IClassFixture<UIServers>
         Assert.Equal("\n\n" + warning, trader.Shown.Single());
         Assert.False(servers.Orders.TryTake(out _, 300));
     }
+
+    // The order server's replies are "field=value" pairs (1 reply type, 2 operation, 3 text, 4 extra parameters, the
+    // locate ones "tag=value" joined by "@"); a reply that is plain text keeps it as the message and counts as an error.
+    [Fact]
+    public void Server_replies_are_read_by_field_and_plain_text_is_an_error_message()
+    {
+        var locate = UIHelper.ProcessServerResponse("1=2|2=5|3=\"Locate needed | 300 shares\"|4=131=Q7@38=300");
+        var extra = UIHelper.ParseMessage(locate.ExtraParams, "=", "@");
+        var timeout = UIHelper.ProcessServerResponse("Request timeout");
+
+        Assert.Equal((ENServerReplyType.SERVER_REPLY_QUESTION, ENServerReplyOperations.OPERATION_LOCATE, "Locate needed | 300 shares", "Q7", "300"),
+            (locate.ReplyType, locate.Operation, locate.Message, extra["131"], extra["38"]));
+        Assert.Equal((ENServerReplyType.SERVER_REPLY_NONE, ENServerReplyOperations.OPERATION_NONE, "Request timeout", false),
+            (timeout.ReplyType, timeout.Operation, timeout.Message, timeout.ExtraParamsAvailable));
+        Assert.Equal("b", UIHelper.ParseMessage("1=a|1=b")["1"]);
+    }
 }
