@@ -21,7 +21,7 @@ using static Client.Tests.Peers;
 
 namespace Client.UI.Tests;
 
-// The servers the order-entry, blotter, position and market-data jobs reach, played on 127.0.0.1, with every
+// The servers the order-entry, blotter, position, locate and symbol-search jobs reach, played on 127.0.0.1, with every
 // provider of Client.Providers registered against them, and StaticData holding what the login and the static-data
 // load would have put there for one trader (that load itself ends at a WPF colour palette).
 public sealed class UIServers : IDisposable
@@ -33,15 +33,11 @@ public sealed class UIServers : IDisposable
     public readonly BlockingCollection<ExpandoObject> Orders = new();
     public readonly ConcurrentQueue<QueryRequestDTO> Queries = new();
     public readonly ConcurrentQueue<string> Searches = new();
-    public readonly Client.Tests.Handler<QueryRequestDTO, ResponseDTO> Dto;
-    public readonly Client.Tests.Handler<Dictionary<uint, string>, ExpandoObject> Mkt = new(MktReply);
     private readonly List<string> names = new();
-
     private readonly string metaFile = Path.Combine(Path.GetTempPath(), $"oe-{Guid.NewGuid()}.xml");
 
     public UIServers()
     {
-        Dto = new(DtoReply);
         try
         {
             Start();
@@ -77,8 +73,8 @@ public sealed class UIServers : IDisposable
             ProtocolTypeName = "Client.Communication.ProtocolChannel.OEChannel", Name = "OEChannel", EncodingName = "ASCII", ProtocolMetaFileName = metaFile
         });
 
-        var dto = Peers.ServeStream(ProtoBufChannel.Instance, Dto);
-        var mkt = Peers.ServeStream(FlexBufferChannel.Instance, Mkt);
+        var dto = Peers.ServeStream(ProtoBufChannel.Instance, new Client.Tests.Handler<QueryRequestDTO, ResponseDTO>(DtoReply));
+        var mkt = Peers.ServeStream(FlexBufferChannel.Instance, new Client.Tests.Handler<Dictionary<uint, string>, ExpandoObject>(MktReply));
         foreach (var name in new[] { "QueryEndPointDTO", "LocateEndPointDTO" })
             Add(Stream<QueryRequestDTO, Communication.DTOs.Data, ResponseDTO>(name, "ProtoBufChannel", dto,
                 new[] { "it.QueryKey", "it.QueryKey", "it.SeekInfo", "it.Data", "it.RequestType" }));
@@ -189,7 +185,7 @@ public sealed class UIServers : IDisposable
         return Row(("Symbol", request.First().Value + "|"), ("Bid", 1.5), ("Ask", 1.75), ("Last", 1.6), ("Close", 1.4));
     }
 
-    public static ExpandoObject Row(params (string Key, object Value)[] fields)
+    private static ExpandoObject Row(params (string Key, object Value)[] fields)
     {
         var row = new ExpandoObject();
         foreach (var (key, value) in fields)
