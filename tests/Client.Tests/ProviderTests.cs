@@ -371,6 +371,10 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
     {
         var request = Query("Positions");
         request.InnerQuery = new QueryRequest { Provider = "LocateSummaryProviderDTO", QueryObject = Query("LocateSummary") };
+        // The summary is in first: the provider joins it three times while subscribing, and a locate update
+        // arriving meanwhile takes the two locks in the other order.
+        var summary = Provider<IStreamableDataProvider<QueryDetail>>("LocateSummaryProviderDTO").GetData<IObservableCache<LocateSummary, string>>(request.InnerQuery.QueryObject);
+        Eventually(() => summary.Count == 1);
 
         var positions = Provider<IStreamableDataProvider<QueryDetail>>("PositionsWithMktDataDTO").GetData<IObservableCache<PositionWithMKTDataObject, string>>(request);
 
