@@ -249,6 +249,9 @@ namespace Client.UI.Managers
                 case "OpenPortfolioSummaryWindow":
                     OpenPortfolioSummaryWindow();
                     break;
+                case "RecreateOrder":
+                    OrderManager.Instance.PerformAction(commandInfo);
+                    break;
                 default:
                     // Unknown command names are logged as errors and otherwise ignored, so a
                     // misspelt command fails silently in the UI.

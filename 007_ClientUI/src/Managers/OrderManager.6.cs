@@ -66,7 +66,7 @@ namespace Client.UI.Managers
 
                         IDictionary<string, object> messageToSend = new System.Dynamic.ExpandoObject();
                         string error = UIHelper.ValidateFeildsAndFillData(ref messageToSend, PropertyDescriptorStore.GetPropertyDescriptorCollection(selectedOrder), selectedOrder,
-                            bStopPriceEnable, dStopPrice);
+                            bStopPriceEnable, dStopPrice, IsOptionOrder: true);
                         // warningMessage is never assigned after this, so the branches below
                         // always see it empty.
                         string warningMessage = "";
