@@ -57,6 +57,14 @@ public sealed class Peers : IDisposable
 
     public void Add(Action dispose) => cleanup.Add(dispose);
 
+    // Polls until the condition holds or the time is up, then asserts it.
+    public static void Eventually(Func<bool> condition, int seconds = 5)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(seconds)) Thread.Sleep(20);
+        Assert.True(condition());
+    }
+
     public void Dispose() => Enumerable.Reverse(cleanup).ToList().ForEach(dispose => dispose());
 
     public static int FreePort()

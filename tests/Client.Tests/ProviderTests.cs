@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.Dynamic;
 using System.Linq.Dynamic.Core;
 using System.Net;
@@ -269,12 +268,6 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
     private static readonly List<string> Permissions = new() { "P1" };
 
-    private static void Eventually(Func<bool> condition)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed < Wait) Thread.Sleep(20);
-        Assert.True(condition());
-    }
 
     // A subscription may reach the publisher after its snapshot, so an update is repeated until it has arrived.
     private static void PublishUntil(Action publish, Func<bool> arrived)

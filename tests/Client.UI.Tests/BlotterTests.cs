@@ -36,7 +36,7 @@ public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
         var summary = Rows<LocateSummary>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.LocateSummary));
         Rows<Order>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.UnknownAccountAllOrders, false, $"((NOT(ACCOUNT IN ('{UIServers.Account}')) AND BOOTHID = '{UIServers.Booth}' ))", "", "unknown"));
 
-        UIServers.Eventually(() => orders.Lookup("o-ACC12").HasValue && options.Lookup("o-ACC12").HasValue && executions.Lookup("e-ACC12").HasValue
+        Client.Tests.Peers.Eventually(() => orders.Lookup("o-ACC12").HasValue && options.Lookup("o-ACC12").HasValue && executions.Lookup("e-ACC12").HasValue
             && locates.Lookup("l-ACC12").HasValue && summary.Items.Any(row => row.ID == "s-ACC12") && servers.Queries.Any(query => query.QueryKey == "unknown"));
         Assert.StartsWith("SELECT * FROM \"Orders\".\"ORDER\" WHERE IsOptionTrade=TRUE AND ( StatusDesc NOT IN (", QueryOf("trader12_BTH12_OpenOrdersOptionTrade"));
         Assert.Equal("SELECT * FROM \"Orders\".\"ORDER\" WHERE IsOptionTrade='false' AND ((NOT(ACCOUNT IN ('ACC12')) AND BOOTHID = 'BTH12' ))", QueryOf("unknown"));
@@ -50,7 +50,7 @@ public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
         var complex = Rows<AuditTrail>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.ComplexAuditTrail, false, "(QOrderID = 78 ) AND (BoothID = 'BTH12')", "VersionMaj ASC", "ComplexAuditTrail_BTH12_78"));
         var positionTrails = Rows<PositionTrail>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.PositionTrails));
 
-        UIServers.Eventually(() => trail.Lookup("a-77").HasValue && complex.Lookup("a-78").HasValue && positionTrails.Lookup("t-ACC12").HasValue);
+        Client.Tests.Peers.Eventually(() => trail.Lookup("a-77").HasValue && complex.Lookup("a-78").HasValue && positionTrails.Lookup("t-ACC12").HasValue);
         Assert.Equal("SELECT * FROM \"AuditTrail\".AUDITTRAIL WHERE (QOrderID = 77 ) AND (BoothID = 'BTH12') Order By VersionMaj ASC", QueryOf("AuditTrail_BTH12_77"));
         Assert.StartsWith("SELECT * FROM \"AuditTrail\".AUDITTRAIL WHERE (IsOptionTrade=TRUE OR IsComplexTrade=TRUE) AND (QOrderID = 78 )", QueryOf("ComplexAuditTrail_BTH12_78"));
     }
@@ -61,13 +61,13 @@ public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
         // The locate summary is in (as the locate window shows it) before the window opens: the provider joins it three
         // times while subscribing, and a locate update arriving meanwhile takes the two locks in the other order.
         var summary = Rows<LocateSummary>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.LocateSummary));
-        UIServers.Eventually(() => summary.Count > 0);
+        Client.Tests.Peers.Eventually(() => summary.Count > 0);
         // As PositionViewModel subscribes: the provider of the outer request, with the positions query inside it.
         var request = QueryGenerator.Instance.GetContinousQueryRequest(QueryType.EquityPositions);
         var positions = GlobalProvider.Instance.GetProvider<IStreamableDataProvider<QueryDetail>>(request.Provider)
             .GetData<IObservableCache<PositionWithMKTDataObject, string>>(request.QueryObject.InnerQuery.QueryObject);
 
-        UIServers.Eventually(() => positions.Items.Any(row => row is { Position.ID: "BTH12-ORCL-ACC12", Locate.ID: "s-ACC12", L1Data.Bid: 1.5 }));
+        Client.Tests.Peers.Eventually(() => positions.Items.Any(row => row is { Position.ID: "BTH12-ORCL-ACC12", Locate.ID: "s-ACC12", L1Data.Bid: 1.5 }));
     }
 
     [Fact]
@@ -120,7 +120,7 @@ public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
         window.SearchSymbol("B");
         window.SearchSymbol("BRK");
 
-        UIServers.Eventually(() => window.MruList is List<SymbolLookupDetail> { Count: 2 } matches && matches[0].SymbolTitle == "BRK.B");
+        Client.Tests.Peers.Eventually(() => window.MruList is List<SymbolLookupDetail> { Count: 2 } matches && matches[0].SymbolTitle == "BRK.B");
         Assert.Equal(new[] { "B", "BRK" }, servers.Searches.TakeLast(2));
         Assert.Equal("BRK", window.Position.Symbol);
     }

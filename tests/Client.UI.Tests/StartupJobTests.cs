@@ -168,12 +168,6 @@ public sealed class TradingDay : IDisposable
 [Collection("NetMQ")]
 public class StartupJobTests(TradingDay day) : IClassFixture<TradingDay>
 {
-    private static void Eventually(Func<bool> condition)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(10)) Thread.Sleep(20);
-        Assert.True(condition());
-    }
 
     // J3: the config server's answer builds the logon endpoint, and the logon reaches the server it names.
     [Fact]
@@ -196,7 +190,7 @@ public class StartupJobTests(TradingDay day) : IClassFixture<TradingDay>
 
         StaticData.Instance.LoadEtbHtbSymbolData();
 
-        Eventually(() => StaticData.Instance.ETBHTBSymbolList.Count == 2);
+        Eventually(() => StaticData.Instance.ETBHTBSymbolList.Count == 2, 10);
         Assert.Equal("MSFT", StaticData.Instance.ETBHTBSymbolList["B1_MSFT"].GetValue<string>("Symbol"));
         Assert.Contains(day.JsonQueries, query => query.GetValue<string>("Query") == "SELECT * FROM \"EasyToBorrow\".EasyToBorrow WHERE  ( BoothID IN ( 'B1') )");
         var profileServer = (HttpEndpointConfiguration)EndPointManager.Instance.GetHttpEndPoint("ProfileServer");
@@ -230,7 +224,7 @@ public class StartupJobTests(TradingDay day) : IClassFixture<TradingDay>
             Args = new object[] { ExportType.XLSX, new SaveDialog(file), new Messages(), new Notifications(), progress }.Concat(windowKey).ToArray()
         });
         Assert.True(progress.ShowProgressbar);
-        Eventually(() => !progress.ShowProgressbar && File.Exists(file));
+        Eventually(() => !progress.ShowProgressbar && File.Exists(file), 10);
         File.Delete(file);
         return day.DtoQueries.Last(query => query.RequestType == (int)Client.UI.Data.RequestType.OneTime);
     }

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.Dynamic;
 using System.Linq.Dynamic.Core;
 using System.Net;
@@ -135,12 +134,6 @@ public sealed class UIServers : IDisposable
         File.Delete(metaFile);
     }
 
-    public static void Eventually(Func<bool> condition)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed < Wait) Thread.Sleep(20);
-        Assert.True(condition());
-    }
 
     private void Add(EndPointConfiguration configuration)
     {
