@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Reactive.Disposables;
 
 namespace Client.UI
 {
@@ -21,14 +20,5 @@ namespace Client.UI
         }
 
         public static ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> items) => new ObservableCollection<T>(items);
-
-        /// <summary>
-        /// Adds the subscription to the composite, so it ends when the composite is disposed.
-        /// </summary>
-        public static T DisposeWith<T>(this T item, CompositeDisposable compositeDisposable) where T : IDisposable
-        {
-            compositeDisposable.Add(item);
-            return item;
-        }
     }
 }
