@@ -91,6 +91,8 @@ public class OEChannelConfiguration : ProtocolChannelConfiguration
         get => protocolMetaFileName;
         set
         {
+            // The config server's OEChannel settings name the shipped layout (OEProtocolMetaData.xml)
+            // by its file name, which is resolved beside the program.
             // The metadata is built first, so if Create throws, the stored file name keeps its
             // previous value.
             ProtocolMetaData = ObjectMetaData.Create(value);

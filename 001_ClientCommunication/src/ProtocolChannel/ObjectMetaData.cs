@@ -35,10 +35,11 @@ namespace Client.Communication.ProtocolChannel
         /// </code>
         /// Header fields follow the file order. A body field without Type is written with the type
         /// its value has. FieldName on Length names the field that receives a header or body length.
+        /// A relative file name is resolved against the program's folder, not the working directory.
         /// </summary>
         public static ObjectMetaData Create(string protocolMetaFileName)
         {
-            var root = XDocument.Load(protocolMetaFileName).Root;
+            var root = XDocument.Load(Path.Combine(AppContext.BaseDirectory, protocolMetaFileName)).Root;
             var headerFields = root.Elements("Header")
                 .Select(x => new HeaderFieldMetaData((string)x.Attribute("Name"), System.Type.GetType((string)x.Attribute("Type"), true), (int?)x.Attribute("ArraySize")))
                 .ToList();
