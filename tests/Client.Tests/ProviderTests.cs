@@ -408,22 +408,10 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
     [Fact]
     public void Order_is_sent_to_the_order_server_of_the_booth_and_acknowledged()
     {
-        var metaFile = Path.Combine(Path.GetTempPath(), $"oe-{Guid.NewGuid()}.xml");
-        File.WriteAllText(metaFile, """
-            <ObjectMetaData>
-              <Length LengthOf="Message" LengthLocation="PrependedToMessage" IncludeLengthBytes="No" />
-              <Header Name="ByteOrder" Type="System.Char" />
-              <Header Name="MessageTag" Type="System.Int32" />
-              <Header Name="HdrBoothID" Type="System.Char[]" ArraySize="8" />
-              <Body Tag="35" Name="MsgType" Type="System.Int32" />
-              <Body Tag="50" Name="BoothID" />
-              <Body Tag="44" Name="Price" />
-            </ObjectMetaData>
-            """);
-        servers.Peers.Add(() => File.Delete(metaFile));
+        // The layout the program ships, named as the config server names it.
         ProtocolChannelManager.Instance.Initialize(new OEChannelConfiguration
         {
-            ProtocolTypeName = "Client.Communication.ProtocolChannel.OEChannel", Name = "OEChannel", EncodingName = "ASCII", ProtocolMetaFileName = metaFile
+            ProtocolTypeName = "Client.Communication.ProtocolChannel.OEChannel", Name = "OEChannel", EncodingName = "ASCII", ProtocolMetaFileName = "OEProtocolMetaData.xml"
         });
         var port = FreePort();
         var orders = new BlockingCollection<ExpandoObject>();

@@ -39,21 +39,11 @@ public sealed class TradingDay : IDisposable
     public readonly LogonRequestDTO Logon = new() { QueryKey = Guid.NewGuid().ToString(), RequestType = "SoftLogin", UserName = Session.User, BoothID = Session.Booth };
     public readonly string LoginError;
     private readonly TcpListener orderServer = new(IPAddress.Loopback, 0);
-    private readonly string metaFile = Path.GetTempFileName();
 
     public TradingDay()
     {
         ParsingConfig.Default.CustomTypeProvider = new ExpandoTypeProvider();
         Session.Start();
-        File.WriteAllText(metaFile, """
-            <ObjectMetaData>
-              <Header Name="ByteOrder" Type="System.Char" />
-              <Header Name="MessageTag" Type="System.Int32" />
-              <Header Name="HdrBoothID" Type="System.Char[]" ArraySize="8" />
-              <Body Tag="35" Name="MsgType" Type="System.Int32" />
-              <Body Tag="50" Name="BoothID" />
-            </ObjectMetaData>
-            """);
         orderServer.Start();
         _ = Task.Run(ServeOrders);
         var logon = Peers.Serve<LogonRequestDTO, LogonResponseDTO>(ProtoBufChannel.Instance, request =>
@@ -66,7 +56,7 @@ public sealed class TradingDay : IDisposable
         var environment = new EnvironmentConfigDTO
         {
             EnvironmentName = "Test",
-            ProtocolChannel = new() { Channel("ProtoBufChannel"), Channel("JsonChannel"), Channel("OEChannel", $"<EncodingName>ASCII</EncodingName><ProtocolMetaFileName>{metaFile}</ProtocolMetaFileName>") },
+            ProtocolChannel = new() { Channel("ProtoBufChannel"), Channel("JsonChannel"), Channel("OEChannel", $"<EncodingName>ASCII</EncodingName><ProtocolMetaFileName>OEProtocolMetaData.xml</ProtocolMetaFileName>") },
             Endpoints = new()
             {
                 new() { Name = "Logon", Type = "Logon", QueryIP = logon },
@@ -111,7 +101,6 @@ public sealed class TradingDay : IDisposable
         foreach (var name in new[] { "Logon", "StaticDataEndPoint", "QueryEndPointDTO", "B1VT" })
             EndPointManager.Instance.RemoveEndPoint(name);
         Peers.Dispose();
-        File.Delete(metaFile);
     }
 
     // A protocol channel as the config server describes it: the channel's configuration as XML.
@@ -155,7 +144,8 @@ public sealed class TradingDay : IDisposable
             {
                 var buffer = new byte[1024];
                 var read = await client.GetStream().ReadAsync(buffer);
-                var order = ProtocolChannelManager.Instance.GetChannel("OEChannel").Deserialize<ExpandoObject>(buffer[..read]);
+                // The message follows its four-byte length.
+                var order = ProtocolChannelManager.Instance.GetChannel("OEChannel").Deserialize<ExpandoObject>(buffer[4..read]);
                 Orders.Add(order);
                 if (order.GetValue<int>("MsgType") == 10008)
                     await client.GetStream().WriteAsync(Encoding.ASCII.GetBytes("35=10008|60=20250102-15:30:00.000|10327=-300"));

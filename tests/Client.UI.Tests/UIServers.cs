@@ -33,7 +33,6 @@ public sealed class UIServers : IDisposable
     public readonly ConcurrentQueue<QueryRequestDTO> Queries = new();
     public readonly ConcurrentQueue<string> Searches = new();
     private readonly List<string> names = new();
-    private readonly string metaFile = Path.Combine(Path.GetTempPath(), $"oe-{Guid.NewGuid()}.xml");
 
     public UIServers()
     {
@@ -53,23 +52,10 @@ public sealed class UIServers : IDisposable
         ParsingConfig.Default.CustomTypeProvider = new Client.Tests.ExpandoTypeProvider();
         foreach (var (name, type) in new[] { ("ProtoBufChannel", "ProtoBufChannel"), ("FlexBuffer", "FlexBufferChannel") })
             ProtocolChannelManager.Instance.Initialize(new ProtocolChannelConfiguration { ProtocolTypeName = "Client.Communication.ProtocolChannel." + type, Name = name });
-        // The order server's wire layout: the header tags, then the FIX-tagged fields the tests read back.
-        File.WriteAllText(metaFile, """
-            <ObjectMetaData>
-              <Length LengthOf="Message" LengthLocation="PrependedToMessage" IncludeLengthBytes="No" />
-              <Header Name="MessageTag" Type="System.Int32" />
-              <Header Name="SubMessageTag" Type="System.Int32" />
-              <Body Tag="1" Name="Account" /><Body Tag="11" Name="QOrderID" /><Body Tag="38" Name="OrderQty" />
-              <Body Tag="40" Name="OrdType" /><Body Tag="44" Name="Price" /><Body Tag="50" Name="BoothID" />
-              <Body Tag="54" Name="Side" /><Body Tag="55" Name="Symbol" /><Body Tag="59" Name="TimeInForce" />
-              <Body Tag="77" Name="OpenClose" /><Body Tag="100" Name="Destination" /><Body Tag="109" Name="ClientID" />
-              <Body Tag="201" Name="PutOrCall" /><Body Tag="202" Name="StrikePrice" /><Body Tag="204" Name="CustomerOrFirm" />
-              <Body Tag="9000" Name="ComplexOrderFields" /><Body Tag="9001" Name="OriginatingUserDesc" />
-            </ObjectMetaData>
-            """);
+        // The order server's wire layout is the one the program ships, named as the config server names it.
         ProtocolChannelManager.Instance.Initialize(new OEChannelConfiguration
         {
-            ProtocolTypeName = "Client.Communication.ProtocolChannel.OEChannel", Name = "OEChannel", EncodingName = "ASCII", ProtocolMetaFileName = metaFile
+            ProtocolTypeName = "Client.Communication.ProtocolChannel.OEChannel", Name = "OEChannel", EncodingName = "ASCII", ProtocolMetaFileName = "OEProtocolMetaData.xml"
         });
 
         var dto = Peers.ServeStream(ProtoBufChannel.Instance, new Client.Tests.Handler<QueryRequestDTO, ResponseDTO>(DtoReply));
@@ -131,7 +117,6 @@ public sealed class UIServers : IDisposable
     {
         names.ForEach(EndPointManager.Instance.RemoveEndPoint);
         Peers.Dispose();
-        File.Delete(metaFile);
     }
 
 
