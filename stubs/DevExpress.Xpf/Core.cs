@@ -1,4 +1,4 @@
-// Compile-only stand-in for an unserved library (DevExpress WPF), written from its callers: DevExpress.Xpf.Core; only the splash screen runs.
+// Compile-only stand-in for an unserved library (DevExpress WPF), written from its callers: DevExpress.Xpf.Core; only the splash screen runs. The desktop-shortcut helper (ShellHelper) is compile-only too: it needs the Windows shell, and answers false.
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows;

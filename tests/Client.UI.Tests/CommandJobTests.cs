@@ -55,7 +55,7 @@ public class CommandJobTests
         return messages.Shown;
     }
 
-    // J60: the grid goes to the file chosen in a save dialog set up for the export type.
+    // Exporting a grid: the grid goes to the file chosen in a save dialog set up for the export type.
     [Fact]
     public void A_grid_is_exported_to_the_file_chosen_in_the_save_dialog()
     {
@@ -84,8 +84,8 @@ public class CommandJobTests
 
     private static OpenTicketCommandDetails Ticket(string command, params object[] args) => OpenTicketCommandDetails.CreateFromCommandArgs(new CommandInfo { Command = command, Args = args });
 
-    // J66: flattening a position from the positions window opens a ticket on the other side of the book for the
-    // whole quantity.
+    // Flattening a position from the positions window opens a ticket on the other side of the book for the whole
+    // quantity.
     [Fact]
     public void A_ticket_opened_to_flatten_a_long_position_sells_its_quantity_at_the_bid()
     {

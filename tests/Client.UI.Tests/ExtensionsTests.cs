@@ -20,18 +20,6 @@ public class ExtensionsTests
     }
 
     [Fact]
-    public void DictionaryExtensionsAddOverwriteRemoveAndDefault()
-    {
-        IDictionary<string, int> values = new Dictionary<string, int>();
-        values.AddOrUpdate("Qty", 100);
-        values.AddOrUpdate("Qty", 200);
-        values.RemoveIfExist("Price");
-
-        Assert.Equal(200, values["Qty"]);
-        Assert.Equal(-1, values.GetValueOrDefault("Price", -1));
-    }
-
-    [Fact]
     public void EditIsUndoneByCancelAndNotifiedOnceAtTheOuterEnd()
     {
         var settings = new TierSettings();

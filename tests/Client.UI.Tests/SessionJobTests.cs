@@ -12,8 +12,8 @@ public class SessionJobTests
 {
     private static string TempDirectory() => Directory.CreateTempSubdirectory().FullName;
 
-    // J4, J8: the exit writes user and booth to User/UserLog.xml, and the next start offers them; a damaged file
-    // leaves the user of the current session.
+    // Remembering the last login: the exit writes user and booth to User/UserLog.xml, and the next start offers them;
+    // a damaged file leaves the user of the current session.
     [Fact]
     public void The_last_login_is_written_at_exit_and_offered_at_the_next_start()
     {
@@ -41,8 +41,8 @@ public class SessionJobTests
         }
     }
 
-    // J1, J59: the start indexes the profile files of the program directory by name; a custom view is read from
-    // the one of its key (the XAML parsing after it needs WPF).
+    // Profiles and custom views: the start indexes the profile files of the program directory by name; a custom view
+    // is read from the one of its key (the XAML parsing after it needs WPF).
     [Fact]
     public void A_custom_view_is_read_from_the_profile_file_of_its_name()
     {
@@ -68,8 +68,8 @@ public class SessionJobTests
         return symbols;
     }
 
-    // J16: a symbol published in a colour reaches the windows of that colour only, and a window joining later
-    // starts with it.
+    // Linking windows by colour: a symbol published in a colour reaches the windows of that colour only, and a window
+    // joining later starts with it.
     [Fact]
     public void Windows_linked_by_a_colour_follow_the_symbol_published_in_it()
     {

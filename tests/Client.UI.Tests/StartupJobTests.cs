@@ -169,7 +169,7 @@ public sealed class TradingDay : IDisposable
 public class StartupJobTests(TradingDay day) : IClassFixture<TradingDay>
 {
 
-    // J3: the config server's answer builds the logon endpoint, and the logon reaches the server it names.
+    // Logging in: the config server's answer builds the logon endpoint, and the logon reaches the server it names.
     [Fact]
     public void The_login_goes_to_the_logon_server_the_config_server_names()
     {
@@ -181,8 +181,8 @@ public class StartupJobTests(TradingDay day) : IClassFixture<TradingDay>
         Assert.Contains(day.Logons, logon => logon.QueryKey == day.Logon.QueryKey && logon.BoothID == Session.Booth);
     }
 
-    // J6: after the login every endpoint of the config is built (an http one with the default time-out), and the
-    // booths' easy- and hard-to-borrow list streams into StaticData.
+    // Loading the trading day: after the login every endpoint of the config is built (an http one with the default
+    // time-out), and the booths' easy- and hard-to-borrow list streams into StaticData.
     [Fact]
     public void The_trading_day_loads_the_etb_htb_list_of_the_traders_booths()
     {
@@ -229,7 +229,7 @@ public class StartupJobTests(TradingDay day) : IClassFixture<TradingDay>
         return day.DtoQueries.Last(query => query.RequestType == (int)Client.UI.Data.RequestType.OneTime);
     }
 
-    // J61: the complete audit trail of the booth, oldest version first, is written to the chosen file; from the
+    // Exporting the complete audit trail: the booth's, oldest version first, is written to the chosen file; from the
     // option records it is the complex trail.
     [Fact]
     public void The_complete_audit_trail_of_the_booth_is_exported_oldest_version_first()
@@ -243,8 +243,8 @@ public class StartupJobTests(TradingDay day) : IClassFixture<TradingDay>
         Assert.Equal(("ComplexAuditTrail_B1", "SELECT * FROM \"AuditTrail\".AUDITTRAIL WHERE (IsOptionTrade=TRUE OR IsComplexTrade=TRUE) Order By VersionMaj ASC"), (complex.QueryKey, complex.Query));
     }
 
-    // J62: the clock message goes to the booth's order server, and its time, moved by its offset and half the round
-    // trip, comes back.
+    // The server clock: the clock message goes to the booth's order server, and its time, moved by its offset and
+    // half the round trip, comes back.
     [Fact]
     public void The_server_clock_shows_the_order_servers_time_moved_by_its_offset()
     {

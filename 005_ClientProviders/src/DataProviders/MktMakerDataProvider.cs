@@ -110,7 +110,7 @@ namespace Client.Providers.DataProviders
                 }
                 postChanges.DisposeWith(queryDisposables[queryKey]);
                 // Only true values on postChanges push a change set captured from the state cache.
-                // The subject and the cache are built here, before any data arrives.
+                // The cache is built here, before any data arrives; the subject is made with the state above.
                 retVal = postChanges.Where(x => x).Select(x => state.CaptureChanges()).AsObservableCache(true);
 
                 query.Add(queryKey, retVal);

@@ -132,46 +132,46 @@ namespace Client.Providers.DataProviders
                     // message's event type.
                     foreach (var positionTrailDTO in (IList<PositionTrailDTO>)latest.EventData?.Value ?? new List<PositionTrailDTO>())
                     {
-                    var positionTrail = mapper.Map<PositionTrail>(positionTrailDTO);
-                    positionTrail.EventType = latest.EventType;
+                        var positionTrail = mapper.Map<PositionTrail>(positionTrailDTO);
+                        positionTrail.EventType = latest.EventType;
 
-                    switch (positionTrail.EventType)
-                    {
-                        case EventType.CompleteData:
-                        case EventType.ILEvent:
-                        case EventType.Update:
-                        case EventType.Insert:
-                        case EventType.Delete:
-                            switch (positionTrail.EventType)
-                            {
-                                case EventType.CompleteData:
-                                    // Keyed by the untrimmed ID while Delete removes by the
-                                    // trimmed ID; they only match when the ID has no surrounding
-                                    // spaces.
-                                    cache.AddOrUpdate(positionTrail, positionTrail.ID);
-                                    break;
-                                case EventType.ILEvent:
-                                    // Clears everything once per ILEvent item, like the
-                                    // ExpandoObject provider.
-                                    cache.Clear();
-                                    break;
-                                case EventType.Update:
-                                    cache.AddOrUpdate(positionTrail, positionTrail.ID);
-                                    break;
-                                case EventType.Insert:
-                                    cache.AddOrUpdate(positionTrail, positionTrail.ID);
-                                    break;
-                                case EventType.Delete:
-                                    cache.Remove(positionTrail.ID.Trim());
-                                    break;
-                            }
-                            break;
-                        case EventType.EndOfInitial:
-                            _logger.Info($"{nameof(PositionTrailsProviderDTO)} : {nameof(GetData)}, Data completed for {reqQuery}.");
-                            break;
-                        default:
-                            break;
-                    }
+                        switch (positionTrail.EventType)
+                        {
+                            case EventType.CompleteData:
+                            case EventType.ILEvent:
+                            case EventType.Update:
+                            case EventType.Insert:
+                            case EventType.Delete:
+                                switch (positionTrail.EventType)
+                                {
+                                    case EventType.CompleteData:
+                                        // Keyed by the untrimmed ID while Delete removes by the
+                                        // trimmed ID; they only match when the ID has no surrounding
+                                        // spaces.
+                                        cache.AddOrUpdate(positionTrail, positionTrail.ID);
+                                        break;
+                                    case EventType.ILEvent:
+                                        // Clears everything once per ILEvent item, like the
+                                        // ExpandoObject provider.
+                                        cache.Clear();
+                                        break;
+                                    case EventType.Update:
+                                        cache.AddOrUpdate(positionTrail, positionTrail.ID);
+                                        break;
+                                    case EventType.Insert:
+                                        cache.AddOrUpdate(positionTrail, positionTrail.ID);
+                                        break;
+                                    case EventType.Delete:
+                                        cache.Remove(positionTrail.ID.Trim());
+                                        break;
+                                }
+                                break;
+                            case EventType.EndOfInitial:
+                                _logger.Info($"{nameof(PositionTrailsProviderDTO)} : {nameof(GetData)}, Data completed for {reqQuery}.");
+                                break;
+                            default:
+                                break;
+                        }
                     }
                     return cache;
                 })

@@ -9,7 +9,7 @@ namespace Client.UI.ViewModels
     using Client.LibBO.DTOs;
     using Client.LibBO.Transactional;
     using Client.MktLibBO.BusinessObjects;
-using SymbolData = Client.MktLibBO.BusinessObjects.SymbolData;
+    using SymbolData = Client.MktLibBO.BusinessObjects.SymbolData;
     using Client.Providers;
     using Client.Providers.Interfaces;
     using Client.Providers.Utilities;
