@@ -1,4 +1,4 @@
-// Stand-in for an unserved library (DevExpress WPF), written from its callers: behaviours attach, services register with their view model, EventToCommand runs its command; the XAML view-model source and parent view model work.
+// Stand-in for an unserved library (DevExpress WPF), written from its callers: behaviours attach, services register with their view model, the save dialog service shows the Windows save dialog, EventToCommand runs its command; the XAML view-model source and parent view model work.
 using Expression = System.Linq.Expressions.Expression;
 using System.Windows;
 using System.Windows.Input;
@@ -82,6 +82,25 @@ namespace DevExpress.Mvvm.UI
     }
 
     public class NotificationService : ServiceBase, INotificationService { }
+
+    // The Windows save dialog, with the extension and filter the caller set.
+    public class SaveFileDialogService : ServiceBase, ISaveFileDialogService
+    {
+        private string fileName;
+
+        public string DefaultExt { get; set; }
+        public string Filter { get; set; }
+
+        public bool ShowDialog()
+        {
+            var dialog = new Microsoft.Win32.SaveFileDialog { DefaultExt = DefaultExt, Filter = Filter };
+            var result = dialog.ShowDialog() == true;
+            fileName = dialog.FileName;
+            return result;
+        }
+
+        public string GetFullFileName() => fileName;
+    }
 
     public class EventToCommand : Behavior<DependencyObject>
     {
