@@ -12,6 +12,10 @@ namespace Client.UI.Data
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
+            // Without a parameter the first bound value names the command (e.g. a click command
+            // chosen in the settings) and the others are its Args.
+            if (parameter == null)
+                return new CommandInfo { Command = values[0] as string, Args = values[1..] };
             // The values array is copied, because the binding engine may reuse it.
             return new CommandInfo { Command = parameter as string, Args = (object[])values.Clone() };
         }
