@@ -1,4 +1,5 @@
 using Client.UI.CustomEvents;
+using Client.UI.Data;
 using Client.UI.Settings;
 using System.ComponentModel;
 using System.Windows.Controls;
@@ -8,7 +9,8 @@ using System.Windows.Input;
 namespace Client.UI.Managers
 {
     /// <summary>
-    /// Builds key bindings from the shortcut properties of the general settings.
+    /// Builds key bindings from the shortcut properties of the general settings and from the order
+    /// hot keys.
     /// </summary>
     public class HotkeyManager
     {
@@ -59,8 +61,33 @@ namespace Client.UI.Managers
                 BindingOperations.SetBinding(splitKey, KeyBinding.CommandParameterProperty, new Binding("displayString") { Source = LoopShortCutKey });
                 ShortCuts.Add(splitKey);
             }
-            
+
+            ShortCuts.AddRange(GetOrderHotKeys("GlobalShortcut"));
             return ShortCuts;
+        }
+
+        /// <summary>
+        /// One binding per order hot key of the shortcut settings, each sending "GlobalShortcut" to
+        /// ActionManager with the key type and the gesture; the quick entry and Level II views add
+        /// their view model, which takes the gesture instead.
+        /// </summary>
+        public InputBindingCollection GetOrderHotKeys(string keyType, object viewModel = null)
+        {
+            var hotKeys = new InputBindingCollection();
+            foreach (var gesture in Settings.Instance.ShortcutHotKeysSettings.HotKeyGesturesList)
+            {
+                var args = viewModel == null ? new object[] { keyType, gesture } : new object[] { keyType, gesture, viewModel };
+                // Key and modifiers are set one by one: a KeyGesture built from both would refuse
+                // a key without a modifier.
+                hotKeys.Add(new KeyBinding
+                {
+                    Key = gesture.key,
+                    Modifiers = gesture.modifiers,
+                    Command = ActionManager.Instance.PerformActionCommand,
+                    CommandParameter = new CommandInfo { Command = "GlobalShortcut", Args = args }
+                });
+            }
+            return hotKeys;
         }
     }
 }

@@ -1,4 +1,7 @@
+using System.Windows;
 using System.Windows.Controls;
+using Client.UI.Managers;
+using Client.UI.ViewModels;
 
 namespace Client.UI.Views
 {
@@ -13,6 +16,18 @@ namespace Client.UI.Views
         {
             // Add any constructor work after this call, once the XAML controls exist.
             InitializeComponent();
+            Loaded += AddOrderHotKeys;
+        }
+
+        /// <summary>
+        /// Order hot keys pressed in this ticket fill it (ActionManager's "QuickEntryView" key type);
+        /// inside a Level II the book's own hot keys serve it.
+        /// </summary>
+        private void AddOrderHotKeys(object sender, RoutedEventArgs e)
+        {
+            Loaded -= AddOrderHotKeys;
+            if (DataContext is CustomQuickEntryViewModel viewModel && !viewModel.IsLevelIIWindow)
+                InputBindings.AddRange(HotkeyManager.Instance.GetOrderHotKeys("QuickEntryView", viewModel));
         }
 
         #endregion

@@ -1,3 +1,5 @@
+using Client.UI.Managers;
+
 namespace Client.UI.Views
 {
     /// <summary>
@@ -6,6 +8,11 @@ namespace Client.UI.Views
     /// </summary>
     public partial class LevelIIView
     {
-        public LevelIIView() => InitializeComponent();
+        public LevelIIView()
+        {
+            InitializeComponent();
+            // Order hot keys pressed in the book fill its ticket (ActionManager's "LevelIIView" key type).
+            InputBindings.AddRange(HotkeyManager.Instance.GetOrderHotKeys(nameof(LevelIIView), DataContext));
+        }
     }
 }
