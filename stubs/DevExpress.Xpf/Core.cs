@@ -1,4 +1,4 @@
-// Compile-only stand-in for an unserved library (DevExpress WPF), written from its callers: DevExpress.Xpf.Core; only the splash screen runs.
+// Compile-only stand-in for an unserved library (DevExpress WPF), written from its callers: DevExpress.Xpf.Core; only the splash screen and the attaching of a workspace manager run.
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows;
@@ -205,9 +205,21 @@ namespace DevExpress.Xpf.Core
         public static void RemoveTheme(string name) => themes.RemoveAll(t => t.Name == name);
     }
 
+    /// <summary>
+    /// IsEnabled="True" attaches a manager to the element and GetWorkspaceManager returns it; its
+    /// captures, saves and loads write and read nothing.
+    /// </summary>
     public class WorkspaceManager
     {
-        public static WorkspaceManager GetWorkspaceManager(DependencyObject obj) => null;
+        public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.RegisterAttached(
+            "IsEnabled", typeof(bool), typeof(WorkspaceManager),
+            new PropertyMetadata(false, (d, e) => d.SetValue(ManagerProperty, (bool)e.NewValue ? new WorkspaceManager() : null)));
+
+        static readonly DependencyProperty ManagerProperty = DependencyProperty.RegisterAttached(
+            "Manager", typeof(WorkspaceManager), typeof(WorkspaceManager));
+
+        public static void SetIsEnabled(DependencyObject obj, bool value) => obj.SetValue(IsEnabledProperty, value);
+        public static WorkspaceManager GetWorkspaceManager(DependencyObject obj) => (WorkspaceManager)obj?.GetValue(ManagerProperty);
         public void CaptureWorkspace(string name) { }
         public void ApplyWorkspace(string name) { }
         public void LoadWorkspace(string name, Stream stream) { }
