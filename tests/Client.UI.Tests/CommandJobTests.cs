@@ -97,7 +97,8 @@ public class CommandJobTests
 
     // The pre-fill rules of the other sources: an increase keeps the position's direction, a flat position has
     // nothing to decrease, an option position carries its expiry, a quote side picks price and size, a modify
-    // command opens for modifying, and an unknown source opens nothing.
+    // command opens for modifying, a position ticker's row (as its provider streams it) opens at the last price with
+    // a short's quantity made positive, and an unknown source opens nothing.
     [Fact]
     public void Tickets_are_prefilled_by_source_and_action()
     {
@@ -110,6 +111,9 @@ public class CommandJobTests
         Assert.Equal(("MSFT", 20.3, 7L, true), (ask.Symbol, ask.Price, ask.Quantity, ask.IsModify));
         var ticker = Ticket("PopulateOE", "MktTicker", "AMZN");
         Assert.Equal(("AMZN", 0.0), (ticker.Symbol, ticker.Price));
+        var row = new PositionWithMKTData(new Position { Symbol = "IBM", Account = "A1", PositionString = "SHORT", CompleteExecQty = -200 }, new L1QuoteData { DisplayLast = 10.15 }, null);
+        var fromPosition = Ticket("PopulateOE", "PositionTicker", row, true);
+        Assert.Equal(("IBM", "A1", 200m, 10.15), (fromPosition.Symbol, fromPosition.Account, fromPosition.CompleteQty, fromPosition.Price));
         Assert.Null(Ticket("PopulateQOE", "Chart", "IBM"));
     }
 

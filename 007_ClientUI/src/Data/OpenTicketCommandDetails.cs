@@ -225,10 +225,10 @@ namespace Client.UI.Data
         {
             if (commandInfo.Args.Length >= 2)
             {
-                if (commandInfo.Args[1] is PositionWithMKTDataObject == false)
+                if (commandInfo.Args[1] is PositionWithMKTData == false)
                     return false;
 
-                PositionWithMKTDataObject position = (PositionWithMKTDataObject)commandInfo.Args[1];
+                PositionWithMKTData position = (PositionWithMKTData)commandInfo.Args[1];
 
                 commandDetails.Symbol = position.Position.Symbol;
                 commandDetails.Account = position.Position.Account;

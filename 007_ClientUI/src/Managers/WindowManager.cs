@@ -274,6 +274,9 @@ namespace Client.UI.Managers
                 case "PositionScreen":
                     window = new PositionScreen();
                     break;
+                case "PositionTickerWindow":
+                    window = new PositionTickerWindow();
+                    break;
                 case "MktWatchWindow":
                     window = new MktWatchWindow();
                     break;

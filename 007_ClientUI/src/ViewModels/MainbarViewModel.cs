@@ -246,6 +246,12 @@ namespace Client.UI.ViewModels
 
         }
 
+        public void OpenPositionTickerWindow()
+        {
+            WindowManager.Instance.ShowWindowOnSeparateThread("PositionTickerWindow");
+            this._logger.Info("{Class} : {Method}, Opened Position Ticker window.", "MainbarViewModel", nameof(OpenPositionTickerWindow));
+        }
+
         public void OpenFilteredRecordsWindow()
         {
             WindowManager.Instance.ShowWindowOnSeparateThread("FilteredRecordsWindow");

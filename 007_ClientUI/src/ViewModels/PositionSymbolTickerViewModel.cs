@@ -65,7 +65,7 @@ namespace Client.UI.ViewModels
         {
             if (param != null)
             {
-                if (param is PositionWithMKTDataObject tickerSymbol)
+                if (param is PositionWithMKTData tickerSymbol)
                 {
                     // PopulateOE receives the source tag, the position row and whether order
                     // creation is allowed for the borderless ticker window, so the ticket can open
