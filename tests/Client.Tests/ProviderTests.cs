@@ -93,7 +93,7 @@ public sealed class ProviderServers : IDisposable
         Add(new QueryEndPointConfiguration { EndPointType = typeof(QueryEndPoint<string, Dictionary<uint, string>, ExpandoObject>), Name = "MktQueryEndPoint",
             QueryEndPoint = Peers.Serve<Dictionary<uint, string>, ExpandoObject>(FlexBufferChannel.Instance, SymbolReply), QueyTimeout = TimeSpan.FromSeconds(2), ProtocolChannelName = "FlexBuffer" });
         Add(new QueryEndPointConfiguration { EndPointType = typeof(QueryEndPoint<string, Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>>), Name = "MktQueryEndPointMsgPack",
-            QueryEndPoint = nobody.Item1, QueyTimeout = TimeSpan.FromSeconds(2), ProtocolChannelName = "MessagePackChannel" });
+            QueryEndPoint = Peers.Serve<Dictionary<uint, string>, Dictionary<uint, object>>(MessagePackChannel.Instance, ChainReply), QueyTimeout = TimeSpan.FromSeconds(2), ProtocolChannelName = "MessagePackChannel" });
         Add(new RequestBatchResponseEndPointConfiguration<string, Dictionary<uint, string>, ExpandoObject>
         {
             EndPointType = typeof(RequestBatchResponseEndPoint<string, Dictionary<uint, string>, ExpandoObject>), Name = "TssMktEndPoint", QueryEndPoint = Peers.Serve(FlexBufferChannel.Instance, Tss),
@@ -192,6 +192,15 @@ public sealed class ProviderServers : IDisposable
     {
         var symbol = request[4].Split(';')[1];
         return symbol == "NONE" ? new ExpandoObject() : Fields(("Symbol", symbol));
+    }
+
+    // The option query server: the symbol query "OPTIONS;symbol;…" names the chain's topic, and the topic's reply lists
+    // the OSI symbols of the symbol's put and call at two strikes of one expiry under the Symbol field (456).
+    private static Dictionary<uint, object> ChainReply(Dictionary<uint, string> request)
+    {
+        if (request.TryGetValue(4, out var query)) return new() { [2509] = "chain:" + query.Split(';')[1] };
+        var symbol = request[2]["chain:".Length..];
+        return new() { [456] = new[] { 150, 155 }.SelectMany(strike => "PC".Select(side => $"{symbol,-6}250117{side}{strike * 1000:D8}")).ToArray() };
     }
 
     // Each test asks for market data of its own symbols, so no test finds a stream another one opened.
@@ -315,6 +324,16 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
         Assert.Equal(("MSFT", "AMZN"), (ranking.Lookup(1).Value.OMSSymbol, ranking.Lookup(2).Value.OMSSymbol));
         Helper.UnSubscribeRankingDataFromProvider("GAINERS", "US");
         Assert.NotSame(ranking, Helper.GetRankingDataFromProvider<IObservableCache<L1QuoteData, int>>("GAINERS", "US"));
+    }
+
+    [Fact]
+    public void Option_chain_has_one_row_per_strike_and_expiry_with_its_put_and_call()
+    {
+        var chain = Helper.GetOptionChainDataFromProvider<IObservableCache<OptionChainData, string>>("AAPL", Permissions);
+
+        Eventually(() => chain.Count == 2 && chain.Items.All(row => row.PutSymbolData != null && row.CallSymbolData != null));
+        var row = chain.Items.Single(row => row.StrikePrice == 155m);
+        Assert.Equal(("AAPL  250117P00155000", "AAPL  250117C00155000", new DateTime(2025, 1, 17)), (row.PutSymbolData.OSISymbol, row.CallSymbolData.OSISymbol, row.Expiry));
     }
 
     [Fact]

@@ -1,10 +1,12 @@
 #nullable enable 
 using Client.Communication.Interfaces;
 using Client.Global.Extensions;
+using Client.MktLibBO;
 using Client.MktLibBO.BusinessObjects;
 using Client.Providers.Interfaces;
 using DynamicData;
 using DynamicData.Binding;
+using DynamicData.Kernel;
 using NLog;
 using System.Dynamic;
 using System.Reactive.Concurrency;
@@ -126,10 +128,17 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
                                             Scan(new ChangeAwareCache<OptionChainData, string>(),
                                                 (state, topicResponse) =>
                                                 {
-                                                    // The topic Scan never adds items, so each topic
-                                                    // reply re-emits the same empty state, and the
-                                                    // subscriber below emits it again.
-                                                    queryResponseSubject.OnNext(state);
+                                                    // The reply lists the chain's OSI symbols under the
+                                                    // Symbol field; the put and the call of one strike and
+                                                    // expiry share a row, and each side's feed symbol is
+                                                    // later resolved from its OSI symbol.
+                                                    foreach (var osiSymbol in (topicResponse ?? []).Where(x => x.Key == (uint)MessageKeys.SYMBOL).SelectMany(x => x.Value as IEnumerable<object> ?? [x.Value]).OfType<string>())
+                                                    {
+                                                        var key = OptionChainData.OptionChainKeyFromOSI(osiSymbol);
+                                                        var row = state.Lookup(key).ValueOrDefault() ?? new OptionChainData();
+                                                        row.SetOptionSymbolData(osiSymbol, null!);
+                                                        state.AddOrUpdate(row, key);
+                                                    }
                                                     return state;
                                                 }).
 											Subscribe( x => {
