@@ -258,7 +258,7 @@ public sealed class ProviderServers : IDisposable
             return (201, body);
         }
         if (path == "/int/api/v1/SymbolLookup")
-            return (200, JsonConvert.SerializeObject(new { symbols = new[] { "BRK-B|Berkshire Hathaway|NYSE", "BRKR|Bruker" }.Where(s => s.StartsWith(query["t"])), search_time = 0.1 }));
+            return (200, JsonConvert.SerializeObject(new { symbols = new[] { "BRK-B|Berkshire Hathaway|NYSE", "BRKR|Bruker", "T|AT&T|NYSE", "ATO|Atmos Energy|NYSE" }.Where(s => s.Split('|').Any(part => part.StartsWith(query["t"]))), search_time = 0.1 }));
         if (path == "/api/v1/MarketHolidays") return (200, """[{"holiday_dt":"2025-12-25T00:00:00"},{"holiday_dt":"2026-01-01T00:00:00"}]""");
         if (path == "/int/oms/archive/api/v1/Orders/Filter" && request.Headers["UserName"] == "u1" && request.Headers["BoothId"] == "B1")
         {
@@ -528,5 +528,7 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
         Assert.Equal(new DateTime(2025, 12, 25), holidays[0].holiday_dt);
         Assert.Equal((42, 20, "o21"), (orders.TotalCount, orders.Data.Count, orders.Data[0].ID));
         Assert.Empty(await new Client.Services.Services.SymbolLookupService().GetMatchedSymbolsAsync("ZZZ"));
+        // A name with "&" reaches the server whole.
+        Assert.Equal("T", (await new Client.Services.Services.SymbolLookupService().GetMatchedSymbolsAsync("AT&T")).Single().SymbolTitle);
     }
 }

@@ -49,9 +49,9 @@ namespace Client.Providers.ServiceProviders
 
         public async Task<List<SymbolLookupDetail>> GetMatchedSymbolsAsync(string symbolHint)
         {
-            // symbolHint is put into the query as is, without escaping; m=100 is passed with the
-            // request.
-            var filter = "/int/api/v1/SymbolLookup?t=" + symbolHint + "&m=100&x=[]&e=";
+            // symbolHint is escaped for the query (so "AT&T" stays one value); m=100 is passed with
+            // the request.
+            var filter = "/int/api/v1/SymbolLookup?t=" + Uri.EscapeDataString(symbolHint) + "&m=100&x=[]&e=";
 
             var response = await _httpClientRequest.GetMatchedSymbolsAsync<SymbolLookup>(filter).ConfigureAwait(false);
 
