@@ -111,6 +111,19 @@ public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
         Assert.False(validator.BarItemVisibility(new object[] { null, "OrderBlotter", "PopulateOptionOrComplexTicketWindow", new Order { IsOptionTrade = true } }));
     }
 
+    // The fee window asks the fee server for the plans of the trader's accounts and shows each with its account's firm
+    // (its view model is made with new: the POCO proxy would load the WPF types of its row click).
+    [Fact]
+    public void Fee_window_shows_the_plan_of_the_traders_account_with_its_firm()
+    {
+        var window = new FeeAndCommissionViewModel();
+
+        window.GetFeeAndCommissionData();
+
+        var fee = Assert.Single(window.Data);
+        Assert.Equal((UIServers.Account, "Plan-ACC12", UIServers.Booth), (fee.Account, fee.Plan, fee.FirmID));
+    }
+
     // As the position window's symbol box searches (the tickets, Level II and the locate window search the same way).
     [Fact]
     public void Symbol_search_ends_with_the_matches_of_the_last_text_typed_while_a_search_ran()

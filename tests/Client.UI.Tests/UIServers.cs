@@ -94,7 +94,8 @@ public sealed class UIServers : IDisposable
         Eventually(() => { try { new System.Net.Sockets.TcpClient("127.0.0.1", port).Dispose(); return true; } catch (System.Net.Sockets.SocketException) { return false; } });
 
         // The symbol lookup server: the symbols starting with the text typed, answered after a while, so that a search
-        // is still running when the next text is typed.
+        // is still running when the next text is typed. The same server hands out the fee server's token and knows
+        // the fee plan of this trader's account by its number.
         var lookup = new HttpListener();
         var http = $"http://127.0.0.1:{FreePort()}";
         lookup.Prefixes.Add(http + "/");
@@ -106,6 +107,15 @@ public sealed class UIServers : IDisposable
             {
                 var context = await lookup.GetContextAsync().ContinueWith(task => task.IsCompletedSuccessfully ? task.Result : null);
                 if (context == null) return;
+                if (context.Request.Url.AbsolutePath != "/int/api/v1/SymbolLookup")
+                {
+                    object answer = context.Request.Url.AbsolutePath == "/api/v1/Token" ? new { access_token = "tok12" }
+                        : Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(await new StreamReader(context.Request.InputStream).ReadToEndAsync())
+                            .Where(account => account == Account).Select(account => new { Account = account, Plan = "Plan-" + account });
+                    await context.Response.OutputStream.WriteAsync(System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(answer)));
+                    context.Response.Close();
+                    continue;
+                }
                 var typed = context.Request.QueryString["t"];
                 Searches.Enqueue(typed);
                 await Task.Delay(300);
@@ -114,7 +124,8 @@ public sealed class UIServers : IDisposable
                 context.Response.Close();
             }
         });
-        EndPointManager.Instance.Initialize(new HttpEndpointConfiguration { Name = "SymbolLookupServer", QueryEndPoint = http, QueryTimeout = Wait });
+        foreach (var name in new[] { "SymbolLookupServer", "FeeAndCommissionServer", "TokenSeverForFeeAndCommission" })
+            EndPointManager.Instance.Initialize(new HttpEndpointConfiguration { Name = name, QueryEndPoint = http, QueryTimeout = Wait });
 
         // As DependencyServicesHelper finds them; each one initializes against the endpoints above, or stays unused.
         var providers = Assembly.Load("Client.Providers").GetTypes()

@@ -97,8 +97,8 @@ namespace Client.UI.ViewModels
 
             foreach (var account in accountsData)
             {
-                // The list holds one name per account entry in StaticData, in the same order.
-                accountsList.Add(account.GetValue<string>("Name"));
+                // The list holds each account's Value (its key in CmbAccounts), in StaticData's order.
+                accountsList.Add(account.GetValue<string>("Value"));
             }
 
             return accountsList;
