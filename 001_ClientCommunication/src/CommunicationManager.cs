@@ -3,8 +3,11 @@ using Client.Communication.Interfaces;
 namespace Client.Communication;
 
 /// <summary>
-/// The server links whose connection state the main bar shows, each the end point registered
-/// under the link's name; a link without such an end point has no communicator (null).
+/// The server links whose connection state the main bar shows, each the end point it stands for
+/// under the name EnvironmentManager registers: quotes the level-1 market-data end point, locates
+/// the locate end point. The trading link's end point, the booth's order end point, connects for
+/// each order and has no connection state, so like a link whose end point is not registered it has
+/// no communicator (null).
 /// </summary>
 public class CommunicationManager
 {
@@ -15,10 +18,16 @@ public class CommunicationManager
         ServerLocateCommunicator
     }
 
+    private static readonly Dictionary<KnownComm, string> EndPointNames = new()
+    {
+        [KnownComm.ServerChnCommunicator] = "MktEndPoint",
+        [KnownComm.ServerLocateCommunicator] = "LocateEndPointDTO"
+    };
+
     public static CommunicationManager Instance { get; } = new CommunicationManager();
 
     public Communicator GetCommunicator(KnownComm comm) =>
-        EndPointManager.Instance.GetEndPoint(comm.ToString()) is IServerState state ? new Communicator(state) : null;
+        EndPointNames.TryGetValue(comm, out var name) && EndPointManager.Instance.GetEndPoint(name) is IServerState state ? new Communicator(state) : null;
 
     public class Communicator
     {

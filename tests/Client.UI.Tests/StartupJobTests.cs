@@ -27,8 +27,9 @@ using static Client.Tests.Peers;
 namespace Client.UI.Tests;
 
 // The servers of a trading day on 127.0.0.1: the config server, which names all the others (logon, the JSON
-// static-data stream, the DTO query stream and the booth's order server), and the client joined to them as the
-// start does it: the Bootstrapper's config endpoint, the login through EnvironmentManager, then all endpoints.
+// static-data stream, the DTO query and locate streams, a market-data server that is down and the booth's order
+// server), and the client joined to them as the start does it: the Bootstrapper's config endpoint, the login through
+// EnvironmentManager, then all endpoints.
 public sealed class TradingDay : IDisposable
 {
     public readonly Peers Peers = new();
@@ -66,12 +67,15 @@ public sealed class TradingDay : IDisposable
         var environment = new EnvironmentConfigDTO
         {
             EnvironmentName = "Test",
-            ProtocolChannel = new() { Channel("ProtoBufChannel"), Channel("JsonChannel"), Channel("OEChannel", $"<EncodingName>ASCII</EncodingName><ProtocolMetaFileName>{metaFile}</ProtocolMetaFileName>") },
+            ProtocolChannel = new() { Channel("ProtoBufChannel"), Channel("JsonChannel"), Channel("FlexBufferChannel"), Channel("OEChannel", $"<EncodingName>ASCII</EncodingName><ProtocolMetaFileName>{metaFile}</ProtocolMetaFileName>") },
             Endpoints = new()
             {
                 new() { Name = "Logon", Type = "Logon", QueryIP = logon },
                 new() { Name = "StaticDataEndPoint", Type = "StaticDataEndPoint", QueryIP = json.query, StreamIP = json.stream, QueyTimeoutStr = "00:00:05" },
                 new() { Name = "QueryEndPointDTO", Type = "QueryEndPointDTO", QueryIP = dto.query, StreamIP = dto.stream, QueyTimeoutStr = "00:00:05" },
+                new() { Name = "LocateEndPointDTO", Type = "LocateEndPointDTO", QueryIP = dto.query, StreamIP = dto.stream, QueyTimeoutStr = "00:00:05" },
+                // The level-1 market-data server is down today.
+                new() { Name = "MktEndPoint", Type = "MktEndPoint", QueryIP = Address(FreePort()), StreamIP = Address(FreePort()), ProtocolChannelName = "FlexBufferChannel" },
                 new() { Name = "B1VT", Type = "OrderExec", QueryIP = Address(((IPEndPoint)orderServer.LocalEndpoint).Port), QueyTimeoutStr = "00:00:05" },
                 new() { Name = "ProfileServer", Type = "http", QueryIP = "http://127.0.0.1:5080" }
             }
@@ -108,7 +112,7 @@ public sealed class TradingDay : IDisposable
     public void Dispose()
     {
         orderServer.Stop();
-        foreach (var name in new[] { "Logon", "StaticDataEndPoint", "QueryEndPointDTO", "B1VT" })
+        foreach (var name in new[] { "Logon", "StaticDataEndPoint", "QueryEndPointDTO", "LocateEndPointDTO", "MktEndPoint", "B1VT" })
             EndPointManager.Instance.RemoveEndPoint(name);
         Peers.Dispose();
         File.Delete(metaFile);
@@ -195,6 +199,19 @@ public class StartupJobTests(TradingDay day) : IClassFixture<TradingDay>
         Assert.Contains(day.JsonQueries, query => query.GetValue<string>("Query") == "SELECT * FROM \"EasyToBorrow\".EasyToBorrow WHERE  ( BoothID IN ( 'B1') )");
         var profileServer = (HttpEndpointConfiguration)EndPointManager.Instance.GetHttpEndPoint("ProfileServer");
         Assert.Equal(("http://127.0.0.1:5080", TimeSpan.FromSeconds(30)), (profileServer.QueryEndPoint, profileServer.QueryTimeout));
+    }
+
+    // The main bar's quote and locate lights, subscribed as MainbarWindowViewModel.SubscribeConnectionState does (the
+    // view model has WPF-typed properties, so it can't be built here), follow their end points: the level-1
+    // market-data one, whose server is down, and the locate one, whose server is up.
+    [Fact]
+    public void The_main_bars_quote_and_locate_lights_follow_their_end_points()
+    {
+        var (quotes, locates) = (0, 0);
+        using var quoteLight = CommunicationManager.Instance.GetCommunicator(CommunicationManager.KnownComm.ServerChnCommunicator).EndPointStateObservable.Subscribe(x => quotes = (int)x);
+        using var locateLight = CommunicationManager.Instance.GetCommunicator(CommunicationManager.KnownComm.ServerLocateCommunicator).EndPointStateObservable.Subscribe(x => locates = (int)x);
+
+        Eventually(() => quotes == (int)EndPointState.Reconnecting && locates == (int)EndPointState.Connected, 10);
     }
 
     private sealed class SaveDialog(string file) : ISaveFileDialogService
