@@ -93,7 +93,7 @@ public sealed class ProviderServers : IDisposable
         Add(new QueryEndPointConfiguration { EndPointType = typeof(QueryEndPoint<string, Dictionary<uint, string>, ExpandoObject>), Name = "MktQueryEndPoint",
             QueryEndPoint = Peers.Serve<Dictionary<uint, string>, ExpandoObject>(FlexBufferChannel.Instance, SymbolReply), QueyTimeout = TimeSpan.FromSeconds(2), ProtocolChannelName = "FlexBuffer" });
         Add(new QueryEndPointConfiguration { EndPointType = typeof(QueryEndPoint<string, Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>>), Name = "MktQueryEndPointMsgPack",
-            QueryEndPoint = nobody.Item1, QueyTimeout = TimeSpan.FromSeconds(2), ProtocolChannelName = "MessagePackChannel" });
+            QueryEndPoint = Peers.Serve<Dictionary<uint, string>, Dictionary<uint, object>>(MessagePackChannel.Instance, ChainReply), QueyTimeout = TimeSpan.FromSeconds(2), ProtocolChannelName = "MessagePackChannel" });
         Add(new RequestBatchResponseEndPointConfiguration<string, Dictionary<uint, string>, ExpandoObject>
         {
             EndPointType = typeof(RequestBatchResponseEndPoint<string, Dictionary<uint, string>, ExpandoObject>), Name = "TssMktEndPoint", QueryEndPoint = Peers.Serve(FlexBufferChannel.Instance, Tss),
@@ -194,6 +194,15 @@ public sealed class ProviderServers : IDisposable
         return symbol == "NONE" ? new ExpandoObject() : Fields(("Symbol", symbol));
     }
 
+    // The option query server: the symbol query "OPTIONS;symbol;…" names the chain's topic, and the topic's reply lists
+    // the OSI symbols of the symbol's put and call at two strikes of one expiry under the Symbol field (456).
+    private static Dictionary<uint, object> ChainReply(Dictionary<uint, string> request)
+    {
+        if (request.TryGetValue(4, out var query)) return new() { [2509] = "chain:" + query.Split(';')[1] };
+        var symbol = request[2]["chain:".Length..];
+        return new() { [456] = new[] { 150, 155 }.SelectMany(strike => "PC".Select(side => $"{symbol,-6}250117{side}{strike * 1000:D8}")).ToArray() };
+    }
+
     // Each test asks for market data of its own symbols, so no test finds a stream another one opened.
     // Market data by subscription key: a ranking, trade analysis, a market maker ("MM:"), BBO10 levels (a symbol
     // with an exchange suffix), else a level-1 quote with a trade. The snapshot carries the key as its Symbol.
@@ -249,7 +258,7 @@ public sealed class ProviderServers : IDisposable
             return (201, body);
         }
         if (path == "/int/api/v1/SymbolLookup")
-            return (200, JsonConvert.SerializeObject(new { symbols = new[] { "BRK-B|Berkshire Hathaway|NYSE", "BRKR|Bruker" }.Where(s => s.StartsWith(query["t"])), search_time = 0.1 }));
+            return (200, JsonConvert.SerializeObject(new { symbols = new[] { "BRK-B|Berkshire Hathaway|NYSE", "BRKR|Bruker", "T|AT&T|NYSE", "ATO|Atmos Energy|NYSE" }.Where(s => s.Split('|').Any(part => part.StartsWith(query["t"]))), search_time = 0.1 }));
         if (path == "/api/v1/MarketHolidays") return (200, """[{"holiday_dt":"2025-12-25T00:00:00"},{"holiday_dt":"2026-01-01T00:00:00"}]""");
         if (path == "/int/oms/archive/api/v1/Orders/Filter" && request.Headers["UserName"] == "u1" && request.Headers["BoothId"] == "B1")
         {
@@ -315,6 +324,16 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
         Assert.Equal(("MSFT", "AMZN"), (ranking.Lookup(1).Value.OMSSymbol, ranking.Lookup(2).Value.OMSSymbol));
         Helper.UnSubscribeRankingDataFromProvider("GAINERS", "US");
         Assert.NotSame(ranking, Helper.GetRankingDataFromProvider<IObservableCache<L1QuoteData, int>>("GAINERS", "US"));
+    }
+
+    [Fact]
+    public void Option_chain_has_one_row_per_strike_and_expiry_with_its_put_and_call()
+    {
+        var chain = Helper.GetOptionChainDataFromProvider<IObservableCache<OptionChainData, string>>("AAPL", Permissions);
+
+        Eventually(() => chain.Count == 2 && chain.Items.All(row => row.PutSymbolData != null && row.CallSymbolData != null));
+        var row = chain.Items.Single(row => row.StrikePrice == 155m);
+        Assert.Equal(("AAPL  250117P00155000", "AAPL  250117C00155000", new DateTime(2025, 1, 17)), (row.PutSymbolData.OSISymbol, row.CallSymbolData.OSISymbol, row.Expiry));
     }
 
     [Fact]
@@ -497,5 +516,7 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
         Assert.Equal(new DateTime(2025, 12, 25), holidays[0].holiday_dt);
         Assert.Equal((42, 20, "o21"), (orders.TotalCount, orders.Data.Count, orders.Data[0].ID));
         Assert.Empty(await new Client.Services.Services.SymbolLookupService().GetMatchedSymbolsAsync("ZZZ"));
+        // A name with "&" reaches the server whole.
+        Assert.Equal("T", (await new Client.Services.Services.SymbolLookupService().GetMatchedSymbolsAsync("AT&T")).Single().SymbolTitle);
     }
 }
