@@ -70,13 +70,13 @@ public class OrderEntryTests(UIServers servers) : IClassFixture<UIServers>
     }
 
     [Fact]
-    public void Complex_order_sends_the_package_after_its_legs_pass()
+    public void Complex_order_sends_the_package_to_a_complex_only_route_after_its_legs_pass()
     {
         var trader = new Trader();
         var order = Buy();
         order.IsComplexTrade = true;
         order.ComplexOrderFields = "legs";
-        order.CustomerOrFirm = "0";
+        (order.CustomerOrFirm, order.Selvatro, order.Destination) = ("0", "S1", UIServers.ComplexRoute);
         ComplexLegData Leg(string side, decimal strike) => new()
         {
             Symbol = "IBM", OptionSymbol = "IBM", Side = side, PutOrCall = "Call", StrikePrice = strike, ExpiryDate = DateTime.Today.AddDays(30), Quantity = 1, Ratio = 1
@@ -88,7 +88,8 @@ public class OrderEntryTests(UIServers servers) : IClassFixture<UIServers>
             Command = "SendComplexOrder", Args = new object[] { order, new List<ComplexLegData> { Leg("1", 150m), Leg("2", 160m) }, trader, true, null, "", true }
         }));
 
-        Assert.Equal("legs", Received().GetValue<string>("ComplexOrderFields"));
+        var sent = Received();
+        Assert.Equal(("legs", UIServers.ComplexRoute), (sent.GetValue<string>("ComplexOrderFields"), sent.GetValue<string>("Destination")));
         Assert.Contains("Symbol\t\t\t : IBM-Complex", trader.Shown.Single());
     }
 
@@ -174,7 +175,7 @@ public class OrderEntryTests(UIServers servers) : IClassFixture<UIServers>
     {
         var trader = new Trader();
         var order = Buy();
-        order.IsComplexTrade = true;
+        (order.IsComplexTrade, order.CustomerOrFirm, order.Selvatro) = (true, "0", "S1");
         var legs = new List<ComplexLegData>
         {
             new() { Symbol = "IBM", OptionSymbol = "IBM", Side = "5", PutOrCall = "P", StrikePrice = 0, ExpiryDate = DateTime.Today, Quantity = 1, Ratio = 1 },

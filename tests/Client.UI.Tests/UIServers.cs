@@ -25,7 +25,7 @@ namespace Client.UI.Tests;
 // load would have put there for one trader (that load itself ends at a WPF colour palette).
 public sealed class UIServers : IDisposable
 {
-    public const string Account = "ACC12", Booth = "BTH12", Route = "DST12", VtID = "BTH12VT";
+    public const string Account = "ACC12", Booth = "BTH12", Route = "DST12", ComplexRoute = "CPX12", VtID = "BTH12VT";
     public static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 
     public readonly Client.Tests.Peers Peers = new();
@@ -212,12 +212,14 @@ public sealed class UIServers : IDisposable
         Fill("cmbOptionTIF", Row(("Value", "0"), ("Name", "Day")));
         Fill("cmbPutCall", Row(("Value", "0"), ("Name", "Put")), Row(("Value", "1"), ("Name", "Call")));
         Fill("cmbCustomerOrFirm", Row(("Value", "0"), ("Name", "Customer")));
-        Fill("cmbDestinations", Row(("Value", Route), ("Name", "Route 12")));
+        Fill("cmbDestinations", Row(("Value", Route), ("Name", "Route 12")), Row(("Value", ComplexRoute), ("Name", "Complex 12")));
         Fill("cmbBoothList", Row(("Value", Booth), ("BoothID", Booth), ("VtID", VtID)));
         foreach (var field in new[] { "cmbEquityDestinationsAccountRelationWith", "cmbOptionsDestinationsAccountRelationWith", "cmbComplexDestinationsAccountRelationWith" })
         {
             var byAccount = (Dictionary<string, ObservableKeyedCollection<string, ExpandoObject>>)Field(field);
             byAccount[Account] = new(x => x.GetValue<string>("Account") + "_" + x.GetValue<string>("RecordID")) { Row(("Account", Account), ("RecordID", Route), ("Name", "Route 12")) };
+            // The account also has a route for complex orders only.
+            if (field.StartsWith("cmbComplex")) byAccount[Account].Add(Row(("Account", Account), ("RecordID", ComplexRoute), ("Name", "Complex 12")));
             Peers.Add(() => byAccount.Remove(Account));
         }
     }

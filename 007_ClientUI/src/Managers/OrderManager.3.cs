@@ -68,7 +68,7 @@ namespace Client.UI.Managers
                             IDictionary<string, object> propDict = new ExpandoObject();
                             // An empty result means the parent message passed validation, and
                             // propDict then holds the data sent to the server.
-                            string strCheckResult = UIHelper.ValidateFeildsAndFillData(ref propDict, BindableOEMessage.properties, posMsg);
+                            string strCheckResult = UIHelper.ValidateFeildsAndFillData(ref propDict, BindableOEMessage.properties, posMsg, IsComplexOrder: true);
 
                             string strLegCheckResult = "";
 

@@ -56,7 +56,7 @@ namespace Client.UI.Managers
                             IDictionary<string, object> orderData = new ExpandoObject();
                             // Besides returning error text, this fills orderData through ref;
                             // orderData is what is later sent to the server.
-                            string mainLegErrorMsg = UIHelper.ValidateFeildsAndFillData(ref orderData, Client.Global.StaticStores.PropertyDescriptorStore.GetPropertyDescriptorCollection(orderEntryMessage), orderEntryMessage);
+                            string mainLegErrorMsg = UIHelper.ValidateFeildsAndFillData(ref orderData, Client.Global.StaticStores.PropertyDescriptorStore.GetPropertyDescriptorCollection(orderEntryMessage), orderEntryMessage, IsComplexOrder: true);
                             string complexLegErrorMsg = "";
                             HashSet<string> errors = new HashSet<string>();
                             // Leg errors go into a set, so a message raised by several legs is
