@@ -168,7 +168,7 @@ public sealed class ProviderServers : IDisposable
         "AuditTrail" => DataItem.Create(new List<Communication.DTOs.AuditTrailDTO> { new() { ID = "a1", Symbol = "IBM" } }),
         "Locates" => DataItem.Create(new List<LocateDetailsDTO> { new() { ID = "l1", Symbol = "IBM" } }),
         "LocateSummary" => DataItem.Create(new List<LocateSummaryDTO> { new() { ID = "s1", BoothID = "B1", Symbol = "ORCL", Account = "A1" } }),
-        "Positions" => DataItem.Create(new List<PositionDTO> { new() { ID = "B1-ORCL-A1", Symbol = "ORCL", Account = "A1" } }),
+        "Positions" => DataItem.Create(new List<PositionDTO> { new() { ID = "B1-ORCL-A1", BoothID = "B1", Symbol = "ORCL", Account = "A1" }, new() { ID = "B1-ORCL-A2", BoothID = "B1", Symbol = "ORCL", Account = "A2" } }),
         "PositionTrails" => DataItem.Create(new List<PositionTrailDTO> { new() { ID = "t1", Symbol = "IBM" }, new() { ID = "t2", Symbol = "IBM" } }),
         _ => null
     });
@@ -360,18 +360,39 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
     }
 
     [Fact]
-    public void Positions_with_market_data_join_each_position_to_its_quote_and_locate_summary()
+    public void Positions_windows_open_while_locates_stream_and_join_each_position_to_its_quote_and_locate_summary()
     {
-        var request = Query("Positions");
-        request.InnerQuery = new QueryRequest { Provider = "LocateSummaryProviderDTO", QueryObject = Query("LocateSummary") };
-        // The summary is in first: the provider joins it three times while subscribing, and a locate update
-        // arriving meanwhile takes the two locks in the other order.
-        var summary = Provider<IStreamableDataProvider<QueryDetail>>("LocateSummaryProviderDTO").GetData<IObservableCache<LocateSummary, string>>(request.InnerQuery.QueryObject);
-        Eventually(() => summary.Count == 1);
+        // The locate window is open, and updates of its summary (for ORCL in the second account) keep arriving.
+        var summary = Provider<IStreamableDataProvider<QueryDetail>>("LocateSummaryProviderDTO").GetData<IObservableCache<LocateSummary, string>>(Query("LocateSummary"));
+        using var streaming = new CancellationTokenSource();
+        var updates = Task.Run(() =>
+        {
+            for (var seek = 2L; !streaming.IsCancellationRequested; seek++, Thread.Sleep(1))
+                servers.Dto.Publish(ProviderServers.DtoMessage("u1_B1_LocateSummary", seek, EventType.Updated,
+                    DataItem.Create(new List<LocateSummaryDTO> { new() { ID = "s2", BoothID = "B1", Symbol = "ORCL", Account = "A2" } })), "u1_B1_LocateSummary");
+        });
+        try
+        {
+            Eventually(() => summary.Count == 2);
+            // Position windows open meanwhile, each with its own query joined to the summary; none may hang.
+            IObservableCache<PositionWithMKTDataObject, string> positions = null;
+            for (var window = 0; window < 100; window++)
+            {
+                var request = Query("Positions");
+                (request.QueryKey, request.InnerQuery) = (request.QueryKey + window, new QueryRequest { Provider = "LocateSummaryProviderDTO", QueryObject = Query("LocateSummary") });
+                var subscribing = Task.Run(() => Provider<IStreamableDataProvider<QueryDetail>>("PositionsWithMktDataDTO").GetData<IObservableCache<PositionWithMKTDataObject, string>>(request));
+                Assert.True(subscribing.Wait(Wait), $"position window {window} hung while subscribing");
+                positions = subscribing.Result;
+            }
 
-        var positions = Provider<IStreamableDataProvider<QueryDetail>>("PositionsWithMktDataDTO").GetData<IObservableCache<PositionWithMKTDataObject, string>>(request);
-
-        Eventually(() => positions.Count == 1 && positions.Lookup("ORCL").Value is { L1Data.Bid: 1.5, Locate.ID: "s1", Position.Account: "A1" });
+            // One symbol held in two accounts is two rows.
+            Eventually(() => positions.Count == 2 && positions.Lookup("B1-ORCL-A1").Value is { L1Data.Bid: 1.5, Locate.ID: "s1" } && positions.Lookup("B1-ORCL-A2").Value is { Locate.ID: "s2" });
+        }
+        finally
+        {
+            streaming.Cancel();
+            updates.Wait();
+        }
     }
 
     [Fact]

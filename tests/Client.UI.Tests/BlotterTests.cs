@@ -58,10 +58,6 @@ public class BlotterTests(UIServers servers) : IClassFixture<UIServers>
     [Fact]
     public void Position_window_gets_each_position_with_its_quote_and_locate_summary()
     {
-        // The locate summary is in (as the locate window shows it) before the window opens: the provider joins it three
-        // times while subscribing, and a locate update arriving meanwhile takes the two locks in the other order.
-        var summary = Rows<LocateSummary>(QueryGenerator.Instance.GetContinousQueryRequest(QueryType.LocateSummary));
-        Client.Tests.Peers.Eventually(() => summary.Count > 0);
         // As PositionViewModel subscribes: the provider of the outer request, with the positions query inside it.
         var request = QueryGenerator.Instance.GetContinousQueryRequest(QueryType.EquityPositions);
         var positions = GlobalProvider.Instance.GetProvider<IStreamableDataProvider<QueryDetail>>(request.Provider)

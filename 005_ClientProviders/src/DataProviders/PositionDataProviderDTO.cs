@@ -11,6 +11,7 @@ using NLog;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
+using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -33,6 +34,8 @@ namespace Client.Providers.DataProviders
         private Dictionary<string, CompositeDisposable> queryDisposable = new Dictionary<string, CompositeDisposable>();
         private IStreamableDataProvider<QueryDetail> dataProvider = null;
         private readonly BehaviorSubject<EndPointState> connectionState = new BehaviorSubject<EndPointState>(EndPointState.Disconnected);
+        // Locate changes reach the joins on this thread, not under the locate cache's lock.
+        private readonly EventLoopScheduler locateScheduler = new EventLoopScheduler();
 
 
         public string ProviderID => "PositionsWithMktDataDTO";
@@ -96,6 +99,7 @@ namespace Client.Providers.DataProviders
                 var innerQueryDetails = requestInfo.InnerQuery;
                 var locateCaches = GlobalProvider.Instance.GetProvider<IStreamableDataProvider<QueryDetail>>(innerQueryDetails.Provider)
                     .GetData<IObservableCache<LocateSummary, string>>(innerQueryDetails.QueryObject);
+                var locates = locateCaches.Connect().ObserveOn(locateScheduler);
 
                 // Position changes are left-joined to locates three times: first on
                 // "BoothID-Symbol-Account", then on the same key with "-LONG", then with "-SHORT".
@@ -104,11 +108,11 @@ namespace Client.Providers.DataProviders
                 // LocateSummary.
                 dataProvider.GetData<IObservableCache<Position, string>>(requestInfo)
                     .Connect()
-                    .LeftJoin(locateCaches.Connect(),
+                    .LeftJoin(locates,
                                 locateRecord => $"{locateRecord.BoothID}-{locateRecord.Symbol}-{locateRecord.Account}",
                                 (position, locateRecord) => new { Position = position, locate = locateRecord })
-                         .LeftJoin(locateCaches.Connect(), locateRecord => $"{locateRecord.BoothID}-{locateRecord.Symbol}-{locateRecord.Account}-LONG", (a, locateRecord) => new { a.Position, locate = a.locate.HasValue ? a.locate : locateRecord })
-                         .LeftJoin(locateCaches.Connect(), locateRecord => $"{locateRecord.BoothID}-{locateRecord.Symbol}-{locateRecord.Account}-SHORT", (a, locateRecord) => new { a.Position, locate = a.locate.HasValue ? a.locate : locateRecord })
+                         .LeftJoin(locates, locateRecord => $"{locateRecord.BoothID}-{locateRecord.Symbol}-{locateRecord.Account}-LONG", (a, locateRecord) => new { a.Position, locate = a.locate.HasValue ? a.locate : locateRecord })
+                         .LeftJoin(locates, locateRecord => $"{locateRecord.BoothID}-{locateRecord.Symbol}-{locateRecord.Account}-SHORT", (a, locateRecord) => new { a.Position, locate = a.locate.HasValue ? a.locate : locateRecord })
                     .Scan(new ChangeAwareCache<PositionWithMKTDataObject, string>(), (state, changes) =>
                     {
                         foreach (var e in changes)
@@ -119,13 +123,13 @@ namespace Client.Providers.DataProviders
                                     var data = e.Current.Position;
                                     var L1Quote = GetMarketDataObject(data, requestInfo.MarketDataAggrements);
                                     PositionWithMKTDataObject positionData = new PositionWithMKTDataObject(data, L1Quote, e.Current.locate.HasValue ? e.Current.locate.Value : new LocateSummary());
-                                    state.AddOrUpdate(positionData, positionData.Position.Symbol);
+                                    state.AddOrUpdate(positionData, $"{data.BoothID}-{data.Symbol}-{data.Account}");
                                     break;
                                 case ChangeReason.Update:
                                     var data1 = e.Current.Position;
                                     var L1Quote1 = GetMarketDataObject(data1, requestInfo.MarketDataAggrements);
                                     PositionWithMKTDataObject positionData1 = new PositionWithMKTDataObject(data1, L1Quote1, e.Current.locate.HasValue ? e.Current.locate.Value : new LocateSummary());
-                                    state.AddOrUpdate(positionData1, positionData1.Position.Symbol);
+                                    state.AddOrUpdate(positionData1, $"{data1.BoothID}-{data1.Symbol}-{data1.Account}");
                                     break;
                                 // The quote subscription for the symbol is released here, when the
                                 // position leaves. Option positions and blank symbols are skipped
@@ -135,10 +139,9 @@ namespace Client.Providers.DataProviders
                                     var L1QuoteToBeRemoved = GetMarketDataObject(dataToBeRemoved, requestInfo.MarketDataAggrements);
                                     PositionWithMKTDataObject positionDataToBeRemoved = new PositionWithMKTDataObject(dataToBeRemoved, L1QuoteToBeRemoved, e.Current.locate.HasValue ? e.Current.locate.Value : new LocateSummary());
                                     UnRegisterSymbol(dataToBeRemoved, requestInfo.MarketDataAggrements);
-                                    // Removal matches on the key of positionDataToBeRemoved, which
-                                    // is its Symbol, so building a fresh object here is enough to
-                                    // find the stored entry.
-                                    state.Remove(positionDataToBeRemoved.Position.Symbol);
+                                    // Rows are keyed "BoothID-Symbol-Account", as PositionDataProvider
+                                    // keys them, so one symbol held in two accounts stays two rows.
+                                    state.Remove($"{dataToBeRemoved.BoothID}-{dataToBeRemoved.Symbol}-{dataToBeRemoved.Account}");
                                     break;
                                 // Refresh and Moved leave the state unchanged, so a quote or
                                 // locate is only rebuilt when the position itself is added or
