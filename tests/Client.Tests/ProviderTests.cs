@@ -307,14 +307,14 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
     }
 
     [Fact]
-    public void Ranking_rows_are_the_quotes_of_the_ranked_symbols_in_rank_order()
+    public void Ranking_rows_are_the_priced_quotes_of_the_ranked_symbols_in_rank_order()
     {
-        var ranking = Helper.GetRankingDataFromProvider<IObservableCache<L1QuoteData, int>>("GAINERS", "US");
+        var ranking = Helper.GetRankingDataFromProvider<IObservableCache<L1QuoteData, int>>("GAINERS", "US", Permissions);
 
-        Eventually(() => ranking.Count == 2);
+        Eventually(() => ranking.Count == 2 && ranking.Items.All(row => row.Bid == 1.5));
         Assert.Equal(("MSFT", "AMZN"), (ranking.Lookup(1).Value.OMSSymbol, ranking.Lookup(2).Value.OMSSymbol));
         Helper.UnSubscribeRankingDataFromProvider("GAINERS", "US");
-        Assert.NotSame(ranking, Helper.GetRankingDataFromProvider<IObservableCache<L1QuoteData, int>>("GAINERS", "US"));
+        Assert.NotSame(ranking, Helper.GetRankingDataFromProvider<IObservableCache<L1QuoteData, int>>("GAINERS", "US", Permissions));
     }
 
     [Fact]

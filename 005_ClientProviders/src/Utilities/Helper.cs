@@ -349,7 +349,7 @@ namespace Client.Providers.Utilities
 
         #region Ranking Data
 
-        public static TResult GetRankingDataFromProvider<TResult>(string rankingType, string market)
+        public static TResult GetRankingDataFromProvider<TResult>(string rankingType, string market, List<string> permissions)
         {
             _logger.Info("{Class} : {Method}, Get Ranking data from provider for rankingType {RankingType}.", nameof(Helper), nameof(GetRankingDataFromProvider), rankingType);
             var dataProvider = GlobalProvider.Instance.GetProvider<IStreamableDataProvider>("MktRankingProvider");
@@ -361,6 +361,7 @@ namespace Client.Providers.Utilities
             // The request key is "rankingType+market", for example "GAINERS+US". The unsubscribe
             // below builds the same string, so both calls must keep this format.
             data.AddOrUpdate<string>("Request", rankingType + "+" + market);
+            data.AddOrUpdate<List<string>>("MarketDataAggrements", permissions);
             return dataProvider.GetData<TResult>(data);
         }
 

@@ -112,7 +112,7 @@ namespace Client.UI.ViewModels
                 // filling them.
                 UnRegister(prevCategory, prevMarket);
 
-                subscription = Helper.GetRankingDataFromProvider<IObservableCache<L1QuoteData, int>>(category, market).Connect()
+                subscription = Helper.GetRankingDataFromProvider<IObservableCache<L1QuoteData, int>>(category, market, StaticData.Instance.MarketDataAggrementsAccepted).Connect()
                     .ObserveOnDispatcher()
                     .Subscribe(changes =>
                     {
