@@ -1,3 +1,5 @@
+using System.Dynamic;
+using Client.Communication.EndPoints;
 using Client.Communication.Interfaces;
 
 namespace Client.Communication;
@@ -5,9 +7,9 @@ namespace Client.Communication;
 /// <summary>
 /// The server links whose connection state the main bar shows, each the end point it stands for
 /// under the name EnvironmentManager registers: quotes the level-1 market-data end point, locates
-/// the locate end point. The trading link's end point, the booth's order end point, connects for
-/// each order and has no connection state, so like a link whose end point is not registered it has
-/// no communicator (null).
+/// the locate end point, trading the booth's order end point that order entry sends through
+/// (registered under the booth's VtID; the first one, where the config names several). A link
+/// whose end point is not registered has no communicator (null).
 /// </summary>
 public class CommunicationManager
 {
@@ -27,7 +29,8 @@ public class CommunicationManager
     public static CommunicationManager Instance { get; } = new CommunicationManager();
 
     public Communicator GetCommunicator(KnownComm comm) =>
-        EndPointNames.TryGetValue(comm, out var name) && EndPointManager.Instance.GetEndPoint(name) is IServerState state ? new Communicator(state) : null;
+        (comm == KnownComm.ServerTrdCommunicator ? EndPointManager.Instance.EndPoints.OfType<OrderExecEndPoint<ExpandoObject>>().FirstOrDefault()
+            : EndPointNames.TryGetValue(comm, out var name) ? EndPointManager.Instance.GetEndPoint(name) : null) is IServerState state ? new Communicator(state) : null;
 
     public class Communicator
     {

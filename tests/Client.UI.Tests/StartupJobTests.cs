@@ -191,17 +191,21 @@ public class StartupJobTests(TradingDay day) : IClassFixture<TradingDay>
         Assert.Equal(("http://127.0.0.1:5080", TimeSpan.FromSeconds(30)), (profileServer.QueryEndPoint, profileServer.QueryTimeout));
     }
 
-    // The main bar's quote and locate lights, subscribed as MainbarWindowViewModel.SubscribeConnectionState does (the
-    // view model has WPF-typed properties, so it can't be built here), follow their end points: the level-1
-    // market-data one, whose server is down, and the locate one, whose server is up.
+    // The main bar's lights, subscribed as MainbarWindowViewModel.SubscribeConnectionState does (the view model has
+    // WPF-typed properties, so it can't be built here), follow their end points: the level-1 market-data one, whose
+    // server is down, the locate one, whose server is up, and the booth's order end point, once a message reaches it.
     [Fact]
-    public void The_main_bars_quote_and_locate_lights_follow_their_end_points()
+    public void The_main_bars_lights_follow_their_end_points()
     {
-        var (quotes, locates) = (0, 0);
+        var (trading, quotes, locates) = (-1, 0, 0);
+        using var tradingLight = CommunicationManager.Instance.GetCommunicator(CommunicationManager.KnownComm.ServerTrdCommunicator).EndPointStateObservable.Subscribe(x => trading = (int)x);
         using var quoteLight = CommunicationManager.Instance.GetCommunicator(CommunicationManager.KnownComm.ServerChnCommunicator).EndPointStateObservable.Subscribe(x => quotes = (int)x);
         using var locateLight = CommunicationManager.Instance.GetCommunicator(CommunicationManager.KnownComm.ServerLocateCommunicator).EndPointStateObservable.Subscribe(x => locates = (int)x);
 
-        Eventually(() => quotes == (int)EndPointState.Reconnecting && locates == (int)EndPointState.Connected, 10);
+        ActionManager.Instance.PerformAction(new CommandInfo { Command = "GetServerTime", Args = new object[1] });
+        Assert.True(day.Orders.TryTake(out _, TimeSpan.FromSeconds(5)));
+
+        Eventually(() => trading == (int)EndPointState.Connected && quotes == (int)EndPointState.Reconnecting && locates == (int)EndPointState.Connected, 10);
     }
 
     private sealed class SaveDialog(string file) : ISaveFileDialogService

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Text;
 using NLog;
 using Client.Communication.Interfaces;
@@ -9,12 +10,15 @@ using Client.Communication.Configurations;
 
 namespace Client.Communication.EndPoints
 {
-    public class OrderExecEndPoint<TRequest> : ICommunicationEndPoint<TRequest, string>
+    public class OrderExecEndPoint<TRequest> : ICommunicationEndPoint<TRequest, string>, IServerState
     {
         private StreamRequestSocket streamRequest;
         private readonly ILogger _logger = LogManager.GetLogger("ClientCommLogger");
         private IProtocolChannel protocolChannel;
         private QueryEndPointConfiguration queryEndPointConfiguration;
+        // Each send tells whether the order server answered; the main bar's trading light shows it.
+        private readonly BehaviorSubject<EndPointState> connectionState = new BehaviorSubject<EndPointState>(EndPointState.NotConnected);
+        public IObservable<EndPointState> ConnectionState => connectionState;
         public OrderExecEndPoint(QueryEndPointConfiguration queryEndPointConfiguration)
         {
             try
@@ -39,7 +43,7 @@ namespace Client.Communication.EndPoints
         public IObservable<string> Send(TRequest request)
         {
             var response = streamRequest.Send(protocolChannel.Serialize(request));
-            if(response.Length == 0)
+            if((response?.Length ?? 0) == 0)
             {
                 _logger.Info("{Class} : {Method} Received null response from the OrderExecEndpoint", "OrderExecEndPoint", "Send");
                 _logger.Info("{Class} : {Method} Trying to switch to a backup live OrderExecEndpoint", "OrderExecEndPoint", "Send");
@@ -47,8 +51,10 @@ namespace Client.Communication.EndPoints
                 {
                     return Send(request);
                 }
+                connectionState.OnNext(EndPointState.Disconnected);
                 return Observable.Return<string>(null);
             }
+            connectionState.OnNext(EndPointState.Connected);
             return Observable.Return(Encoding.ASCII.GetString(response));
         }
         public IObservable<object> Send(object request)
