@@ -123,13 +123,13 @@ namespace Client.Providers.DataProviders
                                     var data = e.Current.Position;
                                     var L1Quote = GetMarketDataObject(data, requestInfo.MarketDataAggrements);
                                     PositionWithMKTDataObject positionData = new PositionWithMKTDataObject(data, L1Quote, e.Current.locate.HasValue ? e.Current.locate.Value : new LocateSummary());
-                                    state.AddOrUpdate(positionData, $"{data.BoothID}-{data.Symbol}-{data.Account}");
+                                    state.AddOrUpdate(positionData, RowKey(data));
                                     break;
                                 case ChangeReason.Update:
                                     var data1 = e.Current.Position;
                                     var L1Quote1 = GetMarketDataObject(data1, requestInfo.MarketDataAggrements);
                                     PositionWithMKTDataObject positionData1 = new PositionWithMKTDataObject(data1, L1Quote1, e.Current.locate.HasValue ? e.Current.locate.Value : new LocateSummary());
-                                    state.AddOrUpdate(positionData1, $"{data1.BoothID}-{data1.Symbol}-{data1.Account}");
+                                    state.AddOrUpdate(positionData1, RowKey(data1));
                                     break;
                                 // The quote subscription for the symbol is released here, when the
                                 // position leaves. Option positions and blank symbols are skipped
@@ -139,9 +139,7 @@ namespace Client.Providers.DataProviders
                                     var L1QuoteToBeRemoved = GetMarketDataObject(dataToBeRemoved, requestInfo.MarketDataAggrements);
                                     PositionWithMKTDataObject positionDataToBeRemoved = new PositionWithMKTDataObject(dataToBeRemoved, L1QuoteToBeRemoved, e.Current.locate.HasValue ? e.Current.locate.Value : new LocateSummary());
                                     UnRegisterSymbol(dataToBeRemoved, requestInfo.MarketDataAggrements);
-                                    // Rows are keyed "BoothID-Symbol-Account", as PositionDataProvider
-                                    // keys them, so one symbol held in two accounts stays two rows.
-                                    state.Remove($"{dataToBeRemoved.BoothID}-{dataToBeRemoved.Symbol}-{dataToBeRemoved.Account}");
+                                    state.Remove(RowKey(dataToBeRemoved));
                                     break;
                                 // Refresh and Moved leave the state unchanged, so a quote or
                                 // locate is only rebuilt when the position itself is added or
@@ -223,6 +221,12 @@ namespace Client.Providers.DataProviders
                 }
             }
         }
+
+        /// <summary>
+        /// Rows are keyed "BoothID-Symbol-Account", as PositionDataProvider keys them, so one symbol
+        /// held in two accounts stays two rows.
+        /// </summary>
+        private static string RowKey(Position position) => $"{position.BoothID}-{position.Symbol}-{position.Account}";
 
         /// <summary>
         /// Only non-option positions with a symbol hold an L1 quote subscription keyed by symbol.
