@@ -78,6 +78,28 @@ public sealed class Peers : IDisposable
 
     public static string Address(int port) => $"tcp://127.0.0.1:{port}";
 
+    // Builds the endpoint as EndPointManager builds it from the config, and removes it again before its server stops.
+    public void Initialize(EndPointConfiguration configuration)
+    {
+        EndPointManager.Instance.Initialize(configuration);
+        Add(() => EndPointManager.Instance.RemoveEndPoint(configuration.Name));
+    }
+
+    // A subscriber endpoint as the config templates describe it; the selectors are the request key, the reply key (null
+    // keeps the template's), the seek info, the response and the request type.
+    public static StreamableQueryEndPointConfiguration<string, TRequest, TResponse, TReply, long> Stream<TRequest, TResponse, TReply>(
+        string name, string channel, (string query, string stream) peer, string[] selectors)
+    {
+        var configuration = new StreamableQueryEndPointConfiguration<string, TRequest, TResponse, TReply, long>
+        {
+            EndPointType = typeof(SubscriberEndPoint<string, TRequest, TResponse, TReply, long>), Name = name, QueryEndPoint = peer.query, StreamEndpoint = peer.stream,
+            ProtocolChannelName = channel, QueyTimeout = TimeSpan.FromSeconds(2), HeartbeatInterval = TimeSpan.FromSeconds(1),
+            RequestsKeySelectorStr = selectors[0], ReplySeekInfoSelectorStr = selectors[2], ReplyResponseSelectorStr = selectors[3], RequestsTypeSelectorStr = selectors[4]
+        };
+        if (selectors[1] != null) configuration.ReplyKeySelectorStr = selectors[1];
+        return configuration;
+    }
+
     public string Serve<TRequest, TResponse>(IProtocolChannel channel, Func<TRequest, TResponse> answer) => Serve(channel, new Handler<TRequest, TResponse>(answer));
 
     public string Serve<TRequest, TResponse>(IProtocolChannel channel, Handler<TRequest, TResponse> handler)

@@ -54,7 +54,6 @@ public sealed class ProviderServers : IDisposable
     public readonly ConcurrentDictionary<string, string> StoredSettings = new();
     public readonly List<string> Missing;
     public readonly bool Loaded;
-    private readonly List<string> names = new();
 
     public ProviderServers()
     {
@@ -82,25 +81,25 @@ public sealed class ProviderServers : IDisposable
         var json = Peers.ServeStream(JsonChannel.Instance, Json);
         var mkt = Peers.ServeStream(FlexBufferChannel.Instance, Mkt);
         var nobody = (Address(FreePort()), Address(FreePort()));
-        Add(Stream<QueryRequestDTO, Data, ResponseDTO>("QueryEndPointDTO", "ProtoBufChannel", dto, DtoSelectors));
-        Add(Stream<QueryRequestDTO, Data, ResponseDTO>("LocateEndPointDTO", "ProtoBufChannel", dto, DtoSelectors));
+        Peers.Initialize(Stream<QueryRequestDTO, Data, ResponseDTO>("QueryEndPointDTO", "ProtoBufChannel", dto, DtoSelectors));
+        Peers.Initialize(Stream<QueryRequestDTO, Data, ResponseDTO>("LocateEndPointDTO", "ProtoBufChannel", dto, DtoSelectors));
         foreach (var name in new[] { "StaticDataEndPoint", "QueryEndPoint", "LocateEndPoint" })
-            Add(Stream<ExpandoObject, ExpandoObject, ExpandoObject>(name, "JsonChannel", json, JsonSelectors));
-        Add(Stream<Dictionary<uint, string>, ExpandoObject, ExpandoObject>("MktEndPoint", "FlexBuffer", mkt, MktSelectors));
-        Add(Stream<Dictionary<uint, string>, ExpandoObject, ExpandoObject>("MktL2EndPoint", "FlexBuffer", mkt, MktSelectors));
-        Add(Stream<Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>, IEnumerable<KeyValuePair<uint, object>>>("MktEndPointMsgPack", "MessagePackChannel", nobody,
+            Peers.Initialize(Stream<ExpandoObject, ExpandoObject, ExpandoObject>(name, "JsonChannel", json, JsonSelectors));
+        Peers.Initialize(Stream<Dictionary<uint, string>, ExpandoObject, ExpandoObject>("MktEndPoint", "FlexBuffer", mkt, MktSelectors));
+        Peers.Initialize(Stream<Dictionary<uint, string>, ExpandoObject, ExpandoObject>("MktL2EndPoint", "FlexBuffer", mkt, MktSelectors));
+        Peers.Initialize(Stream<Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>, IEnumerable<KeyValuePair<uint, object>>>("MktEndPointMsgPack", "MessagePackChannel", nobody,
             MktSelectors.Select((selector, i) => i == 1 ? null : selector).ToArray()));
-        Add(new QueryEndPointConfiguration { EndPointType = typeof(QueryEndPoint<string, Dictionary<uint, string>, ExpandoObject>), Name = "MktQueryEndPoint",
+        Peers.Initialize(new QueryEndPointConfiguration { EndPointType = typeof(QueryEndPoint<string, Dictionary<uint, string>, ExpandoObject>), Name = "MktQueryEndPoint",
             QueryEndPoint = Peers.Serve<Dictionary<uint, string>, ExpandoObject>(FlexBufferChannel.Instance, SymbolReply), QueyTimeout = TimeSpan.FromSeconds(2), ProtocolChannelName = "FlexBuffer" });
-        Add(new QueryEndPointConfiguration { EndPointType = typeof(QueryEndPoint<string, Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>>), Name = "MktQueryEndPointMsgPack",
+        Peers.Initialize(new QueryEndPointConfiguration { EndPointType = typeof(QueryEndPoint<string, Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>>), Name = "MktQueryEndPointMsgPack",
             QueryEndPoint = Peers.Serve<Dictionary<uint, string>, Dictionary<uint, object>>(MessagePackChannel.Instance, ChainReply), QueyTimeout = TimeSpan.FromSeconds(2), ProtocolChannelName = "MessagePackChannel" });
-        Add(new RequestBatchResponseEndPointConfiguration<string, Dictionary<uint, string>, ExpandoObject>
+        Peers.Initialize(new RequestBatchResponseEndPointConfiguration<string, Dictionary<uint, string>, ExpandoObject>
         {
             EndPointType = typeof(RequestBatchResponseEndPoint<string, Dictionary<uint, string>, ExpandoObject>), Name = "TssMktEndPoint", QueryEndPoint = Peers.Serve(FlexBufferChannel.Instance, Tss),
             QueyTimeout = TimeSpan.FromSeconds(2), ProtocolChannelName = "FlexBuffer", HeartbeatIntervalStr = "00:00:10", HeartbeatTimeoutStr = "00:00:20",
             BatchEndPredicateStr = "long(object(it).CustomStatus) == 1", RequestsKeySelectorStr = "string(it.First().Value).Split(\";\".ToCharArray(),5).LastOrDefault()", ReplyKeySelectorStr = "string(object(it).QueryKey)"
         });
-        Add(new RequestPullEndPointConfiguration<string, LogonRequestDTO, LogonResponseDTO>
+        Peers.Initialize(new RequestPullEndPointConfiguration<string, LogonRequestDTO, LogonResponseDTO>
         {
             EndPointType = typeof(RequestPullEndPoint<string, LogonRequestDTO, LogonResponseDTO>), Name = "Logon", QueryEndPoint = Peers.Serve(ProtoBufChannel.Instance, Logon),
             QueyTimeout = TimeSpan.FromSeconds(2), ProtocolChannelName = "ProtoBufChannel", HeartbeatIntervalStr = "00:00:20", HeartbeatTimeoutStr = "00:00:40",
@@ -110,7 +109,7 @@ public sealed class ProviderServers : IDisposable
         var config = new QueryEndPoint<string, LogonRequestDTO, ResponseDTO>(new QueryEndPointConfiguration { QueryEndPoint = nobody.Item1, QueyTimeout = TimeSpan.FromSeconds(20), ProtocolChannel = ProtoBufChannel.Instance });
         config.Run();
         EndPointManager.Instance.AddEndPoint("Config", config);
-        names.Add("Config");
+        Peers.Add(() => EndPointManager.Instance.RemoveEndPoint("Config"));
 
         Http.Prefixes.Add(HttpBase + "/");
         Http.Start();
@@ -129,27 +128,7 @@ public sealed class ProviderServers : IDisposable
     public void Dispose()
     {
         Http.Close();
-        names.ForEach(EndPointManager.Instance.RemoveEndPoint);
         Peers.Dispose();
-    }
-
-    private void Add(EndPointConfiguration configuration)
-    {
-        EndPointManager.Instance.Initialize(configuration);
-        names.Add(configuration.Name);
-    }
-
-    private static StreamableQueryEndPointConfiguration<string, TRequest, TResponse, TReply, long> Stream<TRequest, TResponse, TReply>(
-        string name, string channel, (string query, string stream) peer, string[] selectors)
-    {
-        var configuration = new StreamableQueryEndPointConfiguration<string, TRequest, TResponse, TReply, long>
-        {
-            EndPointType = typeof(SubscriberEndPoint<string, TRequest, TResponse, TReply, long>), Name = name, QueryEndPoint = peer.query, StreamEndpoint = peer.stream,
-            ProtocolChannelName = channel, QueyTimeout = TimeSpan.FromSeconds(2), HeartbeatInterval = TimeSpan.FromSeconds(1),
-            RequestsKeySelectorStr = selectors[0], ReplySeekInfoSelectorStr = selectors[2], ReplyResponseSelectorStr = selectors[3], RequestsTypeSelectorStr = selectors[4]
-        };
-        if (selectors[1] != null) configuration.ReplyKeySelectorStr = selectors[1];
-        return configuration;
     }
 
     public static ExpandoObject Fields(params (string Key, object Value)[] fields)

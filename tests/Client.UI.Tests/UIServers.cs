@@ -32,7 +32,6 @@ public sealed class UIServers : IDisposable
     public readonly BlockingCollection<ExpandoObject> Orders = new();
     public readonly ConcurrentQueue<QueryRequestDTO> Queries = new();
     public readonly ConcurrentQueue<string> Searches = new();
-    private readonly List<string> names = new();
 
     public UIServers()
     {
@@ -61,11 +60,11 @@ public sealed class UIServers : IDisposable
         var dto = Peers.ServeStream(ProtoBufChannel.Instance, new Client.Tests.Handler<QueryRequestDTO, ResponseDTO>(DtoReply));
         var mkt = Peers.ServeStream(FlexBufferChannel.Instance, new Client.Tests.Handler<Dictionary<uint, string>, ExpandoObject>(MktReply));
         foreach (var name in new[] { "QueryEndPointDTO", "LocateEndPointDTO" })
-            Add(Stream<QueryRequestDTO, Communication.DTOs.Data, ResponseDTO>(name, "ProtoBufChannel", dto,
+            Peers.Initialize(Stream<QueryRequestDTO, Communication.DTOs.Data, ResponseDTO>(name, "ProtoBufChannel", dto,
                 new[] { "it.QueryKey", "it.QueryKey", "it.SeekInfo", "it.Data", "it.RequestType" }));
-        Add(Stream<Dictionary<uint, string>, ExpandoObject, ExpandoObject>("MktEndPoint", "FlexBuffer", mkt,
+        Peers.Initialize(Stream<Dictionary<uint, string>, ExpandoObject, ExpandoObject>("MktEndPoint", "FlexBuffer", mkt,
             new[] { "string(it.First().Value) + \"|\"", "string(object(it).Symbol)", "1", "it", "int(it.First().Key) == 0 ? 1 : int(it.First().Key) == 1 ? 2 : int(it.First().Key) == 3 ? 4 : 0" }));
-        Add(new QueryEndPointConfiguration
+        Peers.Initialize(new QueryEndPointConfiguration
         {
             EndPointType = typeof(QueryEndPoint<string, Dictionary<uint, string>, ExpandoObject>), Name = "MktQueryEndPoint", QueyTimeout = TimeSpan.FromSeconds(2), ProtocolChannelName = "FlexBuffer",
             QueryEndPoint = Peers.Serve<Dictionary<uint, string>, ExpandoObject>(FlexBufferChannel.Instance, request => Row(("Symbol", request[4].Split(';')[1])))
@@ -76,7 +75,7 @@ public sealed class UIServers : IDisposable
         var server = new OrderExecServiceEndPoint<ExpandoObject, object>(new OrderExecServiceEndPointConfiguration { Port = port, ProtocolChannel = ProtocolChannelManager.Instance.GetChannel("OEChannel") },
             new Client.Tests.Handler<ExpandoObject, object>(order => { Orders.Add(order); return null; }));
         Peers.Add(server.Dispose);
-        Add(new QueryEndPointConfiguration { EndPointType = typeof(OrderExecEndPoint<ExpandoObject>), Name = VtID, QueryEndPoint = Address(port), QueyTimeout = Wait, ProtocolChannelName = "OEChannel" });
+        Peers.Initialize(new QueryEndPointConfiguration { EndPointType = typeof(OrderExecEndPoint<ExpandoObject>), Name = VtID, QueryEndPoint = Address(port), QueyTimeout = Wait, ProtocolChannelName = "OEChannel" });
         Eventually(() => { try { new System.Net.Sockets.TcpClient("127.0.0.1", port).Dispose(); return true; } catch (System.Net.Sockets.SocketException) { return false; } });
 
         // The symbol lookup server: the symbols starting with the text typed, answered after a while, so that a search
@@ -126,24 +125,9 @@ public sealed class UIServers : IDisposable
 
     public void Dispose()
     {
-        names.ForEach(EndPointManager.Instance.RemoveEndPoint);
         Peers.Dispose();
     }
 
-
-    private void Add(EndPointConfiguration configuration)
-    {
-        EndPointManager.Instance.Initialize(configuration);
-        names.Add(configuration.Name);
-    }
-
-    private static StreamableQueryEndPointConfiguration<string, TRequest, TResponse, TReply, long> Stream<TRequest, TResponse, TReply>(
-        string name, string channel, (string query, string stream) peer, string[] selectors) => new()
-    {
-        EndPointType = typeof(SubscriberEndPoint<string, TRequest, TResponse, TReply, long>), Name = name, QueryEndPoint = peer.query, StreamEndpoint = peer.stream,
-        ProtocolChannelName = channel, QueyTimeout = TimeSpan.FromSeconds(2), HeartbeatInterval = TimeSpan.FromSeconds(1),
-        RequestsKeySelectorStr = selectors[0], ReplyKeySelectorStr = selectors[1], ReplySeekInfoSelectorStr = selectors[2], ReplyResponseSelectorStr = selectors[3], RequestsTypeSelectorStr = selectors[4]
-    };
 
     // The query servers answer from the query they are sent: one row for each account it is restricted to (not one
     // it excludes), and one for each order it names.
