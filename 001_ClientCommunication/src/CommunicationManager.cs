@@ -1,5 +1,3 @@
-using System.Dynamic;
-using Client.Communication.EndPoints;
 using Client.Communication.Interfaces;
 
 namespace Client.Communication;
@@ -7,9 +5,9 @@ namespace Client.Communication;
 /// <summary>
 /// The server links whose connection state the main bar shows, each the end point it stands for
 /// under the name EnvironmentManager registers: quotes the level-1 market-data end point, locates
-/// the locate end point, trading the booth's order end point that order entry sends through
-/// (registered under the booth's VtID; the first one, where the config names several). A link
-/// whose end point is not registered has no communicator (null).
+/// the locate end point, trading the order end point named by the caller, which the main bar looks
+/// up as the server clock does: the logged-in booth's VtID. A link whose end point is not
+/// registered has no communicator (null).
 /// </summary>
 public class CommunicationManager
 {
@@ -28,8 +26,8 @@ public class CommunicationManager
 
     public static CommunicationManager Instance { get; } = new CommunicationManager();
 
-    public Communicator GetCommunicator(KnownComm comm) =>
-        (comm == KnownComm.ServerTrdCommunicator ? EndPointManager.Instance.EndPoints.OfType<OrderExecEndPoint<ExpandoObject>>().FirstOrDefault()
+    public Communicator GetCommunicator(KnownComm comm, string orderEndPointName = "") =>
+        (comm == KnownComm.ServerTrdCommunicator ? EndPointManager.Instance.GetEndPoint(orderEndPointName ?? "")
             : EndPointNames.TryGetValue(comm, out var name) ? EndPointManager.Instance.GetEndPoint(name) : null) is IServerState state ? new Communicator(state) : null;
 
     public class Communicator

@@ -40,8 +40,6 @@ public class EndPointManager : IEndPointManager
         return endPoints.TryGetValue(endPointName, out var endPoint) ? endPoint : null;
     }
 
-    public IEnumerable<ICommunicationEndPoint> EndPoints => endPoints.Values;
-
     public EndPointConfiguration GetHttpEndPoint(string endPointName)
     {
         return httpEndPoints.TryGetValue(endPointName, out var configuration) ? configuration : null;

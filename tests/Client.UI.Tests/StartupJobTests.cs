@@ -67,6 +67,8 @@ public sealed class TradingDay : IDisposable
                 // The level-1 market-data server is down today.
                 new() { Name = "MktEndPoint", Type = "MktEndPoint", QueryIP = Address(FreePort()), StreamIP = Address(FreePort()), ProtocolChannelName = "FlexBufferChannel" },
                 new() { Name = "B1VT", Type = "OrderExec", QueryIP = Address(((IPEndPoint)orderServer.LocalEndpoint).Port), QueyTimeoutStr = "00:00:05" },
+                // Another booth's order server, down today.
+                new() { Name = "B2VT", Type = "OrderExec", QueryIP = Address(FreePort()), QueyTimeoutStr = "00:00:05" },
                 new() { Name = "ProfileServer", Type = "http", QueryIP = "http://127.0.0.1:5080" }
             }
         };
@@ -102,7 +104,7 @@ public sealed class TradingDay : IDisposable
     public void Dispose()
     {
         orderServer.Stop();
-        foreach (var name in new[] { "Logon", "StaticDataEndPoint", "QueryEndPointDTO", "LocateEndPointDTO", "MktEndPoint", "B1VT" })
+        foreach (var name in new[] { "Logon", "StaticDataEndPoint", "QueryEndPointDTO", "LocateEndPointDTO", "MktEndPoint", "B1VT", "B2VT" })
             EndPointManager.Instance.RemoveEndPoint(name);
         Peers.Dispose();
     }
@@ -193,12 +195,14 @@ public class StartupJobTests(TradingDay day) : IClassFixture<TradingDay>
 
     // The main bar's lights, subscribed as MainbarWindowViewModel.SubscribeConnectionState does (the view model has
     // WPF-typed properties, so it can't be built here), follow their end points: the level-1 market-data one, whose
-    // server is down, the locate one, whose server is up, and the booth's order end point, once a message reaches it.
+    // server is down, the locate one, whose server is up, and the logged-in booth's order end point, not another
+    // booth's, once a message reaches it.
     [Fact]
     public void The_main_bars_lights_follow_their_end_points()
     {
         var (trading, quotes, locates) = (-1, 0, 0);
-        using var tradingLight = CommunicationManager.Instance.GetCommunicator(CommunicationManager.KnownComm.ServerTrdCommunicator).EndPointStateObservable.Subscribe(x => trading = (int)x);
+        var orderEndPointName = StaticData.Instance.CmbBoothList.TryGetValue(StaticData.Instance.BoothID, out var booth) ? booth.GetValueOrDefault("VtID", "") : "";
+        using var tradingLight = CommunicationManager.Instance.GetCommunicator(CommunicationManager.KnownComm.ServerTrdCommunicator, orderEndPointName).EndPointStateObservable.Subscribe(x => trading = (int)x);
         using var quoteLight = CommunicationManager.Instance.GetCommunicator(CommunicationManager.KnownComm.ServerChnCommunicator).EndPointStateObservable.Subscribe(x => quotes = (int)x);
         using var locateLight = CommunicationManager.Instance.GetCommunicator(CommunicationManager.KnownComm.ServerLocateCommunicator).EndPointStateObservable.Subscribe(x => locates = (int)x);
 

@@ -133,11 +133,13 @@ namespace Client.UI.ViewModels
 
         /// <summary>
         /// Each communicator is optional; when one is missing, its state property keeps its default
-        /// of 0.
+        /// of 0. Trading follows the order end point of the logged-in booth, the one the server
+        /// clock sends through.
         /// </summary>
         void SubscribeConnectionState()
         {
-            var ServerCommunicator = CommunicationManager.Instance.GetCommunicator(CommunicationManager.KnownComm.ServerTrdCommunicator);
+            var ServerCommunicator = CommunicationManager.Instance.GetCommunicator(CommunicationManager.KnownComm.ServerTrdCommunicator,
+                StaticData.Instance.CmbBoothList.TryGetValue(StaticData.Instance.BoothID, out var booth) ? booth.GetValueOrDefault("VtID", "") : "");
             
             if (ServerCommunicator != null)
             {
