@@ -14,5 +14,15 @@ namespace Client.UI
             DataContext = new BuyingPowerWindowViewModel();
             InitializeComponent();
         }
+
+        /// <summary>
+        /// The application shortcuts of the view model are bound to this window, as the main bar
+        /// binds its own.
+        /// </summary>
+        private void Window_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            if (DataContext is BuyingPowerWindowViewModel viewModel)
+                InputBindings.AddRange(viewModel.MyInputBindings);
+        }
     }
 }

@@ -7,5 +7,15 @@ namespace Client.UI
     public partial class TnSWindow
     {
         public TnSWindow() => InitializeComponent();
+
+        /// <summary>
+        /// The application shortcuts of the view model are bound to this window, as the main bar
+        /// binds its own.
+        /// </summary>
+        private void Window_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            if (DataContext is ViewModels.TnSWindowViewModel viewModel)
+                InputBindings.AddRange(viewModel.MyInputBindings);
+        }
     }
 }
