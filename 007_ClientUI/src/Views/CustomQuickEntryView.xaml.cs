@@ -21,13 +21,16 @@ namespace Client.UI.Views
 
         /// <summary>
         /// Order hot keys pressed in this ticket fill it (ActionManager's "QuickEntryView" key type);
-        /// inside a Level II the book's own hot keys serve it.
+        /// inside a Level II the book's own hot keys serve it, and the book binds the ticket keys
+        /// (its L2Settings.TicketSettings, the ones this ticket copies), so the XAML ones are removed.
         /// </summary>
         private void AddOrderHotKeys(object sender, RoutedEventArgs e)
         {
             Loaded -= AddOrderHotKeys;
             if (DataContext is CustomQuickEntryViewModel viewModel && !viewModel.IsLevelIIWindow)
                 InputBindings.AddRange(HotkeyManager.Instance.GetOrderHotKeys("QuickEntryView", viewModel));
+            else
+                InputBindings.Clear();
         }
 
         #endregion
