@@ -1,3 +1,5 @@
+using Client.UI.ViewModels;
+
 namespace Client.UI
 {
     /// <summary>
@@ -6,6 +8,17 @@ namespace Client.UI
     /// </summary>
     public partial class LevelIIWindow
     {
-        public LevelIIWindow() => InitializeComponent();
+        public LevelIIWindow()
+        {
+            InitializeComponent();
+            // The application shortcuts are bound to this window once the view model's OnLoad,
+            // whose Loaded handler the XAML added first, has built them. HotButtonViewModel, which
+            // clears and refills the window's bindings for its hot-button keys, keeps these.
+            Loaded += (sender, e) =>
+            {
+                if (DataContext is LevelIIWindowViewModel viewModel)
+                    InputBindings.AddRange(viewModel.MyInputBindings);
+            };
+        }
     }
 }
