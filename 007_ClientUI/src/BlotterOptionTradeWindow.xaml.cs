@@ -1,6 +1,7 @@
 using Client.UI.ViewModels;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
+using System.Windows;
 
 namespace Client.UI
 {
@@ -15,6 +16,17 @@ namespace Client.UI
             // passed to WindowManager replaces it when the window is shown.
             DataContext = ViewModelSource.Create(() => new BlotterOptionTradeWindowViewModel());
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The application shortcuts loaded by the view model are bound to this window.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is BlotterOptionTradeWindowViewModel viewModel)
+            {
+                InputBindings.AddRange(viewModel.MyInputBindings);
+            }
         }
     }
 }

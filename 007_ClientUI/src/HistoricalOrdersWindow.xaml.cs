@@ -1,5 +1,6 @@
 using Client.UI.ViewModels;
 using DevExpress.Xpf.Core;
+using System.Windows;
 
 namespace Client.UI
 {
@@ -13,6 +14,17 @@ namespace Client.UI
             // A data context passed to WindowManager replaces this one when the window is shown.
             DataContext = new BlotterHistoryWindowViewModel();
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The application shortcuts loaded by the view model are bound to this window.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is BlotterHistoryWindowViewModel viewModel)
+            {
+                InputBindings.AddRange(viewModel.MyInputBindings);
+            }
         }
     }
 }
