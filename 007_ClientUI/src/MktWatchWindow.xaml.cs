@@ -1,3 +1,5 @@
+using Client.UI.ViewModels;
+
 namespace Client.UI
 {
     /// <summary>
@@ -6,6 +8,11 @@ namespace Client.UI
     /// </summary>
     public partial class MktWatchWindow
     {
-        public MktWatchWindow() => InitializeComponent();
+        public MktWatchWindow()
+        {
+            InitializeComponent();
+            // The application shortcuts of the window's view model are bound to the window, as the main bar binds its own.
+            Loaded += (_, _) => { if (DataContext is MktWatchWindowViewModel viewModel) InputBindings.AddRange(viewModel.MyInputBindings); };
+        }
     }
 }

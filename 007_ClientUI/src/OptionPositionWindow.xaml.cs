@@ -15,6 +15,8 @@ namespace Client.UI
             // passed to WindowManager replaces it when the window is shown.
             DataContext = ViewModelSource.Create(() => new OptionPositionWindowViewModel());
             InitializeComponent();
+            // The application shortcuts of the window's view model are bound to the window, as the main bar binds its own.
+            Loaded += (_, _) => { if (DataContext is OptionPositionWindowViewModel viewModel) InputBindings.AddRange(viewModel.MyInputBindings); };
         }
     }
 }

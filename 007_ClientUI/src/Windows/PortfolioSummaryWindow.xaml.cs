@@ -1,3 +1,4 @@
+using Client.UI.ViewModels;
 using System.Windows;
 
 namespace Client.UI.Windows
@@ -10,6 +11,11 @@ namespace Client.UI.Windows
         /// <summary>
         /// Builds the visual tree from the XAML; named elements exist only after this.
         /// </summary>
-        public PortfolioSummaryWindow() => InitializeComponent();
+        public PortfolioSummaryWindow()
+        {
+            InitializeComponent();
+            // The application shortcuts of the window's view model are bound to the window, as the main bar binds its own.
+            Loaded += (_, _) => { if (DataContext is PortfolioSummaryWindowViewModel viewModel) InputBindings.AddRange(viewModel.MyInputBindings); };
+        }
     }
 }
