@@ -19,6 +19,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using Client.UI.Managers;
+using Client.UI.Services;
 using System.Reactive.Concurrency;
 using NLog;
 using Client.LibBO.StaticData;
@@ -260,6 +261,39 @@ namespace Client.UI.ViewModels
         public void RowDoubleClick(RowDoubleClickEventArgs e)
         {
             _ = e.ChangedButton;
+        }
+
+        /// <summary>
+        /// Runs a shortcut key's position action on the focused row: the command and arguments the
+        /// portfolio summary's row menu sends for an option row, under this window's permissions,
+        /// settings and firm filter.
+        /// </summary>
+        public void ExecuteOptionCommand(string commandType)
+        {
+            _logger.Info("{Class} : {Method}, Executing Option Position command = {Command}", nameof(OptionPositionViewModel), nameof(ExecuteOptionCommand), commandType);
+            CommandInfo commandInfo = new CommandInfo();
+            switch (commandType)
+            {
+                case "_Increase":
+                case "_Decrease":
+                case "_Flatten":
+                    commandInfo.Command = "OpenOptionQOE";
+                    commandInfo.Args = new object[] { "Position", commandType, FocusedRowUnderlyingObjectCopy, OptionPositionWindowSettings.IsConfirmationMessageboxAllowed, FirmAccounts, FilteredFirm, PackageManager.Instance.WindowPermissionIsEnable("OptionPositionWindow", "IsOrderCreationAllowed") };
+                    break;
+                case "_Add":
+                    commandInfo.Command = "OpenOptionMPForAdd";
+                    commandInfo.Args = new object[] { "AddPosition", "AddNew", FirmAccounts, FilteredFirm, PackageManager.Instance.WindowPermissionIsEnable("OptionPositionWindow", "AddPosition") };
+                    break;
+                case "_Update":
+                    commandInfo.Command = "PopulateFlyoutOptionMP";
+                    commandInfo.Args = new object[] { "UpdatePosition", commandType, FocusedRowUnderlyingObjectCopy, "Update", PackageManager.Instance.WindowPermissionIsEnable("OptionPositionWindow", "UpdatePosition") };
+                    break;
+                case "_Delete":
+                    commandInfo.Command = "DeleteOptionPosition";
+                    commandInfo.Args = new object[] { "DeletePosition", FocusedRowUnderlyingObjectCopy, commandType, OptionPositionWindowSettings.IsConfirmationMessageboxAllowed, new CustomMessageBoxService(), OptionPositionWindowSettings.Textformat, PackageManager.Instance.WindowPermissionIsEnable("OptionPositionWindow", "DeletePosition") };
+                    break;
+            }
+            ActionManager.Instance.PerformAction(commandInfo);
         }
 
         /// <summary>

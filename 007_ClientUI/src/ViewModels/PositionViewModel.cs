@@ -11,6 +11,7 @@ using Client.Providers.Interfaces;
 using Client.UI.Data;
 using Client.UI.Interfaces;
 using Client.UI.Managers;
+using Client.UI.Services;
 using Client.UI.Settings;
 using DevExpress.Data;
 using DevExpress.Mvvm.DataAnnotations;
@@ -590,6 +591,43 @@ namespace Client.UI.ViewModels
                 }
                 #endregion CHART ACTION
             }
+        }
+
+        /// <summary>
+        /// Runs a shortcut key's position action on the focused row: the command and arguments the
+        /// portfolio summary's row menu sends for an equity row, under this window's permissions,
+        /// settings and firm filter.
+        /// </summary>
+        public void ExecuteOptionCommand(string commandType)
+        {
+            _logger.Info("{Class} : {Method}, Executing Position command = {Command}", nameof(PositionViewModel), nameof(ExecuteOptionCommand), commandType);
+            CommandInfo commandInfo = new CommandInfo();
+            switch (commandType)
+            {
+                case "_Increase":
+                case "_Decrease":
+                case "_Flatten":
+                    commandInfo.Command = "PopulateQOE";
+                    commandInfo.Args = new object[] { "Position", commandType, FocusedRowUnderlyingObjectCopy, PositionWindowSettings.IsConfirmationMessageboxAllowed, PackageManager.Instance.WindowPermissionIsEnable("PositionScreen", "IsOrderCreationAllowed"), FirmAccounts, FilteredFirm };
+                    break;
+                case "Open _Level II":
+                    commandInfo.Command = "PopulateL2";
+                    commandInfo.Args = new object[] { "Position", "Unknown", FocusedRowUnderlyingObjectCopy };
+                    break;
+                case "_Add":
+                    commandInfo.Command = "OpenEquityMPForAdd";
+                    commandInfo.Args = new object[] { "AddPosition", "AddNew", FirmAccounts, FilteredFirm, PackageManager.Instance.WindowPermissionIsEnable("PositionScreen", "AddPosition"), false };
+                    break;
+                case "_Update":
+                    commandInfo.Command = "PopulateFlyoutEquityMP";
+                    commandInfo.Args = new object[] { "UpdatePosition", commandType, FocusedRowUnderlyingObjectCopy, "Update", PackageManager.Instance.WindowPermissionIsEnable("PositionScreen", "UpdatePosition"), false };
+                    break;
+                case "_Delete":
+                    commandInfo.Command = "DeleteEquityPosition";
+                    commandInfo.Args = new object[] { "DeletePosition", FocusedRowUnderlyingObjectCopy, commandType, PositionWindowSettings.IsConfirmationMessageboxAllowed, new CustomMessageBoxService(), PositionWindowSettings.Textformat, PackageManager.Instance.WindowPermissionIsEnable("PositionScreen", "DeletePosition"), false };
+                    break;
+            }
+            ActionManager.Instance.PerformAction(commandInfo);
         }
 
         #endregion - Communication Event Handler Methods -
