@@ -53,9 +53,16 @@ public class StreamableEndPointBackUpManager<TKey, TRequest, TResponse, TReply, 
     {
         try
         {
-            // Both disconnects share one try, so if the snapshot disconnect throws, the subscriber
-            // is not disconnected.
+            // Each disconnect has its own try, so a failed snapshot disconnect does not
+            // prevent the subscriber disconnect.
             _snapShotSocket.Disconnect(_activeEndPoint.QueryEndPoint);
+        }
+        catch (Exception)
+        {
+        }
+
+        try
+        {
             _subscriberSocket.Disconnect(_activeEndPoint.StreamEndpoint);
         }
         catch (Exception)
