@@ -50,9 +50,9 @@ public class EndPointConfiguration
         set
         {
             // Type.GetType returns null for a name it cannot resolve. The log call on the next
-            // line then throws NullReferenceException, which stops the load.
+            // line then logs the configured name and EndPointType stays null.
             EndPointType = Type.GetType(value);
-            _logger.Info("{Class} : {Method}, Set EndPoint: {EndPointName}.", nameof(EndPointConfiguration), nameof(EndPointConfiguration), EndPointType.FullName);
+            _logger.Info("{Class} : {Method}, Set EndPoint: {EndPointName}.", nameof(EndPointConfiguration), nameof(EndPointConfiguration), EndPointType?.FullName ?? value);
         }
     }
 
