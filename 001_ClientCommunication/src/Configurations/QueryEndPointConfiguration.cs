@@ -122,9 +122,8 @@ public class QueryEndPointConfiguration<TKey, TRequest, TResponse> :QueryEndpoin
     /// </summary>
     public long QueryTimeoutInSeconds
     {
-        // TimeSpan.Seconds is only the 0–59 component, so 90 s reads back as 30 and 60 s as 0; the
-        // value does not round-trip past 59. TotalSeconds would give the full count.
-        get => QueyTimeout.Seconds;
+        // TotalSeconds gives the full count of whole seconds, so the value round-trips.
+        get => (long)QueyTimeout.TotalSeconds;
         set => QueyTimeout = TimeSpan.FromSeconds(value);
     }
 
@@ -133,8 +132,8 @@ public class QueryEndPointConfiguration<TKey, TRequest, TResponse> :QueryEndpoin
     /// </summary>
     public int HeartbeatIntervalInSeconds
     {
-        // Same component issue: 120 s reads back as 0.
-        get => HeartbeatInterval.Seconds;
+        // Full count of whole seconds.
+        get => (int)HeartbeatInterval.TotalSeconds;
         set => HeartbeatInterval = TimeSpan.FromSeconds(value);
     }
 
@@ -143,8 +142,8 @@ public class QueryEndPointConfiguration<TKey, TRequest, TResponse> :QueryEndpoin
     /// </summary>
     public int HeartbeatTimeoutInSeconds
     {
-        // Same component issue: values of 60 s or more read back wrong.
-        get => HeartbeatTimeout.Seconds;
+        // Full count of whole seconds.
+        get => (int)HeartbeatTimeout.TotalSeconds;
         set => HeartbeatTimeout = TimeSpan.FromSeconds(value);
     }
 
