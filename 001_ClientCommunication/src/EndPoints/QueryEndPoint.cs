@@ -17,6 +17,7 @@ namespace Client.Communication.EndPoints
         private TaskFactory factory;
         private readonly ILogger _logger = LogManager.GetLogger("ClientCommLogger");        
         private QueryEndPointConfiguration queryEndPointConfiguration;
+        private readonly object switchLock = new object();
 
         public QueryEndPoint(QueryEndPointConfiguration configuration)
         {
@@ -58,14 +59,20 @@ namespace Client.Communication.EndPoints
         private TResponse SendRequest(TRequest request)
         {
             var dataBytes = queryEndPointConfiguration.ProtocolChannel.Serialize(request);
-            var responseBytes = requestSocket.SendRequest(dataBytes);
+            var usedSocket = requestSocket;
+            var responseBytes = usedSocket.SendRequest(dataBytes);
             // A null reply triggers failover to the next backup by precedence and a resend; when
             // none remains the default of TResponse is returned.
             if(responseBytes == null)
             {
                 _logger.Info("{Class} : {Method}, Received null response from the QueryEndpoint", "QueryEndPoint", "SendRequest");
                 _logger.Info("{Class} : {Method} Trying to switch to a backup live QueryEndpoint", "QueryEndPoint", "SendRequest");
-                if (SwitchEndPoint())
+                bool switched;
+                lock (switchLock)
+                {
+                    switched = !ReferenceEquals(usedSocket, requestSocket) || SwitchEndPoint();
+                }
+                if (switched)
                 {
                     return SendRequest(request);
                 }
