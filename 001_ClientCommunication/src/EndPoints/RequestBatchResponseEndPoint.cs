@@ -82,11 +82,13 @@ namespace Client.Communication.EndPoints
             // A second request with the same key shares the pending subject, so both subscribers
             // see the same replies.
             var subject = Requests.GetOrAdd(reference, _ => new Subject<TResponse>());
+            var replies = subject.Replay();
+            replies.Connect();
             byte[] data = queryEndPointConfiguration.ProtocolChannel.Serialize(request);
-            // Send returns a subject, so replies that arrive before the caller subscribes are
-            // lost.
+            // Replies are buffered from before the request is sent, so a caller that subscribes
+            // late still receives them.
             requestSocket.SendRequest(data);
-            return subject;
+            return replies;
         }
 
         public virtual IObservable<object> Send(object request)
