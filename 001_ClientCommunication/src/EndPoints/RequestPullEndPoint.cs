@@ -74,9 +74,13 @@ namespace Client.Communication.EndPoints
             var key = queryEndPointConfiguration.ResponcesKeySelector(response);
             // A key with no pending request is treated as an unsolicited message and pushed to
             // subscribers of Pull.
-            if (Requests.ContainsKey(key))
+            TaskCompletionSource<TResponse> pending;
+            bool found;
+            lock (Requests)
+                found = Requests.TryGetValue(key, out pending);
+            if (found)
             {
-                Requests[key].TrySetResult(response);
+                pending.TrySetResult(response);
             }
             else 
             {
@@ -94,9 +98,14 @@ namespace Client.Communication.EndPoints
             var key = queryEndPointConfiguration.RequestsKeySelector(request);
             // Two requests with the same key share one completion source, and the first to finish
             // removes it, so keys should be unique per in-flight request.
-            if (!Requests.ContainsKey(key))
+            TaskCompletionSource<TResponse> pending;
+            lock (Requests)
             {
-                Requests.Add(key, new TaskCompletionSource<TResponse>());
+                if (!Requests.TryGetValue(key, out pending))
+                {
+                    pending = new TaskCompletionSource<TResponse>();
+                    Requests.Add(key, pending);
+                }
             }
 
             var byteRequest = queryEndPointConfiguration.ProtocolChannel.Serialize(request);
@@ -105,11 +114,12 @@ namespace Client.Communication.EndPoints
 
             // A timeout completes the pending task with default, so a missing reply and a null
             // reply are treated alike and both trigger the backup switch below.
-            if (!Requests[key].Task.Wait(queryEndPointConfiguration.QueyTimeout))
-	            Requests[key].SetResult(default);
+            if (!pending.Task.Wait(queryEndPointConfiguration.QueyTimeout))
+	            pending.TrySetResult(default);
 
-            var result = Requests[key].Task.Result;
-            Requests.Remove(key);
+            var result = pending.Task.Result;
+            lock (Requests)
+                Requests.Remove(key);
 
             // Recurses once per backup level; each switch raises precedence by one, so recursion
             // ends when no backup with the next precedence exists.
@@ -131,9 +141,10 @@ namespace Client.Communication.EndPoints
 
             		// A new manager is created on every successful Send, replacing the reference
             		// to the previous one.
-            		_backUpManager = new RequestPullEndPointBackUpManager<TKey, TRequest, TResponse>(requestSocket.dealerSocket, requestSocket.poller, queryEndPointConfiguration, 
+            		var manager = new RequestPullEndPointBackUpManager<TKey, TRequest, TResponse>(requestSocket.dealerSocket, requestSocket.poller, queryEndPointConfiguration, 
                                                                   defaultQueryEndPointConfiguration);
-					_backUpManager.Start();
+					Interlocked.Exchange(ref _backUpManager, manager)?.Dispose();
+					manager.Start();
 
 					return response;
 				}).ToObservable();
