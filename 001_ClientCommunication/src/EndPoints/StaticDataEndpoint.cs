@@ -73,7 +73,7 @@ namespace Client.Communication.EndPoints
             }
         }
 
-		public IObservable<object> Send(object request) => Send((TRequest)request).Select(x => (object)x);
+		public IObservable<object> Send(object request) => Send((TRequest)request)?.Select(x => (object)x);
 
 		public void Dispose()
         {
