@@ -155,10 +155,12 @@ namespace Client.Communication.EndPoints
             catch (ArgumentNullException e)
             {
                 _logger.Error(e, e.Message);
+                throw;
             }
             catch (Exception e)
             {
                 _logger.Error(e, e.Message);
+                throw;
             }
         }
 
@@ -288,7 +290,7 @@ namespace Client.Communication.EndPoints
             {
                 var snapshot = _protocolChannel.Deserialize<TReply>(message[1].Buffer);
 
-                var queryKey = _endPointConfiguration.ReplyKeySelector(snapshot);
+                var queryKey = snapshot == null ? default : _endPointConfiguration.ReplyKeySelector(snapshot);
                 if (snapshot == null || queryKey == null)
                 {
                     _logger.Warn("{Class} : {Method}, {Name} Null Data Recieved.", nameof(SubscriberEndPoint<TKey, TRequest, TResponse, TReply, TSeekInfo>), nameof(SnapshotDealerSocket_ReceiveReady), _endPointConfiguration.Name);
@@ -578,14 +580,14 @@ namespace Client.Communication.EndPoints
                     break;
             }
 
-            // Type 4 and unknown types return null, and the object overload below then throws on
-            // Select.
+            // Type 4 and unknown types return null, and the object overload below then also
+            // returns null.
             return null;
         }
 
         public IObservable<object> Send(object request)
         {
-            return Send((TRequest)request).Select(x => (object)x);
+            return Send((TRequest)request)?.Select(x => (object)x);
         }
 
         private void Unsubscribe(TRequest request)
@@ -619,6 +621,10 @@ namespace Client.Communication.EndPoints
             {
                 if (reqKey is string keyString)
                 {
+                    if (_endPointConfiguration.Name.Equals("VolGreekEndPointMsgPack") && !keyString.EndsWith('|'))
+                    {
+                        keyString += '|';
+                    }
                     _cacheUpdateSocket.Unsubscribe(keyString);
                 }
                 else
@@ -659,7 +665,10 @@ namespace Client.Communication.EndPoints
             _connectionState.Dispose();
 
             _cacheUpdatePoller.Stop();
-            _heartbeatPoller.Stop();
+            if (_heartbeatPoller.IsRunning)
+            {
+                _heartbeatPoller.Stop();
+            }
             _cacheUpdatePoller.Dispose();
             _heartbeatPoller.Dispose();
             _cacheUpdateSocket.Dispose();
