@@ -293,10 +293,13 @@ namespace Client.Communication.ProtocolChannel
                         // Dictionary<int, string>, a key decoded as long 7 becomes int 7. For
                         // Dictionary<string, long>, the same key becomes the string "7".
                         var key = Convert.ChangeType(DeserializeInternal(item.AsVector[0], keyType), keyType);
-                        // Values are converted the same way. For example, a double 2.5 headed for
-                        // an int value becomes 2, and a long too large for an int value throws
-                        // OverflowException.
-                        var value = Convert.ChangeType(DeserializeInternal(item.AsVector[1], valueType), valueType);
+                        // Values are converted the same way, except object values, which stay as
+                        // decoded with nested vectors built as ExpandoObject. For example, a double
+                        // 2.5 headed for an int value becomes 2, and a long too large for an int
+                        // value throws OverflowException.
+                        var value = valueType == typeof(object)
+                            ? DeserializeInternal(item.AsVector[1], null)
+                            : Convert.ChangeType(DeserializeInternal(item.AsVector[1], valueType), valueType);
 
                         // A repeated key makes Add throw ArgumentException, and nothing here
                         // catches it, so the whole reply fails. DeserializeObject instead collects
