@@ -91,7 +91,11 @@ namespace Client.Communication.Sockets
             {
                 while (m_ClientConnected)
                 {
-                    ret = m_socket.Receive(len, 4, SocketFlags.None);
+                    int lenRead = 0;
+                    while (lenRead < 4 && (ret = m_socket.Receive(len, lenRead, 4 - lenRead, SocketFlags.None)) > 0)
+                    {
+                        lenRead += ret;
+                    }
                     if (ret > 0)
                     {
                         int MessageRead = 0;
@@ -123,6 +127,12 @@ namespace Client.Communication.Sockets
                             }
 
                             data = buffer.ToArray();
+                        }
+
+                        if (MessageRead < dataReceived)
+                        {
+                            _logger.Info("{Class} : {Method}, Connection dropped.", "ServerSocket", "Service");
+                            break;
                         }
 
                         DataReceived(data);
