@@ -291,7 +291,7 @@ namespace Client.Communication.Sockets
 
         #region Public Properties
 
-        public bool IsConnected => m_TcpClient.Connected;
+        public bool IsConnected => m_TcpClient?.Connected ?? false;
 
         #endregion
     }
