@@ -139,9 +139,13 @@ namespace Client.Communication.Sockets
                         // receiving the response 
                         byte[] recvBytes = new byte[1024];
                         //Blocks until there is an error or a Response from the server
-                        if ((read = socket.Receive(recvBytes, 0, 1024, SocketFlags.None)) > 0)
+                        while ((read = socket.Receive(recvBytes, 0, 1024, SocketFlags.None)) > 0)
                         {
                             reply.AddRange(recvBytes.Take(read));
+                            // The server may keep the connection open after its reply, so reading
+                            // stops once no more bytes are waiting.
+                            if (socket.Available == 0)
+                                break;
                         }
 
                         socket.Shutdown(SocketShutdown.Both);
@@ -150,20 +154,24 @@ namespace Client.Communication.Sockets
                     catch(ArgumentNullException ex)
                     {
                         _logger.Error(ex, ex.Message);
+                        read = -1;
                     }
                     catch(SocketException ex)
                     {
                         _logger.Error(ex, ex.Message);
+                        read = -1;
                     }
                     catch(Exception ex)
                     {
                         _logger.Error(ex, ex.Message);
+                        read = -1;
                     }
                 }
             }
             catch (Exception ex)
             {
                 _logger.Error(ex, ex.Message);
+                read = -1;
             }
 
             if (read == -1 && reply.Count == 0)
