@@ -1,6 +1,8 @@
 using NetMQ;
 using NetMQ.Sockets;
 using System;
+using System.Collections.Generic;
+using System.Threading;
 
 namespace Client.Communication.Sockets
 {
@@ -13,6 +15,8 @@ namespace Client.Communication.Sockets
         private NetMQPoller poller;
         private readonly NetMQTimer heartbeatTimer;
         private SubscriberSocket subscriberSocket;
+        private readonly List<byte[]> topics = new List<byte[]>();
+        private readonly ManualResetEventSlim actorCreated = new ManualResetEventSlim(false);
 
         public SubscriberHeartbeatSocket(string address, TimeSpan heartbeatInterval, int highWaterMark)
         {
@@ -20,6 +24,7 @@ namespace Client.Communication.Sockets
             this.highWaterMark = highWaterMark;
             this.heartbeatTimer = new NetMQTimer(heartbeatInterval);
             this.actor = NetMQActor.Create(Run);
+            this.actorCreated.Set();
         }
 
         private void Run(PairSocket shim)
@@ -30,6 +35,8 @@ namespace Client.Communication.Sockets
             this.poller = new NetMQPoller { shim, this.heartbeatTimer };
 
             shim.SignalOK();
+
+            this.actorCreated.Wait();
 
             Connect();
 
@@ -46,6 +53,10 @@ namespace Client.Communication.Sockets
             this.subscriberSocket.Options.ReceiveHighWatermark = this.highWaterMark;
             this.subscriberSocket.Connect(this.address);
             this.subscriberSocket.Subscribe(this.HeartbeatMessage);
+            foreach (byte[] topic in this.topics)
+            {
+                this.subscriberSocket.Subscribe(topic);
+            }
             this.subscriberSocket.ReceiveReady += SubscriberSocket_ReceiveReady;
             this.poller.Add(this.subscriberSocket);
             this.poller.Add(this.actor);
@@ -78,6 +89,7 @@ namespace Client.Communication.Sockets
             {
                 NetMQMessage subscribeMessage = e.Socket.ReceiveMultipartMessage();
 
+                this.topics.Add(subscribeMessage.First.Buffer);
                 this.subscriberSocket?.Subscribe(subscribeMessage.First.Buffer);
             }
         }
