@@ -582,7 +582,7 @@ namespace Client.LibBO.Transactional
                     // CoveredOrUncoveredDescription has no setter of its own. While the value
                     // stays at its default 0, the lookup never runs and the description stays
                     // null.
-                    SetValue(ref _CoveredOrUncoveredDescription, HelperMethods.GetCoveredOrUncoveredDescription(value), nameof(CoveredOrUncovered));
+                    SetValue(ref _CoveredOrUncoveredDescription, HelperMethods.GetCoveredOrUncoveredDescription(value), nameof(CoveredOrUncoveredDescription));
                 }
             }
         }
@@ -598,7 +598,7 @@ namespace Client.LibBO.Transactional
                     SetValue(ref _CustomerOrFirm, value, nameof(CustomerOrFirm));
                     // Same pairing as CoveredOrUncovered: the description is only computed when
                     // the code changes, and stays null while the code remains 0.
-                    SetValue(ref _CustomerOrFirmDescription, HelperMethods.GetCustomerOrFirmDescription(value), nameof(CustomerOrFirm));
+                    SetValue(ref _CustomerOrFirmDescription, HelperMethods.GetCustomerOrFirmDescription(value), nameof(CustomerOrFirmDescription));
                 }
             }
         }
@@ -827,7 +827,7 @@ namespace Client.LibBO.Transactional
                     "4" => "Cancellation Accepted",
                     "5" => "Modification Accepted",
                     "6" => "Pending Cancellation",
-                    "8" => _PropExecType[0] switch
+                    "8" => string.IsNullOrEmpty(_PropExecType) ? null : _PropExecType[0] switch
                     {
                         (char)7 when IsLeg => "Leg Rejected",
                         (char)7 => "Order Rejected",
