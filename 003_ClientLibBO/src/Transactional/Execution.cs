@@ -712,11 +712,11 @@ namespace Client.LibBO.Transactional {
 					// The first SetValue call raises the notice for CoveredOrUncovered.
 					SetValue(ref _CoveredOrUncovered, value, "CoveredOrUncovered");
 					// This writes the backing field of the read-only
-					// CoveredOrUncoveredDescription, but it raises its notice under the name
-					// CoveredOrUncovered, not CoveredOrUncoveredDescription. The description is
+					// CoveredOrUncoveredDescription and raises its notice under the name
+					// CoveredOrUncoveredDescription. The description is
 					// refreshed only if the code actually changes, so it stays null until the
 					// first value that differs from 0.
-					SetValue(ref _CoveredOrUncoveredDescription, HelperMethods.GetCoveredOrUncoveredDescription(value), "CoveredOrUncovered");
+					SetValue(ref _CoveredOrUncoveredDescription, HelperMethods.GetCoveredOrUncoveredDescription(value), "CoveredOrUncoveredDescription");
 				}
 			}
 		}
@@ -732,7 +732,7 @@ namespace Client.LibBO.Transactional {
 					// Description property keeps the result of the helper for the last code that
 					// differed from the default.
 					SetValue(ref _CustomerOrFirm, value, "CustomerOrFirm");
-					SetValue(ref _CustomerOrFirmDescription, HelperMethods.GetCustomerOrFirmDescription(value), "CustomerOrFirm");
+					SetValue(ref _CustomerOrFirmDescription, HelperMethods.GetCustomerOrFirmDescription(value), "CustomerOrFirmDescription");
 				}
 			}
 		}
