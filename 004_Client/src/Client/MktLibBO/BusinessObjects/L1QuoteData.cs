@@ -160,7 +160,7 @@ namespace Client.MktLibBO.BusinessObjects
         /// a size by LotSize. A new quantity built on LotSize has to be added here or it will show
         /// a stale value.
         /// </summary>
-        private static readonly string[] lotSizeDependentProperties = new[] { "AskQuantity", "BidQuantity", "LastQuantity" };
+        private static readonly string[] lotSizeDependentProperties = new[] { "AskQuantity", "BidQuantity", "LastQuantity", "DisplayLastQuantity" };
         /// <summary>
         /// Names raised together when TradeCondition changes.
         /// </summary>
@@ -1208,7 +1208,7 @@ namespace Client.MktLibBO.BusinessObjects
                         SetValue(ref _MidImpliedVolatility,
                             _BidImpliedVolatility + _AskImpliedVolatility > 0
                                 ? (_BidImpliedVolatility + _AskImpliedVolatility) / 2.0
-                                : 0, nameof(BidImpliedVolatility));
+                                : 0, nameof(MidImpliedVolatility));
                     });
             }
         }
@@ -1226,7 +1226,7 @@ namespace Client.MktLibBO.BusinessObjects
                         SetValue(ref _MidImpliedVolatility,
                             _BidImpliedVolatility + _AskImpliedVolatility > 0
                                 ? (_BidImpliedVolatility + _AskImpliedVolatility) / 2.0
-                                : 0, nameof(AskImpliedVolatility));
+                                : 0, nameof(MidImpliedVolatility));
                     });
             }
         }
