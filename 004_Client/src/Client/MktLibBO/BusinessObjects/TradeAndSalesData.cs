@@ -386,7 +386,12 @@ namespace Client.MktLibBO.BusinessObjects
 
         public string DisplayTradeConditionDesc
         {
-            get { return _DisplayTradeConditionDesc;  }
+            get
+            {
+                string cond = DisplayTradeCondition;
+                string desc = string.IsNullOrEmpty(cond) ? string.Empty : GetTradeConditionDesc(cond[0]);
+                return string.IsNullOrEmpty(desc) ? _DisplayTradeConditionDesc : desc;
+            }
             set
             {
                 if (_DisplayTradeConditionDesc != value)
