@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace Client.MktLibBO
@@ -143,7 +144,7 @@ namespace Client.MktLibBO
             sb.Append(GetPutOrCall(PutOrCall)[0]);
 
             //##### 5. STRIKE PRICE #####
-            string StrikePriceStr = StrikePrice.ToString();
+            string StrikePriceStr = StrikePrice.ToString(CultureInfo.InvariantCulture);
             string StrikePriceDollarsStr = string.Empty;
             string StrikePriceCentsStr = string.Empty;
             // Splits the invariant decimal text at the point: 90.5 gives dollars "90" and cents
@@ -152,7 +153,7 @@ namespace Client.MktLibBO
             {
                 string[] s1 = StrikePriceStr.Split('.');
                 StrikePriceDollarsStr = s1[0];
-                StrikePriceCentsStr = s1[1];
+                StrikePriceCentsStr = s1[1].TrimEnd('0');
             }
             else
             {
