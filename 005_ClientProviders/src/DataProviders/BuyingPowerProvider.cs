@@ -76,6 +76,7 @@ public class BuyingPowerProvider :
 
         var postChanges = new Subject<ChangeAwareCache<LibBO.Transactional.NetLimitSummary, string>>();
         IObservableCache<LibBO.Transactional.NetLimitSummary, string> cache;
+        CompositeDisposable composite;
 
         lock (query)
         {
@@ -107,7 +108,8 @@ public class BuyingPowerProvider :
             // subject ends this feed.
             cache = postChanges
                 .Select(state => state.CaptureChanges()).AsObservableCache();
-            postChanges.DisposeWith(queryDisposable[reqQuery]);
+            composite = queryDisposable[reqQuery];
+            postChanges.DisposeWith(composite);
 
             _logger.Info("{Class} : {Method}, Adding {reqQuery} data in Cache.", nameof(BuyingPowerProvider), nameof(GetData), reqQuery);
             query.Add(reqQuery, cache);
@@ -125,7 +127,7 @@ public class BuyingPowerProvider :
             .Do<ChangeAwareCache<LibBO.Transactional.NetLimitSummary, string>>(
                 state => postChanges.OnNext(state))
             .Subscribe()
-            .DisposeWith(queryDisposable[reqQuery]);
+            .DisposeWith(composite);
 
         return cache;
     }
