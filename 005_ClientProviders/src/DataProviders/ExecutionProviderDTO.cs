@@ -116,7 +116,7 @@ namespace Client.Providers.DataProviders
                     return state;
                 })
                 .Do(state => postChanges.OnNext(state))
-                .Subscribe()
+                .Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, Stream failed for {reqQuery}.", nameof(ExecutionProviderDTO), nameof(GetData), reqQuery))
                 .DisposeWith(queryDisposable[reqQuery]);
             
             return returnObject;
@@ -178,6 +178,7 @@ namespace Client.Providers.DataProviders
 
                     if (subscriber <= 1)
                     {
+                        subscriberCounter.Remove(reqQuery);
                         var sendRequest = mapper.Map<QueryRequestDTO>(requestInfo);
                         // Sending the same query again is how the close of the server stream is
                         // requested here. The observable this call returns is not subscribed to.
