@@ -125,7 +125,7 @@ namespace Client.Providers.DataProviders
                     return state;
                 })
                 .Do(state => postChanges.OnNext(state))                
-                .Subscribe()
+                .Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, Stream error for {reqQuery}.", nameof(ExecutionsProvider), nameof(GetData), reqQuery))
                 .DisposeWith(queryDisposable[reqQuery]);
             
             return returnObject;
@@ -173,10 +173,10 @@ namespace Client.Providers.DataProviders
                     _logger.Debug("{Class} : {Method}, Unsubscribing the data for {reqQuery}.", nameof(ExecutionsProvider), nameof(UnSubscribe), reqQuery);
                     _logger.Debug("{Class} : {Method}, Subscription count of {reqQuery} is {count}.", nameof(ExecutionsProvider), nameof(UnSubscribe), reqQuery, subscriber);
 
-                    // The old count is checked, so this branch runs for the last subscriber. A
-                    // count already at 0 or below also lands here.
+                    // The old count is checked, so this branch runs for the last subscriber.
                     if (subscriber <= 1)
                     {
+                        subscriberCounter.Remove(reqQuery);
                         // Sends the original request again to ask the server to stop the stream.
                         // The reply observable is discarded.
                         endPoint.Send(requestInfo);
