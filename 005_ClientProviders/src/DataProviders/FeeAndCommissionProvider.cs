@@ -104,7 +104,7 @@ namespace Client.Providers.DataProviders
             }
             else
             {
-                accountName = accountList[0];
+                accountName = string.Empty;
             }
 
 
