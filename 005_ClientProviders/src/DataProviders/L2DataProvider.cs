@@ -349,17 +349,17 @@ namespace Client.Providers.DataProviders
 				_logger.Info("{Class} : {Method}, MktMakerDataProvider, MktOrderBookProvider, or MktBBO10DataProvider is null.", "L2DataProvider", "Initialize");
 				return false;
 			}
-			// When/And/Then pairs the n-th value of each of the three state streams, so a result
-			// is produced only after all three have produced a new value.
-			var stateSubs = Observable.When(
-				 providerMktMaker.ConnectionState.And(providerL2.ConnectionState).And(providerMktBBO10.ConnectionState).Then((x, y, z) =>
+			// CombineLatest uses the latest value of each of the three state streams, so a result
+			// is produced whenever any of them produces a new value, once all three have one.
+			var stateSubs = Observable.CombineLatest(
+				 providerMktMaker.ConnectionState, providerL2.ConnectionState, providerMktBBO10.ConnectionState, (x, y, z) =>
 				 {
 					// Connected and Shutdown are reported only when all three providers agree. Any
 					// mix is reported as Badlink.
 					if(x == EndPointState.Connected && y == EndPointState.Connected && z == EndPointState.Connected) return EndPointState.Connected;
 					if (x == EndPointState.Shutdown && y == EndPointState.Shutdown && z == EndPointState.Shutdown) return EndPointState.Shutdown;
 					return EndPointState.Badlink;
-				 }));
+				 });
 			stateSubs.Subscribe(connectionState);
 			return true;
 		}
