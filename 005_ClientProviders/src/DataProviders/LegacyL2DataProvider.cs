@@ -81,6 +81,7 @@ namespace Client.Providers.DataProviders
             var state = new ChangeAwareCache<L2Data, string>();
             IObservableCache<L2Data, string> finalValue = default;
             Subject<bool> postChanges;
+            CompositeDisposable disposables;
             // The count is bumped before the early return so every caller, including those that
             // reuse an existing cache, must make a matching UnSubscribe call.
             lock (query)
@@ -103,6 +104,7 @@ namespace Client.Providers.DataProviders
                 // through it.
                 postChanges = new Subject<bool>();
                 postChanges.DisposeWith(queryDisposables[reqQuery]);
+                disposables = queryDisposables[reqQuery];
                 // Each true pulse publishes whatever changes accumulated in state since the
                 // previous capture; several responses arriving before a pulse collapse into one
                 // change set.
@@ -128,14 +130,21 @@ namespace Client.Providers.DataProviders
                         return;
                     // Only the first non-null symbol list is kept, and later topic updates reuse
                     // it, so each new topic update re-requests every symbol from that first list.
-                    if (!symbolsList.ContainsKey(reqQuery))
+                    IEnumerable<object> symbols;
+                    lock (query)
                     {
-                        symbolsList.Add(reqQuery, dataSelector(update));
+                        if (disposables.IsDisposed)
+                            return;
+                        if (!symbolsList.ContainsKey(reqQuery))
+                        {
+                            symbolsList.Add(reqQuery, dataSelector(update));
+                        }
+                        symbols = symbolsList[reqQuery];
                     }
                     /*
                      * Sends individual requests for firms and listens to responses
                      */
-                    foreach (var symbolId in symbolsList[reqQuery])
+                    foreach (var symbolId in symbols)
                     {
                         // Field key 1 requests one symbol's market-maker quotes from the L2
                         // endpoint; key 3 in UnSubscribe releases each symbol.
@@ -186,9 +195,9 @@ namespace Client.Providers.DataProviders
                             var l2Data = JObject.FromObject(change.Value).ToObject<L2Data>();
                             state.AddOrUpdate(l2Data, change.Value["MapKey"] as string);
                             postChanges.OnNext(true);
-                        }).DisposeWith(queryDisposables[reqQuery]);
+                        }).DisposeWith(disposables);
                     }
-                }).DisposeWith(queryDisposables[reqQuery]);
+                }).DisposeWith(disposables);
             return finalValue;
         }
         public TResult GetData<TResult>(SymbolData requestInfo) => (TResult)GetData(requestInfo);
@@ -226,6 +235,8 @@ namespace Client.Providers.DataProviders
                 throw new InvalidOperationException("Request must contains query for server.");
             }
             var reqQuery = querySelector(requestInfo);
+            lock (query)
+            {
             if (subscriberCounter.TryGetValue(reqQuery, out int subscriberCount))
             {
                 subscriberCounter.AddOrUpdate(reqQuery, subscriberCount - 1);
@@ -259,6 +270,7 @@ namespace Client.Providers.DataProviders
                         queryDisposables.Remove(reqQuery);
                     }
                 }
+            }
             }
         }
     }
