@@ -67,6 +67,7 @@ namespace Client.Providers.DataProviders
             IObservableCache<L2Data, string> temp = null!;
             string[] splitTemp;
             Subject<bool> postChanges;
+            CompositeDisposable disposables;
             lock (query)
             {
                 // The count rises even when the cache already exists, so every GetData needs a
@@ -86,7 +87,8 @@ namespace Client.Providers.DataProviders
                 // accumulated in state since the last push.
                 postChanges = new Subject<bool>();
 
-                postChanges.DisposeWith(queryDisposables[key]);
+                disposables = queryDisposables[key];
+                postChanges.DisposeWith(disposables);
                 temp = postChanges.Where(x => x).Select(x => state.CaptureChanges()).AsObservableCache();
                 query.Add(key, temp);
             }
@@ -157,7 +159,7 @@ namespace Client.Providers.DataProviders
                 }
 
                 postChanges.OnNext(true);
-            }).DisposeWith(queryDisposables[key]);
+            }).DisposeWith(disposables);
             return temp;
         }
 
