@@ -120,7 +120,7 @@ namespace Client.Providers.DataProviders
             // The count goes up before the cache check, so every call counts, cache hits included.
             // Each GetData must be matched by exactly one UnSubscribe, or the shared feed is never
             // torn down.
-            this.subscriberCounter.AddOrUpdate(reqQuery, subscriberCount + 1);
+            subscriberCount = this.subscriberCounter.AddOrUpdate(reqQuery, 1, (key, count) => count + 1) - 1;
             this._logger.Info("{Class} : {Method}, Subscribed data for {reqQuery}.", "MktL1Provider", "GetData", reqQuery);
             this._logger.Debug("{Class} : {Method}, Subscription count of {reqQuery} is {count}.", "MktL1Provider", "GetData", reqQuery, subscriberCount);
             // Later subscribers get the same subject. Being a BehaviorSubject, it replays the
@@ -416,7 +416,7 @@ namespace Client.Providers.DataProviders
                 {
                     // Subscription Management
                     this._logger.Debug("{Class} : {Method}, Unsubscribing the data for {reqQuery}.", "MktL1Provider", "UnSubscribe", reqQuery);
-                    this.subscriberCounter.AddOrUpdate(reqQuery, subscriberCount - 1);
+                    subscriberCount = this.subscriberCounter.AddOrUpdate(reqQuery, 0, (key, count) => count - 1) + 1;
                     this._logger.Info("{Class} : {Method}, Unsubscribed data for {reqQuery}.", "MktL1Provider", "UnSubscribe", reqQuery);
                     this._logger.Debug("{Class} : {Method}, Subscription count of {reqQuery} is {count}.", "MktL1Provider", "UnSubscribe", reqQuery, subscriberCount);
                     // subscriberCount holds the value read before the decrement, so 1 means the
@@ -443,27 +443,27 @@ namespace Client.Providers.DataProviders
                                 this.endPoint.Send(new Dictionary<uint, string>() { { 3, symbolData.Symbol } });
                                 // Trade analysis
                                 this.endPoint.Send(new Dictionary<uint, string>() { { 3, symbolData.Symbol + "-TA"} });
-
-                                var subject = this.query[reqQuery];
-                                this._logger.Debug("{Class} : {Method}, Removing  the L1Quote data for {reqQuery}.", "MktL1Provider", "UnSubscribe", reqQuery);
-                                // The entry is removed before the subject is disposed, so a new
-                                // GetData call builds a fresh subject instead of returning a
-                                // disposed one.
-                                this.query.RemoveIfExist(reqQuery);
-                                this._logger.Info("{Class} : {Method}, Removed the L1Quote data for {reqQuery}.", "MktL1Provider", "UnSubscribe", reqQuery);
-                                this._logger.Debug("{Class} : {Method}, Disposing the data L1QuoteData for {reqQuery}.", "MktL1Provider", "UnSubscribe", reqQuery);
-                                // Disposing the subject ends it for all of its subscribers.
-                                subject?.Dispose();
-                                this._logger.Info("{Class} : {Method}, Disposed the L1Quote data for {reqQuery}.", "MktL1Provider", "UnSubscribe", reqQuery);
-                                if (this.queryDisposables.ContainsKey(reqQuery))
-                                {
-                                    var disposable = this.queryDisposables[reqQuery];
-                                    this.queryDisposables.RemoveIfExist(reqQuery);
-                                    // Disposing the container ends both Scan subscriptions that
-                                    // feed the subject.
-                                    disposable?.Dispose();
-                                }
                             }
+
+                            var subject = this.query[reqQuery];
+                            this._logger.Debug("{Class} : {Method}, Removing  the L1Quote data for {reqQuery}.", "MktL1Provider", "UnSubscribe", reqQuery);
+                            // The entry is removed before the subject is disposed, so a new
+                            // GetData call builds a fresh subject instead of returning a
+                            // disposed one.
+                            this.query.RemoveIfExist(reqQuery);
+                            this._logger.Info("{Class} : {Method}, Removed the L1Quote data for {reqQuery}.", "MktL1Provider", "UnSubscribe", reqQuery);
+                            if (this.queryDisposables.ContainsKey(reqQuery))
+                            {
+                                var disposable = this.queryDisposables[reqQuery];
+                                this.queryDisposables.RemoveIfExist(reqQuery);
+                                // Disposing the container ends both Scan subscriptions that
+                                // feed the subject.
+                                disposable?.Dispose();
+                            }
+                            this._logger.Debug("{Class} : {Method}, Disposing the data L1QuoteData for {reqQuery}.", "MktL1Provider", "UnSubscribe", reqQuery);
+                            // Disposing the subject ends it for all of its subscribers.
+                            subject?.Dispose();
+                            this._logger.Info("{Class} : {Method}, Disposed the L1Quote data for {reqQuery}.", "MktL1Provider", "UnSubscribe", reqQuery);
                         });
                     }
                 }
