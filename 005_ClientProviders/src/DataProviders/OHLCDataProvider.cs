@@ -71,6 +71,7 @@ namespace Client.Providers.DataProviders
             var postChanges = new Subject<ChangeAwareList<OHLCData>>();
 
             IObservableList<OHLCData> x;
+            CompositeDisposable disposables;
 
             lock (query)
             {
@@ -91,9 +92,9 @@ namespace Client.Providers.DataProviders
                     .Select(state => state.CaptureChanges())
                     .AsObservableList();
 
-                // The composite is looked up again after the lock is released. A teardown in
-                // between makes these lookups throw KeyNotFoundException.
-                postChanges.DisposeWith(queryDisposable[reqQuery]);
+                // The composite is captured here and reused after the lock is released.
+                disposables = queryDisposable[reqQuery];
+                postChanges.DisposeWith(disposables);
             }
 
             Helper.GetDataFromDataProvider<IObservableList<SymbolData>>("SymbolDataProvider", requestInfo)
@@ -191,13 +192,13 @@ namespace Client.Providers.DataProviders
                         }
                         return state;
                     })
-                        .Do(state => postChanges.OnNext(state.Item1), () => postChanges.OnCompleted()
+                        .Do(state => postChanges.OnNext(state.Item1), ex => postChanges.OnError(ex), () => postChanges.OnCompleted()
                         )
-                        .Subscribe()
-                        .DisposeWith(queryDisposable[reqQuery]);
+                        .Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, ProviderID: {ProviderID} - Error in subscription stream.", nameof(OHLCDataProvider), nameof(GetData), ProviderID))
+                        .DisposeWith(disposables);
                 }
                 )
-                .DisposeWith(queryDisposable[reqQuery]);
+                .DisposeWith(disposables);
 
             // The list is returned before any data arrives. It fills once the symbol resolves and
             // the server replies.
