@@ -38,7 +38,7 @@ class OptMktL1Provider : IStreamableDataProvider
     private readonly BehaviorSubject<EndPointState> connectionState = new BehaviorSubject<EndPointState>(EndPointState.NotConnected);
     /// <summary>
     /// Maps each standard option code to the exchange symbol its stream was started with.
-    /// UnSubscribe needs this entry to send the stop request and tear the stream down.
+    /// UnSubscribe needs this entry to send the stop request.
     /// </summary>
     private ConcurrentDictionary<string, string> querySymbolData = new();
     #endregion
@@ -242,7 +242,7 @@ class OptMktL1Provider : IStreamableDataProvider
                     GetL1OptionFromActivSymbol(symbol, exState, queryFilter, disposables);
                 }
             }
-        });
+        }).DisposeWith(disposables);
     }
 
     /// <summary>
@@ -282,8 +282,8 @@ class OptMktL1Provider : IStreamableDataProvider
     }
 
     /// <summary>
-    /// Unlike GetData, this runs outside the lock on query, so the count update and the teardown
-    /// can race with a concurrent GetData for the same contract.
+    /// Like GetData, this runs under the lock on query, so the count update and the teardown
+    /// cannot race with a concurrent GetData for the same contract.
     /// </summary>
     public void UnSubscribe(ExpandoObject requestInfo)
     {
@@ -297,6 +297,7 @@ class OptMktL1Provider : IStreamableDataProvider
 
         // An unknown code is ignored. The counter is decremented but the key is never removed, so
         // a later GetData starts again from 0.
+        lock (query)
         if (subscriberCounter.TryGetValue(reqQuery, out int count))
         {
 
@@ -317,17 +318,18 @@ class OptMktL1Provider : IStreamableDataProvider
                     return;
                 }
 
-                // If the exchange symbol was never resolved, the map entry is already removed but
-                // the subject and its disposables stay cached. A later GetData then returns that
-                // unfed subject.
+                // If the exchange symbol was never resolved, no stop is sent, but the subject and
+                // its disposables are still released, which also drops the pending query reply.
                 if (symbolData != null)
                 {
 
                     // Stop is sent to the server first. The cached subject is then removed so new
-                    // callers cannot pick it up, it is disposed, and finally the feed subscription
-                    // is disposed.
+                    // callers cannot pick it up, the feed subscription is disposed, and finally the
+                    // subject is completed and disposed on the scheduler.
                     endPointOptMkt.Send(new() { { (uint)CFERequestCommand.StopL1Quote, symbolData } });
+                }
 
+                {
                     var queryFilter = query[reqQuery];
 
                     _logger.Debug("{Class} : {Method}, Removing the L1Quote data for {reqQuery} - ({Symbol}).", nameof(OptMktL1Provider), nameof(UnSubscribe), reqQuery, symbolData);
@@ -336,16 +338,20 @@ class OptMktL1Provider : IStreamableDataProvider
 
                     _logger.Debug("{Class} : {Method}, Disposing the data L1QuoteData for {reqQuery} - ({symbolData}).", nameof(OptMktL1Provider), nameof(UnSubscribe), reqQuery, symbolData);
 
-                    queryFilter?.Dispose();
-
-                    _logger.Info("{Class} : {Method}, Disposed the L1Quote data for {reqQuery} - ({symbolData}).", nameof(OptMktL1Provider), nameof(UnSubscribe), reqQuery, symbolData);
-
                     if (queryDisposables.ContainsKey(reqQuery))
                     {
                         var disposables = queryDisposables[reqQuery];
                         queryDisposables.RemoveIfExist(reqQuery);
                         disposables?.Dispose();
                     }
+
+                    scheduler.Schedule(() =>
+                    {
+                        queryFilter?.OnCompleted();
+                        queryFilter?.Dispose();
+                    });
+
+                    _logger.Info("{Class} : {Method}, Disposed the L1Quote data for {reqQuery} - ({symbolData}).", nameof(OptMktL1Provider), nameof(UnSubscribe), reqQuery, symbolData);
 
                 }
             }
