@@ -150,7 +150,7 @@ namespace Client.Providers.DataProviders
 
                 return state;
 
-            }).Subscribe(x => postChanges.OnNext(x), () => postChanges.OnCompleted()).DisposeWith(queryDisposables[reqQuery]);
+            }).Subscribe(x => postChanges.OnNext(x), ex => postChanges.OnError(ex), () => postChanges.OnCompleted()).DisposeWith(queryDisposables[reqQuery]);
 
             return eventDataLists;
         }
@@ -211,6 +211,8 @@ namespace Client.Providers.DataProviders
                  * MODIFICATION END
                  */
 
+                lock (query)
+                {
                 if (subscriberCounter.TryGetValue(reqQuery, out int counter))
                 {
                     _logger.Debug("{Class} : {Method}, Unsubscribing the data for {reqQuery}.", "OptionMarketWindowDataProvider", nameof(UnSubscribe), reqQuery);
@@ -228,13 +230,13 @@ namespace Client.Providers.DataProviders
                             // list itself, so no quote stream outlives the cache entry.
                             foreach (OptionMktData item in query[reqQuery].Items)
                             {
-                                _logger.Debug("{Class} : {Method}, Unregistering {Symbol} Symbol for {reqQuery}.", "OptionMarketWindowDataProvider", nameof(UnSubscribe), item.OptionChainData.PutSymbolData.Symbol, reqQuery);
+                                _logger.Debug("{Class} : {Method}, Unregistering {Symbol} Symbol for {reqQuery}.", "OptionMarketWindowDataProvider", nameof(UnSubscribe), item.OptionChainData.PutSymbolData?.Symbol, reqQuery);
 
                                 // The unregister call passes the "MarketDataAggrements" entry of
                                 // the request, not "Permissions".
                                 UnRegisterSymbol(item.OptionChainData.PutSymbolData, requestInfo.GetValueOrDefault("MarketDataAggrements", (List<string>)null));
 
-                                _logger.Info("{Class} : {Method}, Unregistered {item.OptionChainData.PutSymbolData.Symbol} Symbol for {reqQuery}.", "OptionMarketWindowDataProvider", nameof(UnSubscribe), item.OptionChainData.PutSymbolData.Symbol, reqQuery);
+                                _logger.Info("{Class} : {Method}, Unregistered {item.OptionChainData.PutSymbolData.Symbol} Symbol for {reqQuery}.", "OptionMarketWindowDataProvider", nameof(UnSubscribe), item.OptionChainData.PutSymbolData?.Symbol, reqQuery);
                                 _logger.Debug("{Class} : {Method}, Unregistering {item.OptionChainData.CallSymbolData.Symbol} Symbol for {reqQuery}.", "OptionMarketWindowDataProvider", nameof(UnSubscribe), item.OptionChainData.CallSymbolData?.Symbol, reqQuery);
 
                                 UnRegisterSymbol(item.OptionChainData.CallSymbolData, requestInfo.GetValueOrDefault("MarketDataAggrements", (List<string>)null));
@@ -242,12 +244,12 @@ namespace Client.Providers.DataProviders
                                 _logger.Debug("{Class} : {Method}, Disposing {item.OptionChainData.CallSymbolData.Symbol} Data for {reqQuery}.",
                                     "OptionMarketWindowDataProvider", nameof(UnSubscribe), item.OptionChainData.CallSymbolData?.Symbol, reqQuery);
                                 _logger.Debug("{Class} : {Method}, Disposing {item.OptionChainData.PutSymbolData.Symbol} and {item.OptionChainData.CallSymbolData.Symbol} Data for {reqQuery}.",
-                                    "OptionMarketWindowDataProvider", nameof(UnSubscribe), item.OptionChainData.PutSymbolData.Symbol, item.OptionChainData.CallSymbolData?.Symbol, reqQuery);
+                                    "OptionMarketWindowDataProvider", nameof(UnSubscribe), item.OptionChainData.PutSymbolData?.Symbol, item.OptionChainData.CallSymbolData?.Symbol, reqQuery);
 
                                 item.Dispose();
 
                                 _logger.Info("{Class} : {Method}, {item.OptionChainData.PutSymbolData.Symbol} and {item.OptionChainData.CallSymbolData.Symbol} Data Disposed for {reqQuery}.",
-                                    "OptionMarketWindowDataProvider", nameof(UnSubscribe), item.OptionChainData.PutSymbolData.Symbol, item.OptionChainData.CallSymbolData?.Symbol, reqQuery);
+                                    "OptionMarketWindowDataProvider", nameof(UnSubscribe), item.OptionChainData.PutSymbolData?.Symbol, item.OptionChainData.CallSymbolData?.Symbol, reqQuery);
                             }
 
                             _logger.Info("{Class} : {Method}, Disposing the data for {reqQuery} from cache.", "OptionMarketWindowDataProvider", nameof(UnSubscribe), reqQuery);
@@ -267,6 +269,7 @@ namespace Client.Providers.DataProviders
                             queryDisposables.RemoveIfExist(reqQuery);
                         }
                     }
+                }
                 }
             })
             { IsBackground = true }.Start();
