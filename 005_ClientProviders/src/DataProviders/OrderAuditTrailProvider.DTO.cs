@@ -73,6 +73,7 @@ namespace Client.Providers.DataProviders
 
             var postChanges = new Subject<ChangeAwareCache<AuditTrail, string>>();
             IObservableCache<AuditTrail, string> sharedObservableCache;
+            CompositeDisposable composite;
 
             //Lock in multithread.
             lock (query)
@@ -107,7 +108,8 @@ namespace Client.Providers.DataProviders
 
                 // Registered before the server subscription so both are released with the
                 // composite.
-                postChanges.DisposeWith(queryDisposable[reqQuery]);
+                composite = queryDisposable[reqQuery];
+                postChanges.DisposeWith(composite);
                 //else add new observable of query in cache.
                 _logger.Info("{Class} : {Method}, Adding {reqQuery} data in Cache.", nameof(OrderAuditTrailDTO), nameof(GetData), reqQuery);
 
@@ -129,8 +131,9 @@ namespace Client.Providers.DataProviders
                     mapper.Map<List<AuditTrail>>(ExpandoData.EventData?.Value).ForEach(trail => state.AddOrUpdate(trail, trail.ID));
                     return state;
                 })
-            .Do(postChanges.OnNext, postChanges.OnCompleted)
-            .Subscribe().DisposeWith(queryDisposable[reqQuery]);
+            .Do(postChanges.OnNext, postChanges.OnError, postChanges.OnCompleted)
+            .Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, Streaming failed for {reqQuery}.", nameof(OrderAuditTrailDTO), nameof(GetData), reqQuery))
+            .DisposeWith(composite);
 
             //return observableCache, the caller could watch it and apply various rx operators e.g. filtering
             return sharedObservableCache;
@@ -199,6 +202,7 @@ namespace Client.Providers.DataProviders
                     // caller.
                     if (count <= 1)
                     {
+                        subscriberCounter.Remove(reqQuery);
                         var mappedRequest = mapper.Map<QueryRequestDTO>(requestInfo);
                         // Sends the same mapped request again; the result is not subscribed.
                         endPoint.Send(mappedRequest);
