@@ -149,7 +149,11 @@ namespace Client.Providers.DataProviders
 
                         return state;
                     }).Do(postChanges.OnNext)
-                    .Subscribe().DisposeWith(queryDisposable[reqQuery]);
+                    .Subscribe(_ => { }, ex =>
+                    {
+                        _logger.Error(ex, "{Class} : {Method}, Stream error for query {reqQuery}.", nameof(OrderAuditTrailProvider), nameof(GetData), reqQuery);
+                        postChanges.OnError(ex);
+                    }).DisposeWith(queryDisposable[reqQuery]);
 
             // Return observableCache, the caller could watch it and apply various rx operators e.g. filtering.
             return sharedObservableCache;
