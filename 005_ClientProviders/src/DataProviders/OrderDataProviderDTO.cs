@@ -74,6 +74,7 @@ namespace Client.Providers.DataProviders
             _logger.Info("{Class} : {Method}, ProviderID: {ProviderID} - Request Query: {reqQuery}.", nameof(OrderDataProviderDTO), nameof(GetData), ProviderID, querykey);
             var postChanges = new Subject<ChangeAwareCache<Order, string>>();
             IObservableCache<Order, string> result;
+            CompositeDisposable disposables;
             // Counting and cache creation happen under one lock, so two callers with the same key
             // cannot both create a cache.
             lock (query)
@@ -106,7 +107,8 @@ namespace Client.Providers.DataProviders
                               .AsObservableCache();
                 // The subject shares the per-key lifetime and is disposed with the endpoint
                 // subscription in UnSubscribe.
-                postChanges.DisposeWith(queryDisposable[querykey]);
+                disposables = queryDisposable[querykey];
+                postChanges.DisposeWith(disposables);
                 _logger.Info("{Class} : {Method}, Adding {reqQuery} data in Cache.", nameof(OrderDataProviderDTO), nameof(GetData), querykey);
                 query.Add(querykey, result);
                 _logger.Info("{Class} : {Method}, Added {reqQuery} data in Cache.", nameof(OrderDataProviderDTO), nameof(GetData), querykey);
@@ -125,7 +127,7 @@ namespace Client.Providers.DataProviders
                 })
                 .Do(state => postChanges.OnNext(state))
                 .Subscribe()
-                .DisposeWith(queryDisposable[querykey]);
+                .DisposeWith(disposables);
             return result;
         }
 
