@@ -60,6 +60,7 @@ namespace Client.Providers.DataProviders
             _logger.Info("{Class} : {Method}, ProviderID: {ProviderID} - Request Query: {reqQuery}.", nameof(OrderProvider), nameof(GetData), ProviderID, querykey);
             var postChanges = new Subject<ChangeAwareCache<Order, string>>();
             IObservableCache<Order, string> result;
+            CompositeDisposable disposables;
             // Counting and cache creation happen under one lock, so two callers with the same key
             // cannot both create a cache.
             lock (query)
@@ -91,6 +92,7 @@ namespace Client.Providers.DataProviders
                 // The subject shares the per-key lifetime and is disposed with the endpoint
                 // subscription in UnSubscribe.
                 postChanges.DisposeWith(queryDisposable[querykey]);
+                disposables = queryDisposable[querykey];
                 _logger.Info("{Class} : {Method}, Adding {reqQuery} data in Cache.", nameof(OrderProvider), nameof(GetData), querykey);
                 query.Add(querykey, result);
                 _logger.Info("{Class} : {Method}, Added {reqQuery} data in Cache.", nameof(OrderProvider), nameof(GetData), querykey);
@@ -103,13 +105,17 @@ namespace Client.Providers.DataProviders
                 {
                     var eventType = eventTypeSelector(exObj);
                     _logger.Debug("{Class} : {Method}, Received data message for {reqQuery}.", nameof(OrderProvider), nameof(GetData), querykey);
-                    // Event type 9 drops one subscriber through UnSubscribe on the scheduler
-                    // thread. The count falls by one, and the cache is torn down only if this was
-                    // the last subscriber.
+                    // Event type 9 ends the query for every subscriber through UnSubscribe on the
+                    // scheduler thread, and the cache is torn down.
                     if (eventType == 9) // Either all requests for query are closed or query is closed from server hence need to close.
                     {
                         _logger.Debug("{Class} : {Method}, Closed request for query {reqQuery}, Unsubscribin the data.", nameof(OrderProvider), nameof(GetData), querykey);
-                        UnSubscribe(requestInfo);
+                        lock (query)
+                        {
+                            if (subscriberCounter.ContainsKey(querykey))
+                                subscriberCounter[querykey] = 1;
+                            UnSubscribe(requestInfo);
+                        }
                         _logger.Info("{Class} : {Method}, Closed request for query {reqQuery}, Unsubscribed the data.", nameof(OrderProvider), nameof(GetData), querykey);
                         // The unchanged state is still emitted, and CaptureChanges on it yields no
                         // new changes.
@@ -126,7 +132,7 @@ namespace Client.Providers.DataProviders
                     return state;
                 }).Do(state => postChanges.OnNext(state))
                 .Subscribe()
-                .DisposeWith(queryDisposable[querykey]);
+                .DisposeWith(disposables);
             return result;
         }
 
@@ -164,13 +170,14 @@ namespace Client.Providers.DataProviders
                 if (subscriberCounter.TryGetValue(querykey, out int subscriberCount))
                 {
                     _logger.Debug("{Class} : {Method}, Unsubscribing the data for {reqQuery}.", nameof(OrderProvider), nameof(UnSubscribe), querykey);
-                    // A count that has already reached 0 keeps going down into negative values.
-                    // Teardown runs only on the call that moves it from 1 to 0.
+                    // Teardown runs only on the call that moves the count from 1 to 0, and it
+                    // removes the count entry.
                     subscriberCounter.AddOrUpdate(querykey, subscriberCount - 1);
                     _logger.Info("{Class} : {Method}, Unsubscribed data for {reqQuery}.", nameof(OrderProvider), nameof(UnSubscribe), querykey);
                     _logger.Debug("{Class} : {Method}, Subscription count of {reqQuery} is {count}.", nameof(OrderProvider), nameof(UnSubscribe), querykey, subscriberCount);
                     if (subscriberCount == 1)
                     {
+                        subscriberCounter.Remove(querykey);
                         // Sends the same request again when the last subscriber leaves. The reply
                         // observable is discarded without being subscribed to.
                         _ = endPoint.Send(requestInfo);
