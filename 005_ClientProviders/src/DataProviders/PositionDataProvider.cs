@@ -31,7 +31,7 @@ namespace Client.Providers.DataProviders
         private Func<ExpandoObject, string> querySelector = exObj => exObj.GetValue<ExpandoObject>("QueryObject").GetValue<string>("QueryKey");
         /// <summary>
         /// Counts GetData calls per query key. The queries and subscriberCounter dictionaries are
-        /// guarded by the lock on queries in GetData only, and UnSubscribe takes no lock.
+        /// guarded by the lock on queries in GetData and UnSubscribe.
         /// </summary>
         private Dictionary<string, int> subscriberCounter = new Dictionary<string, int>();
         private Dictionary<string, CompositeDisposable> queryDisposable = new Dictionary<string, CompositeDisposable>();
@@ -54,6 +54,7 @@ namespace Client.Providers.DataProviders
 
             var postChanges = new Subject<ChangeAwareCache<PositionWithMKTData, string>>();
             IObservableCache<PositionWithMKTData, string> cache;
+            CompositeDisposable disposables;
             lock (queries)
             {
                 subscriberCounter.TryGetValue(queryKey, out int subscriberCounterInNum);
@@ -94,6 +95,7 @@ namespace Client.Providers.DataProviders
                 // composite in UnSubscribe completes the cache feed along with the upstream
                 // subscription.
                 postChanges.DisposeWith(queryDisposable[queryKey]);
+                disposables = queryDisposable[queryKey];
 
                 _logger.Info("{Class} : {Method}, Adding {queryKey} data in Cache.", nameof(PositionDataProvider), nameof(GetData), queryKey);
                 queries.Add(queryKey, cache);
@@ -142,12 +144,18 @@ namespace Client.Providers.DataProviders
                                })
                                .Scan(new ChangeAwareCache<PositionWithMKTData, string>(), (state, update) =>
                                {
-                                   // Only the current value of each change is used, so a removal
-                                   // from upstream still goes through AddOrUpdate here. The shared
-                                   // cache never drops an entry through this path.
-                                   foreach (var change in update.Select(x => x.Current))
+                                   // A removal from upstream removes the entry from the shared
+                                   // cache; every other change goes through AddOrUpdate.
+                                   foreach (var item in update)
                                    {
+                                       var change = item.Current;
                                        var position = change.Position;
+
+                                       if (item.Reason == ChangeReason.Remove)
+                                       {
+                                           state.Remove($"{position.BoothID}-{position.Symbol}-{position.Account}");
+                                           continue;
+                                       }
 
                                        // If position has exercised then we no need to fill the market data to option transactions.
                                        var marketDataObject = position.IsOptionTrade && position.Exercised ? null : GetMarketDataObject(position, requestInfo.GetValueOrDefault<List<string>>("MarketDataAggrements"));
@@ -177,7 +185,7 @@ namespace Client.Providers.DataProviders
                                })
                                .Do(state => postChanges.OnNext(state))
                                .Subscribe()
-                               .DisposeWith(queryDisposable[queryKey]);
+                               .DisposeWith(disposables);
             }
 
             return cache;
@@ -195,6 +203,8 @@ namespace Client.Providers.DataProviders
             // An unknown key does nothing. The count is lowered before the check, and the check
             // uses the value read before the decrement, so a count of 1 tears the query down and
             // leaves 0 behind.
+            lock (queries)
+            {
             if (subscriberCounter.TryGetValue(queryKey, out int subscriberCounterInNum))
             {
                 _logger.Debug("{Class} : {Method}, Unsubscribing the data for {queryKey}.", nameof(PositionDataProvider), nameof(UnSubscribe), queryKey);
@@ -213,7 +223,7 @@ namespace Client.Providers.DataProviders
                 if (subscriberCounterInNum <= 1)
                 {
                     // dataProvider is null when Initialize failed or was never called.
-                    dataProvider.UnSubscribe(requestInfo.GetValue<ExpandoObject>("QueryObject"));
+                    dataProvider?.UnSubscribe(requestInfo.GetValue<ExpandoObject>("QueryObject"));
 
                     if (queries.ContainsKey(queryKey))
                     {
@@ -252,6 +262,7 @@ namespace Client.Providers.DataProviders
                     }
                 }
 
+            }
             }
 
         }
