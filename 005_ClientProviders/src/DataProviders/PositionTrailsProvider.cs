@@ -42,10 +42,10 @@ namespace Client.Providers.DataProviders
         /// </summary>
         private Dictionary<string, IObservableCache<PositionTrail, string>> query = [];
         /// <summary>
-        /// Key used for inserts and updates; deletes use the trimmed ID of the mapped object
-        /// instead, so a key sent with padding would be added but never removed.
+        /// Key used for inserts and updates; it is trimmed to match the trimmed ID of the mapped
+        /// object that deletes use.
         /// </summary>
-        private Func<ExpandoObject, string> keySelector = exObj => exObj.GetValue<string>("ID");
+        private Func<ExpandoObject, string> keySelector = exObj => exObj.GetValue<string>("ID").Trim();
         private Func<ExpandoObject, Int64> eventTypeSelector = exObj => exObj.GetValue<Int64>("EventType");
         private Func<ExpandoObject, IEnumerable<object>> eventDataSelector = exObj => exObj.GetValue<IEnumerable<object>>("EventData");
 
@@ -103,6 +103,7 @@ namespace Client.Providers.DataProviders
             var postChanges = new Subject<ChangeAwareCache<PositionTrail, string>>();
 
             IObservableCache<PositionTrail, string> observableList;
+            CompositeDisposable composite;
 
             lock (query)
             {
@@ -142,7 +143,8 @@ namespace Client.Providers.DataProviders
                     .Select(state => state.CaptureChanges())
                     .AsObservableCache(true);
 
-                postChanges.DisposeWith(queryDisposable[reqQuery]);
+                composite = queryDisposable[reqQuery];
+                postChanges.DisposeWith(composite);
 
                 _logger.Info($"{nameof(PositionTrailsProvider)} : {nameof(GetData)}, Adding {reqQuery} data in Cache.");
 
@@ -215,8 +217,12 @@ namespace Client.Providers.DataProviders
                     return cache;
                 })
                 .Do(state => postChanges.OnNext(state))
-                .Subscribe()
-                .DisposeWith(queryDisposable[reqQuery]);
+                .Subscribe(_ => { }, ex =>
+                {
+                    _logger.Error(ex, $"{nameof(PositionTrailsProvider)} : {nameof(GetData)}, Stream failed for {reqQuery}.");
+                    postChanges.OnError(ex);
+                })
+                .DisposeWith(composite);
 
             return observableList;
         }
