@@ -175,8 +175,8 @@ namespace Client.Providers.DataProviders
                     }
                     return cache;
                 })
-                .Do(state => postChanges.OnNext(state))
-                .Subscribe()
+                .Do(state => postChanges.OnNext(state), ex => postChanges.OnError(ex), () => postChanges.OnCompleted())
+                .Subscribe(_ => { }, ex => _logger.Error($"{nameof(PositionTrailsProviderDTO)} : {nameof(GetData)}, Data stream failed for {reqQuery}: {ex}"))
                 .DisposeWith(queryDisposable[reqQuery])
                 ;
 
