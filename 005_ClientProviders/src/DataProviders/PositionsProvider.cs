@@ -159,7 +159,7 @@ namespace Client.Providers.DataProviders
                     return state;
                 })
                 .Do(state => postChanges.OnNext(state))
-                .Subscribe()
+                .Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, Data stream for {reqQuery} ended with an error.", nameof(PositionsProvider), nameof(GetData), reqQuery))
                 .DisposeWith(queryDisposable[reqQuery]);
 
             return dataObservable;
