@@ -113,7 +113,8 @@ namespace Client.Providers.DataProviders
                             break;
                     }
                     return;
-                });
+                },
+                ex => _logger.Error(ex, $"{nameof(SimMktDataProvider)} : {nameof(GetData)}, ProviderID: {ProviderID} - Endpoint stream error for query: {reqQuery}."));
             query.Add(reqQuery, queryFilter);
 
             return queryFilter;
