@@ -133,14 +133,19 @@ namespace Client.Providers.DataProviders
                                                    data = data.Skip(1);
                                                    break;
                                                case "UnsubscriptionCompleted":
-                                                   // This runs on the scheduler thread without taking
-                                                   // the lock that GetData and UnSubscribe hold. It
+                                                   // This runs on the scheduler thread and takes the
+                                                   // same lock that GetData and UnSubscribe hold. It
                                                    // also disposes this stream's own subscription.
-                                                   query.Remove(reqQuery);
-                                                   // The indexer throws if UnSubscribe has already
-                                                   // removed the key.
-                                                   queryDisposable[reqQuery]?.Dispose();
-                                                   queryDisposable.Remove(reqQuery);
+                                                   lock (query)
+                                                   {
+                                                       query.Remove(reqQuery);
+                                                       // UnSubscribe may have already removed the key.
+                                                       if (queryDisposable.TryGetValue(reqQuery, out var disposable))
+                                                       {
+                                                           disposable?.Dispose();
+                                                           queryDisposable.Remove(reqQuery);
+                                                       }
+                                                   }
                                                    return new ChangeAwareCache<ExpandoObject, string>();
                                                case "Resynchronized":
                                                case "NavigationCompleted":
