@@ -133,6 +133,11 @@ namespace Client.Providers.DataProviders
                               {
                                   postChanges.OnNext(x);
                               },
+                              ex =>
+                              {
+                                  _logger.Error(ex, "{Class} : {Method}, ProviderID: {ProviderID} - Subscription error for {reqQuery}.", nameof(SymbolDataProvider), nameof(GetData), ProviderID, reqQuery);
+                                  postChanges.OnError(ex);
+                              },
                               () =>
                               {
                                   postChanges.OnCompleted();
