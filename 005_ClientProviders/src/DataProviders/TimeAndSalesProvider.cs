@@ -135,7 +135,10 @@ namespace Client.Providers.DataProviders
 
                                 // Add throws if the key is already present, so this relies on
                                 // UnSubscribe having cleared the previous entry.
-                                querySymbolData.Add(reqQuery, symbolData);
+                                lock (query)
+                                {
+                                    querySymbolData.Add(reqQuery, symbolData);
+                                }
 
 
                                 ((IDataProvider<ExpandoObject>)MktL1Provider!).GetData<IObservable<CurrentAndUpdated<L1QuoteData>>>(requestInfo)
