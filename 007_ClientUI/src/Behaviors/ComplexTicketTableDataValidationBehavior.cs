@@ -205,7 +205,7 @@ DependencyProperty.Register("IsModifyOrder", typeof(bool), typeof(ComplexTicketT
         private static void OnCollectionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var obj = (d as ComplexTicketTableDataValidationBehavior);
-            if (obj is not null)
+            if (obj?.AssociatedObject is not null)
             {
                 obj.AssociatedObject.Grid.RefreshData();
                 if (obj.OptionChainDataCollection.Count > 0)
