@@ -29,18 +29,29 @@ namespace Client.UI.Behaviors
         }
 
         /// <summary>
-        /// Key handlers are removed on unload and not re-added if the grid is loaded again.
+        /// Key handlers are removed on unload and re-added if the grid is loaded again.
         /// </summary>
         private void AssociatedObjectOnUnloaded(object sender, RoutedEventArgs e)
         {
             AssociatedObject.PreviewKeyDown -= AssociatedObjectOnPreviewKeyDown;
             AssociatedObject.PreviewKeyUp -= AssociatedObjectOnPreviewKeyUp;
             AssociatedObject.Unloaded -= AssociatedObjectOnUnloaded;
+            AssociatedObject.Loaded -= AssociatedObjectOnReloaded;
+            AssociatedObject.Loaded += AssociatedObjectOnReloaded;
+        }
+
+        private void AssociatedObjectOnReloaded(object sender, RoutedEventArgs e)
+        {
+            AssociatedObject.Loaded -= AssociatedObjectOnReloaded;
+            AssociatedObject.PreviewKeyDown += AssociatedObjectOnPreviewKeyDown;
+            AssociatedObject.PreviewKeyUp += AssociatedObjectOnPreviewKeyUp;
+            AssociatedObject.Unloaded += AssociatedObjectOnUnloaded;
         }
 
         private void AssociatedObjectOnPreviewKeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.LeftAlt || e.Key == Key.RightAlt)
+            var key = e.Key == Key.System ? e.SystemKey : e.Key;
+            if (key == Key.LeftAlt || key == Key.RightAlt)
             {
                 // Releasing either Alt key reopens the editor on the current cell, pairing with
                 // the commit done on key down.
@@ -89,6 +100,7 @@ namespace Client.UI.Behaviors
         {
             base.OnDetaching();
 
+            AssociatedObject.Loaded -= AssociatedObjectOnReloaded;
             AssociatedObject.PreviewKeyDown -= AssociatedObjectOnPreviewKeyDown;
             AssociatedObject.PreviewKeyUp -= AssociatedObjectOnPreviewKeyUp;
             AssociatedObject.Unloaded -= AssociatedObjectOnUnloaded;
