@@ -113,7 +113,7 @@ namespace Client.UI.Behaviors
             var firstGrid = this.IsTopGrid ? AssociatedObject.Grid : this.AssociatedGrid;
             var secondGrid = this.IsTopGrid ? this.AssociatedGrid : AssociatedObject.Grid;
 
-            firstGrid.Columns.ForEach(column =>
+            firstGrid?.Columns.ForEach(column =>
             {
                 if (firstRowColumns.Contains(column.FieldName))
                 {
@@ -128,7 +128,7 @@ namespace Client.UI.Behaviors
             // stays visible but is not reordered.
             for (int i = 0; i < firstRowColumns.Count - 1; i++)
             {
-                if (firstGrid.Columns[firstRowColumns[i]] != null)
+                if (firstGrid != null && firstGrid.Columns[firstRowColumns[i]] != null)
                 {
                     firstGrid.Columns[firstRowColumns[i]].VisibleIndex = i;
                 }
