@@ -23,13 +23,16 @@ namespace Client.UI.Behaviors
             // The window handle exists only after Loaded, which is why this runs here and not in
             // OnAttached.
             Screen screen=System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle);
-            if (screen.WorkingArea.Width < window.Width)
+            var fromDevice = PresentationSource.FromVisual(window).CompositionTarget.TransformFromDevice;
+            double workingWidth = screen.WorkingArea.Width * fromDevice.M11;
+            double workingHeight = screen.WorkingArea.Height * fromDevice.M22;
+            if (workingWidth < window.Width)
             {
-                window.Width = screen.WorkingArea.Width-50;
+                window.Width = workingWidth-50;
             }
-            if (screen.WorkingArea.Height < window.Height)
+            if (workingHeight < window.Height)
             {
-                window.Height = screen.WorkingArea.Height - 25;
+                window.Height = workingHeight - 25;
             }
             if (window.Top<0)
             {
