@@ -57,9 +57,8 @@ namespace Client.UI.Behaviors
                 if (optionMktData != null)
                 {
                     var optionChainData = optionMktData.OptionChainData;
-                    // This reads OptionChainData before the null check below, so a row with null
-                    // chain data throws here.
-                    if (optionMktData.OptionChainData.IsATM || viewModel.PutOrCall == string.Empty || viewModel.Side == string.Empty)
+                    // IsATM is only read when the row has chain data.
+                    if ((optionChainData != null && optionChainData.IsATM) || viewModel.PutOrCall == string.Empty || viewModel.Side == string.Empty)
                     {
                         e.AllowDrag = false;
                         e.Handled = true;
