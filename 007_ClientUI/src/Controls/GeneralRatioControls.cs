@@ -27,7 +27,7 @@ namespace Client.UI.Controls
         {
             if (e.OldValue != null && RatioValue >= RatioMaxLimit)
             {
-                RatioValue = (int)e.OldValue;
+                RatioValue = System.Convert.ToInt32(e.OldValue);
             }
         }
 
