@@ -31,8 +31,8 @@ namespace Client.UI.Controls
         }
         /// <summary>
         /// Only string values are parsed into OrderData, using the current culture. If the result
-        /// is at or above PriceLimitData, the old value is restored. OldValue must be a boxed
-        /// decimal here, or the cast throws.
+        /// is at or above PriceLimitData, the old value is restored. A text OldValue is parsed
+        /// before it is restored.
         /// </summary>
         private void PriceControls_EditValueChanged(object sender, EditValueChangedEventArgs e)
         {
@@ -50,7 +50,10 @@ namespace Client.UI.Controls
             if (e.OldValue != null)
                 if (OrderData >= PriceLimitData)
                 {
-                    OrderData = (decimal)e.OldValue;
+                    if (e.OldValue is decimal oldDecimal)
+                        OrderData = oldDecimal;
+                    else if (e.OldValue is string oldText && decimal.TryParse(oldText, out decimal oldParsed))
+                        OrderData = oldParsed;
                 }
         }
 
@@ -179,31 +182,40 @@ namespace Client.UI.Controls
                     // combinations are left alone.
                     case Key.A:
                         if (e.KeyboardDevice.Modifiers == ModifierKeys.None)
+                        {
                             OrderData = Convert.ToDecimal(Quote.Ask);
+                            e.Handled = true;
+                        }
                         break;
 
                     case Key.B:
                         OrderData = Convert.ToDecimal(Quote.Bid);
+                        e.Handled = true;
 
                         break;
                     case Key.L:
                         OrderData = Convert.ToDecimal(Quote.DisplayLast);
+                        e.Handled = true;
                         break;
                     // Mid price: an ask of 10.02 and a bid of 10.00 give 10.01. Any quote price at
                     // or above PriceLimitData is dropped by the setter.
                     case Key.M:
                         OrderData = (Convert.ToDecimal(Quote.Ask) + Convert.ToDecimal(Quote.Bid)) / 2;
+                        e.Handled = true;
                         break;
                     // Multipliers are not checked in advance. A product at or above PriceLimitData
                     // is refused by the setter, so the price stays.
                     case Key.K:
                         OrderData *= 1000;
+                        e.Handled = true;
                         break;
                     case Key.H:
                         OrderData *= 100;
+                        e.Handled = true;
                         break;
                     case Key.T:
                         OrderData *= 10;
+                        e.Handled = true;
                         break;
                     default:
                         e.Handled = false;
