@@ -26,6 +26,8 @@ public class DestinationConverter : IValueConverter
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
         // First entry whose name matches wins; no match or a missing "Value" gives null.
+        if (value == null)
+            return null;
         var item = StaticData.Instance.CmbDestinations.FirstOrDefault(x => x.GetValueOrDefault<string>("Name") == value.ToString());
         if (item == null)
             return null;
