@@ -27,7 +27,7 @@ namespace Client.UI.Data
             {
                 // The Quote getter still returns the old quote here. Detaching before SetValue
                 // stops a replaced quote from pushing updates into this row.
-                if (Quote != null)
+                if (Quote != null && !Equals(Quote, value))
                 {
                     Quote.PropertyChanged -= NotifyPropertyChanged_PropertyChanged;
                 }
@@ -347,7 +347,7 @@ namespace Client.UI.Data
             {
                 if (!string.IsNullOrEmpty(Quote?.TradingStatus))
                 {
-                    if (Quote?.TradingStatus != "0x33" || Quote?.TradingStatus != "0x54" || Quote?.TradingStatus != "0x51")
+                    if (Quote?.TradingStatus != "0x33" && Quote?.TradingStatus != "0x54" && Quote?.TradingStatus != "0x51")
                     {
                         // Returning here also skips the short-sale check below, so an unmapped
                         // status shows no warning at all.
