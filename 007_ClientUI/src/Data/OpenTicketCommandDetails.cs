@@ -198,10 +198,8 @@ namespace Client.UI.Data
 
         private static bool FormGlobalShortcutKeys(CommandInfo commandInfo, OpenTicketCommandDetails commandDetails)
         {
-            // Args[1] is read without checking its length, so a hotkey command with only one
-            // argument throws here. Any other argument type still returns true, leaving the ticket
-            // with only IsModify set.
-            if (commandInfo.Args[1] is HotKeyGesture keyCombination)
+            // A hotkey command needs a HotKeyGesture in Args[1]; otherwise the command fails.
+            if (commandInfo.Args.Length >= 2 && commandInfo.Args[1] is HotKeyGesture keyCombination)
             {
                 commandDetails.Account = keyCombination.OEData.Account;
                 commandDetails.Destination = keyCombination.OEData.Destination;
@@ -217,8 +215,9 @@ namespace Client.UI.Data
                 commandDetails.Symbol = keyCombination.OEData.Symbol;
                 commandDetails.TimeInForce = keyCombination.OEData.TimeInForce;
                 commandDetails.Mode = keyCombination.Mode;
+                return true;
             }
-            return true;
+            return false;
         }
 
         private static bool FromPositionTicker(CommandInfo commandInfo, OpenTicketCommandDetails commandDetails)
@@ -238,8 +237,8 @@ namespace Client.UI.Data
                     commandDetails.CompleteQty = position.Position.CompleteExecQty * -1;
                 else
                     commandDetails.CompleteQty = position.Position.CompleteExecQty;
-                // L1Data is dereferenced without a null check here, unlike in FromPosition.
-                commandDetails.Price = position.L1Data.DisplayLast;
+                // The price stays null when there is no L1 data, as in FromPosition.
+                commandDetails.Price = position.L1Data?.DisplayLast;
 
                 return true;
             }
