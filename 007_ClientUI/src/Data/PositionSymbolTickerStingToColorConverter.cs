@@ -26,9 +26,10 @@ namespace Client.UI.Data
                     }
                     else if(lastTrade < 0)
                     {
-                        // Reads values[2], so a negative value needs at least three bindings even
-                        // though the guard checks for two.
-                        return (SolidColorBrush)new BrushConverter().ConvertFromString(values[2].ToString());
+                        // Reads values[2], so a negative value with only two bindings falls through
+                        // to the grey fallback.
+                        if (values.Length > 2)
+                            return (SolidColorBrush)new BrushConverter().ConvertFromString(values[2].ToString());
                     }
                     else
                     {
@@ -38,7 +39,7 @@ namespace Client.UI.Data
             }
 
             // Reached when values[0] is not a double; a string starting with "S" takes values[1],
-            // any other string takes values[2].
+            // any other string takes values[2] when it is bound.
             if (values.Length >= 2)
             {
                 var strBinding = values[0] as string;
@@ -46,7 +47,7 @@ namespace Client.UI.Data
                 {
                     if (strBinding.StartsWith("S"))
                         return (SolidColorBrush)new BrushConverter().ConvertFromString(values[1].ToString());
-                    else                    
+                    else if (values.Length > 2)
                         return (SolidColorBrush)new BrushConverter().ConvertFromString(values[2].ToString());                  
                 }        
             }
