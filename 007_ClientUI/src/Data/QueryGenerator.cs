@@ -250,17 +250,16 @@ namespace Client.UI.Data
 
                         if (StaticData.Instance.CmbAccounts.Count > 0)
                         {
-                            GlobalQueryCondition += " ( Account IN ( ";
+                            string accountCondition = " ( Account IN ( ";
                             string accountPredicate = " ( Account IN ( ";
                             foreach (dynamic item in StaticData.Instance.CmbAccounts)
                             {
                                 string accountValue = string.Format("{0}", (object?)item.Value);
-                                GlobalQueryCondition += string.Format(" '{0}',", EscapeSqlLiteral(accountValue));
+                                accountCondition += string.Format(" '{0}',", EscapeSqlLiteral(accountValue));
                                 accountPredicate += string.Format(" \"{0}\",", accountValue);
                             }
-                            GlobalQueryCondition = GlobalQueryCondition.TrimEnd(',');
-                            GlobalQueryCondition += " ) )";
-                            GlobalQueryPredicate = accountPredicate.TrimEnd(',') + " ) )";                            
+                            GlobalQueryPredicate = accountPredicate.TrimEnd(',') + " ) )";
+                            GlobalQueryCondition = accountCondition.TrimEnd(',') + " ) )";
                         }
                     }
                 }
@@ -327,7 +326,7 @@ namespace Client.UI.Data
 
             if (!string.IsNullOrEmpty(queryCondition))
             {
-                queryObject.Query += " WHERE " + queryCondition;
+                queryObject.Query += (queryCondition.StartsWith(" Order By ", StringComparison.Ordinal) ? "" : " WHERE ") + queryCondition;
             }
 
             if (!string.IsNullOrEmpty(queryExpression))
@@ -353,7 +352,7 @@ namespace Client.UI.Data
 			
             if (!string.IsNullOrEmpty(queryCondition))
             {
-                queryObject.Query += " WHERE " + queryCondition;
+                queryObject.Query += (queryCondition.StartsWith(" Order By ", StringComparison.Ordinal) ? "" : " WHERE ") + queryCondition;
             }
             if (!string.IsNullOrEmpty(queryExpression))
             {
