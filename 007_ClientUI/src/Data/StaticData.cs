@@ -694,9 +694,9 @@ namespace Client.UI.Data
                         {
                                 // AccountSide rows are resolved against cmbSides, so this load is
                                 // only started after the Side load has completed. The inner task
-                                // is not awaited, so the task for this array element can finish
-                                // before the account sides are filled.
-                                LoadData(QueryType.AccountSide,GetProcessAccountBasedSettings(
+                                // is waited on, so the task for this array element finishes only
+                                // after the account sides are filled.
+                                var accountSidesLoaded = LoadData(QueryType.AccountSide,GetProcessAccountBasedSettings(
                                     cmbAccountSides,
                                     (x)=>
                                     {
@@ -707,8 +707,8 @@ namespace Client.UI.Data
                                         return cmbSides[x.GetValue<string>("RecordID")];
                                     },
                                     ()=>new ObservableKeyedCollection<string, ExpandoObject>(x=>x.GetValue<string>("Value")))
-                                );
-                                return e.Result;
+                                ).Result;
+                                return e.Result && accountSidesLoaded;
                         }),
                         LoadData(QueryType.TIF,GetProcessTraderBasedSettings<ExpandoObject>(cmbTIF,x=>x)),
                         LoadData(QueryType.OptionTIF,GetProcessTraderBasedSettings<ExpandoObject>(cmbOptionTIF,x=>x)),
