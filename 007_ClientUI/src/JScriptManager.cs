@@ -119,7 +119,7 @@ namespace Client.UI
 
         /// <summary>
         /// Only the per-symbol quote subscriptions are released on unload; the order, position,
-        /// execution and balance streams stay in Disposables until the finalizer runs.
+        /// execution and balance streams stay in Disposables until Closing releases them.
         /// </summary>
         private void Browser_Unloaded(object sender, RoutedEventArgs e)
         {
@@ -241,17 +241,18 @@ namespace Client.UI
             // _L1QuoteData is shared by all symbols and holds the most recent subscribe call,
             // which is what getShortSellDesc and getHaltReason read.
             _L1QuoteData = Helper.GetL1QuoteDataFromProvider<L1QuoteData>(symbol, StaticData.Instance.MarketDataAggrementsAccepted);
+            var l1QuoteData = _L1QuoteData;
             // Only changes that affect the last trade, short-sale or halt details are passed on;
             // an empty property name is also let through because it means every property may have
             // changed.
             var subscription = Observable.FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(
-                h => _L1QuoteData.PropertyChanged += h,
-                h => _L1QuoteData.PropertyChanged -= h)
+                h => l1QuoteData.PropertyChanged += h,
+                h => l1QuoteData.PropertyChanged -= h)
                 .Select(x => x.EventArgs)
                 .Where(x => x.PropertyName == "Last" || x.PropertyName == "LastQuantity" || x.PropertyName == "TradeTime" || x.PropertyName == "ShortSalePriceRestrictedDescription" || x.PropertyName == "TradingStatusReasonDetail" || x.PropertyName == "")
                 .Subscribe(x =>
                 {
-                    updateChart(_L1QuoteData,symbol, series);
+                    updateChart(l1QuoteData,symbol, series);
                 });
 
             // Pushes the current quote at once so the chart does not wait for the next change
@@ -432,6 +433,7 @@ namespace Client.UI
         /// </summary>
         public void Closing()
         {
+            Disposables.Dispose();
             if( ChartSetting.IsOrderAllowed)
             {
                 UnsubscribeDTORequest(QueryType.OpenOrders);
@@ -1123,10 +1125,15 @@ namespace Client.UI
             var GenerateSettings = Managers.Settings.Instance.GeneralSettings;
             var baseOrderPosition = UIHelper.GetPosition(replaceOrder.Symbol, replaceOrder.Account);
             var warningMsg = UIHelper.OrderFatFingerChecks(replaceOrder, null, l1Quote, GenerateSettings, baseOrderPosition, GenerateSettings.TicketSettings);
-            // The stop is taken from its "old" value, never "new"; a missing "stop" object leaves
-            // stop null, and whether ExistsValue can be called on null depends on that extension.
+            // The stop is taken from its "new" value, or from "old" when no new value is given; a
+            // missing "stop" object leaves stop null, and whether ExistsValue can be called on null
+            // depends on that extension.
             ExpandoObject stop = order.GetValueOrDefault<ExpandoObject>("stop", null);
-            if (stop.ExistsValue("old"))
+            if (stop.ExistsValue("new") && stop.GetValueOrDefault<object>("new", null) != null)
+            {
+                replaceOrder.StopPx = Convert.ToDecimal(stop.GetValueOrDefault<object>("new", null));
+            }
+            else if (stop.ExistsValue("old"))
             {
                 replaceOrder.StopPx = Convert.ToDecimal(stop.GetValueOrDefault<object>("old", null));
             }
@@ -1373,8 +1380,8 @@ namespace Client.UI
         }
 
         /// <summary>
-        /// The stream subscriptions are released only when the finalizer runs, which can be long
-        /// after the chart closes.
+        /// The stream subscriptions are released in Closing; the finalizer releases them as well
+        /// in case Closing was never called.
         /// </summary>
         ~JScriptManager()
         {
