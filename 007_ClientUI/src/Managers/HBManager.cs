@@ -71,7 +71,7 @@ namespace Client.UI.Managers
             _logger.Info("{Class} : {Method}, Updating new {HBBtnType} hot button = {FaceText}.", nameof(HBManager), nameof(HBManager), Settingfields.HBBtnType, Settingfields.FaceText);
             // Only existing names are updated; the copy goes into the passed object, which should
             // be the instance held in both lists so that saving writes the change.
-            if (MainHotButtonsList.Contains(Settingfields.HBName))
+            if (MainHotButtonsList.Contains(hBSettings.HBName))
             {
                 // The attributes object is shared with the source, so setting CommType below also
                 // changes the source's attributes.
