@@ -150,10 +150,11 @@ namespace Client.UI.Managers
                                         else
                                         {
                                             // Locate permission is checked only after the server
-                                            // has accepted the order, and only for orders with an
-                                            // equity leg. A false Args[6] then returns
+                                            // has accepted the order, only for orders with an
+                                            // equity leg, and only when the reply asks for a
+                                            // locate. A false Args[6] then returns
                                             // OrderNotAllowed even though the order was sent.
-                                            if (containsFatFingerDataInLegData && commandInfo.Args.Length >= 7)
+                                            if (containsFatFingerDataInLegData && commandInfo.Args.Length >= 7 && (errorResponse.Operation == ENServerReplyOperations.OPERATION_LOCATE || errorResponse.Operation == ENServerReplyOperations.OPERATION_LOCATE_QUOTE || errorResponse.Operation == ENServerReplyOperations.OPERATION_ETB_VALIDATION))
                                             {
                                                 object tempLocateAllowedObj = commandInfo.Args[6];
 
