@@ -71,10 +71,10 @@ namespace Client.UI.Managers
                             targetOrder = commandInfo.Args[3];
                         }
 
-                        // Sell-long is read only when exactly six args are passed. With seven or
-                        // more, slot 5 is ignored and zero is used.
+                        // Sell-long is read from slot 5 when six or more args are passed.
+                        // Otherwise zero is used.
                         long SellLong = 0;
-                        if (commandInfo.Args.Length == 6)
+                        if (commandInfo.Args.Length >= 6)
                         {
                             SellLong = Convert.ToInt64(commandInfo.Args[5]);
                         }
@@ -168,7 +168,7 @@ namespace Client.UI.Managers
                                         // The locate permission is checked after the replace has
                                         // already been sent. Returning OrderError here does not
                                         // undo the replace on the server.
-                                        if (commandInfo.Args.Length >= 10)
+                                        if (commandInfo.Args.Length >= 10 && (ServerResponseData.Operation == ENServerReplyOperations.OPERATION_LOCATE || ServerResponseData.Operation == ENServerReplyOperations.OPERATION_LOCATE_QUOTE || ServerResponseData.Operation == ENServerReplyOperations.OPERATION_ETB_VALIDATION))
                                         {
                                             if (commandInfo.Args[9] is bool IsPermittedLocateOrder)
                                             {
