@@ -276,12 +276,12 @@ namespace Client.UI.Managers
                                                 ShowandSendLocateRequest(msgSrv, orderResponse, oeMsg.Symbol, oeMsg.Account, commandInfo, DestinationType.Equity);
                                             }
                                         }
-                                        else
+                                        else if (orderResponse.Operation == ENServerReplyOperations.OPERATION_LOCATE || orderResponse.Operation == ENServerReplyOperations.OPERATION_LOCATE_QUOTE ||
+                                                 orderResponse.Operation == ENServerReplyOperations.OPERATION_ETB_VALIDATION)
                                         {
-                                            // Any non-error reply for an account that is not CRD
-                                            // is reported as a missing locate permission and
-                                            // returns OrderNotAllowed. OrderSuccessfull is then
-                                            // never returned for a reply the server accepted.
+                                            // A locate-related reply for an account that is not
+                                            // CRD is reported as a missing locate permission and
+                                            // returns OrderNotAllowed.
                                             msgSrv.ShowMessage($"You are not Permitted for Locate Request", "Information", MessageButton.OK, MessageIcon.Information);
                                             return OrderManagerResponse.OrderNotAllowed;
                                         }
