@@ -141,10 +141,10 @@ namespace Client.UI.Managers
 
             removeLastPersistence(WorkSpaceName);
 
-            var WindowInfoCollection = WindowManager.Instance.WindowInfoCollection;
+            var WindowInfoCollection = WindowManager.Instance.WindowInfoCollection.ToList();
 
-            // The listed windows are saved first and then taken out of the manager's collection,
-            // so the loop below does not save them a second time.
+            // The listed windows are saved first and then taken out of a local copy of the
+            // manager's collection, so the loop below does not save them a second time.
             var filterIPO3Windows = WindowInfoCollection.Where(x => x != null && mainThreadWindows.Any(y => y != null && x.WindowKey.Contains(y))).ToList();
 
 
@@ -167,8 +167,7 @@ namespace Client.UI.Managers
             SetPersistedTheme(DefaultWorkspaceName);
             
 
-            // Serialize closes the shared stream, so only the first save in a process reaches the
-            // file; later calls return early.
+            // Serialize closes the shared stream after writing; a later save opens it again.
             Serialize();
         }
 
@@ -549,7 +548,20 @@ namespace Client.UI.Managers
 
         private void Serialize()
         {
-            if (stream == null || !stream.CanSeek || !stream.CanRead || !stream.CanWrite) return;
+            if (stream == null) return;
+            if (!stream.CanWrite)
+            {
+                try
+                {
+                    stream = new FileStream(persistanceFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                }
+                catch (IOException ex)
+                {
+                    _logger.Error(ex, ex.Message);
+                    return;
+                }
+            }
+            if (!stream.CanSeek || !stream.CanRead || !stream.CanWrite) return;
 
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(PersistenceManager));
             // The old content is cut off before writing, so a shorter document leaves no trailing
