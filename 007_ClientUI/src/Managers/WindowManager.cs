@@ -429,9 +429,8 @@ namespace Client.UI.Managers
                     }
                     Thread.CurrentThread.Name = windowInfo.WindowId;
                     windowInfo.IsMainThreadWindow = false;
-                    ShowWindow(windowInfo, dataContext, bShowNearMouse, isDialog, byPassPackageRequirement);
-                    // Added after ShowWindow, so this handler runs after the one that removes the
-                    // entry and updates the package counter.
+                    // Added before ShowWindow, because a dialog blocks in ShowWindow until it has
+                    // already closed.
                     window.Closed += new EventHandler((sender2, e2) =>
                     {
                         if (window.DataContext is IDisposable)
@@ -443,9 +442,13 @@ namespace Client.UI.Managers
 
                         RemoveWindowInfo(windowInfo.WindowId);
                     });
+                    ShowWindow(windowInfo, dataContext, bShowNearMouse, isDialog, byPassPackageRequirement);
 
                     // Blocks this thread until the dispatcher is shut down by the Closed handler.
-                    System.Windows.Threading.Dispatcher.Run();
+                    if (!window.Dispatcher.HasShutdownStarted)
+                    {
+                        System.Windows.Threading.Dispatcher.Run();
+                    }
                 }
                 catch (Exception ex)
                 {
