@@ -30,8 +30,8 @@ namespace Client.UI.MarkupExtensions
         {
             DynamicViewLoader control = (DynamicViewLoader)d;
             FrameworkElement view = control.Content as FrameworkElement;
-            // Only the current Content is updated, so the value reaches a view only if it changes
-            // after the view is loaded. A null value is never passed on, which leaves the previous
+            // Only the current Content is updated; a new view also receives the value when it is
+            // loaded for a DynamicViewKey. A null value is never passed on, which leaves the previous
             // one in place.
             if (view != null && view.DataContext != null && control.ParentViewModel != null)
             {
@@ -63,9 +63,11 @@ namespace Client.UI.MarkupExtensions
         private static void OnDynamicViewKeyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             DynamicViewLoader control = (DynamicViewLoader)d;
-            // Content is replaced on every key change, null included. The new view does not
-            // receive the current ParentViewModel or Parameter here.
+            // Content is replaced on every key change, null included. The new view then
+            // receives the current ParentViewModel and Parameter.
             control.Content = ViewManager.Default.GenerateView(control.DynamicViewKey);
+            OnParentViewModelChanged(d, e);
+            OnParameterChanged(d, e);
         }
 
         public string DynamicViewKey
