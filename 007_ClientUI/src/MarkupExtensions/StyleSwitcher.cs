@@ -41,6 +41,8 @@ namespace Client.UI.MarkupExtensions
                         if (value is bool)
                         {
                             isOption = (bool)value;
+                            if (Source == null)
+                                return enableItem ? TrueStyle : FalseStyle;
                             // Enabled non-option items use the style under their own key. Enabled
                             // option items and every disabled item use fixed keys.
                             if (enableItem && !isOption)
