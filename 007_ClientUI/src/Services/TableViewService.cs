@@ -182,6 +182,7 @@ namespace Client.UI.Services
                 // start.
                 ms.Seek(0, SeekOrigin.Begin);
                 View.DataControl.SaveLayoutToStream(ms);
+                ms.SetLength(ms.Position);
             }
         }
 
