@@ -93,8 +93,8 @@ namespace Client.UI.Strategies
                 SetCommonProperties(order, contract);
                 order.LegInfo.Ratio = 1;
                 order.LegInfo.PutOrCall = contract.PutOrCall == 'P' ? "Put" : "Call";
-                // In a sell put butterfly every leg, the body included, starts at the bid. The
-                // call variant instead prices the body at the ask.
+                // In a sell put butterfly the wings start at the bid. The body is priced at the
+                // ask below, as in the call variant.
                 order.LegInfo.Price = (decimal)order.OptionL1Data.Bid.GetValueOrDefault();
 
                 if (contract.StrikePrice == optionContractsList.First().StrikePrice || contract.StrikePrice == optionContractsList.Last().StrikePrice)
@@ -121,6 +121,7 @@ namespace Client.UI.Strategies
                     // The body is bought twice over, with ratio 2, while the wings are sold with
                     // ratio 1.
                     order.LegInfo.SideOpenClose = "1O";
+                    order.LegInfo.Price = (decimal)order.OptionL1Data.Ask.GetValueOrDefault();
                     order.LegInfo.Ratio = 2;
                     order.LegInfo.Quantity = order.LegInfo.Ratio * Managers.Settings.Instance.ComplexOrderTicketSettings.TicketSettings.QtyIncrement;
                     order.LegInfo.AllowStrikeChange = true;
