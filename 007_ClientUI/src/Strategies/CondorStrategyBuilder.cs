@@ -230,7 +230,7 @@ namespace Client.UI.Strategies
             // Strikes above the selection, ordered nearest first (ascending).
             var callHalfStrikes = data
                 .Where(x =>
-                    x.Expiry == expiry.Date && x.StrikePrice > selectedStrikePrice)
+                    x.Expiry.Date == expiry.Date && x.StrikePrice > selectedStrikePrice)
                 .OrderBy(x => x.StrikePrice).ToList();
 
             if (strategyType == OptionStrategyType.BuyCondorPut || strategyType == OptionStrategyType.SellCondorPut)
@@ -244,9 +244,9 @@ namespace Client.UI.Strategies
                     for (var callHalfIndex = 0; callHalfIndex < callHalfStrikes.Count; callHalfIndex++)
                     {
                         var callHalfStrike1 = callHalfStrikes[callHalfIndex];
-                        // When the nearest remaining upper strike has no partner, the search ends
-                        // with no result instead of trying further lower strikes.
-                        if (callHalfIndex + 1 == callHalfStrikes.Count) return Enumerable.Empty<OptionChainData>();
+                        // When the last upper strike is reached it has no partner, so the search
+                        // moves on to the next lower strike.
+                        if (callHalfIndex + 1 == callHalfStrikes.Count) break;
                         for (var callHalfIndex2 = callHalfIndex + 1;
                             callHalfIndex2 < callHalfStrikes.Count;
                             callHalfIndex2++)
@@ -279,7 +279,7 @@ namespace Client.UI.Strategies
                     for (var putHalfIndex = 0; putHalfIndex < putHalfStrikes.Count; putHalfIndex++)
                     {
                         var putHalfStrike1 = putHalfStrikes[putHalfIndex];
-                        if (putHalfIndex + 1 == putHalfStrikes.Count) return Enumerable.Empty<OptionChainData>();
+                        if (putHalfIndex + 1 == putHalfStrikes.Count) break;
                         for (var putHalfIndex2 = putHalfIndex + 1;
                             putHalfIndex2 < putHalfStrikes.Count;
                             putHalfIndex2++)
