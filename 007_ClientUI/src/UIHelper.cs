@@ -789,7 +789,7 @@ namespace Client.UI
                 MsgDes = "Symbol          : " + position.Symbol +
                             "\nQuantity        : " + UIHelper.FormatQuantity(setting, position.CompleteExecQty) +
                             "\nAvg Price       : " + UIHelper.FormatPrice(setting, Convert.ToDecimal(position.AvgPrice)) +
-                            "\nAccount         : " + StaticData.Instance.CmbAccounts[position.Account].GetValueOrDefault("Name", "") +
+                            "\nAccount         : " + (StaticData.Instance.CmbAccounts.Contains(position.Account) ? StaticData.Instance.CmbAccounts[position.Account].GetValueOrDefault("Name", "") : "") +
                             "\n";
 
                 if (position.IsOptionTrade)
@@ -1032,8 +1032,9 @@ namespace Client.UI
                 {
                     position.BoothID = StaticData.Instance.BoothID;
                 }
-                // Account must be a known CmbAccounts key here, or the indexer throws.
-                position.ClientID = StaticData.Instance.CmbAccounts[position.Account].GetValue<string>("Name");
+                // ClientID is set only when Account is a known CmbAccounts key.
+                if (!string.IsNullOrEmpty(position.Account) && StaticData.Instance.CmbAccounts.Contains(position.Account))
+                    position.ClientID = StaticData.Instance.CmbAccounts[position.Account].GetValue<string>("Name");
 
             }
         }
@@ -1150,6 +1151,7 @@ namespace Client.UI
             if (OrderInfo.Side == OrderSide.Sell)
             {
                 Position pos = GetPosition(OrderInfo.Symbol, OrderInfo.Account);
+                if (pos == null) pos = new Position();
                 // On modify, only the part not yet executed must be covered. Example: CompleteQty
                 // 500 with 200 executed needs a position of at least 300.
                 decimal quantity = IsCreate ? OrderInfo.CompleteQty : OrderInfo.CompleteQty - ExecutedQty;
