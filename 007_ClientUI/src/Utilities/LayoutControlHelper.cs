@@ -20,7 +20,7 @@ namespace Client.UI.Utilities
         /// <summary>
         /// Attached property storing which editor kind an element was generated for.
         /// </summary>
-        public static readonly DependencyProperty ControlTypeProperty = DependencyProperty.RegisterAttached("ControlType", typeof(ControlType), typeof(LayoutControlHelper), new PropertyMetadata(null));
+        public static readonly DependencyProperty ControlTypeProperty = DependencyProperty.RegisterAttached("ControlType", typeof(ControlType), typeof(LayoutControlHelper), new PropertyMetadata(default(ControlType)));
         /// <summary>
         /// Looks up a non-public LayoutControl method by name through reflection; this throws at
         /// type load unless exactly one two-parameter SetID exists.
