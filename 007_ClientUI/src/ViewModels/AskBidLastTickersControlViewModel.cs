@@ -123,7 +123,11 @@ namespace Client.UI.ViewModels
                     // Example: ask 10.50 against 10.00 gives a change of 0.50 and 0.50 / 10.50 *
                     // 100 ≈ 4.76 percent, relative to the new price rather than the old one.
                     if(mkttickersettings.CalculationType== "Previous Tick") 
+                    {
+                        if (previousAskValue == 0)
+                            previousAskValue = percentvalue;
                         dollarvalue = percentvalue - previousAskValue;
+                    }
                     else
                         dollarvalue = percentvalue - (quote?.PreviousAsk ?? 0);
 
@@ -144,7 +148,11 @@ namespace Client.UI.ViewModels
                     BidValue = quote?.Bid;
                     percentvalue = ((double?)BidValue).GetValueOrDefault();
                     if (mkttickersettings.CalculationType == "Previous Tick")
+                    {
+                        if (previousBidValue == 0)
+                            previousBidValue = percentvalue;
                         dollarvalue = percentvalue - previousBidValue;
+                    }
                     else
                         dollarvalue = percentvalue - (quote?.PreviousBid ?? 0);
                     if (dollarvalue != 0)
@@ -163,6 +171,8 @@ namespace Client.UI.ViewModels
                     percentvalue = ((double?)LastValue).GetValueOrDefault();
                     if (mkttickersettings.CalculationType == "Previous Tick")
                     {
+                        if (previousLastValue == 0)
+                            previousLastValue = percentvalue;
                         LastDollarValue = percentvalue - previousLastValue;
                         LastPercentValue = (double)LastDollarValue / percentvalue * 100;
                     }
