@@ -430,6 +430,7 @@ namespace Client.UI.ViewModels
             // and IsFilterChanged here would fire it again. It is reattached in finally, and the
             // first attach happens only after the first load.
             PropertyChanged -= ViewModel_PropertyChanged;
+            PageIndex = page;
             Data = new ObservableCollection<T>();
 
             try
@@ -601,11 +602,11 @@ namespace Client.UI.ViewModels
 
         private void SetDatesBySelectedDescription()
         {
-            // The "Custom" prefix comes from DateSelectorClosed. Without a custom start, the range
-            // begins at the last business day.
+            // The "Custom" prefix comes from DateSelectorClosed. Without a custom start or end, the
+            // range begins at the last business day; with only an end, it has no start.
             if (SelectedDateDescription?.StartsWith("Custom") ?? false)
             {
-                StartDate = CustomStartDate ?? GetLastBusinessDay();
+                StartDate = CustomStartDate ?? (CustomEndDate.HasValue ? (DateTime?)null : GetLastBusinessDay());
                 EndDate = GetEndDateFromCustom();
                 return;
             }
