@@ -266,6 +266,8 @@ namespace Client.UI.ViewModels
                     // The open quantity total is kept only for open-order query types; it sums
                     // LeavesQty over the whole cache each time it changes, e.g. three orders with
                     // 100, 50 and 0 left give 150.
+                    gridDataSubscription_OpenSharesTotal?.Dispose();
+                    gridDataSubscription_OpenSharesTotal = null;
                     if (IsOpenOrder)
                     {
                         // This is a second, independent subscription to the same cache, without
@@ -344,7 +346,7 @@ namespace Client.UI.ViewModels
                 timezoneobj = TimeZoneInfo.Local;
             }
 
-            TransactTimeExpression = $"AddHours([TransactTime], {timezoneobj.GetUtcOffset(DateTime.UtcNow).TotalHours})";
+            TransactTimeExpression = $"AddHours([TransactTime], {timezoneobj.GetUtcOffset(DateTime.UtcNow).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
         }
 
         /// <summary>
