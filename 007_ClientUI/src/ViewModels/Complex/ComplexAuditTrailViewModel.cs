@@ -117,6 +117,9 @@ namespace Client.UI.ViewModels.Complex
                 {
                     var queryRequest = Parameter as QueryRequest;
                     var provider = GlobalProvider.Instance.GetProvider<IStreamableDataProvider<QueryDetail>>(queryRequest.Provider);
+                    connectionStateSubscription?.Dispose();
+                    gridDataSubscription?.Dispose();
+                    gridDataSubscription = null;
 
                     // The connection state enum is exposed as an int for binding and updated on
                     // the dispatcher.
@@ -230,17 +233,17 @@ namespace Client.UI.ViewModels.Complex
             return null;
         }
 
-        private void SetHistoricalOrderData() 
+        private async void SetHistoricalOrderData() 
         {
             try
             {
                 // Historical data has no live connection, so the state is set directly: 2 while
                 // loading, 0 on failure.
                 this.ConnectionState = 2;
-                var results = GetOrderAuditTrail();
-                // Result blocks the calling thread until the archive responds; archive errors
-                // surface wrapped in an AggregateException and are caught below.
-                results.Result.ForEach(x => AddItem(x));
+                var results = await GetOrderAuditTrail();
+                // The archive call is awaited without blocking the calling thread; archive errors
+                // are caught below.
+                results.ForEach(x => AddItem(x));
             }
             catch (Exception ex) 
             {
