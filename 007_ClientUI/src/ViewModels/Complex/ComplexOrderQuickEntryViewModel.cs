@@ -178,7 +178,8 @@ namespace Client.UI.ViewModels.Complex {
                 _symbolSearching = _lastSymbolHint;
                 _symbolLookupService.GetMatchedSymbolsAsync(_symbolSearching)
                     .ContinueWith(tsk => {
-                        MruList = tsk.Result;
+                        if (tsk.Status == TaskStatus.RanToCompletion)
+                            MruList = tsk.Result;
                         _isSearchInprogress = false;
                     }).ContinueWith(tsk => {
                         if (_lastSymbolHint != _symbolSearching)
@@ -658,12 +659,7 @@ namespace Client.UI.ViewModels.Complex {
                 if (OptionQuotesData[i].LegInfo.IsContractAvailable && OptionQuotesData[i].OptionL1Data != null) {
                     if (OptionQuotesData[i].OptionL1Data != null)
                         OptionQuotesData[i].OptionL1Data.PropertyChanged -= OptionL1Data_PropertyChanged;
-                    if (OptionQuotesData[i].LegInfo.Symbol == OrderInfo?.Symbol) {
-                        UnRegisterOptionSymbol(string.Empty, OptionQuotesData[i].LegInfo.OSISymbol);
-                    }
-                    else {
-                        UnRegisterOptionSymbol(OptionQuotesData[i].LegInfo.Symbol, OptionQuotesData[i].LegInfo.OSISymbol);
-                    }
+                    UnRegisterOptionSymbol(OptionQuotesData[i].LegInfo.Symbol, OptionQuotesData[i].LegInfo.OSISymbol);
 
                 }
             }
@@ -859,11 +855,11 @@ namespace Client.UI.ViewModels.Complex {
                     string oldSide = e.OldValue == null ? "" : e.OldValue.ToString();
                     string newSide = e.Value.ToString();
                     // When the first leg changes direction, the other legs are set to the opposite
-                    // opening side. The unparenthesised || also triggers this for any change of
-                    // sell direction on any row.
+                    // opening side. The unparenthesised || also re-checks the spread type for any
+                    // change of sell direction on any row.
                     if ((OptionQuotesData[0] == orderLeg && oldSide.IsBuyOptionSide() != newSide.IsBuyOptionSide()) ||
                         oldSide.IsSellOptionSide() != newSide.IsSellOptionSide()) {
-                        if (OptionStrategyFactory?.ActiveStrategy != null) {
+                        if (OptionStrategyFactory?.ActiveStrategy != null && OptionQuotesData[0] == orderLeg) {
                             foreach (var order in OptionQuotesData) {
                                 if (order != OptionQuotesData[0]) {
                                     if (order.LegInfo.SideOpenClose.IsBuyOptionSide())
@@ -1958,8 +1954,9 @@ namespace Client.UI.ViewModels.Complex {
             }
 
             orderLeg.OptionL1Data = RegisterSymbolForL1OptionMarketData(orderLeg.LegInfo.Symbol, orderLeg.LegInfo.OSISymbol);
-            // Reached only with a chain match, whose symbols are assumed to give a quote.
-            orderLeg.OptionL1Data.PropertyChanged += OptionL1Data_PropertyChanged;
+            // Reached only with a chain match; the provider may still return no quote.
+            if (orderLeg.OptionL1Data != null)
+                orderLeg.OptionL1Data.PropertyChanged += OptionL1Data_PropertyChanged;
             CalculateGCDAndUpdateRatio();
             UpdateSumAndPackageSide();
         }
