@@ -62,7 +62,7 @@ public class ComplexOrderTicketWindowViewModel : StateAwareViewModel, ISupportOp
         SizeToContent = SizeToContent.Manual;
 
         if (Managers.Settings.Instance.ComplexOrderTicketSettings.WindowFontSettings is INotifyPropertyChanged notifyProperty)
-            notifyProperty.PropertyChanged += NotifyProperty_PropertyChanged;
+            PropertyChangedEventManager.AddHandler(notifyProperty, NotifyProperty_PropertyChanged, string.Empty);
         ThemeManager.ApplicationThemeChanged += ThemeManager_ApplicationThemeChanged;
     }
 
