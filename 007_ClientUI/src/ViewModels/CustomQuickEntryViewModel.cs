@@ -607,10 +607,10 @@ namespace Client.UI.ViewModels
             // on its own.
             _symbolLookupService.GetMatchedSymbolsAsync(_symbolSearching).ContinueWith((tsk) =>
             {
-                // tsk.Result rethrows if the lookup faulted. The flag reset on the next line is
-                // then skipped, so later searches keep returning early at the in-progress check.
-                MruList = tsk.Result;
+                // The flag is reset before tsk.Result is read, because tsk.Result rethrows if the
+                // lookup faulted; later searches are then still allowed.
                 _isSearchInprogress = false;
+                MruList = tsk.Result;
             }).ContinueWith((tsk) =>
             {
                 // This runs after MruList is set and the flag is cleared, so a recursive
@@ -1212,9 +1212,14 @@ namespace Client.UI.ViewModels
                             if (PositionObservable != null) { UIHelper.UnsubscribePosition(); }
                             PositionObservable = UIHelper.GetPositionObservable(OrderInfo.Symbol, OrderInfo.Account);
                             // This return leaves the switch early, so the recent list and locate
-                            // filter are updated, but the DVP flag and position-action checks
-                            // below are not.
-                            if (PositionObservable == null) { return; }
+                            // filter are updated and the sell and DVP flags are set for the new
+                            // pair, but the position-action checks below are not.
+                            if (PositionObservable == null)
+                            {
+                                IsDVPAccount = UIHelper.IsDVPAccount(OrderInfo.Account);
+                                IsSellPossible = IsDVPAccount;
+                                return;
+                            }
                             var changeSet = PositionObservable.Connect();
                             changeSet.Subscribe(changes =>
                             {
