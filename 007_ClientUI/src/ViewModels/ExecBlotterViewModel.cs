@@ -106,16 +106,8 @@ namespace Client.UI.ViewModels
         //This resets the Symbol, Account and Destination search fields
         public virtual void Clear()
         {
-            if (Parameter is QueryRequest queryRequest)
+            if (Parameter is QueryRequest)
             {
-                // A filtered query only needs its fields cleared, because the following Search
-                // with empty fields already swaps back to the unfiltered stream.
-                if (queryRequest.QueryType == (int)QueryType.PaginationFilterExecutions)
-                {
-                    ClearFilterFields();
-                    return;
-                }
-
                 // The server stream must be unsubscribed before Parameter is replaced, since
                 // assigning Parameter opens a new subscription.
                 Unsubscribe(Parameter);
