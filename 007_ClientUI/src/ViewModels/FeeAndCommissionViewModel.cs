@@ -82,6 +82,8 @@ namespace Client.UI.ViewModels
             }
             catch (AggregateException ae)
             {
+                IsShowLoader = false;
+                Data = new ObservableCollection<FeeAndCommissionModel>();
                 _logger.Error("{Class} :{Method}, Catch: Aggregate exception in GetFeeAndCommission", nameof(FeeAndCommissionViewModel), nameof(GetFeeAndCommissionData));
                 foreach (var ex in ae.InnerExceptions)
                 {
