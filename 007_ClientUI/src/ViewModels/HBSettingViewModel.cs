@@ -201,9 +201,9 @@ public class HBSettingViewModel : ISupportParentViewModel
             Settingfields.HBShortCut2 = hotButtonParams.hBSettings.HBShortCut2;
             BtnShortCut1 = SetShortCut(Settingfields.HBShortCut1);
             BtnShortCut2 = SetShortCut(Settingfields.HBShortCut2);
-            // In modify mode the button type is forced to the first permitted type and overrides
-            // the saved value.
-            if (ButtonTypes.Count > 0 && IsModify)
+            // In modify mode a saved button type that is not permitted is replaced by the first
+            // permitted type.
+            if (ButtonTypes.Count > 0 && IsModify && !ButtonTypes.Contains(Settingfields.HBBtnType))
             {
                 Settingfields.HBBtnType = ButtonTypes.First();
             }
