@@ -126,11 +126,10 @@ namespace Client.UI.ViewModels
                     keyBindings.Add(keyBinding);
                 }
 
-                // Remove-then-rebuild: every hot-button binding carrying a "NewOrdBumpButton"
-                // CommandParameter is dropped from the window, and the list is rebuilt from
-                // HBBttonsList across all alignments. Bindings tagged "Up" and "Down" are not
-                // filtered here, so those from modify buttons stay in place.
-                keyBindings.RemoveAll(x => { var info = x.CommandParameter as CommandInfo; return info != null && info.Command.Equals("NewOrdBumpButton"); });
+                // Remove-then-rebuild: every hot-button binding carrying a "NewOrdBumpButton",
+                // "Up" or "Down" CommandParameter is dropped from the window, and the list is
+                // rebuilt from HBBttonsList across all alignments.
+                keyBindings.RemoveAll(x => { var info = x.CommandParameter as CommandInfo; return info != null && (info.Command.Equals("NewOrdBumpButton") || info.Command.Equals("Up") || info.Command.Equals("Down")); });
                 
                 // The window's collection is cleared and refilled from the filtered copy, because
                 // it cannot be edited while it is being enumerated.
@@ -744,8 +743,8 @@ namespace Client.UI.ViewModels
                 flag = false;
             }
             // The new shortcuts are checked against both shortcuts of every other button. Other
-            // buttons are told apart by FaceText, not by name.
-            if (HBManager.Instance.MainHotButtonsList.Any(btnSetting => btnSetting.FaceText != fields.FaceText && ((!string.IsNullOrEmpty(fields.HBShortCut1.ShortCut)&& (btnSetting.HBShortCut1.ShortCut == fields.HBShortCut1.ShortCut || btnSetting.HBShortCut2.ShortCut == fields.HBShortCut1.ShortCut)) || (!string.IsNullOrEmpty(fields.HBShortCut2.ShortCut) && (btnSetting.HBShortCut1.ShortCut == fields.HBShortCut2.ShortCut || btnSetting.HBShortCut2.ShortCut == fields.HBShortCut2.ShortCut)))))
+            // buttons are told apart by name.
+            if (HBManager.Instance.MainHotButtonsList.Any(btnSetting => btnSetting.HBName != fields.HBName && ((!string.IsNullOrEmpty(fields.HBShortCut1.ShortCut)&& (btnSetting.HBShortCut1.ShortCut == fields.HBShortCut1.ShortCut || btnSetting.HBShortCut2.ShortCut == fields.HBShortCut1.ShortCut)) || (!string.IsNullOrEmpty(fields.HBShortCut2.ShortCut) && (btnSetting.HBShortCut1.ShortCut == fields.HBShortCut2.ShortCut || btnSetting.HBShortCut2.ShortCut == fields.HBShortCut2.ShortCut)))))
             {
                 msg = "Shortcut already exist.\n";
                 return false;
@@ -995,7 +994,7 @@ namespace Client.UI.ViewModels
 
                         Position Pos = new Position();
 
-                        if (OrderInfo.Side != "1")
+                        if (attributes.Side != "1")
                             Pos = UIHelper.GetPosition(attributes.Symbol, attributes.Account);
 
                         string modifyOrderCheck = UIHelper.OrderFatFingerChecks(attributes, null, QuoteInfo, GeneralWindowSettings, Pos, ts);
