@@ -60,6 +60,10 @@ namespace Client.UI.ViewModels
 
         private readonly object _lock = new object();
 
+        private readonly object _bidLock = new object();
+
+        private readonly object _askLock = new object();
+
         private ConcreteKeyedCollection<string, SymbolData> l2SymbolDatas = new ConcreteKeyedCollection<string, SymbolData>(x => x.QueryKey);
 
         private EventLoopScheduler scheduler = new EventLoopScheduler();
@@ -251,10 +255,10 @@ namespace Client.UI.ViewModels
             // The default views are what the grids bind to. The synchronization locks allow the
             // collections to be changed from the scheduler thread.
             L2BidDataBindable = CollectionViewSource.GetDefaultView(L2BidData);
-            BindingOperations.EnableCollectionSynchronization(L2BidData, new object());
+            BindingOperations.EnableCollectionSynchronization(L2BidData, _bidLock);
 
             L2AskDataBindable = CollectionViewSource.GetDefaultView(L2AskData);
-            BindingOperations.EnableCollectionSynchronization(L2AskData, new object());
+            BindingOperations.EnableCollectionSynchronization(L2AskData, _askLock);
 
             QuoteInfo = new L1Quote();
             QuotesData = new ObservableCollection<L1Quote>();
@@ -1032,6 +1036,8 @@ namespace Client.UI.ViewModels
                     {
                         return;
                     }
+                    lock (_bidLock)
+                    {
                     foreach (var update in obj)
                     {
                         switch (update.Reason)
@@ -1097,6 +1103,7 @@ namespace Client.UI.ViewModels
                     // Edits are applied silently, and this raises one collection-change
                     // notification after the whole change set is processed.
                     this.L2BidData.TriggerCollectionChange();
+                    }
                 })
                 .Subscribe();
 
@@ -1119,6 +1126,8 @@ namespace Client.UI.ViewModels
                     {
                         return;
                     }
+                    lock (_askLock)
+                    {
                     foreach (var update in obj)
                     {
                         switch (update.Reason)
@@ -1167,6 +1176,7 @@ namespace Client.UI.ViewModels
                         }
                     }
                     this.L2AskData.TriggerCollectionChange();
+                    }
                 })
                 .Subscribe();
             }
@@ -1330,8 +1340,8 @@ namespace Client.UI.ViewModels
                 // Cancelling first stops the background registration task for the previous symbol
                 // from posting its menu items and subscriptions to the dispatcher. A new source is
                 // then created for the next symbol.
-                this.cancellationToken.Cancel();
-                this.cancellationToken.Dispose();
+                this.cancellationToken?.Cancel();
+                this.cancellationToken?.Dispose();
                 this.cancellationToken = new CancellationTokenSource();
                 this.merDataSubscription?.Dispose();
                 this.merDataSubscription = null;
@@ -1372,10 +1382,14 @@ namespace Client.UI.ViewModels
 
             // Both sides are cleared and then notified, so the grid empties before the next
             // subscription starts inserting rows by index.
-            this.L2BidData.Clear();
-            this.L2AskData.Clear();
-            this.L2BidData.TriggerCollectionChange();
-            this.L2AskData.TriggerCollectionChange();
+            lock (_bidLock)
+            lock (_askLock)
+            {
+                this.L2BidData.Clear();
+                this.L2AskData.Clear();
+                this.L2BidData.TriggerCollectionChange();
+                this.L2AskData.TriggerCollectionChange();
+            }
         }
         #region Subscribe Level One And Level 2
         [Obsolete]
@@ -1800,6 +1814,8 @@ namespace Client.UI.ViewModels
             this.L2Settings.PropertyChanged -= this.l2Settings_PropertyChangedCallback;
             QuotesData.First().PropertyChanged -= L1Quote_PropertyChanged;
             connectionStateSubscription?.Dispose();
+            UnSubscribeForLinked();
+            CurrentDispatcher.ShutdownStarted -= CurrentDispatcher_ShutdownStarted;
             _logger.Info("{Class} : {Method}, Level-II window Closed.",nameof(Closing),nameof(Closing));
 
             // Disposing the comparer subjects ends any sort pipelines still attached to them.
