@@ -159,6 +159,7 @@ namespace DevExpress.Xpf.Editors
     {
         public object NewValue { get; }
         public object OldValue { get; }
+        public bool IsCancel { get; set; }
     }
 
     public class SpinEventArgs : RoutedEventArgs

@@ -112,10 +112,16 @@ namespace Client.UI.ViewModels
                 _symbolSearching = _lastSymbolHint;
                 _symbolLookupService.GetMatchedSymbolsAsync(_symbolSearching).
                     ContinueWith(tsk => {
-                        // Result rethrows if the lookup faulted, so _isSearchInprogress stays true
-                        // and no further searches start.
-                        MruList = tsk.Result;
-                        _isSearchInprogress = false;
+                        // Result rethrows if the lookup faulted; the flag is still cleared so
+                        // later searches can start.
+                        try
+                        {
+                            MruList = tsk.Result;
+                        }
+                        finally
+                        {
+                            _isSearchInprogress = false;
+                        }
                     }).
                     ContinueWith(tsk => {
                         // Runs after the flag is cleared, so the recursive call can start a new
@@ -233,23 +239,23 @@ namespace Client.UI.ViewModels
             try
             {
                 bool valuecheck = true;
-                // OldValue must be non-null; otherwise the exception is caught and logged, and the
-                // switch goes ahead without the check.
-                var settingTostack = MktTickerSettingManager.Instance.Find(x => x.TickerType == e.OldValue.ToString());
+                // A null OldValue matches no saved setting, so the switch goes ahead without the
+                // check.
+                var settingTostack = MktTickerSettingManager.Instance.Find(x => x.TickerType == e.OldValue?.ToString());
                 if (settingTostack != null)
                 {
                     valuecheck = ComparedataOnChangingValue(settingTostack);
                 }
                 if (valuecheck)
                 {
-                    // Relies on TickerType already holding the new value through the binding.
-                    if (Mktticker.TickerType == "None")
+                    // Uses the incoming value, since the binding may not have updated TickerType yet.
+                    if (e.NewValue?.ToString() == "None")
                     {
                         Mktticker = new MktTickerSettings();
                         SymbolList.Clear();
                         return;
                     }
-                    var Mktsetts = MktTickerSettingManager.Instance.Find(x => x.TickerType == Mktticker.TickerType);
+                    var Mktsetts = MktTickerSettingManager.Instance.Find(x => x.TickerType == e.NewValue?.ToString());
                     if (Mktsetts != null)
                     {
                         // Copies display fields from a clone, so later edits do not touch the
@@ -275,6 +281,8 @@ namespace Client.UI.ViewModels
                 else
                 {
                     Mktticker.TickerType = e.OldValue.ToString();
+                    e.IsCancel = true;
+                    e.Handled = true;
                 }
             }
             catch (Exception ex)
