@@ -232,11 +232,18 @@ namespace Client.UI.ViewModels
                     // Runs on the UI dispatcher because SymbolList is bound to the view; clearing
                     // first means a reload rebuilds the list from settings instead of merging with
                     // old rows.
+                    foreach (TickersControlViewModel oldTicker in SymbolList)
+                    {
+                        oldTicker.UnsubscribeSymbol();
+                    }
                     SymbolList.Clear();
                     // Find returns the first settings entry whose TickerType matches; if none
-                    // matches, mktticker is null and the following property reads throw inside the
-                    // dispatched call.
+                    // matches, mktticker is null and the list stays empty.
                     var mktticker = MktTickerSettingManager.Instance.Find(x => x.TickerType == TickerType);
+                    if (mktticker == null)
+                    {
+                        return;
+                    }
                     TickerName = mktticker.TickerName;
                     FontSize = mktticker.FontSize;
                     FontFamily = mktticker.FontFamily;
@@ -281,8 +288,16 @@ namespace Client.UI.ViewModels
 
                     // Same load as SetDataToTicker but for the combined list; the clear, the
                     // null-entry case and the Select filter behave the same way.
+                    foreach (AskBidLastTickersControlViewModel oldTicker in AskBidLastSymbolList)
+                    {
+                        oldTicker.UnsubscribeSymbol();
+                    }
                     AskBidLastSymbolList.Clear();
                     var bidaskmktticker = MktTickerSettingManager.Instance.Find(x => x.TickerType == TickerType);
+                    if (bidaskmktticker == null)
+                    {
+                        return;
+                    }
                     TickerName = bidaskmktticker.TickerName;
                     FontSize = bidaskmktticker.FontSize;
                     FontFamily = bidaskmktticker.FontFamily;
