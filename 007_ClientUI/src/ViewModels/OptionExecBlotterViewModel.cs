@@ -383,7 +383,7 @@ namespace Client.UI.ViewModels
             {
                 // An unfiltered query is already active here, so only the input fields are reset
                 // and no resubscription happens.
-                if (_queryRequest.QueryType == (int)QueryType.PaginationFilterOptionExecutions)
+                if (_queryRequest.QueryType != (int)QueryType.PaginationFilterOptionExecutions)
                 {
                     ClearFilterFields();
                     return;
