@@ -519,7 +519,8 @@ namespace Client.UI.ViewModels
                 }
 
                 FocusedPositionRowObjectCopy = new Position();
-                FocusedPositionRowObjectCopy = (Position)((ICloneable)p).Clone();
+                if (p != null)
+                    FocusedPositionRowObjectCopy = (Position)((ICloneable)p).Clone();
             }
         }
 
