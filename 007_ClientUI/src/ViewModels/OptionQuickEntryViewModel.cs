@@ -162,10 +162,11 @@ namespace Client.UI.ViewModels
             _symbolLookupService.GetMatchedSymbolsAsync(_symbolSearching)
                 .ContinueWith(task =>
                 {
-                    // task.Result is read inside the continuation, so a faulted lookup throws
-                    // here, and the busy flag is not cleared on that path. The continuation also
+                    // task.Result is read only for a completed lookup, and the busy flag is cleared
+                    // on every path. The continuation also
                     // runs on a thread-pool thread, so MruList is assigned off the UI thread.
-                    MruList = task.Result;
+                    if (!task.IsFaulted && !task.IsCanceled)
+                        MruList = task.Result;
                     _isSearchInprogress = false;
                 })
                 .ContinueWith(task =>
@@ -477,8 +478,8 @@ namespace Client.UI.ViewModels
                         OrderInfo.UnderlyingSymbol = OrderInfo.Symbol;
                         OrderInfo.OptionSymbol = OrderInfo.Symbol;
                         // "Symbol" looks like placeholder text and is skipped, so it never enters
-                        // the recent list. A null symbol throws here.
-                        if (OrderInfo.Symbol.Equals("Symbol"))
+                        // the recent list.
+                        if (OrderInfo.Symbol == "Symbol")
                             return;
                         // The recent list keeps each symbol once, newest first.
                         if (!string.IsNullOrEmpty(OrderInfo.Symbol) && _recentSubscribedSymbolsList.FirstOrDefault(x => x.SymbolTitle == OrderInfo.Symbol) == null)
@@ -975,7 +976,7 @@ namespace Client.UI.ViewModels
                     {
                         // The reference price is read from QuoteInfo at send time and is not
                         // null-checked here. If no quote has been received, this throws, and the
-                        // catch below only logs the failure.
+                        // catch below logs the failure and shows it to the user.
                         switch (PriceControlText)
                         {
                             case "Peg To Ask":
@@ -1029,6 +1030,7 @@ namespace Client.UI.ViewModels
             catch (Exception ex)
             {
                 _logger.Error(ex, ex.Message);
+                this.MessageBox?.ShowMessage(ex.Message, "Error", MessageButton.OK, MessageIcon.Error);
             }
         }
 
@@ -1193,6 +1195,10 @@ namespace Client.UI.ViewModels
         public void SendShortSELL()
         {
             if (IsModify)
+                return;
+            if (!IsOrderCreationAllowed)
+                return;
+            if (!IsOptionTicketAllowed)
                 return;
             if (ForceSide && OrderInfo.Side != "5")
                 return;
