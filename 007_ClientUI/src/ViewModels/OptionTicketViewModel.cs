@@ -67,6 +67,7 @@ namespace Client.UI.ViewModels
         public virtual RoutedEventArgs ColorArgs { get; set; }
 
         private List<string> subscribedSymbols = new List<string>();
+        private INotifyPropertyChanged subscribedParent;
 
         public OptionSymbolData OptSymbolData { get; set; }
         public virtual WindowSourceType SourceType { get; set; }
@@ -102,10 +103,11 @@ namespace Client.UI.ViewModels
                 Quote = InitData
             };
 
-            // These handlers are attached here and never detached in this class.
+            // These handlers are attached here and never detached in this class; the one on the
+            // shared settings is weak, so it does not keep a closed ticket alive.
             QuoteInfo.PropertyChanged += L1Quote_PropertyChanged;
             OrderInfo.PropertyChanged += OnOrderInfoPropertyChanged;
-            OptionTicketSettings.PropertyChanged += OnStockTicketSettings_PropertyChanged;
+            PropertyChangedEventManager.AddHandler(OptionTicketSettings, OnStockTicketSettings_PropertyChanged, string.Empty);
             IsConfirmationMessageboxAllowed = OptionTicketSettings.IsConfirmationMessageboxAllowed;
         }
 
@@ -164,9 +166,6 @@ namespace Client.UI.ViewModels
 
         private void UnRegisterSymbol(Client.MktLibBO.BusinessObjects.OptionSymbolData optionSymbolData)
         {
-            merDataSubscription?.Dispose();
-            merDataSubscription = null;
-            merData = null;
             Helper.UnSubscribeOptionL1QuoteDataFromProvider(string.Empty,optionSymbolData.OSISymbol,
                                                              StaticData.Instance.MarketDataAggrementsAccepted);
         }
@@ -233,6 +232,9 @@ namespace Client.UI.ViewModels
                     if (OptSymbolData != null && OptSymbolData.Symbol != OrderInfo.Symbol)
                     {
                         UnRegisterSymbol(OptSymbolData);
+                        merDataSubscription?.Dispose();
+                        merDataSubscription = null;
+                        merData = null;
                         QuotesData.Clear();
                         OptSymbolData = null;
                     }
@@ -260,20 +262,26 @@ namespace Client.UI.ViewModels
 
         /// <summary>
         /// Parent wiring follows the capabilities the parent exposes. Each interface it implements
-        /// adds its own handler or copied fields, and a parent implementing several of them
-        /// subscribes NotifyProperty_PropertyChanged more than once.
+        /// adds its own handler or copied fields, and NotifyProperty_PropertyChanged is
+        /// subscribed at most once, to the current parent only.
         /// </summary>
         protected virtual void OnParentViewModelChanged()
         {
+            if (subscribedParent != null)
+            {
+                subscribedParent.PropertyChanged -= NotifyProperty_PropertyChanged;
+                subscribedParent = null;
+            }
             if (ParentViewModel != null)
             {
                 var s = ParentViewModel as ISupportOpenTicketCommand;
                 if (s != null)
                 {
                     var o = s as INotifyPropertyChanged;
-                    if (o != null)
+                    if (o != null && subscribedParent == null)
                     {
                         o.PropertyChanged += new PropertyChangedEventHandler(NotifyProperty_PropertyChanged);
+                        subscribedParent = o;
                     }
                     SetOpenTicketCommandField(s.OpenTicketCommandDetails);
                 }
@@ -309,9 +317,10 @@ namespace Client.UI.ViewModels
                 }
 
                 var o = ParentViewModel as INotifyPropertyChanged;
-                if (o != null)
+                if (o != null && subscribedParent == null)
                 {
                     o.PropertyChanged += new PropertyChangedEventHandler(NotifyProperty_PropertyChanged);
+                    subscribedParent = o;
                 }
 
             }
@@ -469,8 +478,10 @@ namespace Client.UI.ViewModels
             if (subscribedSymbols.Any())
             {
                 Helper.UnSubscribeL1QuoteDataFromProvider(subscribedSymbols.LastOrDefault(), StaticData.Instance.MarketDataAggrementsAccepted);
-                subscribedSymbols = null;
+                subscribedSymbols.Clear();
             }
+            merDataSubscription?.Dispose();
+            merDataSubscription = null;
 
 
 
