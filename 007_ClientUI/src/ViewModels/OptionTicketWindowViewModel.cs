@@ -29,10 +29,9 @@ namespace Client.UI.ViewModels
         public virtual bool IsModify { get; set; }
         public bool ForceSide => false;
         /// <summary>
-        /// Each read returns a new Subject, so observers never see a value pushed through a
-        /// previous instance.
+        /// A single Subject shared by every read, so observers see each value pushed through it.
         /// </summary>
-        public Subject<bool> RequestClearFields => new Subject<bool>();
+        public Subject<bool> RequestClearFields { get; } = new Subject<bool>();
         public virtual string BaseTitle => "Option Ticket";
         public virtual string WindowTitle { get; set; }
         public virtual SizeToContent sizeToContent { get; set; } = SizeToContent.Height;
