@@ -340,9 +340,12 @@ public partial class OptionsMarketWatchViewModel : StateAwareViewModel, ISupport
             _symbolLookupService.GetMatchedSymbolsAsync(_symbolSearching)
                 .ContinueWith(tsk =>
                 {
-                    // tsk.Result throws again if the lookup faulted. The flag then stays true, and
-                    // no later search starts.
-                    MruList = tsk.Result;
+                    // A faulted lookup is logged and leaves MruList as it was. The flag is always
+                    // cleared, so later searches can start.
+                    if (tsk.IsCompletedSuccessfully)
+                        MruList = tsk.Result;
+                    else if (tsk.Exception is not null)
+                        _logger.Error(tsk.Exception, tsk.Exception.Message);
                     _isSearchInprogress = false;
                 })
                 .ContinueWith(_ =>
@@ -483,10 +486,11 @@ public partial class OptionsMarketWatchViewModel : StateAwareViewModel, ISupport
                 TableViewServices.ExpandGroup(ENGridOperations.ExpandFirstGroup, null);
 
                 // Expiry types are filled in off the UI thread after the rows are added. The loop
-                // reads DataSource while it may be changed elsewhere.
+                // reads a snapshot of DataSource taken here.
+                var rows = DataSource.ToList();
                 Task.Run(() =>
                 {
-                    foreach (var data in DataSource)
+                    foreach (var data in rows)
                     {
                         data.OptionChainData.ExpiryCalendarInfo =
                             new ExpiryCalendarInfo(data.OptionChainData.Expiry.ToString("yyyy-MM-dd"));
