@@ -33,12 +33,12 @@ namespace Client.UI.ViewModels
         [GenerateCommand]
         public void Clear()
         {
+            if (_clearInProgress) return;
             try
             {
                 // This guards against re-entry while a reset runs. The range setters below can
                 // trigger work that calls Clear again. The finally block always resets the flag,
                 // including on the early returns.
-                if (_clearInProgress) return;
                 _clearInProgress = true;
 
                 #region Sorting
