@@ -72,9 +72,9 @@ namespace Client.UI.ViewModels
                              .Sort(_comparer, SortOptimisations.None, 100)
                              .Do(x =>
                              {
-                                 // Appends on every change set without clearing, so expiries
-                                 // already seen are added again on each update.
-                                 DataSourceComplete.AddRange(x.SelectMany(y => y.Current?.Cache.Items));
+                                 // Rebuilt from all current expiries on every change set.
+                                 DataSourceComplete.Clear();
+                                 DataSourceComplete.AddRange(x.SortedItems.SelectMany(y => y.Value.Cache.Items));
 
                                  OnDataSourceCompleteLoaded?.Invoke(this, EventArgs.Empty);
 
@@ -85,15 +85,16 @@ namespace Client.UI.ViewModels
                                  // One header per month: several expiry days in the same month
                                  // collapse to the first one, e.g. 2024-03-15 and 2024-03-28 both
                                  // give "yyyy-MM" 2024-03 and a single entry.
-                                 expiryMonths.Add(x.Select(y => new Data.ExpiryMonthYear()
+                                 expiryMonths.Add(x.SortedItems.Select(y => new Data.ExpiryMonthYear()
                                  {
                                      HeaderText = y.Key.ToString("MMM\\\'yy"),
                                      MonthYear = y.Key.ToString("yyyy-MM")
-                                 }).GroupBy(z => z.MonthYear).Select(item => item.FirstOrDefault()));
+                                 }).GroupBy(z => z.MonthYear).Select(item => item.FirstOrDefault())
+                                   .Where(m => !TabItems.Contains(m.MonthYear)));
 
-                                 // Starts as the full month list; months shown as tabs are removed
-                                 // from it below and months dropped by the range filter are put
-                                 // back, so it holds only the hidden months.
+                                 // Holds the months not already shown as tabs; months shown as
+                                 // tabs are removed from it below and months dropped by the range
+                                 // filter are put back, so it holds only the hidden months.
                                  HideAvblExpiryMonths = expiryMonths;
                              })
                              .DistinctValues(x => x.Key.ToString("yyyy-MM"))
@@ -171,7 +172,7 @@ namespace Client.UI.ViewModels
                                 DayTabItems.Add(expiry);
                             })
                             .OnItemRemoved(item => DayTabItems.Remove(item.Key.ToString("yyyy-MM-dd")))
-                            .Subscribe(_ => { }),
+                            .Subscribe(_ => { }, _ => { }),
 
                 Helper.GetOptionChainDataFromProvider<IObservableCache<OptionChainData, string>>(symbol, StaticData.Instance.MarketDataAggrementsAccepted)
                             .Connect()
