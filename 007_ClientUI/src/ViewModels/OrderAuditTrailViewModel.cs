@@ -221,13 +221,13 @@ namespace Client.UI.ViewModels
                 this._logger.Error("{Class} : {Method}, Error = {Error}", nameof(OrderAuditTrailViewModel), nameof(OnParameterChanged), ex.Message);
             }
         }
-        private void SetHistoricalOrderData()
+        private async void SetHistoricalOrderData()
         {
             try
             {
-                // This blocks the calling thread until the archive call finishes; a failure
-                // arrives wrapped in an AggregateException and is caught below.
-                var auditTrailData = this.GetOrderAuditTrail().Result;   
+                // This awaits the archive call without blocking the calling thread; a failure
+                // is caught below.
+                var auditTrailData = await this.GetOrderAuditTrail();   
                 Dispatcher.CurrentDispatcher.Invoke(new Action(() =>
                 {
                     // A value of 2 marks the historical load as done for the view; 0 in the catch
