@@ -64,8 +64,8 @@ namespace Client.UI.ViewModels
                 {
                     if (data.MethodsForIxnevex is not null)
                     {
-                        // The loader is hidden only when a step list arrives; if data or its step
-                        // list is null, or an exception is caught, the loader stays visible.
+                        // The loader is hidden once the provider call has completed, whatever
+                        // its outcome.
                         IsShowLoader = false;
                         Data = new ObservableCollection<PlanDetailsModel>(data.MethodsForIxnevex);
                         if (Data.Count == 0)
@@ -91,6 +91,11 @@ namespace Client.UI.ViewModels
                 {
                     _logger.Error(ae, ae.Message);
                 }
+                IsShowFormula = true;
+            }
+            finally
+            {
+                IsShowLoader = false;
             }
         }
         #endregion
