@@ -109,7 +109,7 @@ namespace Client.UI.ViewModels
 
             //The TransactTime was converted to UTC in TransactTimePatchConverter to ensure correct sorting,
             //Converting it back to the selected TimeZone other wise TransactTime displayed in Client.UI and Report Exporter will not match 
-            this.TransactTimeExpression = $"AddHours([TransactTime], {tz.GetUtcOffset(DateTime.UtcNow).TotalHours})";
+            this.TransactTimeExpression = $"AddHours([TransactTime], {tz.GetUtcOffset(DateTime.UtcNow).TotalHours.ToString(CultureInfo.InvariantCulture)})";
         }
 
         private void OnPositionWindowSettings_TextFormat_PropertyChanged(object sender, PropertyChangedEventArgs e)
