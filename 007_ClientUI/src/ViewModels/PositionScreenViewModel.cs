@@ -50,9 +50,10 @@ namespace Client.UI.ViewModels
             dynamic state = base.GetState();
             state.WindowTitle = WindowTitle;
             // The colour is read from the picker control that raised the last Change event; if no
-            // change happened this session, null is saved and SavedSymbolLinkedColor is not
-            // written back.
-            state.SymbolLinkedColor = (ColorArgs?.Source as DevExpress.Xpf.Editors.PopupColorEdit)?.Color;
+            // change happened this session, the restored SavedSymbolLinkedColor is saved, or null
+            // if none was restored.
+            state.SymbolLinkedColor = (ColorArgs?.Source as DevExpress.Xpf.Editors.PopupColorEdit)?.Color
+                ?? (SavedSymbolLinkedColor != default(Color) ? SavedSymbolLinkedColor : (Color?)null);
             return state;
         }
 
