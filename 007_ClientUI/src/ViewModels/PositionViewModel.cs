@@ -581,8 +581,9 @@ namespace Client.UI.ViewModels
                 {
                     commandInfo = new CommandInfo();
                     commandInfo.Command = "PopulateChart";
-                    // The chart needs only the symbol, so it is read through Position. This throws
-                    // if the focused row has no position object.
+                    // The chart needs only the symbol, so it is read through Position. Nothing is
+                    // opened if the focused row has no position object.
+                    if (FocusedRowUnderlyingObjectCopy?.Position == null) return;
                     commandInfo.Args = new object[] { FocusedRowUnderlyingObjectCopy.Position.Symbol };
 
                     _logger.Info("{Class} : {Method}, Double Click Action: {Command}.", nameof(PositionViewModel), nameof(RowDoubleClick), commandInfo.Command);
@@ -736,7 +737,7 @@ namespace Client.UI.ViewModels
 
                 // The transparent colour means the window is unlinked, so no symbol is published
                 // to other windows.
-                if (!string.IsNullOrEmpty(selectedColor) && selectedColor != "#00FFFFFF")
+                if (!string.IsNullOrEmpty(selectedColor) && selectedColor != "#00FFFFFF" && FocusedRowUnderlyingObjectCopy?.Position != null)
                 {
                     dynamic _data = new ExpandoObject();
                     _data.Symbol = FocusedRowUnderlyingObjectCopy.Position.Symbol;
