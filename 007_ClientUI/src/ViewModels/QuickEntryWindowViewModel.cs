@@ -70,11 +70,11 @@ namespace Client.UI.ViewModels
             FontSettings = Managers.Settings.Instance.StockTicketSettings.WindowFontSettings;
             if (Managers.Settings.Instance.StockTicketSettings.WindowFontSettings is System.ComponentModel.INotifyPropertyChanged fontSettings)
             {
-                fontSettings.PropertyChanged += NotifyProperty_PropertyChanged;
+                System.ComponentModel.PropertyChangedEventManager.AddHandler(fontSettings, NotifyProperty_PropertyChanged, string.Empty);
             }
             // This handler runs for any property change on the ticket settings, not only the
             // confirmation flag, and simply re-reads that flag.
-            Managers.Settings.Instance.StockTicketSettings.PropertyChanged += MessageBoxAllowed_PropertyChanged;
+            System.ComponentModel.PropertyChangedEventManager.AddHandler(Managers.Settings.Instance.StockTicketSettings, MessageBoxAllowed_PropertyChanged, string.Empty);
             // Captured here so message handlers arriving on other threads can post back to the
             // thread that built the view model.
             _dispatcher = Dispatcher.CurrentDispatcher;
