@@ -120,9 +120,10 @@ namespace Client.UI.ViewModels
                         {
                             var symbol = change.Current.Symbol;
                             // Removes the last dot and everything after it, so "ABC.X" shows as
-                            // "ABC". A symbol with no dot makes LastIndexOf return -1, and
-                            // Substring then throws.
-                            symbol = symbol.Substring(0, symbol.LastIndexOf('.'));
+                            // "ABC". A symbol with no dot is kept as it is.
+                            var dotIndex = symbol.LastIndexOf('.');
+                            if (dotIndex >= 0)
+                                symbol = symbol.Substring(0, dotIndex);
                             switch (change.Reason)
                             {
                                 case ChangeReason.Add:
