@@ -101,9 +101,10 @@ namespace Client.UI.ViewModels
         }
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // Refetches every 30 minutes. After a failure it retries at most 5 times, at least 1
-            // second apart; the counter goes back to zero only after a fetch succeeds.
-            if (stopWatch.Elapsed > TimeSpan.FromMinutes(30) || (!isFetched && counter < 5 && stopWatch.Elapsed - lastAttemptTime > TimeSpan.FromSeconds(1)))
+            // Refetches 30 minutes after the last attempt. After a failure it retries at most 5
+            // times, at least 1 second apart; the counter goes back to zero only after a fetch
+            // succeeds.
+            if (stopWatch.Elapsed - lastAttemptTime > TimeSpan.FromMinutes(30) || (!isFetched && counter < 5 && stopWatch.Elapsed - lastAttemptTime > TimeSpan.FromSeconds(1)))
             {
                 Closing();
                 GetTimeFromServer();
