@@ -100,7 +100,7 @@ namespace Client.UI.ViewModels
         /// <summary>
         /// Replaces any earlier name subscription before starting a new one. Otherwise a late name
         /// from the previous symbol could overwrite the title. Returns null when the provider has
-        /// no quote data, and callers add that null to QuotesData and assign it as the quote.
+        /// no quote data, and callers then fall back to the InitData placeholder.
         /// </summary>
         private L1QuoteData RegisterSymbol(string symbol)
         {
@@ -158,7 +158,7 @@ namespace Client.UI.ViewModels
         /// On a symbol change the old symbol is unsubscribed first, using QuoteInfo.Symbol because
         /// OrderInfo.Symbol already holds the new value. QuotesData is then refilled with exactly
         /// one item: live data for a symbol, or the shared InitData placeholder when the field is
-        /// cleared.
+        /// cleared or no quote data is returned.
         /// </summary>
         protected void OnOrderInfoPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -169,7 +169,7 @@ namespace Client.UI.ViewModels
                 QuotesData.Clear();
                 if (!string.IsNullOrEmpty(OrderInfo.Symbol))
                 {
-                    L1QuoteData symObj = RegisterSymbol(OrderInfo.Symbol);
+                    L1QuoteData symObj = RegisterSymbol(OrderInfo.Symbol) ?? InitData;
                     QuotesData.Add(symObj);
                     // The quote is swapped before the title is rebuilt, so the halt and tier
                     // values come from the new symbol.
@@ -296,12 +296,13 @@ namespace Client.UI.ViewModels
         }
 
         /// <summary>
-        /// This cast throws if the parent is missing or is not a TicketWindowViewModel. It runs on
+        /// The value is pushed only when the parent is a TicketWindowViewModel. It runs on
         /// every IsModify change, including the one in the constructor.
         /// </summary>
         protected void OnIsModifyChanged()
         {
-            ((TicketWindowViewModel)ParentViewModel).IsModify = IsModify;
+            if (ParentViewModel is TicketWindowViewModel ticketParent)
+                ticketParent.IsModify = IsModify;
         }
          /// <summary>
          /// Builds the parent's title from the parent's BaseTitle, not this view model's, so
