@@ -203,6 +203,21 @@ namespace Client.UI.ViewModels
                         // SymbolList.
                         string UniqueID = symb +"_"+ MFPositionTickerItem.Account;
 
+                        if (reason == ChangeReason.Remove)
+                        {
+                            PositionWithMKTDatas.Remove(data);
+                            data.PropertyChanged -= Notify_PropertyChanged;
+                            if (SymbolList.Contains(UniqueID))
+                            {
+                                SymbolList.Remove(SymbolList[UniqueID]);
+                            }
+                            return;
+                        }
+                        if (reason == ChangeReason.Update && !PositionWithMKTDatas.Contains(data))
+                        {
+                            return;
+                        }
+
                         if (SymbolList.Contains(UniqueID))
                         {
 
@@ -262,7 +277,6 @@ namespace Client.UI.ViewModels
                                 SymbObject.TickerParamter = data;
 
                                 this.SymbolList.Add(SymbObject);
-                                this.PositionWithMKTDatas.Add(data);
                             }
                             if (data != null)
                             {
@@ -270,6 +284,7 @@ namespace Client.UI.ViewModels
                                 // when the same position arrives more than once.
                                 data.PropertyChanged -= Notify_PropertyChanged;
                                 data.PropertyChanged += Notify_PropertyChanged;
+                                this.PositionWithMKTDatas.Add(data);
                             }
                             
                         }
