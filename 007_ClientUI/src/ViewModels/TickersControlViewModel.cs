@@ -52,6 +52,7 @@ namespace Client.UI.ViewModels
             // Registering the symbol subscribes to the provider; the old Quote's handler is not
             // removed here, so UnsubscribeSymbol should run before changing Symbol.
             Quote = RegisterSymbol(Symbol);
+            previousValue = 0;
             SetSymbAttribute(Quote);
             // The ticker parameter is the pair passed to MouseDown, which reads values[0] and
             // values[1].
@@ -121,13 +122,16 @@ namespace Client.UI.ViewModels
                     // "Previous Tick" measures against the last value seen; e.g. previous 100,
                     // current 102 gives dollar 2 and percent 2/102*100 ≈ 1.96.
                     if (mkttickersettings.CalculationType == "Previous Tick")
+                    {
+                        if (previousValue == 0) previousValue = value;
                         dollarVal = value - previousValue;
+                    }
                     else
                         dollarVal = (value - (double?)property2.GetValue(sender)).GetValueOrDefault();
 
                     // A zero change leaves the display and previousValue untouched, keeping the
                     // last non-zero movement visible.
-                    if (dollarVal == 0) return;
+                    if (dollarVal == 0) { TickerParamter = new[] { Symbol, SymbAttribute }; return; }
                     DollarValue = dollarVal;
                     // Percent is taken relative to the current value, not the reference value: 102
                     // against a reference of 100 gives 1.96, not 2.
@@ -141,7 +145,8 @@ namespace Client.UI.ViewModels
                         IsUpword = false;
                     }
                     ApplyColorScheme();
-                    // previousValue is updated only after a non-zero change.
+                    // Apart from seeding on the first tick, previousValue is updated only after a
+                    // non-zero change.
                     previousValue = value;
                 }
             }
@@ -153,6 +158,7 @@ namespace Client.UI.ViewModels
                     var value = ((double?)property.GetValue(sender)).GetValueOrDefault();
                     if (mkttickersettings.CalculationType == "Previous Tick")
                     {
+                        if (previousValue == 0) previousValue = value;
                         DollarValue = value - previousValue;
                         // A current value of 0 makes this division produce infinity or NaN.
                         PercentValue = ((double)DollarValue / value) * 100;
