@@ -67,7 +67,7 @@ namespace Client.UI.ViewModels
 
             if (fontSettings != null)
             {
-                fontSettings.PropertyChanged += NotifyProperty_PropertyChanged;
+                PropertyChangedEventManager.AddHandler(fontSettings, NotifyProperty_PropertyChanged, string.Empty);
             }
 
             ThemeManager.ApplicationThemeChanged += ThemeManager_ApplicationThemeChanged;
