@@ -83,6 +83,15 @@ namespace Client.UI.ViewModels
                 // quote snapshot current at that moment.
                 TradeAndSaleList.Insert(0, new TradeAndSaleDTO(tas, QuoteData));
             }
+            else if (e.ListChangedType == ListChangedType.Reset)
+            {
+                // A reset rebuilds the displayed list from the bound list, which is already newest first.
+                TradeAndSaleList.Clear();
+                foreach (var item in bindedList)
+                {
+                    TradeAndSaleList.Add(new TradeAndSaleDTO(item, QuoteData));
+                }
+            }
         }
 
         public void SearchSymbol(string symbolHint)
@@ -99,10 +108,15 @@ namespace Client.UI.ViewModels
                     .GetMatchedSymbolsAsync(_symbolSearching)
                     .ContinueWith(tsk =>
                     {
-                        // Reading Result rethrows a failed lookup here, which skips clearing the
-                        // in-progress flag in this step.
-                        MruList = tsk.Result;
+                        // The in-progress flag is cleared first so a failed lookup does not block
+                        // later searches.
                         _isSearchInprogress = false;
+                        if (tsk.IsFaulted)
+                        {
+                            _logger.Error(tsk.Exception, "{Class} : {Method}, Symbol lookup failed.", nameof(TnSViewModel), nameof(SearchSymbol));
+                            return;
+                        }
+                        MruList = tsk.Result;
                     })
                     .ContinueWith(tsk =>
                     {
@@ -134,10 +148,11 @@ namespace Client.UI.ViewModels
         #region MarketData
         public void FetchData(string symbol)
         {
-            // Drops the quote feed for a previously subscribed symbol that differs from the
-            // current one; asking again for the already subscribed symbol does nothing.
+            // Drops the quote and trade feeds for a previously subscribed symbol that differs from
+            // the current one; asking again for the already subscribed symbol does nothing.
             if(!string.IsNullOrWhiteSpace(_symbolSubscribed) && Symbol != _symbolSubscribed)
             {
+                Helper.UnSubscribeTimeAndSalesFromProvider<IObservableList<TradeAndSalesData>>(_symbolSubscribed, StaticData.Instance.MarketDataAggrementsAccepted);
                 Helper.UnSubscribeL1QuoteDataFromProvider(_symbolSubscribed, StaticData.Instance.MarketDataAggrementsAccepted);
             }
             else if (!string.IsNullOrEmpty(Symbol)  && _symbolSubscribed == Symbol)
@@ -160,6 +175,7 @@ namespace Client.UI.ViewModels
             }
             if (!string.IsNullOrWhiteSpace(Symbol) && Symbol != symbol)
             {
+                Helper.UnSubscribeTimeAndSalesFromProvider<IObservableList<TradeAndSalesData>>(Symbol, StaticData.Instance.MarketDataAggrementsAccepted);
                 Helper.UnSubscribeL1QuoteDataFromProvider(Symbol, StaticData.Instance.MarketDataAggrementsAccepted);
             }
             // The recorded subscribed symbol and the displayed symbol are kept equal from here on.
