@@ -86,8 +86,16 @@ namespace Client.UI
 
         public string GetSystemParametersFromFile(string stFilePath)
         {
-            using (var fileReader = new StreamReader(stFilePath))
-                return GetSystemParametersFromFile(fileReader);
+            try
+            {
+                using (var fileReader = new StreamReader(stFilePath))
+                    return GetSystemParametersFromFile(fileReader);
+            }
+            catch (FileNotFoundException)
+            {
+                _logger.Error("{Class} :{Method}, WMI System Info Parameter File not Found", nameof(WMISystemParams), nameof(GetSystemParametersFromFile));
+                return "";
+            }
         }
 
         /// <summary>
