@@ -57,7 +57,7 @@ namespace DevExpress.Xpf.Gantt {
 				_ => new StripLine());
 		}
 		static void StripLineTemplateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
-			ItemsAttachedBehaviorCore<GanttView, WorkdayRule>.OnItemsGeneratorTemplatePropertyChanged(d, e, StripLinesAttachedBehaviorProperty);
+			ItemsAttachedBehaviorCore<GanttView, StripLineBase>.OnItemsGeneratorTemplatePropertyChanged(d, e, StripLinesAttachedBehaviorProperty);
 		}
 
 		static void RulesCollectionChanged<TCollectionItem>(DependencyObject d, DependencyPropertyChangedEventArgs e) where TCollectionItem : Freezable {
