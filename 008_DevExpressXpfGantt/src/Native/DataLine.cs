@@ -205,11 +205,12 @@ namespace DevExpress.Xpf.Gantt.Native {
 			if (this.hangers.Count == 0) {
 				return this.defaultValue;
 			}
-			// An exact match returns ~index+1 semantics via the index-1 step: a point equal to a
+			// An exact match is returned directly: a point equal to a
 			// hanger's start reads that hanger's data, because the start is inclusive.
 			int index = this.hangers.BinarySearch(new Hanger { Start = point }, this.hangerStartComparer);
-			if (index < 0)
-				index = ~index;
+			if (index >= 0)
+				return this.hangers[index].Data;
+			index = ~index;
 			if (index == 0) {
 				return this.defaultValue;
 			}
