@@ -205,7 +205,7 @@ namespace DevExpress.Xpf.Gantt.Native {
 				case CalendarWeekRule.FirstFullWeek:
 					// A partial first week is counted only by FirstDay, or by FirstFourDayWeek
 					// when it has at least 4 days.
-					correction = firstYearDays == 7 ? -7 : 0;
+					correction = firstYearDays == 7 ? 7 : 0;
 					break;
 				case CalendarWeekRule.FirstFourDayWeek:
 					correction = firstYearDays >= 4 ? -7 : 0;
