@@ -285,7 +285,7 @@ namespace DevExpress.Xpf.Gantt.Native {
 			return negative ? -result : result;
 		}
 		IEnumerable<DateTimeRange> NonworkingTimeIntervalsCore(DateTimeRange range, TimeIntervalKind kind) {
-			return kind == TimeIntervalKind.WithHolidaysAndNonworkingTime || !range.IsRange() ? EmptyArray<DateTimeRange>.Instance :
+			return (kind & (TimeIntervalKind.WithHolidays | TimeIntervalKind.WithNonWorkingTime)) == 0 || !range.IsRange() ? EmptyArray<DateTimeRange>.Instance :
 				Ranges(range.Start, range.End).SelectMany(x => x.NonworkingTimeIntervals(kind, this));
 		}
 		/// <summary>
