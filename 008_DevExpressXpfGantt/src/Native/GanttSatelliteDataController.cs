@@ -67,7 +67,7 @@ namespace DevExpress.Xpf.Gantt.Native {
         IEnumerable<string> GetComplexColumns() {
             // Only paths with a dot become complex columns; empty, "." and simple names are plain
             // properties or unbound columns.
-            return AllIds().Select(x => GetMappingDataById(x).Path()).Where(x => !x.IsEmptyOrDot() && x.Contains('.'));
+            return AllIds().Select(x => GetMappingDataById(x).Path).Where(x => !x.IsEmptyOrDot() && x.Contains('.'));
         }
         /// <summary>
         /// Yields one unbound column per mapped binding that cannot be read as a plain path, so its
