@@ -75,8 +75,8 @@ namespace DevExpress.Xpf.Gantt.Native {
 			return otherInterval.StripLine == StripLine && otherInterval.StripLineRange == StripLineRange;
 		}
 		public override int GetHashCode() {
-			// StripLine defaults to null, and this call throws when it is null.
-			return HashCodeHelper.Calculate(StripLine.GetHashCode(), StripLineRange.GetHashCode());
+			// StripLine defaults to null, and a null strip line hashes as zero.
+			return HashCodeHelper.Calculate(StripLine?.GetHashCode() ?? 0, StripLineRange.GetHashCode());
 		}
 		public void SetZIndex(int index) {
 			Index = index;
