@@ -101,7 +101,7 @@ namespace DevExpress.Xpf.Gantt.Native {
 			// thickness 1 gives 0.5, thickness 2 gives 0.
 			double tickTransformValue = ShowTicks ? (tickPen.Thickness % 2) / 2 : 0;
 			DateTimeRange visibleRange = new DateTimeRange(StartDate, CalculateEndDate(ActualWidth));
-			DateTimeRange[] timescaleRanges = TimescaleCalculator.CalculateTimescaleRanges(view, Timescale, visibleRange);
+			var timescaleRanges = TimescaleCalculator.CalculateTimescaleRanges(view, Timescale, visibleRange);
 			foreach (var range in timescaleRanges) {
 				double rangeStartOffset = CalcRangeWidth(new DateTimeRange(StartDate, range.Start));
 				double rangeWidth = CalcRangeWidth(range);
