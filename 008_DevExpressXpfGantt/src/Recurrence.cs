@@ -52,7 +52,7 @@ namespace DevExpress.Xpf.Gantt {
                 // start 10, visible start 30 and ActualInterval 14, (20 + 13) / 14 = 2, giving day
                 // 38.
                 int startInterval = (Math.Max(visibleRange.Start, start) - start + (ActualInterval - 1)) / ActualInterval;
-                if(ActualCount != default && startInterval >= ActualCount) yield break;
+                if(ActualCount != default && startInterval >= ActualCount) continue;
                 // visibleRange.End is exclusive, hence End - 1. The result is one past the last
                 // interval index inside the range.
                 int endInterval = (visibleRange.End - 1 - start) / ActualInterval + 1;
