@@ -167,7 +167,7 @@ namespace DevExpress.Xpf.Gantt {
 	public abstract class RecurrenceExtension : DevExpress.Xpf.DXBinding.DXMarkupExtensionBase {
 		internal abstract Recurrence ProvideValueOverride();
 		public DateTime Start { get; set; }
-		public DateTime Until { get; set; }
+		public DateTime Until { get; set; } = DateTime.MaxValue.Date;
 		public int Interval { get; set; }
 		protected sealed override object ProvideValueCore() {
 			// The extension's properties are copied onto each new recurrence. Properties left
