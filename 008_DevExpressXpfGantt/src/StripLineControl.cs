@@ -58,7 +58,7 @@ namespace DevExpress.Xpf.Gantt {
 		/// </summary>
 		protected override void OnMouseEnter(System.Windows.Input.MouseEventArgs e) {
 			base.OnMouseEnter(e);
-			Owner.OnMouseEnter(this);
+			Owner?.OnMouseEnter(this);
 		}
 		protected override void OnMouseLeave(System.Windows.Input.MouseEventArgs e) {
 			Owner?.OnMouseLeave(this);
