@@ -167,10 +167,9 @@ namespace Client
             UpdateProgressBar(50);
 
             _logger.Info("Initializing Static Data");
-            // InitializeStaticData is async void and is not awaited, so progress reaches 70 and
-            // later steps run before static data has finished loading, and its failure path can
-            // run while later steps are still going.
-            InitializeStaticData();            
+            // InitializeStaticData is awaited, so progress reaches 70 and later steps run only
+            // after static data has finished loading or its failure path has run.
+            await InitializeStaticData();            
             UpdateProgressBar(70);
 
             _logger.Info("Initializing Position Provider Updates");
@@ -362,7 +361,7 @@ namespace Client
             }
         }
 
-        private async void InitializeStaticData()
+        private async Task InitializeStaticData()
         {
             StaticData staticData = StaticData.Instance;
 
@@ -553,6 +552,7 @@ namespace Client
                 if (currentWindow != null && currentWindow != mainWindow && !currentWindow.Dispatcher.HasShutdownStarted)
                     currentWindow.Dispatcher.Invoke(() =>
                     {
+                        currentWindow.Closing -= MainWindow_Closing;
                         currentWindow.Close();
                     });
 
