@@ -79,8 +79,10 @@ public class UserMPIDReportModel
         , ReadOnlyKeyedObservableCollection<string, ExpandoObject> Booths)
     {
         // A fresh report and service on every call, so no rows from an earlier export carry over.
-        UserMPIDReport = new UserMPIDReport();
-        reportService = new ReportService();
+        var report = new UserMPIDReport();
+        var service = new ReportService();
+        UserMPIDReport = report;
+        reportService = service;
         _logger.Info("{Class} : {Method}, Export start for file : {fileName}.", nameof(UserMPIDReportModel), nameof(ExportToAsync), fileName);
         // Stays empty when any input collection is null, so the caller gets "" in that case and
         // null only when an exception is caught.
@@ -112,9 +114,9 @@ public class UserMPIDReportModel
 
                 // The query is deferred, so the joins run when the report reads this data during
                 // export.
-                UserMPIDReport.DataSource = data;
+                report.DataSource = data;
 
-                fileUrl = await reportService.ExportTo(exportType, fileName, UserMPIDReport);
+                fileUrl = await service.ExportTo(exportType, fileName, report);
 
                 if (fileUrl != null)
                     _logger.Info("{Class} : {Method}, Export complete for file : {fileName}.", nameof(UserMPIDReportModel), nameof(ExportToAsync), fileName);
