@@ -39,7 +39,7 @@ public class ExtensionsTests
         settings.Tier1 = "300";
         child.Tier1 = "7";
         settings.EndEdit();
-        Assert.Empty(changes);
+        Assert.Equal(new[] { "" }, changes);
         settings.CancelEdit();
         Assert.Equal("100", settings.Tier1);
         Assert.Null(child.Tier1);
@@ -48,6 +48,6 @@ public class ExtensionsTests
         settings.Tier1 = "300";
         settings.EndEdit();
         Assert.Equal("300", settings.Tier1);
-        Assert.Equal(new[] { "" }, changes);
+        Assert.Equal(new[] { "", "", "" }, changes);
     }
 }

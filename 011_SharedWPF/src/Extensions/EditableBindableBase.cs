@@ -109,6 +109,7 @@ public class EditableBindableBase<T> : EditableBindableBase where T : struct
             if (transactionCount == 0)
             {
                 currentData = backupData;
+                RaisePropertyChanged("");
             }
         }
     }
@@ -131,7 +132,8 @@ public class EditableBindableBase<T> : EditableBindableBase where T : struct
     
     public void UpdateValue<TObj>(ref TObj storage, TObj value, [CallerMemberName] string propertyName = null)
     {
-        // During an edit the value is stored without notification. Notification comes at EndEdit.
+        // During an edit the value is stored without notification. Notification comes at EndEdit
+        // or CancelEdit.
         if(inTransaction)
             storage = value;
         else
