@@ -139,6 +139,7 @@ public class NonModalMessageBoxService : INonModalMessageBoxService
                 throw new ArgumentOutOfRangeException(nameof(messageButton), messageButton, null);
         }
 
+        var messageBox = _messageBox!;
         foreach (var uiCommand in commands)
         {
             uiCommand.Placement = Dock.Right;
@@ -149,9 +150,9 @@ public class NonModalMessageBoxService : INonModalMessageBoxService
             {
                 // Unsubscribing before Close keeps MessageBoxOnClosed from raising OnClose a
                 // second time, with None, after the button has already reported its result.
-                _messageBox!.Closed -= MessageBoxOnClosed;
+                messageBox.Closed -= MessageBoxOnClosed;
                 OnClose?.Invoke(uiCommand, (MessageBoxResult)uiCommand.Tag);
-                _messageBox.Close();
+                messageBox.Close();
             });
             _messageBox!.DialogButtons.Add(uiCommand);
         }
