@@ -78,6 +78,11 @@ public class PersistenceService : IPersistenceService
 
                     // RestoreWorkspace reopens windows from this list, so only windows saved here
                     // come back.
+                    foreach (var existing in Workspace?.WindowList.Where(w => w.Name == window.Name).ToList() ?? new List<PersistedWindow>())
+                    {
+                        Workspace?.WindowList.Remove(existing);
+                    }
+
                     Workspace?.WindowList.Add(new PersistedWindow
                     {
                         Name = window.Name,
@@ -216,6 +221,7 @@ public class PersistenceService : IPersistenceService
         }
 
         Directory.CreateDirectory(Path.Combine(_rootPersistenceDirPath, WORKSPACE_DIR_NAME));
+        Workspace.WindowList.Clear();
     }
 
     private bool SerializeWorkspace(object data)
