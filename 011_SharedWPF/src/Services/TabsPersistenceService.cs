@@ -103,12 +103,15 @@ namespace Shared.WPF.Services
                     UserControl view = _tabsService.Restore(tab);
                     if (view != null)
                     {
-                        // Loaded can fire again when the view is reattached, and each time the
-                        // saved layout and state are reapplied.
-                        view.Loaded += (sender, args) =>
+                        // Loaded can fire again when the view is reattached, so the handler
+                        // detaches itself and the saved layout and state are applied once.
+                        RoutedEventHandler onLoaded = null;
+                        onLoaded = (sender, args) =>
                         {
+                            view.Loaded -= onLoaded;
                             RestoreTabPersistence(view, tab);
                         };
+                        view.Loaded += onLoaded;
                         ++restoreCount;
                     }
                 }
