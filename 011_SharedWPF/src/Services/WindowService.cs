@@ -170,7 +170,16 @@ namespace Shared.WPF.Services
                 {
                     var t = new Thread(() =>
                     {
-                        var newWindow = GetWindowForViewModel(viewModel);
+                        Window newWindow;
+                        try
+                        {
+                            newWindow = GetWindowForViewModel(viewModel);
+                        }
+                        catch (Exception ex)
+                        {
+                            _logger.Error(ex, ex.Message);
+                            return;
+                        }
                         if (newWindow != null)
                         {
                             newWindow.Name = uniqueWinName;
@@ -361,7 +370,17 @@ namespace Shared.WPF.Services
             {
                 var t = new Thread(() =>
                 {
-                    var newWindow = GetWindowForViewModel(viewModel);
+                    Window newWindow;
+                    try
+                    {
+                        newWindow = GetWindowForViewModel(viewModel);
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.Error(ex, ex.Message);
+                        _isBusy = false;
+                        return;
+                    }
 
                     if (newWindow != null && CheckSingleInstance(viewModel) && OpenWindows.TryAdd(newWindow.Name, newWindow))
                     {
