@@ -58,6 +58,7 @@ public class BusinessObjectTests
 
         var manualCancel = new AuditTrail { MsgType = "8", ExecType = "4", PropExecType = "\n", OrdType = "3", StopPx = 9.5 };
         Assert.Equal(("Manual Cancelled", "STOP", "@9.50", "-"), (manualCancel.Action, manualCancel.PriceDesc, manualCancel.StopPrice, manualCancel.UserName));
+        Assert.Null(new AuditTrail { MsgType = "8", ExecType = "8" }.Action);
     }
 
     [Fact]
@@ -101,6 +102,18 @@ public class BusinessObjectTests
         Assert.Equal("AAPL  140221P00090500", MktLibBoHelper.GetOSIFromOptionsFields("AAPL", 90.5m, "2014-02", 21, 48));
         Assert.Equal("SPY   240607C00525000", MktLibBoHelper.GetOSIFromOptionsFields("SPY", 525m, "202406", 7, 1));
         Assert.Equal(string.Empty, MktLibBoHelper.GetOSIFromOptionsFields("SPY", 525.1234m, "202406", 7, 1));
+        // A strike read with four decimals, and a desk whose culture writes a decimal comma.
+        Assert.Equal("AAPL  140221P00090500", MktLibBoHelper.GetOSIFromOptionsFields("AAPL", 90.5000m, "2014-02", 21, 48));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        try
+        {
+            Assert.Equal("AAPL  140221P00090500", MktLibBoHelper.GetOSIFromOptionsFields("AAPL", 90.5m, "2014-02", 21, 48));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
