@@ -201,6 +201,32 @@ public partial class CommunicationTests : IDisposable
     }
 
     [Fact]
+    public void Chart_batch_keeps_the_ticks_the_server_sends_before_the_caller_subscribes()
+    {
+        ParsingConfig.Default.CustomTypeProvider = new ExpandoTypeProvider();
+        Handler<Dictionary<uint, string>, ExpandoObject> handler = null;
+        // One tick, then the reply that ends the batch, both sent at once.
+        handler = new(request =>
+        {
+            handler.Push(ProviderServers.Fields(("QueryKey", request[1]), ("CustomStatus", 0L)));
+            return ProviderServers.Fields(("QueryKey", request[1]), ("CustomStatus", 1L));
+        });
+        var tss = new RequestBatchResponseEndPoint<string, Dictionary<uint, string>, ExpandoObject>(new RequestBatchResponseEndPointConfiguration<string, Dictionary<uint, string>, ExpandoObject>
+        {
+            QueryEndPoint = peers.Serve(FlexBufferChannel.Instance, handler), QueyTimeout = Wait, ProtocolChannel = FlexBufferChannel.Instance, HeartbeatInterval = TimeSpan.FromSeconds(10),
+            HeartbeatTimeout = TimeSpan.FromSeconds(20), BatchEndPredicateStr = "long(object(it).CustomStatus) == 1", RequestsKeySelectorStr = "string(it.First().Value)",
+            ReplyKeySelectorStr = "string(object(it).QueryKey)"
+        });
+        tss.Run();
+        peers.Add(tss.Dispose);
+
+        var replies = tss.Send(new Dictionary<uint, string> { { 1, "IBM;1D" } });
+        Thread.Sleep(500);
+
+        Assert.Single(replies.ToList().Timeout(Wait).Wait());
+    }
+
+    [Fact]
     public void Market_data_snapshot_arrives_as_flexbuffer_fields_for_the_l1_provider()
     {
         var handler = new Handler<Dictionary<uint, string>, ExpandoObject>(request =>
