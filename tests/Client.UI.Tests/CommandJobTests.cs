@@ -117,6 +117,15 @@ public class CommandJobTests
         Assert.Null(Ticket("PopulateQOE", "Chart", "IBM"));
     }
 
+    // A position ticker's row whose symbol has no market data yet still opens a ticket, without a price.
+    [Fact]
+    public void A_ticket_opens_from_a_position_ticker_row_without_market_data()
+    {
+        var row = new PositionWithMKTData(new Position { Symbol = "IBM", Account = "A1", PositionString = "LONG", CompleteExecQty = 200 }, null, null);
+        var ticket = Ticket("PopulateOE", "PositionTicker", row, true);
+        Assert.Equal(("IBM", 200m, (double?)null), (ticket.Symbol, ticket.CompleteQty, ticket.Price));
+    }
+
     // The queries of the blotters and trails: the trader's accounts limit the own ones (in SQL quotes doubled, in
     // the predicate as they are), a firm filter is added to both, paged ones get a LIMIT, positions go through the
     // market-data provider with the locate summary inside, and a query without a fallback has none.
