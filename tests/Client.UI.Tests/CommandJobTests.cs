@@ -126,6 +126,19 @@ public class CommandJobTests
         Assert.Equal(("IBM", 200m, (double?)null), (ticket.Symbol, ticket.CompleteQty, ticket.Price));
     }
 
+    // A quote row given the quote it already shows again (the market watch does so on each row edit) keeps following it.
+    [Fact]
+    public void A_quote_row_given_its_quote_again_still_follows_it()
+    {
+        var data = new L1QuoteData { Bid = 20.1 };
+        var row = new L1Quote { Symbol = "MSFT", Quote = data };
+        row.Quote = data;
+        var changes = new List<string>();
+        row.PropertyChanged += (_, e) => changes.Add(e.PropertyName);
+        data.Bid = 20.2;
+        Assert.Contains(nameof(L1Quote.Bid), changes);
+    }
+
     // The queries of the blotters and trails: the trader's accounts limit the own ones (in SQL quotes doubled, in
     // the predicate as they are), a firm filter is added to both, paged ones get a LIMIT, positions go through the
     // market-data provider with the locate summary inside, and a query without a fallback has none.
