@@ -24,7 +24,9 @@ public class OrdTypeConverter : IValueConverter
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        // Duplicate display names resolve to the first entry; a null value throws.
+        // Duplicate display names resolve to the first entry; a null value gives null.
+        if (value == null)
+            return null;
         var item = StaticData.Instance.CmbOrderTypes.FirstOrDefault(x => x.GetValueOrDefault<string>("Name") == value.ToString());
         if (item == null)
             return null;
