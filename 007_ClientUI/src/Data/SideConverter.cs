@@ -44,6 +44,8 @@ public class SideConverter : IValueConverter
     {
         // Fallback names such as "BUY" are not in CmbSides, so they convert back to null unless
         // the table also lists them.
+        if (value == null)
+            return null;
         var item = StaticData.Instance.CmbSides.FirstOrDefault(x => x.GetValueOrDefault<string>("Name") == value.ToString());
         if (item == null)
             return null;
