@@ -27,7 +27,9 @@ public class AccountConverter : IValueConverter
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
         // Reverse lookup by display name takes the first match, so duplicate names resolve to the
-        // earliest entry. A null value throws.
+        // earliest entry. A null value gives null.
+        if (value == null)
+            return null;
         var item = StaticData.Instance.CmbAccounts.FirstOrDefault(x => x.GetValueOrDefault<string>("Name") == value.ToString());
         if (item == null)
             return null;
