@@ -26,6 +26,8 @@ public class TIFConverter : IValueConverter
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
         // Name-to-code lookup takes the first match and gives null when nothing matches.
+        if (value == null)
+            return null;
         var item = StaticData.Instance.CmbTIF.FirstOrDefault(x => x.GetValueOrDefault<string>("Name") == value.ToString());
         if (item == null)
             return null;
