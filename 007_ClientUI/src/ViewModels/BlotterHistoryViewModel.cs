@@ -777,7 +777,7 @@ namespace Client.UI.ViewModels
                 : StaticData.Instance.CmbTimeZones[timeZone].GetValueOrDefault("TimeZoneInfo", TimeZoneInfo.Utc);
             // Grid expression that shifts stored UTC times into the chosen zone. An offset of -5
             // gives "AddHours([TransactTime], -5)".
-            TransactTimeExpression = $"AddHours([TransactTime], {timeZoneInformation.GetUtcOffset(DateTime.UtcNow).TotalHours})";
+            TransactTimeExpression = $"AddHours([TransactTime], {timeZoneInformation.GetUtcOffset(DateTime.UtcNow).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
         }
 
         private DateTime UpdateTransactTime(DateTime? transactTime)
