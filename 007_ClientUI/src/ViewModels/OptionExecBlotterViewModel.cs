@@ -194,7 +194,7 @@ namespace Client.UI.ViewModels
             // The offset is taken at the current UTC instant, so a daylight-saving change does not
             // take effect until the time zone setting is changed again. For example, an offset of
             // -4 gives "AddHours([TransactTime], -4)".
-            TransactTimeExpression = $"AddHours([TransactTime], {timeZoneInfo.GetUtcOffset(DateTime.UtcNow).TotalHours})";
+            TransactTimeExpression = $"AddHours([TransactTime], {timeZoneInfo.GetUtcOffset(DateTime.UtcNow).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
         }
 
         #endregion OnCreate
