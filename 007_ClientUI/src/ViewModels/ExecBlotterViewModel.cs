@@ -298,7 +298,7 @@ namespace Client.UI.ViewModels
             // The offset is taken for the current instant and fixed into the expression, so it
             // does not follow daylight saving changes until recomputed. For example, UTC-5 gives
             // "AddHours([TransactTime], -5)".
-            TransactTimeExpression = $"AddHours([TransactTime], {result.GetUtcOffset(DateTime.UtcNow).TotalHours})";
+            TransactTimeExpression = $"AddHours([TransactTime], {result.GetUtcOffset(DateTime.UtcNow).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
         }
 
         /// <summary>
