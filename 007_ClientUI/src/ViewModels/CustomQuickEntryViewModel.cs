@@ -1167,8 +1167,8 @@ namespace Client.UI.ViewModels
                 case "Symbol":
                     {
                         ETBHTBSymbol = "";
-                        // A literal "Symbol" is ignored. A null symbol throws here.
-                        if (OrderInfo!.Symbol.Equals("Symbol")) { break; }
+                        // A literal "Symbol" is ignored.
+                        if (OrderInfo!.Symbol == "Symbol") { break; }
                         // New symbols go to the front of the recent list and are not duplicated.
                         // The list is never trimmed.
                         if (!string.IsNullOrEmpty(OrderInfo.Symbol) && _recentSubscribedSymbolsList.FirstOrDefault(x => x.SymbolTitle == OrderInfo.Symbol!) == null)
