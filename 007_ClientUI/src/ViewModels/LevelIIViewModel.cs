@@ -354,7 +354,8 @@ namespace Client.UI.ViewModels
                 _symbolLookupService.GetMatchedSymbolsAsync(_symbolSearching)
                     .ContinueWith(tsk =>
                     {
-                        MruList = tsk.Result;
+                        if (tsk.IsCompletedSuccessfully)
+                            MruList = tsk.Result;
                         _isSearchInprogress = false;
                     }).ContinueWith(tsk =>
                     {
