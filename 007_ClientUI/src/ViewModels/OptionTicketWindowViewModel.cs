@@ -57,7 +57,7 @@ namespace Client.UI.ViewModels
             var fontSettings = Managers.Settings.Instance.OptionStockTicketSettings.WindowFontSettings as INotifyPropertyChanged;
             if (fontSettings != null)
             {
-                fontSettings.PropertyChanged += NotifyProperty_PropertyChanged;
+                PropertyChangedEventManager.AddHandler(fontSettings, NotifyProperty_PropertyChanged, string.Empty);
             }
             // A static event that holds this instance for the life of the application, since it is
             // never unsubscribed here.
