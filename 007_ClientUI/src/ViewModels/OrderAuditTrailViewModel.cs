@@ -158,8 +158,8 @@ namespace Client.UI.ViewModels
             // The offset is taken at the present moment, not at each row's time, so rows from the
             // other side of a daylight saving change are shifted by today's offset. For example,
             // an offset of -5 gives "AddHours([TransactTime], -5)".
-            TransactTimeExpression = $"AddHours([TransactTime], {tzi.GetUtcOffset(System.DateTime.UtcNow).TotalHours})";
-            ExpireTimeExpression = $"AddHours([ExpireTime], {tzi.GetUtcOffset(System.DateTime.UtcNow).TotalHours})";
+            TransactTimeExpression = $"AddHours([TransactTime], {tzi.GetUtcOffset(System.DateTime.UtcNow).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
+            ExpireTimeExpression = $"AddHours([ExpireTime], {tzi.GetUtcOffset(System.DateTime.UtcNow).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
         }
         public void Onload()
         {
