@@ -83,9 +83,9 @@ namespace Client.UI.ViewModels
             QuoteInfo.PropertyChanged += L1Quote_PropertyChanged;
 
             OrderInfo.PropertyChanged += OnOrderInfoPropertyChanged;
-            // The handler is attached to the shared settings instance and is not removed in
-            // Closing.
-            StockTicketSettings.PropertyChanged += OnStockTicketSettings_PropertyChanged;
+            // The handler is attached weakly to the shared settings instance, so it does not keep
+            // a closed ticket alive.
+            PropertyChangedEventManager.AddHandler(StockTicketSettings, OnStockTicketSettings_PropertyChanged, string.Empty);
             IsConfirmationMessageboxAllowed = StockTicketSettings.IsConfirmationMessageboxAllowed;
 
 
