@@ -145,8 +145,10 @@ namespace Client.UI.ViewModels
         public override ExpandoObject GetState()
         {
             dynamic state = base.GetState();
-            // Stored as null when no colour was ever picked or the source is not a PopupColorEdit.
-            state.SymbolLinkedColor = (ColorArgs?.Source as PopupColorEdit)?.Color;
+            // The colour picked this session; with no pick, the restored SavedSymbolLinkedColor, or
+            // null if none was restored.
+            state.SymbolLinkedColor = (ColorArgs?.Source as PopupColorEdit)?.Color
+                ?? (SavedSymbolLinkedColor != default(Color) ? SavedSymbolLinkedColor : (Color?)null);
             state.IsShowAdvancedOptions = IsShowAdvancedOptions;
             return state;
         }
