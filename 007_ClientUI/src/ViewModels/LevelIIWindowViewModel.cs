@@ -127,7 +127,8 @@ namespace Client.UI.ViewModels
         public override ExpandoObject GetState()
         {
             dynamic state = base.GetState();
-            state.SymbolLinkedColor = ((PopupColorEdit)ColorArgs?.Source)?.Color;
+            state.SymbolLinkedColor = ((PopupColorEdit)ColorArgs?.Source)?.Color
+                ?? (SavedSymbolLinkedColor != default(Color) ? SavedSymbolLinkedColor : (Color?)null);
             return state;
         }
 
