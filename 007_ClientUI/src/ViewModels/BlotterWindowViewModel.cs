@@ -60,9 +60,10 @@ namespace Client.UI.ViewModels
             // Records whether the filtered-records window is currently allowed, not the
             // IsAdminSavedState property.
             state.IsAdminSavedState         = PackageManager.Instance.CheckIsWindowAllowed("FilteredRecordsWindow");
-            // Only the colour picked through Change is saved; with no pick this is null and
-            // SavedSymbolLinkedColor is left alone on restore.
-            state.SymbolLinkedColor         = ((PopupColorEdit)ColorArgs?.Source)?.Color;
+            // The colour picked through Change is saved; with no pick, the restored
+            // SavedSymbolLinkedColor, or null if none was restored.
+            state.SymbolLinkedColor         = ((PopupColorEdit)ColorArgs?.Source)?.Color
+                                              ?? (SavedSymbolLinkedColor != default(Color) ? SavedSymbolLinkedColor : (Color?)null);
             
             return state;
         }
