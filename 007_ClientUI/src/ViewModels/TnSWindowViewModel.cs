@@ -36,8 +36,9 @@ namespace Client.UI.ViewModels
         {
             dynamic binding = base.GetState();
             // Only a change raised by a PopupColorEdit yields a colour; any other source, or no
-            // change since load, saves null.
-            binding.SymbolLinkedColor = this.ColorArgs?.Source is DevExpress.Xpf.Editors.PopupColorEdit ? (object)((DevExpress.Xpf.Editors.PopupColorEdit)this.ColorArgs.Source).Color : null;           
+            // change since load, saves the restored SavedSymbolLinkedColor, or null if none was
+            // restored.
+            binding.SymbolLinkedColor = this.ColorArgs?.Source is DevExpress.Xpf.Editors.PopupColorEdit ? (object)((DevExpress.Xpf.Editors.PopupColorEdit)this.ColorArgs.Source).Color : SavedSymbolLinkedColor != default(Color) ? SavedSymbolLinkedColor : null;           
             return binding;
         }
 
