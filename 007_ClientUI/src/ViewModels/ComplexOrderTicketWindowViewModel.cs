@@ -107,9 +107,10 @@ public class ComplexOrderTicketWindowViewModel : StateAwareViewModel, ISupportOp
     public override ExpandoObject GetState()
     {
         dynamic state = base.GetState();
-        // Stores the colour of the editor that raised the last change; it is null when no colour
-        // change has been made.
-        state.SymbolLinkedColor = ((PopupColorEdit)ColorArgs?.Source!)?.Color;
+        // Stores the colour of the editor that raised the last change; with no colour change, the
+        // restored SavedSymbolLinkedColor, or null if none was restored.
+        state.SymbolLinkedColor = ((PopupColorEdit)ColorArgs?.Source!)?.Color
+            ?? (SavedSymbolLinkedColor != default(Color) ? SavedSymbolLinkedColor : (Color?)null);
         state.IsShowStockLeg = IsShowStockLeg;
         return state;
     }
