@@ -94,9 +94,10 @@ namespace Client.UI.ViewModels
                 // hint if it moved on, so the list ends up matching the last text typed.
                 _symbolLookupService.GetMatchedSymbolsAsync(_symbolSearching).ContinueWith(tsk =>
                 {
-                    // tsk.Result rethrows if the lookup faulted. The second continuation then
-                    // never sees _isSearchInprogress reset, so no later search starts.
-                    MruList = tsk.Result;
+                    // A faulted lookup leaves MruList as it was; the flag is always cleared, so
+                    // later searches can start.
+                    if (tsk.IsCompletedSuccessfully)
+                        MruList = tsk.Result;
                     _isSearchInprogress = false;
                 }).ContinueWith(tsk =>
                 {
