@@ -127,12 +127,12 @@ namespace Client.UI.ViewModels
                 _isSearchInprogress = true;
                 _symbolSearching = _lastSymbolHint;
 
-                // Continuations run on a pool thread, so MruList is assigned off the UI thread. If
-                // the lookup faults, tsk.Result throws in the first continuation,
-                // _isSearchInprogress stays true and no later search starts.
+                // Continuations run on a pool thread, so MruList is assigned off the UI thread. A
+                // faulted lookup leaves MruList as it was, and _isSearchInprogress is still cleared.
                 _symbolLookupService.GetMatchedSymbolsAsync(_symbolSearching).ContinueWith(tsk =>
                 {
-                    MruList = tsk.Result;
+                    if (tsk.IsCompletedSuccessfully)
+                        MruList = tsk.Result;
                     _isSearchInprogress = false;
                 }).ContinueWith(tsk =>
                 {
