@@ -144,9 +144,9 @@ namespace Client.UI.ViewModels
                 _symbolSearching = _lastSymbolHint;
                 _symbolLookupService.GetMatchedSymbolsAsync(_symbolSearching).ContinueWith(tsk =>
                 {
-                    // This runs off the UI thread, and if the lookup faults, reading Result throws
-                    // here.
-                    MruList = tsk.Result;
+                    // This runs off the UI thread; a faulted lookup leaves MruList as it was.
+                    if (tsk.IsCompletedSuccessfully)
+                        MruList = tsk.Result;
                     _isSearchInprogress = false;
                 }).ContinueWith(tsk =>
                 {
