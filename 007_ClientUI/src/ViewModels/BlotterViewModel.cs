@@ -606,8 +606,8 @@ namespace Client.UI.ViewModels
             // The offset is taken once from the current instant. A later daylight-saving change is
             // not picked up until the time-zone setting changes again. For example, an offset of
             // -5 gives AddHours([TransactTime], -5).
-            TransactTimeExpression = $"AddHours([TransactTime], {timezone.GetUtcOffset(DateTime.UtcNow).TotalHours})";
-            ExpireTimeExpression = $"AddHours([ExpireTime], {timezone.GetUtcOffset(DateTime.UtcNow).TotalHours})";
+            TransactTimeExpression = $"AddHours([TransactTime], {timezone.GetUtcOffset(DateTime.UtcNow).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
+            ExpireTimeExpression = $"AddHours([ExpireTime], {timezone.GetUtcOffset(DateTime.UtcNow).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
         }
         //Message box that opens when a rejected status message is received
         private void ShowNonModalMessag(Order order)
