@@ -439,7 +439,7 @@ namespace Client.UI.ViewModels
             // The offset is taken once from the current instant, so a daylight-saving change is
             // not applied until the zone setting changes. For example, at UTC-4 this yields
             // AddHours([TransactTime], -4).
-            TransactTimeExpression = $"AddHours([TransactTime], {timeZone.GetUtcOffset(DateTime.UtcNow).TotalHours})";
+            TransactTimeExpression = $"AddHours([TransactTime], {timeZone.GetUtcOffset(DateTime.UtcNow).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
         }
 
         public virtual object ParentViewModel { get; set; }
