@@ -257,7 +257,8 @@ namespace Client.Providers.DataProviders
 
                                                     }).Subscribe(queryFilter).DisposeWith(compositeDisposableContainer);
 
-                });
+                },
+                ex => this._logger.Error(ex, "{Class} : {Method}, ProviderID: {ProviderID} - Symbol lookup failed for {reqQuery}.", "MktL1Provider", "GetData", this.ProviderID, reqQuery));
 
             return queryFilter;
         }
