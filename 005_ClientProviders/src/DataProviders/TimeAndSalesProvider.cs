@@ -192,7 +192,8 @@ namespace Client.Providers.DataProviders
                                     }).Do(state => postChanges.OnNext(state))
                                     .Subscribe()
                                     .DisposeWith(queryDisposable[reqQuery]);
-                            })
+                            },
+                            ex => _logger.Error(ex, "{Class} : {Method}, ProviderID: {ProviderID} - Symbol lookup failed for {reqQuery}.", nameof(TimeAndSalesProvider), nameof(GetData), ProviderID, reqQuery))
                             .DisposeWith(queryDisposable[reqQuery]);
 
             return observableData;
