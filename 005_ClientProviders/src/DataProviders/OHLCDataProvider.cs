@@ -196,7 +196,8 @@ namespace Client.Providers.DataProviders
                         )
                         .Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, ProviderID: {ProviderID} - Error in subscription stream.", nameof(OHLCDataProvider), nameof(GetData), ProviderID))
                         .DisposeWith(disposables);
-                }
+                },
+                ex => _logger.Error(ex, "{Class} : {Method}, ProviderID: {ProviderID} - Symbol lookup failed for {reqQuery}.", nameof(OHLCDataProvider), nameof(GetData), ProviderID, reqQuery)
                 )
                 .DisposeWith(disposables);
 
