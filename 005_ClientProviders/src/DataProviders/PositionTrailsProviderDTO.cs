@@ -145,10 +145,8 @@ namespace Client.Providers.DataProviders
                                 switch (positionTrail.EventType)
                                 {
                                     case EventType.CompleteData:
-                                        // Keyed by the untrimmed ID while Delete removes by the
-                                        // trimmed ID; they only match when the ID has no surrounding
-                                        // spaces.
-                                        cache.AddOrUpdate(positionTrail, positionTrail.ID);
+                                        // Keyed by the trimmed ID, as Delete removes by it.
+                                        cache.AddOrUpdate(positionTrail, positionTrail.ID.Trim());
                                         break;
                                     case EventType.ILEvent:
                                         // Clears everything once per ILEvent item, like the
@@ -156,10 +154,10 @@ namespace Client.Providers.DataProviders
                                         cache.Clear();
                                         break;
                                     case EventType.Update:
-                                        cache.AddOrUpdate(positionTrail, positionTrail.ID);
+                                        cache.AddOrUpdate(positionTrail, positionTrail.ID.Trim());
                                         break;
                                     case EventType.Insert:
-                                        cache.AddOrUpdate(positionTrail, positionTrail.ID);
+                                        cache.AddOrUpdate(positionTrail, positionTrail.ID.Trim());
                                         break;
                                     case EventType.Delete:
                                         cache.Remove(positionTrail.ID.Trim());
