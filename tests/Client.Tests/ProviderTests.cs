@@ -407,6 +407,23 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
     private static ExpandoObject JsonQuery(string cache, int requestType) =>
         ProviderServers.Fields(("QueryKey", "u1_B1_" + cache), ("Query", "select"), ("Cache", cache), ("RequestType", requestType));
 
+    // The server ends a query two order windows share: it is dropped for both, and the next window gets a new one.
+    [Fact]
+    public void A_query_the_server_ends_is_dropped_for_every_window_that_shares_it()
+    {
+        var orders = Provider<IStreamableDataProvider>("Orders");
+        var first = orders.GetData<IObservableCache<Order, string>>(JsonQuery("OrderBook", 2));
+        orders.GetData<IObservableCache<Order, string>>(JsonQuery("OrderBook", 2));
+        var ended = false;
+        using var watch = first.Connect().Subscribe(changes => { }, () => ended = true);
+
+        PublishUntil(() => servers.Json.Publish(ProviderServers.JsonMessage("u1_B1_OrderBook", 2, new { ID = "o1", Symbol = "IBM" }), "u1_B1_OrderBook"), () => first.Count == 1);
+
+        servers.Json.Publish(ProviderServers.Fields(("QueryKey", "u1_B1_OrderBook"), ("SeekInfo", 3L), ("Data", new { EventType = 9, EventData = Array.Empty<object>() })), "u1_B1_OrderBook");
+        Eventually(() => ended);
+        Assert.NotSame(first, orders.GetData<IObservableCache<Order, string>>(JsonQuery("OrderBook", 2)));
+    }
+
     [Fact]
     public void Static_data_etb_htb_and_buying_power_rows_are_keyed_by_id()
     {
