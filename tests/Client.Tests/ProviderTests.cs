@@ -424,6 +424,18 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
         Assert.NotSame(first, orders.GetData<IObservableCache<Order, string>>(JsonQuery("OrderBook", 2)));
     }
 
+    // A position the server's next snapshot no longer holds leaves the positions window.
+    [Fact]
+    public void A_position_the_server_drops_leaves_the_positions_window()
+    {
+        var positions = Provider<IStreamableDataProvider>("PositionsWithMktData").GetData<IObservableCache<PositionWithMKTData, string>>(ProviderServers.Fields(("QueryObject", JsonQuery("OpenPositions", 2)),
+            ("LocateCache", ProviderServers.Fields(("Provider", "StaticData"), ("QueryObject", JsonQuery("NoLocates", 1)))), ("MarketDataAggrements", Permissions)));
+
+        PublishUntil(() => servers.Json.Publish(ProviderServers.JsonMessage("u1_B1_OpenPositions", 2, new { ID = "p1", BoothID = "B1", Symbol = "IBM", Account = "A1" }), "u1_B1_OpenPositions"),
+            () => positions.Count == 1);
+        PublishUntil(() => servers.Json.Publish(ProviderServers.JsonMessage("u1_B1_OpenPositions", 3), "u1_B1_OpenPositions"), () => positions.Count == 0);
+    }
+
     [Fact]
     public void Static_data_etb_htb_and_buying_power_rows_are_keyed_by_id()
     {
