@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Dynamic;
 using System.Linq;
+using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -36,6 +37,8 @@ namespace Client.Providers.DataProviders
         private Dictionary<string, int> subscriberCounter = new Dictionary<string, int>();
         private Dictionary<string, CompositeDisposable> queryDisposable = new Dictionary<string, CompositeDisposable>();
         private IStreamableDataProvider<ExpandoObject> dataProvider;
+        // Locate changes reach the joins on this thread, not under the locate cache's lock.
+        private readonly EventLoopScheduler locateScheduler = new EventLoopScheduler();
         private readonly BehaviorSubject<EndPointState> connectionState = new BehaviorSubject<EndPointState>(EndPointState.Disconnected);
 
         public string ProviderID => "PositionsWithMktData";
@@ -111,6 +114,7 @@ namespace Client.Providers.DataProviders
                 var locateCache = requestInfo.GetValue<ExpandoObject>("LocateCache");
                 var locateCacheProvider = GlobalProvider.Instance.GetProvider<IStreamableDataProvider>(locateCache.GetValue<string>("Provider"))
                                           .GetData<IObservableCache<ExpandoObject, string>>(locateCache.GetValue<ExpandoObject>("QueryObject"));
+                var locates = locateCacheProvider.Connect().ObserveOn(locateScheduler);
 
                 // Each upstream position is left-joined to the locate cache three times, keyed on
                 // "BoothID-Symbol-Account", then the same key with "-LONG", then with "-SHORT". A
@@ -119,7 +123,7 @@ namespace Client.Providers.DataProviders
                 dataProvider?.GetData<IObservableCache<Position, string>>(((IDictionary<string, object>)requestInfo)["QueryObject"] as ExpandoObject)
                                                .Connect()
                                                .LeftJoin(
-                               locateCacheProvider.Connect(),
+                               locates,
                                x => $"{((IDictionary<string, object>)x).GetValueOrDefault("BoothID", null)}-{((IDictionary<string, object>)x).GetValueOrDefault("Symbol", null)}-{((IDictionary<string, object>)x).GetValueOrDefault("Account", null)}",
                                (x, x1) => new
                                {
@@ -127,7 +131,7 @@ namespace Client.Providers.DataProviders
                                    locate = x1
                                })
                                .LeftJoin(
-                                 locateCacheProvider.Connect(),
+                                 locates,
                                  x => $"{((IDictionary<string, object>)x).GetValueOrDefault("BoothID", null)}-{((IDictionary<string, object>)x).GetValueOrDefault("Symbol", null)}-{((IDictionary<string, object>)x).GetValueOrDefault("Account", null)}-LONG",
                                  (x, x1) => new
                                  {
@@ -135,7 +139,7 @@ namespace Client.Providers.DataProviders
                                      locate = x.locate.HasValue ? x.locate : x1
                                  })
                                  .LeftJoin(
-                                 locateCacheProvider.Connect(),
+                                 locates,
                                x => $"{((IDictionary<string, object>)x).GetValueOrDefault("BoothID", null)}-{((IDictionary<string, object>)x).GetValueOrDefault("Symbol", null)}-{((IDictionary<string, object>)x).GetValueOrDefault("Account", null)}-SHORT",
                                (x, x1) => new
                                {
