@@ -407,6 +407,35 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
     private static ExpandoObject JsonQuery(string cache, int requestType) =>
         ProviderServers.Fields(("QueryKey", "u1_B1_" + cache), ("Query", "select"), ("Cache", cache), ("RequestType", requestType));
 
+    // The server ends a query two order windows share: it is dropped for both, and the next window gets a new one.
+    [Fact]
+    public void A_query_the_server_ends_is_dropped_for_every_window_that_shares_it()
+    {
+        var orders = Provider<IStreamableDataProvider>("Orders");
+        var first = orders.GetData<IObservableCache<Order, string>>(JsonQuery("OrderBook", 2));
+        orders.GetData<IObservableCache<Order, string>>(JsonQuery("OrderBook", 2));
+        var ended = false;
+        using var watch = first.Connect().Subscribe(changes => { }, () => ended = true);
+
+        PublishUntil(() => servers.Json.Publish(ProviderServers.JsonMessage("u1_B1_OrderBook", 2, new { ID = "o1", Symbol = "IBM" }), "u1_B1_OrderBook"), () => first.Count == 1);
+
+        servers.Json.Publish(ProviderServers.Fields(("QueryKey", "u1_B1_OrderBook"), ("SeekInfo", 3L), ("Data", new { EventType = 9, EventData = Array.Empty<object>() })), "u1_B1_OrderBook");
+        Eventually(() => ended);
+        Assert.NotSame(first, orders.GetData<IObservableCache<Order, string>>(JsonQuery("OrderBook", 2)));
+    }
+
+    // A position the server's next snapshot no longer holds leaves the positions window.
+    [Fact]
+    public void A_position_the_server_drops_leaves_the_positions_window()
+    {
+        var positions = Provider<IStreamableDataProvider>("PositionsWithMktData").GetData<IObservableCache<PositionWithMKTData, string>>(ProviderServers.Fields(("QueryObject", JsonQuery("OpenPositions", 2)),
+            ("LocateCache", ProviderServers.Fields(("Provider", "StaticData"), ("QueryObject", JsonQuery("NoLocates", 1)))), ("MarketDataAggrements", Permissions)));
+
+        PublishUntil(() => servers.Json.Publish(ProviderServers.JsonMessage("u1_B1_OpenPositions", 2, new { ID = "p1", BoothID = "B1", Symbol = "IBM", Account = "A1" }), "u1_B1_OpenPositions"),
+            () => positions.Count == 1);
+        PublishUntil(() => servers.Json.Publish(ProviderServers.JsonMessage("u1_B1_OpenPositions", 3), "u1_B1_OpenPositions"), () => positions.Count == 0);
+    }
+
     [Fact]
     public void Static_data_etb_htb_and_buying_power_rows_are_keyed_by_id()
     {

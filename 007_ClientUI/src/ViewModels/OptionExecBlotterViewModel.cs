@@ -194,7 +194,7 @@ namespace Client.UI.ViewModels
             // The offset is taken at the current UTC instant, so a daylight-saving change does not
             // take effect until the time zone setting is changed again. For example, an offset of
             // -4 gives "AddHours([TransactTime], -4)".
-            TransactTimeExpression = $"AddHours([TransactTime], {timeZoneInfo.GetUtcOffset(DateTime.UtcNow).TotalHours})";
+            TransactTimeExpression = $"AddHours([TransactTime], {timeZoneInfo.GetUtcOffset(DateTime.UtcNow).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
         }
 
         #endregion OnCreate
@@ -383,7 +383,7 @@ namespace Client.UI.ViewModels
             {
                 // An unfiltered query is already active here, so only the input fields are reset
                 // and no resubscription happens.
-                if (_queryRequest.QueryType == (int)QueryType.PaginationFilterOptionExecutions)
+                if (_queryRequest.QueryType != (int)QueryType.PaginationFilterOptionExecutions)
                 {
                     ClearFilterFields();
                     return;

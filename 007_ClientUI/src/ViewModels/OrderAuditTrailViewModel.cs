@@ -158,8 +158,8 @@ namespace Client.UI.ViewModels
             // The offset is taken at the present moment, not at each row's time, so rows from the
             // other side of a daylight saving change are shifted by today's offset. For example,
             // an offset of -5 gives "AddHours([TransactTime], -5)".
-            TransactTimeExpression = $"AddHours([TransactTime], {tzi.GetUtcOffset(System.DateTime.UtcNow).TotalHours})";
-            ExpireTimeExpression = $"AddHours([ExpireTime], {tzi.GetUtcOffset(System.DateTime.UtcNow).TotalHours})";
+            TransactTimeExpression = $"AddHours([TransactTime], {tzi.GetUtcOffset(System.DateTime.UtcNow).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
+            ExpireTimeExpression = $"AddHours([ExpireTime], {tzi.GetUtcOffset(System.DateTime.UtcNow).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
         }
         public void Onload()
         {
@@ -221,13 +221,13 @@ namespace Client.UI.ViewModels
                 this._logger.Error("{Class} : {Method}, Error = {Error}", nameof(OrderAuditTrailViewModel), nameof(OnParameterChanged), ex.Message);
             }
         }
-        private void SetHistoricalOrderData()
+        private async void SetHistoricalOrderData()
         {
             try
             {
-                // This blocks the calling thread until the archive call finishes; a failure
-                // arrives wrapped in an AggregateException and is caught below.
-                var auditTrailData = this.GetOrderAuditTrail().Result;   
+                // This awaits the archive call without blocking the calling thread; a failure
+                // is caught below.
+                var auditTrailData = await this.GetOrderAuditTrail();   
                 Dispatcher.CurrentDispatcher.Invoke(new Action(() =>
                 {
                     // A value of 2 marks the historical load as done for the view; 0 in the catch

@@ -144,9 +144,9 @@ namespace Client.UI.ViewModels
                 _symbolSearching = _lastSymbolHint;
                 _symbolLookupService.GetMatchedSymbolsAsync(_symbolSearching).ContinueWith(tsk =>
                 {
-                    // This runs off the UI thread, and if the lookup faults, reading Result throws
-                    // here.
-                    MruList = tsk.Result;
+                    // This runs off the UI thread; a faulted lookup leaves MruList as it was.
+                    if (tsk.IsCompletedSuccessfully)
+                        MruList = tsk.Result;
                     _isSearchInprogress = false;
                 }).ContinueWith(tsk =>
                 {
@@ -439,7 +439,7 @@ namespace Client.UI.ViewModels
             // The offset is taken once from the current instant, so a daylight-saving change is
             // not applied until the zone setting changes. For example, at UTC-4 this yields
             // AddHours([TransactTime], -4).
-            TransactTimeExpression = $"AddHours([TransactTime], {timeZone.GetUtcOffset(DateTime.UtcNow).TotalHours})";
+            TransactTimeExpression = $"AddHours([TransactTime], {timeZone.GetUtcOffset(DateTime.UtcNow).TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
         }
 
         public virtual object ParentViewModel { get; set; }
