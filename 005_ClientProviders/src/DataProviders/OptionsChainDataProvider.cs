@@ -1,5 +1,6 @@
 #nullable enable 
 using Client.Communication.Interfaces;
+using Client.Global.Enums;
 using Client.Global.Extensions;
 using Client.MktLibBO;
 using Client.MktLibBO.BusinessObjects;
@@ -94,7 +95,7 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
         // send a request for the same key.
         var queryResponse = endPointQuery1.Send(new()
 		{
-			{ 4, $"{requestType};{symbol};{exchange};{string.Join("~", permissions)};" }
+			{ (uint)MessageKeys.QUERY_KEY, $"{requestType};{symbol};{exchange};{string.Join("~", permissions)};" }
 		});
 		_ = queryResponse.SubscribeOn(scheduler).
 				Scan(new ChangeAwareCache<OptionChainData, string>(),
@@ -111,7 +112,7 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
 						  // Only a string value under key 2509 counts as a topic reply; the
 						  // fallback pair has a null value, so a missing key takes the else
 						  // branch.
-						  if (symbolQueryResponse.FirstOrDefault(x => x.Key == 2509, new KeyValuePair<uint, object>(1, null!)) is KeyValuePair<uint, object>
+						  if (symbolQueryResponse.FirstOrDefault(x => x.Key == (uint)FlexBufferProtocolField.TopicQuery, new KeyValuePair<uint, object>(1, null!)) is KeyValuePair<uint, object>
 							  {
 								  Value: string reqTopicQuery
 							  })

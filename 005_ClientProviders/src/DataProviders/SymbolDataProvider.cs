@@ -94,7 +94,7 @@ namespace Client.Providers.DataProviders
 
             // The request travels under key 4 as "type;symbol;exchange;perm1~perm2;". For example,
             // "Q;ABC;X;p1~p2;".
-            endPointQuery.Send(new Dictionary<UInt32, string>() { { 4, requestType + ";" + symbol + ";" + exch + ";" + string.Join('~', permissions) + ";" } })
+            endPointQuery.Send(new Dictionary<UInt32, string>() { { (UInt32)MessageKeys.QUERY_KEY, requestType + ";" + symbol + ";" + exch + ";" + string.Join('~', permissions) + ";" } })
                          .ObserveOn(scheduler)
                          .Scan(
                               new ChangeAwareList<SymbolData>(-1),
