@@ -17,6 +17,7 @@ using Client.Providers.Interfaces;
 using Client.Providers.Utilities;
 using DynamicData;
 using NLog;
+using static Client.MktLibBO.BusinessObjects.MktLibCommAndBOEnums;
 
 namespace Client.Providers.DataProviders
 {
@@ -204,7 +205,7 @@ namespace Client.Providers.DataProviders
                     }
                     // Key 1 with the symbol subscribes to the quote feed. Teardown sends key 3
                     // with the same symbol to stop it.
-                    this.endPoint.Send(new Dictionary<uint, string>() { { 1, symbolData.Symbol } })
+                    this.endPoint.Send(new Dictionary<uint, string>() { { (uint)CFERequestCommand.GetL1Quote, symbolData.Symbol } })
                                                 .SubscribeOn(this.scheduler)
                                                 .Scan(exState, (state, latest) =>
                                                 {
@@ -234,7 +235,7 @@ namespace Client.Providers.DataProviders
 
                                         }).Subscribe(queryFilter).DisposeWith(compositeDisposableContainer);
                     // Request for TradeAnalysis
-                    this.endPoint.Send(new Dictionary<uint, string>() { { 1, symbolData.Symbol + "-TA" } })
+                    this.endPoint.Send(new Dictionary<uint, string>() { { (uint)CFERequestCommand.GetL1Quote, symbolData.Symbol + "-TA" } })
                                                     .SubscribeOn(this.scheduler)
                                                     .Scan(exState, (state, latest) =>
                                                     {
@@ -441,9 +442,9 @@ namespace Client.Providers.DataProviders
                             {
                                 // Key 3 stops both server feeds that GetData opened for this
                                 // symbol.
-                                this.endPoint.Send(new Dictionary<uint, string>() { { 3, symbolData.Symbol } });
+                                this.endPoint.Send(new Dictionary<uint, string>() { { (uint)CFERequestCommand.StopL1Quote, symbolData.Symbol } });
                                 // Trade analysis
-                                this.endPoint.Send(new Dictionary<uint, string>() { { 3, symbolData.Symbol + "-TA"} });
+                                this.endPoint.Send(new Dictionary<uint, string>() { { (uint)CFERequestCommand.StopL1Quote, symbolData.Symbol + "-TA"} });
                             }
 
                             var subject = this.query[reqQuery];
