@@ -903,22 +903,22 @@ namespace Client.UI
             // Field keys are the numbers 1 to 4: reply type, operation, message and extra params.
             // A missing field falls back to NONE, and a missing message falls back to the whole
             // raw reply.
-            if (getField(keyValuePairs, 1, ref stValue))
+            if (getField(keyValuePairs, (int)ENServerReplyFields.SERVER_REPLY_TYPE, ref stValue))
                 svReply.ReplyType = (ENServerReplyType)Convert.ToInt32(stValue);
             else
                 svReply.ReplyType = ENServerReplyType.SERVER_REPLY_NONE;
 
-            if (getField(keyValuePairs, 2, ref stValue))
+            if (getField(keyValuePairs, (int)ENServerReplyFields.SERVER_REPLY_ON_OPERATION, ref stValue))
                 svReply.Operation = (ENServerReplyOperations)Convert.ToInt32(stValue);
             else
                 svReply.Operation = ENServerReplyOperations.OPERATION_NONE;
 
-            if (getField(keyValuePairs, 3, ref stValue))
+            if (getField(keyValuePairs, (int)ENServerReplyFields.SERVER_REPLY_MESSAGE, ref stValue))
                 svReply.Message = stValue;
             else
                 svReply.Message = stResponse;
 
-            if (getField(keyValuePairs, 4, ref stValue))
+            if (getField(keyValuePairs, (int)ENServerReplyFields.SERVER_REPLY_EXTRA_PARAMS, ref stValue))
             {
                 svReply.ExtraParamsAvailable = true;
                 svReply.ExtraParams = stValue;
