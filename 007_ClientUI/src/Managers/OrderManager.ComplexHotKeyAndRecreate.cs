@@ -45,11 +45,8 @@ namespace Client.UI.Managers
 
                             if (commandInfo.Args.Length >= 4)
                             {
-                                object obj = commandInfo.Args[3];
-
-                                if (obj is bool)
+                                if (commandInfo.Args[3] is bool temp)
                                 {
-                                    bool temp = (bool)obj;
                                     isEnforced = temp;
                                 }
                             }
@@ -218,12 +215,8 @@ namespace Client.UI.Managers
                 // Non-bool values are ignored.
                 if (commandInfo.Args.Length >= 5)
                 {
-                    object obj = commandInfo.Args[4];
-
-                    if (obj is bool)
+                    if (commandInfo.Args[4] is bool temp)
                     {
-                        bool temp = (bool)obj;
-
                         if (!temp)
                         {
                             return OrderManagerResponse.OrderNotAllowed;
@@ -233,12 +226,8 @@ namespace Client.UI.Managers
 
                 if (commandInfo.Args.Length >= 6)
                 {
-                    object tempPermObj = commandInfo.Args[5];
-
-                    if (tempPermObj is bool)
+                    if (commandInfo.Args[5] is bool temp)
                     {
-                        bool temp = (bool)tempPermObj;
-
                         if (!temp)
                         {
                             return OrderManagerResponse.OrderNotAllowed;
@@ -273,11 +262,8 @@ namespace Client.UI.Managers
 
                         if (commandInfo.Args.Length >= 3)
                         {
-                            object obj = commandInfo.Args[2];
-
-                            if (obj is bool)
+                            if (commandInfo.Args[2] is bool temp)
                             {
-                                bool temp = (bool)obj;
                                 bAllowLocate = temp;
                             }
                         }
@@ -327,12 +313,8 @@ namespace Client.UI.Managers
                 // A bool false in Args[4] blocks the whole batch before any order is examined.
                 if (commandInfo.Args.Length >= 5)
                 {
-                    object obj = commandInfo.Args[4];
-
-                    if (obj is bool)
+                    if (commandInfo.Args[4] is bool temp)
                     {
-                        bool temp = (bool)obj;
-
                         if (!temp)
                         {
                             return OrderManagerResponse.OrderNotAllowed;
@@ -425,11 +407,8 @@ namespace Client.UI.Managers
                                 // values for every item in the selection.
                                 if (commandInfo.Args.Length >= 3)
                                 {
-                                    object obj2 = commandInfo.Args[2];
-
-                                    if (obj2 is bool)
+                                    if (commandInfo.Args[2] is bool temp)
                                     {
-                                        bool temp = (bool)obj2;
                                         isEnforced = temp;
                                     }
                                 }

@@ -54,10 +54,9 @@ namespace Client.UI.Managers
                             // The stop price is read only when Args[4] is a bool, so a non-bool
                             // there leaves both stop values at their defaults even if Args[5] is
                             // present.
-                            if (commandInfo.Args[4] is bool)
+                            if (commandInfo.Args[4] is bool isStopPriceEnable)
                             {
-                                if (commandInfo.Args[4] is bool isStopPriceEnable)
-                                    bStopPriceEnable = isStopPriceEnable;
+                                bStopPriceEnable = isStopPriceEnable;
                                 // Convert.ToDecimal throws on a non-numeric Args[5], and that
                                 // exception is not caught here.
                                 dStopPrice = Convert.ToDecimal(commandInfo.Args[5]);

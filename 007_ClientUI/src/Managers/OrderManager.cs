@@ -113,12 +113,8 @@ namespace Client.UI.Managers
                         // value of the wrong type leaves its default.
                         if (commandInfo.Args.Length >= 3)
                         {
-                            var arg3 = commandInfo.Args[2];
-
-                            if (arg3 is bool)
+                            if (commandInfo.Args[2] is bool popup)
                             {
-                                var popup = (bool)arg3;
-
                                 okPopup = popup;
                             }
                         }
@@ -138,12 +134,8 @@ namespace Client.UI.Managers
                         // below.
                         if (commandInfo.Args.Length >= 8)
                         {
-                            var arg7 = commandInfo.Args[7];
-
-                            if (arg7 is bool)
+                            if (commandInfo.Args[7] is bool isCRD)
                             {
-                                var isCRD = (bool)arg7;
-
                                 _isCRD = isCRD;
                             }
                         }
@@ -153,16 +145,12 @@ namespace Client.UI.Managers
                         // equityBalance stays 0.
                         if (commandInfo.Args.Length >= 7)
                         {
-                            object arg5 = commandInfo.Args[5];
-
-                            if (arg5 is bool)
+                            if (commandInfo.Args[5] is bool bUsedAmount)
                             {
-                                bool bUsedAmount = (bool)arg5;
-                                object args6 = commandInfo.Args[6];
-                                if (args6 is decimal)
+                                if (commandInfo.Args[6] is decimal balance)
                                 {
                                     equityHedge = bUsedAmount;
-                                    equityBalance = (decimal)args6;
+                                    equityBalance = balance;
                                 }
                             }
                         }
