@@ -153,9 +153,7 @@ namespace Client.UI.Managers
                                             // OrderNotAllowed even though the order was sent.
                                             if (containsFatFingerDataInLegData && commandInfo.Args.Length >= 7 && (errorResponse.Operation == ENServerReplyOperations.OPERATION_LOCATE || errorResponse.Operation == ENServerReplyOperations.OPERATION_LOCATE_QUOTE || errorResponse.Operation == ENServerReplyOperations.OPERATION_ETB_VALIDATION))
                                             {
-                                                object tempLocateAllowedObj = commandInfo.Args[6];
-
-                                                if (tempLocateAllowedObj is bool tempLocateAllowed)
+                                                if (commandInfo.Args[6] is bool tempLocateAllowed)
                                                 {
                                                     if (!tempLocateAllowed)
                                                     {
@@ -324,11 +322,9 @@ namespace Client.UI.Managers
 
                 if (commandInfo.Args.Length >= 6)
                 {
-                    object tempPermObj = commandInfo.Args[5];
-
                     // A bool true in Args[5] stops the batch and returns NotDefine. Nothing is
                     // recreated.
-                    if (tempPermObj is bool temp)
+                    if (commandInfo.Args[5] is bool temp)
                     {
                         if (temp)
                         {
@@ -339,9 +335,7 @@ namespace Client.UI.Managers
 
                 if (commandInfo.Args.Length >= 7)
                 {
-                    object tempLocateAllowedObj = commandInfo.Args[6];
-
-                    if (tempLocateAllowedObj is bool tempLocateAllowed)
+                    if (commandInfo.Args[6] is bool tempLocateAllowed)
                     {
                         bAllowLocate = tempLocateAllowed;
                     }
