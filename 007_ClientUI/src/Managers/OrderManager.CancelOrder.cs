@@ -56,9 +56,9 @@ namespace Client.UI.Managers
                         {
                             var isConfirmationRequired = true;
 
-                            if (commandInfo.Args.Length >= 3 && commandInfo.Args[2] is bool isConfirmationRequired1)
+                            if (commandInfo.Args.Length >= 3 && commandInfo.Args[2] is bool isConfirmationRequiredArg)
                             {
-                                isConfirmationRequired = isConfirmationRequired1;
+                                isConfirmationRequired = isConfirmationRequiredArg;
                             }
 
                             // Orders that fail the manual cancel predicate are dropped here,
@@ -162,9 +162,9 @@ namespace Client.UI.Managers
                     {
                         var isConfirmationRequired = true;
 
-                        if (commandInfo.Args.Length >= 3 && commandInfo.Args[2] is bool isConfirmationRequired1)
+                        if (commandInfo.Args.Length >= 3 && commandInfo.Args[2] is bool isConfirmationRequiredArg)
                         {
-                            isConfirmationRequired = isConfirmationRequired1;
+                            isConfirmationRequired = isConfirmationRequiredArg;
                         }
 
                         string msg = "";

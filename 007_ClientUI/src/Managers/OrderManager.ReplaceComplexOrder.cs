@@ -42,9 +42,9 @@ namespace Client.UI.Managers
                             {
                                 // Only a bool overrides the default; any other value in Args[3]
                                 // leaves confirmation on.
-                                if (commandInfo.Args[3] is bool false1)
+                                if (commandInfo.Args[3] is bool showConfirmationArg)
                                 {
-                                    showConfirmation = false1;
+                                    showConfirmation = showConfirmationArg;
                                 }
                             }
                             if (commandInfo.Args.Length >= 5)
