@@ -27,7 +27,7 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
     public OptionsChainDataProvider() { }
 
     #region State
-    ICommunicationEndPoint<Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>> endPointQuery1 = null!;
+    ICommunicationEndPoint<Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>> endPointQuery = null!;
     private readonly EventLoopScheduler scheduler = new();
     private Dictionary<string, IObservableCache<OptionChainData, string>> query = [];
     #endregion
@@ -93,7 +93,7 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
 
         // The send runs outside the lock, so two callers that both pass the check above can each
         // send a request for the same key.
-        var queryResponse = endPointQuery1.Send(new()
+        var queryResponse = endPointQuery.Send(new()
 		{
 			{ (uint)MessageKeys.QUERY_KEY, $"{requestType};{symbol};{exchange};{string.Join("~", permissions)};" }
 		});
@@ -118,7 +118,7 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
 							  })
 						  {
 							  _logger.Info("{Class} : {Method}, ProviderID: {ProviderID} - Response Recieved: {reqTopicQuery}.", nameof(OptionsChainDataProvider), nameof(GetData), ProviderID, reqTopicQuery);
-							  var endPointTopicQuery = endPointQuery1.Send(new()
+							  var endPointTopicQuery = endPointQuery.Send(new()
 							  {
 								  { 2, reqTopicQuery }
 							  });
@@ -170,8 +170,8 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
     public bool Initialize(IReadOnlyEndPointManager endPointManager)
     {
         // Initialize must succeed before GetData, because the endpoint field starts as null.
-        endPointQuery1 = endPointManager.GetEndPoint("MktQueryEndPointMsgPack") as ICommunicationEndPoint<Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>>;
-        if (endPointQuery1 is null)
+        endPointQuery = endPointManager.GetEndPoint("MktQueryEndPointMsgPack") as ICommunicationEndPoint<Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>>;
+        if (endPointQuery is null)
         {
             _logger.Error("{Class} : {Method}, MktQueryEndPointMsgPack is null.", nameof(OptionsChainDataProvider), nameof(Initialize));
             return false;
