@@ -46,7 +46,6 @@ public class AskBidLastTickerColorConverter : IValueConverter, IMultiValueConver
             var d = values[0];
             if (d is double)
             {
-                var val = (double)d;
                 var up = values[1];
                 if (up is bool)
                 {
