@@ -1,5 +1,6 @@
 #nullable enable 
 using Client.Communication.Interfaces;
+using Client.Global.Enums;
 using Client.Global.Extensions;
 using Client.MktLibBO;
 using Client.MktLibBO.BusinessObjects;
@@ -26,7 +27,7 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
     public OptionsChainDataProvider() { }
 
     #region State
-    ICommunicationEndPoint<Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>> endPointQuery1 = null!;
+    ICommunicationEndPoint<Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>> endPointQuery = null!;
     private readonly EventLoopScheduler scheduler = new();
     private Dictionary<string, IObservableCache<OptionChainData, string>> query = [];
     #endregion
@@ -92,9 +93,9 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
 
         // The send runs outside the lock, so two callers that both pass the check above can each
         // send a request for the same key.
-        var queryResponse = endPointQuery1.Send(new()
+        var queryResponse = endPointQuery.Send(new()
 		{
-			{ 4, $"{requestType};{symbol};{exchange};{string.Join("~", permissions)};" }
+			{ (uint)MessageKeys.QUERY_KEY, $"{requestType};{symbol};{exchange};{string.Join("~", permissions)};" }
 		});
 		_ = queryResponse.SubscribeOn(scheduler).
 				Scan(new ChangeAwareCache<OptionChainData, string>(),
@@ -111,13 +112,13 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
 						  // Only a string value under key 2509 counts as a topic reply; the
 						  // fallback pair has a null value, so a missing key takes the else
 						  // branch.
-						  if (symbolQueryResponse.FirstOrDefault(x => x.Key == 2509, new KeyValuePair<uint, object>(1, null!)) is KeyValuePair<uint, object>
+						  if (symbolQueryResponse.FirstOrDefault(x => x.Key == (uint)FlexBufferProtocolField.TopicQuery, new KeyValuePair<uint, object>(1, null!)) is KeyValuePair<uint, object>
 							  {
 								  Value: string reqTopicQuery
 							  })
 						  {
 							  _logger.Info("{Class} : {Method}, ProviderID: {ProviderID} - Response Recieved: {reqTopicQuery}.", nameof(OptionsChainDataProvider), nameof(GetData), ProviderID, reqTopicQuery);
-							  var endPointTopicQuery = endPointQuery1.Send(new()
+							  var endPointTopicQuery = endPointQuery.Send(new()
 							  {
 								  { 2, reqTopicQuery }
 							  });
@@ -169,8 +170,8 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
     public bool Initialize(IReadOnlyEndPointManager endPointManager)
     {
         // Initialize must succeed before GetData, because the endpoint field starts as null.
-        endPointQuery1 = endPointManager.GetEndPoint("MktQueryEndPointMsgPack") as ICommunicationEndPoint<Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>>;
-        if (endPointQuery1 is null)
+        endPointQuery = endPointManager.GetEndPoint("MktQueryEndPointMsgPack") as ICommunicationEndPoint<Dictionary<uint, string>, IEnumerable<KeyValuePair<uint, object>>>;
+        if (endPointQuery is null)
         {
             _logger.Error("{Class} : {Method}, MktQueryEndPointMsgPack is null.", nameof(OptionsChainDataProvider), nameof(Initialize));
             return false;

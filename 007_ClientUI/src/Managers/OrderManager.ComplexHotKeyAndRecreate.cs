@@ -45,11 +45,8 @@ namespace Client.UI.Managers
 
                             if (commandInfo.Args.Length >= 4)
                             {
-                                object obj = commandInfo.Args[3];
-
-                                if (obj is bool)
+                                if (commandInfo.Args[3] is bool temp)
                                 {
-                                    bool temp = (bool)obj;
                                     isEnforced = temp;
                                 }
                             }
@@ -156,9 +153,7 @@ namespace Client.UI.Managers
                                             // OrderNotAllowed even though the order was sent.
                                             if (containsFatFingerDataInLegData && commandInfo.Args.Length >= 7 && (errorResponse.Operation == ENServerReplyOperations.OPERATION_LOCATE || errorResponse.Operation == ENServerReplyOperations.OPERATION_LOCATE_QUOTE || errorResponse.Operation == ENServerReplyOperations.OPERATION_ETB_VALIDATION))
                                             {
-                                                object tempLocateAllowedObj = commandInfo.Args[6];
-
-                                                if (tempLocateAllowedObj is bool tempLocateAllowed)
+                                                if (commandInfo.Args[6] is bool tempLocateAllowed)
                                                 {
                                                     if (!tempLocateAllowed)
                                                     {
@@ -218,12 +213,8 @@ namespace Client.UI.Managers
                 // Non-bool values are ignored.
                 if (commandInfo.Args.Length >= 5)
                 {
-                    object obj = commandInfo.Args[4];
-
-                    if (obj is bool)
+                    if (commandInfo.Args[4] is bool temp)
                     {
-                        bool temp = (bool)obj;
-
                         if (!temp)
                         {
                             return OrderManagerResponse.OrderNotAllowed;
@@ -233,12 +224,8 @@ namespace Client.UI.Managers
 
                 if (commandInfo.Args.Length >= 6)
                 {
-                    object tempPermObj = commandInfo.Args[5];
-
-                    if (tempPermObj is bool)
+                    if (commandInfo.Args[5] is bool temp)
                     {
-                        bool temp = (bool)tempPermObj;
-
                         if (!temp)
                         {
                             return OrderManagerResponse.OrderNotAllowed;
@@ -273,11 +260,8 @@ namespace Client.UI.Managers
 
                         if (commandInfo.Args.Length >= 3)
                         {
-                            object obj = commandInfo.Args[2];
-
-                            if (obj is bool)
+                            if (commandInfo.Args[2] is bool temp)
                             {
-                                bool temp = (bool)obj;
                                 bAllowLocate = temp;
                             }
                         }
@@ -327,12 +311,8 @@ namespace Client.UI.Managers
                 // A bool false in Args[4] blocks the whole batch before any order is examined.
                 if (commandInfo.Args.Length >= 5)
                 {
-                    object obj = commandInfo.Args[4];
-
-                    if (obj is bool)
+                    if (commandInfo.Args[4] is bool temp)
                     {
-                        bool temp = (bool)obj;
-
                         if (!temp)
                         {
                             return OrderManagerResponse.OrderNotAllowed;
@@ -342,11 +322,9 @@ namespace Client.UI.Managers
 
                 if (commandInfo.Args.Length >= 6)
                 {
-                    object tempPermObj = commandInfo.Args[5];
-
                     // A bool true in Args[5] stops the batch and returns NotDefine. Nothing is
                     // recreated.
-                    if (tempPermObj is bool temp)
+                    if (commandInfo.Args[5] is bool temp)
                     {
                         if (temp)
                         {
@@ -357,9 +335,7 @@ namespace Client.UI.Managers
 
                 if (commandInfo.Args.Length >= 7)
                 {
-                    object tempLocateAllowedObj = commandInfo.Args[6];
-
-                    if (tempLocateAllowedObj is bool tempLocateAllowed)
+                    if (commandInfo.Args[6] is bool tempLocateAllowed)
                     {
                         bAllowLocate = tempLocateAllowed;
                     }
@@ -425,11 +401,8 @@ namespace Client.UI.Managers
                                 // values for every item in the selection.
                                 if (commandInfo.Args.Length >= 3)
                                 {
-                                    object obj2 = commandInfo.Args[2];
-
-                                    if (obj2 is bool)
+                                    if (commandInfo.Args[2] is bool temp)
                                     {
-                                        bool temp = (bool)obj2;
                                         isEnforced = temp;
                                     }
                                 }
