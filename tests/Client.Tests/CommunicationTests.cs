@@ -227,6 +227,37 @@ public partial class CommunicationTests : IDisposable
     }
 
     [Fact]
+    public void Chart_batch_moves_to_the_backup_when_its_server_goes_down()
+    {
+        ParsingConfig.Default.CustomTypeProvider = new ExpandoTypeProvider();
+        Handler<Dictionary<uint, string>, ExpandoObject> handler = null;
+        handler = new(request =>
+        {
+            handler.Push(ProviderServers.Fields(("QueryKey", request[1]), ("CustomStatus", 0L)));
+            return ProviderServers.Fields(("QueryKey", request[1]), ("CustomStatus", 1L));
+        });
+        var primary = new Peers();
+        RequestBatchResponseEndPointConfiguration<string, Dictionary<uint, string>, ExpandoObject> Tss(string address, int precedence) => new()
+        {
+            QueryEndPoint = address, precedence = precedence, QueyTimeout = Wait, ProtocolChannel = FlexBufferChannel.Instance, HeartbeatInterval = TimeSpan.FromSeconds(10),
+            HeartbeatTimeout = TimeSpan.FromSeconds(20), BatchEndPredicateStr = "long(object(it).CustomStatus) == 1", RequestsKeySelectorStr = "string(it.First().Value)",
+            ReplyKeySelectorStr = "string(object(it).QueryKey)"
+        };
+        var configuration = Tss(primary.Serve(FlexBufferChannel.Instance, handler), 0);
+        var backup = peers.Serve(FlexBufferChannel.Instance, handler);
+        configuration.backUpEndpoints.Add(Tss(backup, 1));
+        var tss = new RequestBatchResponseEndPoint<string, Dictionary<uint, string>, ExpandoObject>(configuration);
+        tss.Run();
+        peers.Add(tss.Dispose);
+        Thread.Sleep(500);
+
+        primary.Dispose();
+
+        Eventually(() => configuration.QueryEndPoint == backup, 15);
+        Assert.Single(tss.Send(new Dictionary<uint, string> { { 1, "IBM;1D" } }).ToList().Timeout(Wait).Wait());
+    }
+
+    [Fact]
     public void Market_data_snapshot_arrives_as_flexbuffer_fields_for_the_l1_provider()
     {
         var handler = new Handler<Dictionary<uint, string>, ExpandoObject>(request =>

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reactive.Subjects;
 using Client.Communication.Configurations;
 using NLog;
 using NetMQ;
@@ -38,9 +39,9 @@ public class RequestBatchResponseEndPointBackUpManager<TKey, TRequest, TResponse
         // and in its log line.
         ActiveEndPoint = _activeEndPoint.QueryEndPoint;
         ActiveEndPointName = _activeEndPoint.Name;
-        // No subject is passed, so the base timer never calls ChangeActiveEndPoint for this
-        // manager.
-        StartWorking(_socket, _poller);
+        // The subject lets the timer read the current state and drive failover. Run has already
+        // connected the socket, so the state starts as Connected; a close then moves it on.
+        StartWorking(_socket, _poller, new BehaviorSubject<EndPointState>(EndPointState.Connected));
         _logger.Info("{Class} : {Method} RequestBatchResponseEndPointBackUpManager created for [{ActiveEndPoint}]", nameof(RequestBatchResponseEndPointBackUpManager<TKey, TRequest, TResponse>), nameof(Start), _activeEndPoint.QueryEndPoint);
     }
 
