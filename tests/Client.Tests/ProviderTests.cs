@@ -404,6 +404,20 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
         Assert.Equal("t2", trails.Keys.Single());
     }
 
+    // The server's position inserts, updates and deletes follow its snapshot into the positions cache.
+    [Fact]
+    public void Positions_follow_the_servers_updates_and_deletes()
+    {
+        var positions = Provider<IStreamableDataProvider<QueryDetail>>("PositionProviderDTO").GetData<IObservableCache<Position, string>>(Query("Positions"));
+
+        Eventually(() => positions.Count == 2);
+        PublishUntil(() => servers.Dto.Publish(ProviderServers.DtoMessage("u1_B1_Positions", 2, EventType.Update,
+            DataItem.Create(new List<PositionDTO> { new() { ID = "B1-IBM-A1", BoothID = "B1", Symbol = "IBM", Account = "A1" } })), "u1_B1_Positions"), () => positions.Count == 3);
+        PublishUntil(() => servers.Dto.Publish(ProviderServers.DtoMessage("u1_B1_Positions", 3, EventType.Delete,
+            DataItem.Create(new List<PositionDTO> { new() { ID = "B1-ORCL-A1" } })), "u1_B1_Positions"), () => positions.Count == 2);
+        Assert.Equal(new[] { "B1-IBM-A1", "B1-ORCL-A2" }, positions.Keys.OrderBy(key => key));
+    }
+
     private static ExpandoObject JsonQuery(string cache, int requestType) =>
         ProviderServers.Fields(("QueryKey", "u1_B1_" + cache), ("Query", "select"), ("Cache", cache), ("RequestType", requestType));
 

@@ -101,13 +101,23 @@ namespace Client.Providers.DataProviders
                 {
                     switch (dataDTO.EventType)
                     {
-                        // Only a snapshot with records is handled. Any other type, or a snapshot
-                        // with null EventData, falls through and throws, which ends the stream for
-                        // this key.
+                        // A snapshot with records, an insert, an update and a delete are handled,
+                        // as in PositionsProvider. Any other type, or a snapshot with null
+                        // EventData, falls through and throws, which ends the stream for this key
+                        // and is logged.
                         case EventType.CompleteData when dataDTO is { EventData: not null }:
                             // The mapped records replace all the contents of the cache.
                             state.Clear();
                             mapper.Map<List<Position>>(dataDTO.EventData.Value).ForEach(position => state.AddOrUpdate(position, position.ID));
+                            break;
+
+                        case EventType.Insert:
+                        case EventType.Update:
+                            mapper.Map<List<Position>>(dataDTO.EventData?.Value).ForEach(position => state.AddOrUpdate(position, position.ID));
+                            break;
+
+                        case EventType.Delete:
+                            mapper.Map<List<Position>>(dataDTO.EventData?.Value).ForEach(position => state.Remove(position.ID));
                             break;
 
                         default:
@@ -117,7 +127,7 @@ namespace Client.Providers.DataProviders
                     return state;
                 })
                 .Do(state => postChanges.OnNext(state), () => postChanges.OnCompleted())
-                .Subscribe()
+                .Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, Data stream for {reqQuery} ended with an error.", nameof(PositionProviderDTO), nameof(GetData), reqQuery))
                 .DisposeWith(queryDisposable[reqQuery]);
 
             return dataObservable;
