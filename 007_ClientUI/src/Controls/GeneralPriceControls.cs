@@ -35,13 +35,23 @@ namespace Client.UI.Controls
             Unloaded += OnUnloaded;
         }
         /// <summary>
-        /// Drops all three subscriptions, including this one, so it runs once.
+        /// Drops all three subscriptions, including this one; OnReloaded adds them again if the
+        /// control is loaded again.
         /// </summary>
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             Spin -= PriceControls_Spin;
             EditValueChanged -= PriceControls_EditValueChanged;
             Unloaded -= OnUnloaded;
+            Loaded += OnReloaded;
+        }
+
+        private void OnReloaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= OnReloaded;
+            Spin += PriceControls_Spin;
+            EditValueChanged += PriceControls_EditValueChanged;
+            Unloaded += OnUnloaded;
         }
 
         /// <summary>
