@@ -148,13 +148,14 @@ namespace Client.UI.Controls
         }
 
         /// <summary>
-        /// PriceValue is re-read from DisplayText so it matches what the editor shows. DisplayText
-        /// must parse as a decimal in the current culture, or this throws.
+        /// PriceValue is re-read from DisplayText so it matches what the editor shows. An empty
+        /// DisplayText is not read; any other must parse as a decimal in the current culture, or
+        /// this throws.
         /// </summary>
         public void _SpinUp()
         {
             PriceValue += Convert.ToDecimal(Increment);
-            if (decimal.Parse(DisplayText) != PriceValue)
+            if (!string.IsNullOrEmpty(DisplayText) && decimal.Parse(DisplayText) != PriceValue)
             {
                 PriceValue = decimal.Parse(DisplayText);
             }
@@ -172,7 +173,7 @@ namespace Client.UI.Controls
                 return;
             }
             PriceValue -= Convert.ToDecimal(Increment);
-            if (decimal.Parse(DisplayText) != PriceValue)
+            if (!string.IsNullOrEmpty(DisplayText) && decimal.Parse(DisplayText) != PriceValue)
             {
                 PriceValue = decimal.Parse(DisplayText);
             }
