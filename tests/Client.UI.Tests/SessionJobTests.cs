@@ -59,6 +59,20 @@ public class SessionJobTests
         Directory.Delete(directory, true);
     }
 
+    // A profile read without a type gives the element its file holds.
+    [Fact]
+    public void A_profile_read_without_a_type_gives_the_element_of_its_file()
+    {
+        var directory = TempDirectory();
+        File.WriteAllText(Path.Combine(directory, "OrderPad.xaml"), "<Grid Name=\"Pad\" />");
+        var profiles = new FileProfileManager();
+
+        profiles.Init(new[] { directory }, new[] { "*.xaml" });
+
+        Assert.Equal("Pad", (profiles.GetProfile("OrderPad") as System.Xml.XmlElement)?.GetAttribute("Name"));
+        Directory.Delete(directory, true);
+    }
+
     private static ExpandoObject Symbol(string symbol) => new { Symbol = symbol }.ToExpando();
 
     private static List<string> Follow(IObservable<ExpandoObject> group, List<IDisposable> windows)

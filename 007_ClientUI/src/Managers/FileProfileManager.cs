@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
+using System.Xml;
 using System.Xml.Serialization;
 
 namespace Client.UI.Managers
@@ -75,8 +76,8 @@ namespace Client.UI.Managers
         }
 
         /// <summary>
-        /// Returns null for an unknown key and for any read or parse failure; the two cases look
-        /// the same.
+        /// Returns the file's root element as an XmlElement. Returns null for an unknown key and for
+        /// any read or parse failure; the two cases look the same.
         /// </summary>
         public object GetProfile(string key)
         {
@@ -85,7 +86,7 @@ namespace Client.UI.Managers
                 return null;
             }
 
-            var serializer = new XmlSerializer(typeof(object));
+            var serializer = new XmlSerializer(typeof(XmlElement));
             object profileObj = null;
             try
             {
