@@ -73,6 +73,20 @@ public class SessionJobTests
         Directory.Delete(directory, true);
     }
 
+    // The chart's saved intervals: one saved again under the same key is refused and kept once.
+    [Fact]
+    public void A_chart_interval_saved_again_under_its_key_is_refused()
+    {
+        // ChartSettings' constructor reads the packages, which needs WPF; AddInterval reads only the stored array.
+        var chart = (Client.UI.Settings.ChartSettings)System.Runtime.CompilerServices.RuntimeHelpers
+            .GetUninitializedObject(typeof(Client.UI.Settings.ChartSettings));
+        chart.IntervalJsonArray = "[]";
+
+        Assert.False(chart.AddInterval("{\"key\":\"5m\",\"label\":\"5 minutes\"}"));
+        Assert.True(chart.AddInterval("{\"key\":\"5m\",\"label\":\"5 minutes\"}"));
+        Assert.Equal("[{\"key\":\"5m\",\"label\":\"5 minutes\"}]", chart.IntervalJsonArray);
+    }
+
     private static ExpandoObject Symbol(string symbol) => new { Symbol = symbol }.ToExpando();
 
     private static List<string> Follow(IObservable<ExpandoObject> group, List<IDisposable> windows)

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Serialization;
@@ -101,9 +102,8 @@ namespace Client.UI.Settings
 
             // check existance of the key
             string key = param1["key"].ToString();
-            // Duplicates are matched on property names of the stored entries, not on a "key"
-            // value, so an entry whose property names include this key's value blocks the add.
-            if (checkExist(key, result))
+            // Duplicates are matched on the "key" value of the stored entries.
+            if (result.Any(x => x["key"]?.ToString() == key))
             {
                 // True means nothing was added; false means the entry was appended.
                 return true;
