@@ -122,14 +122,14 @@ namespace Client.UI.Controls
         }
 
         /// <summary>
-        /// OrderData is re-read from DisplayText so it matches what is shown. DisplayText must
-        /// parse as a decimal, or this throws.
+        /// OrderData is re-read from DisplayText so it matches what is shown. An empty DisplayText
+        /// is not read; any other must parse as a decimal, or this throws.
         /// </summary>
         public void _SpinUp()
         {
             OrderData += Increment;
 
-            if (decimal.Parse(DisplayText) != OrderData)
+            if (!string.IsNullOrEmpty(DisplayText) && decimal.Parse(DisplayText) != OrderData)
             {
                 OrderData = decimal.Parse(DisplayText);
             }
@@ -148,7 +148,7 @@ namespace Client.UI.Controls
 
             OrderData -= Increment;
 
-            if (decimal.Parse(DisplayText) != OrderData)
+            if (!string.IsNullOrEmpty(DisplayText) && decimal.Parse(DisplayText) != OrderData)
             {
                 OrderData = decimal.Parse(DisplayText);
             }
