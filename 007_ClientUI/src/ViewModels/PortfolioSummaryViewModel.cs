@@ -714,11 +714,11 @@ namespace Client.UI.ViewModels
                         Accounts.Add(account);
                     }
                 }
-                // LoadData maps this keyword to the restored filter or the default paged query.
-                QueryParameter = IsFiltered ? "PaginationFilter" : "Default";
                 // Drops the rows and grid subscription from the constructor's load before
                 // subscribing again.
                 UnSubscribeData();
+                // LoadData maps this keyword to the restored filter or the default paged query.
+                QueryParameter = IsFiltered ? "PaginationFilter" : "Default";
                 LoadData();
             }
         }
