@@ -8,6 +8,7 @@ using Client.Providers;
 using Client.Providers.DataProviders;
 using Client.Providers.Interfaces;
 using ClosedXML.Excel;
+using DevExpress.XtraReports.UI;
 using ReportExporter.Model;
 using ReportExporter.ReportModels;
 
@@ -144,6 +145,21 @@ public partial class CommunicationTests
         Assert.Null(await OrderAuditTrailReportModel.Instance.ExportTo(Path.Combine(notAFolder, "a.xlsx"), "XLSX", query, unSubQuery, progress, Destinations, ReportWait));
         Assert.True(progress.IsFileError);
         Assert.False(string.IsNullOrEmpty(progress.ErrorMsg));
+    }
+
+    [Fact]
+    public async Task Report_export_reports_a_data_source_that_fails_while_the_document_is_built()
+    {
+        var service = Activator.CreateInstance(typeof(ReportProgressBarModel).Assembly.GetType("ReportExporter.Services.ReportService")!, true)!;
+        var report = new XtraReport { DataSource = Enumerable.Range(0, 1).Select<int, AuditTrail>(_ => throw new IOException("source lost")) };
+        var progress = new ReportProgressBarModel();
+
+        var export = (Task<string>)service.GetType().GetMethod("ExportTo", new[] { typeof(string), typeof(string), typeof(XtraReport), typeof(ReportProgressBarModel) })!
+            .Invoke(service, new object[] { "CSV", TempFile("csv"), report, progress })!;
+
+        Assert.Null(await export);
+        Assert.True(progress.IsFileError);
+        Assert.Equal("source lost", progress.ErrorMsg);
     }
 
     [Fact]

@@ -29,13 +29,13 @@ namespace ReportExporter.Services
 
             ProgressBarModel = reportProgressBarModel;
             Report = report;
-            Report.CreateDocument();
-            // Attached after CreateDocument, so only progress raised during the export reaches the
-            // model.
-            if (ProgressBarModel != null) Report.PrintingSystem.ProgressReflector.PositionChanged += new System.EventHandler(ProgressReflector_PositionChanged);
-
             try
             {
+                Report.CreateDocument();
+                // Attached after CreateDocument, so only progress raised during the export reaches the
+                // model.
+                if (ProgressBarModel != null) Report.PrintingSystem.ProgressReflector.PositionChanged += new System.EventHandler(ProgressReflector_PositionChanged);
+
                 ExportToReport(fileType, fileName, report);
                 return fileName;
             }
@@ -62,9 +62,9 @@ namespace ReportExporter.Services
                                     "ExportTo",
                                     fileName);
             Report = report;
-            Report.CreateDocument();
             try
             {
+                Report.CreateDocument();
                 ExportToReport(fileType, fileName, report);
                 return fileName;
             }
