@@ -1,3 +1,4 @@
+using DevExpress.Xpf.Core;
 using Shared.WPF.Data;
 using Shared.WPF.Services;
 using Shared.WPF.Services.Interfaces;
@@ -11,6 +12,18 @@ public class PersistenceServiceTests
         public List<ThemeItem> AvailableThemes { get; set; } = new();
         public string CurrentlyAppliedTheme { get; set; }
         public void ApplyTheme(string themeName = null) => CurrentlyAppliedTheme = themeName;
+    }
+
+    [Fact]
+    public void ThemeListLeavesOutTheBuiltInThemesItRemoves()
+    {
+        Theme.RegisterTheme(new Theme("Seven", "Seven", "Standard Themes", null, null, null));
+        var themes = new ThemeService();
+
+        themes.ApplyTheme("MacTheme");
+
+        Assert.Contains(themes.AvailableThemes, theme => theme.Name == "MacTheme");
+        Assert.DoesNotContain(themes.AvailableThemes, theme => theme.Name == "Seven");
     }
 
     [Fact]

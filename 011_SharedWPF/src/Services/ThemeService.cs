@@ -81,8 +81,15 @@ namespace Shared.WPF.Services
             RegisterCustomTheme(MAC_THEME_NAME, GetFullAssemblyName(MAC_THEME_NAME));
             RegisterCustomTheme(DEFAULT_THEME_NAME, GetFullAssemblyName(DEFAULT_THEME_NAME));
             _logger.Info("Registering built in themes");
-            // The list is captured before the RemoveTheme calls below, so it still contains the
-            // themes being removed.
+            Theme.RemoveTheme("MetropolisDark");
+            Theme.RemoveTheme("MetropolisLight");
+            Theme.RemoveTheme("DeepBlue");
+            Theme.RemoveTheme("DXStyle");
+            Theme.RemoveTheme("LightGray");
+            Theme.RemoveTheme("Seven");
+            Theme.RemoveTheme("VS2010");
+            // The list is captured after the RemoveTheme calls above, so it offers only themes
+            // that can still be applied.
             foreach (var item in Theme.Themes)
             {
                 AvailableThemes.Add(new ThemeItem()
@@ -93,13 +100,6 @@ namespace Shared.WPF.Services
                     ImagePath = item.LargeGlyph
                 });
             }
-            Theme.RemoveTheme("MetropolisDark");
-            Theme.RemoveTheme("MetropolisLight");
-            Theme.RemoveTheme("DeepBlue");
-            Theme.RemoveTheme("DXStyle");
-            Theme.RemoveTheme("LightGray");
-            Theme.RemoveTheme("Seven");
-            Theme.RemoveTheme("VS2010");
             _areThemesRegistered = true;
         }
         private void SetRoundedCorners(bool isRounded)
