@@ -20,7 +20,7 @@ namespace Client.UI.ViewModels;
 /// an extra band when the stock leg is shown.
 /// </summary>
 [POCOViewModel]
-public class ComplexOrderTicketWindowViewModel : StateAwareViewModel, ISupportOpenTicketCommand, ISupportWindowTitle
+public class ComplexOrderTicketWindowViewModel : StateAwareViewModel, ISupportOpenTicketCommand, ISupportWindowTitle, IDisposable
 {
     public virtual OpenTicketCommandDetails OpenTicketCommandDetails { get; set; } = null!;
     public virtual TicketSettings ts { get; set; } = null!;
@@ -75,6 +75,15 @@ public class ComplexOrderTicketWindowViewModel : StateAwareViewModel, ISupportOp
     private void ThemeManager_ApplicationThemeChanged(DependencyObject sender, ThemeChangedRoutedEventArgs e)
     {
         AdjustWindowSize();
+    }
+
+    /// <summary>
+    /// Called when the window closes; the static theme event would otherwise keep this view model
+    /// alive.
+    /// </summary>
+    public void Dispose()
+    {
+        ThemeManager.ApplicationThemeChanged -= ThemeManager_ApplicationThemeChanged;
     }
 
     private void NotifyProperty_PropertyChanged(object? sender, PropertyChangedEventArgs e)
