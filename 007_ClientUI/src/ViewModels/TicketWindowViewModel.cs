@@ -20,7 +20,7 @@ using DevExpress.Xpf.Grid;
 namespace Client.UI.ViewModels
 {
     [POCOViewModel]
-    public class TicketWindowViewModel : StateAwareViewModel, ISupportOpenTicketCommand, ISupportWindowTitle
+    public class TicketWindowViewModel : StateAwareViewModel, ISupportOpenTicketCommand, ISupportWindowTitle, IDisposable
     {
         #region Public properties
         private Dispatcher _dispatcher;
@@ -99,6 +99,15 @@ namespace Client.UI.ViewModels
         private void ThemeManager_ApplicationThemeChanged(DependencyObject sender, ThemeChangedRoutedEventArgs e)
         {
             AdjustWindowSize();
+        }
+
+        /// <summary>
+        /// Called when the window closes; the static theme event would otherwise keep this view
+        /// model alive.
+        /// </summary>
+        public void Dispose()
+        {
+            ThemeManager.ApplicationThemeChanged -= ThemeManager_ApplicationThemeChanged;
         }
 
         private void NotifyProperty_PropertyChanged(object sender, PropertyChangedEventArgs e)
