@@ -20,7 +20,7 @@ namespace Client.UI.ViewModels
     /// re-fits the window height when fonts or the application theme change.
     /// </summary>
     [POCOViewModel()]
-    public class OptionTicketWindowViewModel : StateAwareViewModel, ISupportOpenTicketCommand, IEntryConfigurationAwareViewModel, ISupportWindowTitle
+    public class OptionTicketWindowViewModel : StateAwareViewModel, ISupportOpenTicketCommand, IEntryConfigurationAwareViewModel, ISupportWindowTitle, IDisposable
     {
         public virtual OpenTicketCommandDetails OpenTicketCommandDetails { get; set; }
         public virtual InputBindingCollection MyInputBindings { get; set; }
@@ -59,8 +59,8 @@ namespace Client.UI.ViewModels
             {
                 PropertyChangedEventManager.AddHandler(fontSettings, NotifyProperty_PropertyChanged, string.Empty);
             }
-            // A static event that holds this instance for the life of the application, since it is
-            // never unsubscribed here.
+            // A static event that holds this instance until Dispose unsubscribes it when the window
+            // closes.
             ThemeManager.ApplicationThemeChanged += ThemeManager_ApplicationThemeChanged;
         }
 
@@ -72,6 +72,15 @@ namespace Client.UI.ViewModels
         private void ThemeManager_ApplicationThemeChanged(DependencyObject sender, ThemeChangedRoutedEventArgs e)
         {
             AdjustWindowSize();
+        }
+
+        /// <summary>
+        /// Called when the window closes; the static theme event would otherwise keep this view
+        /// model alive.
+        /// </summary>
+        public void Dispose()
+        {
+            ThemeManager.ApplicationThemeChanged -= ThemeManager_ApplicationThemeChanged;
         }
 
         private void NotifyProperty_PropertyChanged(object sender, PropertyChangedEventArgs e)
