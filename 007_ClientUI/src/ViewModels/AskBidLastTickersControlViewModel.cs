@@ -303,7 +303,7 @@ namespace Client.UI.ViewModels
                         // null price so order entry opens without a prefilled price.
                         commandInfo.Args = new object[] { "MktTicker", cells[0], cells[1] == "-.--" ? null : cells[1] };
 
-                        var vm = ViewModelSource.Create(() => new TicketWindowViewModel { OpenTicketCommandDetails = OpenTicketCommandDetails.CreateFromCommandArgs(commandInfo) });
+                        using var vm = ViewModelSource.Create(() => new TicketWindowViewModel { OpenTicketCommandDetails = OpenTicketCommandDetails.CreateFromCommandArgs(commandInfo) });
                         ActionManager.Instance.PerformAction(commandInfo);
                     }
                    
@@ -327,7 +327,7 @@ namespace Client.UI.ViewModels
                         // layout.
                         commandInfo.Args = new object[] { "MktTicker", cells[0], cells[1] == "-.--" ? null : cells[1] };
 
-                        var vm = ViewModelSource.Create(() => new TicketWindowViewModel { OpenTicketCommandDetails = OpenTicketCommandDetails.CreateFromCommandArgs(commandInfo) });
+                        using var vm = ViewModelSource.Create(() => new TicketWindowViewModel { OpenTicketCommandDetails = OpenTicketCommandDetails.CreateFromCommandArgs(commandInfo) });
                         ActionManager.Instance.PerformAction(commandInfo);
                     }
                 }
@@ -347,7 +347,7 @@ namespace Client.UI.ViewModels
                         // cells[2] is the bid price in the TickerParamter layout.
                         commandInfo.Args = new object[] { "MktTicker", cells[0], cells[2] == "-.--" ? null : cells[2] };
 
-                        var vm = ViewModelSource.Create(() => new TicketWindowViewModel { OpenTicketCommandDetails = OpenTicketCommandDetails.CreateFromCommandArgs(commandInfo) });
+                        using var vm = ViewModelSource.Create(() => new TicketWindowViewModel { OpenTicketCommandDetails = OpenTicketCommandDetails.CreateFromCommandArgs(commandInfo) });
                         ActionManager.Instance.PerformAction(commandInfo);
                     }
                 }
@@ -367,7 +367,7 @@ namespace Client.UI.ViewModels
                         // cells[3] is the last price in the TickerParamter layout.
                         commandInfo.Args = new object[] { "MktTicker", cells[0], cells[3] == "-.--" ? null : cells[3] };
 
-                        var vm = ViewModelSource.Create(() => new TicketWindowViewModel { OpenTicketCommandDetails = OpenTicketCommandDetails.CreateFromCommandArgs(commandInfo) });
+                        using var vm = ViewModelSource.Create(() => new TicketWindowViewModel { OpenTicketCommandDetails = OpenTicketCommandDetails.CreateFromCommandArgs(commandInfo) });
                         ActionManager.Instance.PerformAction(commandInfo);
                     }
                 }

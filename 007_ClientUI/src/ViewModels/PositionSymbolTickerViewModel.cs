@@ -74,9 +74,9 @@ namespace Client.UI.ViewModels
                     "PositionTicker", tickerSymbol,
                     PackageManager.Instance.WindowPermissionIsEnable("mktTickerBorderlessWindow", "IsOrderCreationAllowed")
                 } };
-                    // The created ticket view model is not kept; the order entry is opened through
-                    // the action dispatched next.
-                    ViewModelSource.Create(() => new TicketWindowViewModel { OpenTicketCommandDetails = OpenTicketCommandDetails.CreateFromCommandArgs(commandInfo) });
+                    // The created ticket view model is not kept, so it is disposed at once; the order
+                    // entry is opened through the action dispatched next.
+                    ViewModelSource.Create(() => new TicketWindowViewModel { OpenTicketCommandDetails = OpenTicketCommandDetails.CreateFromCommandArgs(commandInfo) }).Dispose();
                     ActionManager.Instance.PerformAction(commandInfo);
                 }
             }

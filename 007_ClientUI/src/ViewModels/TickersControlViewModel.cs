@@ -244,7 +244,7 @@ namespace Client.UI.ViewModels
                         ViewModelSource.Create(() => new TicketWindowViewModel
                         {
                             OpenTicketCommandDetails = OpenTicketCommandDetails.CreateFromCommandArgs(commandInfoObj)
-                        });
+                        }).Dispose();
 
                         ActionManager.Instance.PerformAction(commandInfoObj);
                     }
