@@ -609,10 +609,13 @@ namespace Client.UI.Managers
                         }
                         else
                         {
-                            // Uses the same default-template path as logon. If the Type has no
-                            // default entry, the indexer throws and only this endpoint is skipped.
-                            this.ExtractConfigurations(defaultConfig, item, type);
-                            config = defaultConfig[item.Type];
+                            // Uses the same default-template path as logon, from a fresh default
+                            // as for a backup, so two endpoints of one Type keep their own settings.
+                            // If the Type has no default entry, the indexer throws and only this
+                            // endpoint is skipped.
+                            var defaults = new EnvironmentManager().defaultConfig;
+                            this.ExtractConfigurations(defaults, item, type);
+                            config = defaults[item.Type];
                             AddBackupEndpoints(config);
                             endpointsConfigurations.Add(config);
                         }
