@@ -317,6 +317,42 @@ public class ConfigServerAnswerTests
         Assert.Equal(TimeSpan.FromMinutes(1), environment.GetQueryServerTimeout());
     }
 
+    // Two booths' order servers of one type, both built from the type's defaults, keep their own settings: an order to
+    // the first, which is down and has no backup, does not go on to the second's backup.
+    [Fact]
+    public void An_order_to_a_booths_order_server_does_not_go_to_another_booths_backup()
+    {
+        ParsingConfig.Default.CustomTypeProvider = new ExpandoTypeProvider();
+        using var peers = new Peers();
+        var backup = new TcpListener(IPAddress.Loopback, 0);
+        backup.Start();
+        peers.Add(backup.Stop);
+        var environment = new EnvironmentConfigDTO
+        {
+            ProtocolChannel = new() { TradingDay.Channel("ProtoBufChannel"), TradingDay.Channel("OEChannel", "<EncodingName>ASCII</EncodingName><ProtocolMetaFileName>OEProtocolMetaData.xml</ProtocolMetaFileName>") },
+            Endpoints = new()
+            {
+                new() { Name = "Logon", Type = "Logon", QueryIP = Address(FreePort()) },
+                new() { Name = "B1VT", Type = "OrderExec", QueryIP = Address(FreePort()) },
+                new() { Name = "B2VT", Type = "OrderExec", QueryIP = Address(FreePort()) },
+                new() { Name = "B2VT", Type = "OrderExec", QueryIP = Address(((IPEndPoint)backup.LocalEndpoint).Port), QueyTimeoutStr = "00:00:01", precedence = 1 }
+            }
+        };
+        TradingDay.ConnectConfigServer(peers, peers.Serve<LogonRequestDTO, ResponseDTO>(ProtoBufChannel.Instance, request => new ResponseDTO
+        {
+            QueryKey = request.QueryKey, Status = Status.Success,
+            Data = new Communication.DTOs.Data { EventType = EventType.CompleteData, EventData = DataItem.Create(new List<EnvironmentConfigDTO> { environment }) }
+        }));
+        var manager = new EnvironmentManager();
+        Assert.Equal("", manager.GetEnvironmentAndLoadLogon(new LogonRequestDTO { QueryKey = Guid.NewGuid().ToString() }));
+        manager.LoadAllEndPoints();
+        peers.Add(() => Array.ForEach(new[] { "Logon", "B1VT", "B2VT" }, EndPointManager.Instance.RemoveEndPoint));
+
+        EndPointManager.Instance.GetEndPoint("B1VT").Send(new { MsgType = 10008, BoothID = "B1" }.ToExpando());
+
+        Assert.False(backup.Pending());
+    }
+
     // A logon server's backup (same type, next precedence) is used only after it: the login goes to the primary.
     [Fact]
     public void The_login_goes_to_the_primary_logon_server_and_not_to_its_backup()
