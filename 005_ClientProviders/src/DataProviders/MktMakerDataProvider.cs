@@ -87,6 +87,7 @@ namespace Client.Providers.DataProviders
             var postChanges = new Subject<bool>();
 
             IObservableCache<MarketMakerQuoteData, string> retVal = null;
+            CompositeDisposable disposables;
 
             // The count, the cache lookup and the cache creation all happen under one lock, so
             // only the first caller for a key builds the cache and goes on to send the server
@@ -109,6 +110,7 @@ namespace Client.Providers.DataProviders
                     queryDisposables.Add(queryKey, new CompositeDisposable());
                 }
                 postChanges.DisposeWith(queryDisposables[queryKey]);
+                disposables = queryDisposables[queryKey];
                 // Only true values on postChanges push a change set captured from the state cache.
                 // The cache is built here, before any data arrives; the subject is made with the state above.
                 retVal = postChanges.Where(x => x).Select(x => state.CaptureChanges()).AsObservableCache(true);
@@ -119,7 +121,7 @@ namespace Client.Providers.DataProviders
             // Sent outside the lock, and only by the first subscriber of the key. Message key 1
             // starts the server subscription on the L2 endpoint, and the subscription is disposed
             // with the key's other resources.
-            endPoint2.Send(new Dictionary<uint, string>{{1,queryKey}}).SubscribeOn(scheduler).Subscribe(x => { this.DataObserver(x, state); postChanges.OnNext(true); }).DisposeWith(queryDisposables[queryKey]);
+            endPoint2.Send(new Dictionary<uint, string>{{1,queryKey}}).SubscribeOn(scheduler).Subscribe(x => { this.DataObserver(x, state); postChanges.OnNext(true); }).DisposeWith(disposables);
 
             return retVal;
         }
@@ -168,6 +170,8 @@ namespace Client.Providers.DataProviders
 
                 var queryKey = querySelector(requestInfo);
 
+                lock (query)
+                {
                 if (subscriberCounter.TryGetValue(queryKey, out var currentSubscriberCount))
                 {
                     subscriberCounter.AddOrUpdate(queryKey, currentSubscriberCount - 1);
@@ -191,6 +195,7 @@ namespace Client.Providers.DataProviders
                             queryDisposables.Remove(queryKey);
                         }
                     }
+                }
                 }
             }
     }
