@@ -25,7 +25,7 @@ namespace Client.Providers.DataProviders
 
         /// <summary>
         /// These dictionaries are keyed by QueryKey. queries and subscriberCounter are changed
-        /// under lock(queries) in GetData only.
+        /// under lock(queries) in GetData and UnSubscribe.
         /// </summary>
         private Dictionary<string, IObservableCache<PositionWithMKTDataObject, string>> queries = new Dictionary<string, IObservableCache<PositionWithMKTDataObject, string>>();
         private Func<ExpandoObject, bool> queryExists = (exObj) => exObj.ExistsValue("QueryObject") && exObj.GetValue<ExpandoObject>("QueryObject").ExistsValue("QueryKey");
@@ -54,6 +54,7 @@ namespace Client.Providers.DataProviders
             string queryKey = requestInfo.QueryKey;
             var postChanges = new Subject<ChangeAwareCache<PositionWithMKTDataObject, string>>();
             IObservableCache<PositionWithMKTDataObject, string> queryCache;
+            CompositeDisposable disposables;
 
             lock (queries)
             {
@@ -86,6 +87,7 @@ namespace Client.Providers.DataProviders
                 // updates on the producing thread.
                 queryCache = postChanges.Select(state => state.CaptureChanges()).AsObservableCache(true);
                 postChanges.DisposeWith(queryDisposable[queryKey]);
+                disposables = queryDisposable[queryKey];
 
                 _logger.Info("{Class} : {Method}, Adding {queryKey} data in Cache.", nameof(PositionDataProviderDTO), nameof(GetData), queryKey);
                 queries.Add(queryKey, queryCache);
@@ -152,7 +154,7 @@ namespace Client.Providers.DataProviders
                         return state;
                     }).Do(state => postChanges.OnNext(state))
                      .Subscribe()
-                     .DisposeWith(queryDisposable[queryKey]);
+                     .DisposeWith(disposables);
             }
 
             return queryCache;
@@ -174,6 +176,8 @@ namespace Client.Providers.DataProviders
             // subscriberCount is the value before the decrement. Cleanup runs when it was 1 or
             // less, which means this call removes the last subscriber. The counter entry stays in
             // place at 0 or below.
+            lock (queries)
+            {
             if (subscriberCounter.TryGetValue(queryKey, out var subscriberCount))
             {
                 _logger.Debug("{Class} : {Method}, Unsubscribing the data for {queryKey}.", nameof(PositionDataProviderDTO), nameof(UnSubscribe), queryKey);
@@ -219,6 +223,7 @@ namespace Client.Providers.DataProviders
                         queryDisposable.Remove(queryKey);
                     }
                 }
+            }
             }
         }
 
