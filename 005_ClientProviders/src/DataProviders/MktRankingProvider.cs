@@ -19,8 +19,9 @@ namespace Client.Providers.DataProviders
 {
     /// <summary>
     /// Shares one server subscription per "Request" string among all callers. The request's count,
-    /// cache, disposables and symbol list are created, used and removed together under the lock on
-    /// query.
+    /// cache, disposables and symbol list are created and removed together under the lock on query.
+    /// The symbol lists are also added, removed, read and rebuilt under the lock on symbolsLists,
+    /// the only one server messages take.
     /// </summary>
     internal class MktRankingProvider : IStreamableDataProvider, IStreamableDataProvider<ExpandoObject>
     {
@@ -100,7 +101,8 @@ namespace Client.Providers.DataProviders
                 if (!symbolsLists.ContainsKey(reqQuery))
                 {
                     _logger.Info("{Class} : {Method}, Adding SymbolList for {reqQuery}.", nameof(MktRankingProvider), nameof(GetData), reqQuery);
-                    symbolsLists.Add(reqQuery, new List<string>());
+                    lock (symbolsLists)
+                        symbolsLists.Add(reqQuery, new List<string>());
                     _logger.Info("{Class} : {Method}, Added SymbolList for {reqQuery}.", nameof(MktRankingProvider), nameof(GetData), reqQuery);
                 }
 
@@ -138,7 +140,12 @@ namespace Client.Providers.DataProviders
                         }
 
                         var doToBeRemovedList = new List<string>();
-                        var symbolsList = symbolsLists[reqQuery];
+                        // Not the lock on query: UnSubscribe holds that one while it calls the
+                        // endpoint, which may be delivering this message under a lock of its own.
+                        // A message that arrives after UnSubscribe removed the request is dropped.
+                        lock (symbolsLists)
+                        {
+                        if (!symbolsLists.TryGetValue(reqQuery, out var symbolsList)) return state;
                         // The list is rebuilt on every message, so it always holds the latest
                         // ranking, including null entries for empty slots.
                         symbolsList.Clear();
@@ -162,6 +169,7 @@ namespace Client.Providers.DataProviders
                                 var newRow = Helper.GetL1QuoteDataFromProvider<L1QuoteData>(doToBeRemoved, requestInfo.GetValueOrDefault<List<string>>("MarketDataAggrements", null));
                                 state.AddOrUpdate(newRow, i);
                             }
+                        }
                         }
 
                         // Releasing happens after all new subscriptions are made. A symbol that
@@ -275,7 +283,8 @@ namespace Client.Providers.DataProviders
                             {
                                 var symbolsList = symbolsLists[reqQuery];
                                 _logger.Info("{Class} : {Method}, Removing the Symbol List.", nameof(MktRankingProvider), nameof(UnSubscribe));
-                                symbolsLists.Remove(reqQuery);
+                                lock (symbolsLists)
+                                    symbolsLists.Remove(reqQuery);
                                 _logger.Info("{Class} : {Method}, Removed the Symbol List.", nameof(MktRankingProvider), nameof(UnSubscribe));
                                 // Releases quote subscriptions for every symbol in the last
                                 // ranking; null entries are skipped in Unsubscribe.
