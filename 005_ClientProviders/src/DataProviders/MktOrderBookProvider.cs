@@ -131,7 +131,7 @@ namespace Client.Providers.DataProviders
                 {
                     _logger.Warn("{Class} : {Method}, stream was disposed.", nameof(MktOrderBookProvider), nameof(GetData));
                 }
-            }).Subscribe().DisposeWith(queryDisposable[queryKey]);
+            }).Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, Data stream for {reqQuery} ended with an error.", nameof(MktOrderBookProvider), nameof(GetData), queryKey)).DisposeWith(queryDisposable[queryKey]);
             
             // filter and return only the channels associated with the subscription ID passed by the user
             return retValObserverCache;
@@ -162,7 +162,7 @@ namespace Client.Providers.DataProviders
 
                             // The map key decides which cache entry is added, updated or removed.
                             // The event type picks the action: 1 add or update, 2 clear, 3 remove.
-                            // Any other type throws, which ends the stream.
+                            // Any other type throws, which ends the stream and is logged.
                             itemKey = orderBookInfoKeySelector(obj);
                             type = orderBookInfoEventTypeSelector(obj);
                             orderBookDataMap = orderBookInfoEventDataSelector(obj);
