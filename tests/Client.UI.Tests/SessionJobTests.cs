@@ -59,6 +59,34 @@ public class SessionJobTests
         Directory.Delete(directory, true);
     }
 
+    // A profile read without a type gives the element its file holds.
+    [Fact]
+    public void A_profile_read_without_a_type_gives_the_element_of_its_file()
+    {
+        var directory = TempDirectory();
+        File.WriteAllText(Path.Combine(directory, "OrderPad.xaml"), "<Grid Name=\"Pad\" />");
+        var profiles = new FileProfileManager();
+
+        profiles.Init(new[] { directory }, new[] { "*.xaml" });
+
+        Assert.Equal("Pad", (profiles.GetProfile("OrderPad") as System.Xml.XmlElement)?.GetAttribute("Name"));
+        Directory.Delete(directory, true);
+    }
+
+    // The chart's saved intervals: one saved again under the same key is refused and kept once.
+    [Fact]
+    public void A_chart_interval_saved_again_under_its_key_is_refused()
+    {
+        // ChartSettings' constructor reads the packages, which needs WPF; AddInterval reads only the stored array.
+        var chart = (Client.UI.Settings.ChartSettings)System.Runtime.CompilerServices.RuntimeHelpers
+            .GetUninitializedObject(typeof(Client.UI.Settings.ChartSettings));
+        chart.IntervalJsonArray = "[]";
+
+        Assert.False(chart.AddInterval("{\"key\":\"5m\",\"label\":\"5 minutes\"}"));
+        Assert.True(chart.AddInterval("{\"key\":\"5m\",\"label\":\"5 minutes\"}"));
+        Assert.Equal("[{\"key\":\"5m\",\"label\":\"5 minutes\"}]", chart.IntervalJsonArray);
+    }
+
     private static ExpandoObject Symbol(string symbol) => new { Symbol = symbol }.ToExpando();
 
     private static List<string> Follow(IObservable<ExpandoObject> group, List<IDisposable> windows)

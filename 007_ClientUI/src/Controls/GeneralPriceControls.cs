@@ -35,13 +35,23 @@ namespace Client.UI.Controls
             Unloaded += OnUnloaded;
         }
         /// <summary>
-        /// Drops all three subscriptions, including this one, so it runs once.
+        /// Drops all three subscriptions, including this one; OnReloaded adds them again if the
+        /// control is loaded again.
         /// </summary>
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             Spin -= PriceControls_Spin;
             EditValueChanged -= PriceControls_EditValueChanged;
             Unloaded -= OnUnloaded;
+            Loaded += OnReloaded;
+        }
+
+        private void OnReloaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= OnReloaded;
+            Spin += PriceControls_Spin;
+            EditValueChanged += PriceControls_EditValueChanged;
+            Unloaded += OnUnloaded;
         }
 
         /// <summary>
@@ -138,13 +148,14 @@ namespace Client.UI.Controls
         }
 
         /// <summary>
-        /// PriceValue is re-read from DisplayText so it matches what the editor shows. DisplayText
-        /// must parse as a decimal in the current culture, or this throws.
+        /// PriceValue is re-read from DisplayText so it matches what the editor shows. An empty
+        /// DisplayText is not read; any other must parse as a decimal in the current culture, or
+        /// this throws.
         /// </summary>
         public void _SpinUp()
         {
             PriceValue += Convert.ToDecimal(Increment);
-            if (decimal.Parse(DisplayText) != PriceValue)
+            if (!string.IsNullOrEmpty(DisplayText) && decimal.Parse(DisplayText) != PriceValue)
             {
                 PriceValue = decimal.Parse(DisplayText);
             }
@@ -162,7 +173,7 @@ namespace Client.UI.Controls
                 return;
             }
             PriceValue -= Convert.ToDecimal(Increment);
-            if (decimal.Parse(DisplayText) != PriceValue)
+            if (!string.IsNullOrEmpty(DisplayText) && decimal.Parse(DisplayText) != PriceValue)
             {
                 PriceValue = decimal.Parse(DisplayText);
             }
