@@ -200,23 +200,30 @@ public partial class CommunicationTests : IDisposable
         Assert.Null(await staticData.Send((ExpandoObject)side));
     }
 
-    [Fact]
-    public void Chart_batch_keeps_the_ticks_the_server_sends_before_the_caller_subscribes()
+    // The chart server: one tick, then the reply that ends the batch, both sent at once.
+    private static Handler<Dictionary<uint, string>, ExpandoObject> ChartServer()
     {
         ParsingConfig.Default.CustomTypeProvider = new ExpandoTypeProvider();
         Handler<Dictionary<uint, string>, ExpandoObject> handler = null;
-        // One tick, then the reply that ends the batch, both sent at once.
         handler = new(request =>
         {
             handler.Push(ProviderServers.Fields(("QueryKey", request[1]), ("CustomStatus", 0L)));
             return ProviderServers.Fields(("QueryKey", request[1]), ("CustomStatus", 1L));
         });
-        var tss = new RequestBatchResponseEndPoint<string, Dictionary<uint, string>, ExpandoObject>(new RequestBatchResponseEndPointConfiguration<string, Dictionary<uint, string>, ExpandoObject>
-        {
-            QueryEndPoint = peers.Serve(FlexBufferChannel.Instance, handler), QueyTimeout = Wait, ProtocolChannel = FlexBufferChannel.Instance, HeartbeatInterval = TimeSpan.FromSeconds(10),
-            HeartbeatTimeout = TimeSpan.FromSeconds(20), BatchEndPredicateStr = "long(object(it).CustomStatus) == 1", RequestsKeySelectorStr = "string(it.First().Value)",
-            ReplyKeySelectorStr = "string(object(it).QueryKey)"
-        });
+        return handler;
+    }
+
+    private static RequestBatchResponseEndPointConfiguration<string, Dictionary<uint, string>, ExpandoObject> ChartBatch(string address, int precedence = 0) => new()
+    {
+        QueryEndPoint = address, precedence = precedence, QueyTimeout = Wait, ProtocolChannel = FlexBufferChannel.Instance, HeartbeatInterval = TimeSpan.FromSeconds(10),
+        HeartbeatTimeout = TimeSpan.FromSeconds(20), BatchEndPredicateStr = "long(object(it).CustomStatus) == 1", RequestsKeySelectorStr = "string(it.First().Value)",
+        ReplyKeySelectorStr = "string(object(it).QueryKey)"
+    };
+
+    [Fact]
+    public void Chart_batch_keeps_the_ticks_the_server_sends_before_the_caller_subscribes()
+    {
+        var tss = new RequestBatchResponseEndPoint<string, Dictionary<uint, string>, ExpandoObject>(ChartBatch(peers.Serve(FlexBufferChannel.Instance, ChartServer())));
         tss.Run();
         peers.Add(tss.Dispose);
 
@@ -229,23 +236,11 @@ public partial class CommunicationTests : IDisposable
     [Fact]
     public void Chart_batch_moves_to_the_backup_when_its_server_goes_down()
     {
-        ParsingConfig.Default.CustomTypeProvider = new ExpandoTypeProvider();
-        Handler<Dictionary<uint, string>, ExpandoObject> handler = null;
-        handler = new(request =>
-        {
-            handler.Push(ProviderServers.Fields(("QueryKey", request[1]), ("CustomStatus", 0L)));
-            return ProviderServers.Fields(("QueryKey", request[1]), ("CustomStatus", 1L));
-        });
+        var handler = ChartServer();
         var primary = new Peers();
-        RequestBatchResponseEndPointConfiguration<string, Dictionary<uint, string>, ExpandoObject> Tss(string address, int precedence) => new()
-        {
-            QueryEndPoint = address, precedence = precedence, QueyTimeout = Wait, ProtocolChannel = FlexBufferChannel.Instance, HeartbeatInterval = TimeSpan.FromSeconds(10),
-            HeartbeatTimeout = TimeSpan.FromSeconds(20), BatchEndPredicateStr = "long(object(it).CustomStatus) == 1", RequestsKeySelectorStr = "string(it.First().Value)",
-            ReplyKeySelectorStr = "string(object(it).QueryKey)"
-        };
-        var configuration = Tss(primary.Serve(FlexBufferChannel.Instance, handler), 0);
+        var configuration = ChartBatch(primary.Serve(FlexBufferChannel.Instance, handler));
         var backup = peers.Serve(FlexBufferChannel.Instance, handler);
-        configuration.backUpEndpoints.Add(Tss(backup, 1));
+        configuration.backUpEndpoints.Add(ChartBatch(backup, 1));
         var tss = new RequestBatchResponseEndPoint<string, Dictionary<uint, string>, ExpandoObject>(configuration);
         tss.Run();
         peers.Add(tss.Dispose);
