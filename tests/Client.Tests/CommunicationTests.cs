@@ -23,7 +23,7 @@ public partial class CommunicationTests : IDisposable
     public void Dispose() => peers.Dispose();
 
     private SubscriberEndPoint<string, TRequest, TResponse, TReply, long> Subscriber<TRequest, TResponse, TReply>(
-        StreamableQueryEndPointConfiguration<string, TRequest, TResponse, TReply, long> configuration, IProtocolChannel channel, (string query, string stream) peer)
+        StreamableQueryEndPointConfiguration<string, TRequest, TResponse, TReply, long> configuration, IProtocolChannel channel, (string query, string stream) peer, Peers owner = null)
     {
         configuration.QueryEndPoint = peer.query;
         configuration.StreamEndpoint = peer.stream;
@@ -33,7 +33,7 @@ public partial class CommunicationTests : IDisposable
         configuration.HeartbeatInterval = TimeSpan.FromSeconds(1);
         var client = new SubscriberEndPoint<string, TRequest, TResponse, TReply, long>(configuration);
         client.Run();
-        peers.Add(client.Dispose);
+        (owner ?? peers).Add(client.Dispose);
         return client;
     }
 
@@ -127,13 +127,15 @@ public partial class CommunicationTests : IDisposable
     private (SubscriberEndPoint<string, QueryRequestDTO, Data, ResponseDTO, long>, Handler<QueryRequestDTO, ResponseDTO>) PositionsEndPoint(Func<QueryRequestDTO, ResponseDTO> answer = null)
     {
         var handler = new Handler<QueryRequestDTO, ResponseDTO>(answer ?? (request => PositionsReply(request.QueryKey, 1, EventType.CurrentState, "p1")));
-        var client = Subscriber(new StreamableQueryEndPointConfiguration<string, QueryRequestDTO, Data, ResponseDTO, long>
-        {
-            RequestsKeySelectorStr = "it.QueryKey", ReplyKeySelectorStr = "it.QueryKey", ReplySeekInfoSelectorStr = "it.SeekInfo",
-            ReplyResponseSelectorStr = "it.Data", RequestsTypeSelectorStr = "it.RequestType"
-        }, ProtoBufChannel.Instance, peers.ServeStream(ProtoBufChannel.Instance, handler));
+        var client = Subscriber(PositionsConfiguration(), ProtoBufChannel.Instance, peers.ServeStream(ProtoBufChannel.Instance, handler));
         return (client, handler);
     }
+
+    private static StreamableQueryEndPointConfiguration<string, QueryRequestDTO, Data, ResponseDTO, long> PositionsConfiguration() => new()
+    {
+        RequestsKeySelectorStr = "it.QueryKey", ReplyKeySelectorStr = "it.QueryKey", ReplySeekInfoSelectorStr = "it.SeekInfo",
+        ReplyResponseSelectorStr = "it.Data", RequestsTypeSelectorStr = "it.RequestType"
+    };
 
     private static string FirstPosition(Data data) => ((IList<PositionDTO>)data.EventData.Value)[0].ID;
 
@@ -156,6 +158,22 @@ public partial class CommunicationTests : IDisposable
             received.TryTake(out update, 100);
         }
         Assert.Equal("p2", FirstPosition(update));
+    }
+
+    [Fact]
+    public void A_disposed_position_endpoint_stops_calling_its_query_server()
+    {
+        var owner = new Peers();
+        var peer = owner.ServeStream(ProtoBufChannel.Instance, new Handler<QueryRequestDTO, ResponseDTO>(request => PositionsReply(request.QueryKey, 1, EventType.CurrentState, "p1")));
+        Subscriber(PositionsConfiguration(), ProtoBufChannel.Instance, peer, owner);
+        Thread.Sleep(500);
+        owner.Dispose();
+
+        // Nothing may dial the query port once the endpoint and its server are gone.
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, new Uri(peer.query).Port);
+        Eventually(() => { try { listener.Start(); return true; } catch (System.Net.Sockets.SocketException) { return false; } });
+        try { Assert.False(listener.AcceptTcpClientAsync().Wait(1000)); }
+        finally { listener.Stop(); }
     }
 
     [Fact]

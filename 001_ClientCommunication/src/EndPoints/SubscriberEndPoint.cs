@@ -672,6 +672,7 @@ namespace Client.Communication.EndPoints
             _cacheUpdatePoller.Dispose();
             _heartbeatPoller.Dispose();
             _cacheUpdateSocket.Dispose();
+            _snapshotDealerSocket.Dispose();
             // Waits for catch-up workers still listed; ones already finished have removed
             // themselves.
             Task.WaitAll(new List<Task>(_catchupWorkers.Values) { _subscribeWorker }.Where(task => task != null).ToArray());
