@@ -63,7 +63,17 @@ namespace Client.Communication.Sockets
                         };
                         this.mQMonitor.Accepted += (sender, e) =>
                         {
-                            this.eventWrapper.FireClientConnectEvent(this, clients[e.Socket] = e.Socket.RemoteEndPoint.ToString());
+                            string identity;
+                            try
+                            {
+                                identity = e.Socket.RemoteEndPoint.ToString();
+                            }
+                            catch (ObjectDisposedException)
+                            {
+                                // The client has already gone again, and its Disconnected event follows.
+                                return;
+                            }
+                            this.eventWrapper.FireClientConnectEvent(this, clients[e.Socket] = identity);
                         };
                         this.mQMonitor.AttachToPoller(poller);
                     }
