@@ -50,10 +50,10 @@ public sealed class Handler<TRequest, TResponse>(Func<TRequest, TResponse> answe
     }
 }
 
-// Servers on 127.0.0.1 played by 001's own server-side endpoints; everything added is disposed in reverse order.
+// Servers on 127.0.0.1 played by 001's own server-side endpoints; everything added is disposed in reverse order, the servers last.
 public sealed class Peers : IDisposable
 {
-    private readonly List<Action> cleanup = new();
+    private readonly List<Action> cleanup = new(), servers = new();
 
     public void Add(Action dispose) => cleanup.Add(dispose);
 
@@ -65,7 +65,14 @@ public sealed class Peers : IDisposable
         Assert.True(condition());
     }
 
-    public void Dispose() => Enumerable.Reverse(cleanup).ToList().ForEach(dispose => dispose());
+    // The servers stop last, once their clients have had a moment to go: a NetMQ router that closes while a client's
+    // handshake is under way leaves a heartbeat timer behind, which later crashes its I/O thread.
+    public void Dispose()
+    {
+        Enumerable.Reverse(cleanup).ToList().ForEach(dispose => dispose());
+        if (cleanup.Count > 0 && servers.Count > 0) Thread.Sleep(200);
+        Enumerable.Reverse(servers).ToList().ForEach(dispose => dispose());
+    }
 
     public static int FreePort()
     {
@@ -109,7 +116,7 @@ public sealed class Peers : IDisposable
             new QueryEndPointConfiguration<string, TRequest, TResponse> { QueryEndpoint = Address(port), Name = $"peer{port}", ProtocolChannel = channel },
             handler, new NetMqClientDisconnectEventWrapper());
         handler.Server = server;
-        Add(server.Dispose);
+        servers.Add(server.Dispose);
         return Address(port);
     }
 
@@ -123,7 +130,7 @@ public sealed class Peers : IDisposable
                 ProtocolChannel = channel, HeartbeatInterval = TimeSpan.FromSeconds(1)
             }, handler, null);
         handler.Server = server;
-        Add(server.Dispose);
+        servers.Add(server.Dispose);
         return (Address(queryPort), Address(streamPort));
     }
 }
