@@ -76,6 +76,7 @@ public class EtbHtbProvider :
 
         var postChanges = new Subject<ChangeAwareCache<ExpandoObject, string>>();
         IObservableCache<ExpandoObject, string> cache;
+        CompositeDisposable disposables;
 
         lock (query)
         {
@@ -99,6 +100,7 @@ public class EtbHtbProvider :
             cache = postChanges
                 .Select(state => state.CaptureChanges()).AsObservableCache();
             postChanges.DisposeWith(queryDisposable[reqQuery]);
+            disposables = queryDisposable[reqQuery];
 
             // A key already present returns its existing cache, and no new server request is sent.
             if (query.ContainsKey(reqQuery))
@@ -125,7 +127,7 @@ public class EtbHtbProvider :
             .Do<ChangeAwareCache<ExpandoObject, string>>(
                 state => postChanges.OnNext(state))
             .Subscribe()
-            .DisposeWith(queryDisposable[reqQuery]);
+            .DisposeWith(disposables);
 
         return cache;
     }

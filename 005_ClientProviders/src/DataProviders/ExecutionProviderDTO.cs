@@ -61,6 +61,7 @@ namespace Client.Providers.DataProviders
 
             var postChanges = new Subject<ChangeAwareCache<Execution, string>>();
             IObservableCache<Execution, string> returnObject;
+            CompositeDisposable disposables;
 
             lock (query)
             {
@@ -93,6 +94,7 @@ namespace Client.Providers.DataProviders
                 // The subject lives and dies with the key's CompositeDisposable, so UnSubscribe
                 // ends the feed into the cache.
                 postChanges.DisposeWith(queryDisposable[reqQuery]);
+                disposables = queryDisposable[reqQuery];
 
                 _logger.Info("{Class} : {Method}, Adding {reqQuery} data in Cache.", nameof(ExecutionProviderDTO), nameof(GetData), reqQuery);
                 query.Add(reqQuery, returnObject);
@@ -117,7 +119,7 @@ namespace Client.Providers.DataProviders
                 })
                 .Do(state => postChanges.OnNext(state))
                 .Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, Stream failed for {reqQuery}.", nameof(ExecutionProviderDTO), nameof(GetData), reqQuery))
-                .DisposeWith(queryDisposable[reqQuery]);
+                .DisposeWith(disposables);
             
             return returnObject;
         }

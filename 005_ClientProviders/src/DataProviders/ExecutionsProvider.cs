@@ -77,6 +77,7 @@ namespace Client.Providers.DataProviders
 
             var postChanges = new Subject<ChangeAwareCache<Execution, string>>();
             IObservableCache<Execution, string> returnObject;
+            CompositeDisposable disposables;
             
             lock (query)
             {
@@ -107,6 +108,7 @@ namespace Client.Providers.DataProviders
                 // receives records that were added or updated since the previous emission.
                 returnObject = postChanges.Select(state => state.CaptureChanges()).AsObservableCache();
                 postChanges.DisposeWith(queryDisposable[reqQuery]);
+                disposables = queryDisposable[reqQuery];
 
                 _logger.Info("{Class} : {Method}, Adding {reqQuery} data in Cache.", nameof(ExecutionsProvider), nameof(GetData), reqQuery); 
                 query.Add(reqQuery, returnObject);
@@ -126,7 +128,7 @@ namespace Client.Providers.DataProviders
                 })
                 .Do(state => postChanges.OnNext(state))                
                 .Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, Stream error for {reqQuery}.", nameof(ExecutionsProvider), nameof(GetData), reqQuery))
-                .DisposeWith(queryDisposable[reqQuery]);
+                .DisposeWith(disposables);
             
             return returnObject;
         }

@@ -67,6 +67,7 @@ namespace Client.Providers.DataProviders
 			var L2State = new ChangeAwareCache<L2Data, string>();
 			var postChanges = new Subject<bool>();
 			IObservableCache<L2Data, string> observable;
+			CompositeDisposable disposables;
 			lock (query)
 			{
 				// The count is raised before the existing-stream check, so callers that reuse a
@@ -85,6 +86,7 @@ namespace Client.Providers.DataProviders
 				{
 					queryDisposable.Add(queryKey, new CompositeDisposable());
 				}
+				disposables = queryDisposable[queryKey];
 				// Each true pushed on postChanges emits only the changes gathered since the
 				// previous capture, so a source batch reaches subscribers as one change set.
 				observable = postChanges.Where(x => x)
@@ -147,7 +149,7 @@ namespace Client.Providers.DataProviders
 							{
 								_logger.Warn("{Class} : {Method}, stream was disposed.", "L2DataProvider", "GetData");
 							}
-						}).DisposeWith(queryDisposable[queryKey]);
+						}).DisposeWith(disposables);
 					continue;
 				}
 				if (request.RequestType == "MBP")
@@ -187,7 +189,7 @@ namespace Client.Providers.DataProviders
 							{
 								_logger.Warn("Stream was disposed.");
 							}
-						}).DisposeWith(queryDisposable[queryKey]);
+						}).DisposeWith(disposables);
 					continue;
 				}
 				if (request.RequestType == "MBO")
@@ -227,7 +229,7 @@ namespace Client.Providers.DataProviders
 							{
 								_logger.Warn("stream was disposed.");
 							}
-						}).DisposeWith(queryDisposable[queryKey]);
+						}).DisposeWith(disposables);
 					continue;
 				}
 				if (request.RequestType == "ODR")
@@ -275,7 +277,7 @@ namespace Client.Providers.DataProviders
 							{
 								_logger.Warn("stream was disposed.");
 							}
-						}).DisposeWith(queryDisposable[queryKey]);
+						}).DisposeWith(disposables);
 					continue;
 				}
 				// An LL2 request without a TopicQuery is ignored here and also in UnSubscribe, so
@@ -317,12 +319,12 @@ namespace Client.Providers.DataProviders
 							{
 								_logger.Warn("stream was disposed.");
 							}
-						}).DisposeWith(queryDisposable[queryKey]);
+						}).DisposeWith(disposables);
 				}
 			}
 			// The subject is disposed with the rest of this key's subscriptions, which ends the
 			// shared cache's input.
-			postChanges.DisposeWith(queryDisposable[queryKey]);
+			postChanges.DisposeWith(disposables);
 			return observable;
 		}
 

@@ -82,6 +82,7 @@ namespace Client.Providers.DataProviders
             // is released with the shared resources.
             var postChanges = new Subject<ChangeAwareCache<ExpandoObject, string>>();
             IObservableCache<ExpandoObject, string> finalValue;
+            CompositeDisposable disposables;
             lock (query)
             {
                 subscriberCounter.TryGetValue(reqQuery, out int count);
@@ -97,6 +98,7 @@ namespace Client.Providers.DataProviders
                 }
                 finalValue = postChanges.Select(state => state.CaptureChanges()).AsObservableCache();
                 postChanges.DisposeWith(queryDisposable[reqQuery]);
+                disposables = queryDisposable[reqQuery];
 
                 // Later subscribers get the first cache and send no new request, but they still
                 // count toward UnSubscribe.
@@ -140,7 +142,7 @@ namespace Client.Providers.DataProviders
                             break;
                     }
                     return state;
-                }).Do(state => postChanges.OnNext(state)).Subscribe().DisposeWith(queryDisposable[reqQuery]);
+                }).Do(state => postChanges.OnNext(state)).Subscribe().DisposeWith(disposables);
             return finalValue;
         }
         public TResult GetData<TResult>(ExpandoObject requestInfo) => (TResult)GetData(requestInfo);

@@ -66,6 +66,7 @@ namespace Client.Providers.DataProviders
             _logger.Info ("{Class} : {Method}, ProviderID: {ProviderID} - Request Query: {reqQuery}.", nameof(LocateProviderDTO), nameof(GetData), ProviderID, queryKey);
             var postChanges = new Subject<ChangeAwareCache<LocateDetails, string>>();
             IObservableCache<LocateDetails, string> value;
+            CompositeDisposable disposables;
 
             lock (query)
             {
@@ -89,6 +90,7 @@ namespace Client.Providers.DataProviders
                 // released with them.
                 value = postChanges.Select(state => state.CaptureChanges()).AsObservableCache();
                 postChanges.DisposeWith (queryDisposable[queryKey]);
+                disposables = queryDisposable[queryKey];
 
                 // Returning here skips sending the request, so the server is asked once per key
                 // while the key stays live.
@@ -109,7 +111,7 @@ namespace Client.Providers.DataProviders
             // Server updates are moved onto this provider's single event-loop thread before being
             // pushed into the cache, so cache changes run one at a time. The subscription is added
             // to the key's disposables, so it ends when the last subscriber leaves.
-            endPoint.Send (request).ObserveOn (scheduler).Scan (new ChangeAwareCache<LocateDetails, string>(), (state, update) => { mapper.Map<List<LocateDetails>>(update.EventData?.Value).ForEach(locate => state.AddOrUpdate(locate, locate.ID)); return state; }).Do (state => postChanges.OnNext (state)).Subscribe().DisposeWith (queryDisposable[key: queryKey]);
+            endPoint.Send (request).ObserveOn (scheduler).Scan (new ChangeAwareCache<LocateDetails, string>(), (state, update) => { mapper.Map<List<LocateDetails>>(update.EventData?.Value).ForEach(locate => state.AddOrUpdate(locate, locate.ID)); return state; }).Do (state => postChanges.OnNext (state)).Subscribe().DisposeWith (disposables);
             return value;
         }
 

@@ -68,6 +68,7 @@ namespace Client.Providers.DataProviders
             _logger.Info ("{Class} : {Method}, ProviderID: {ProviderID} - Request Query: {reqQuery}.", nameof(LocateSummaryProviderDTO), nameof(GetData), ProviderID, queryKey);
             var postChanges = new Subject<ChangeAwareCache<LocateSummary, string>>();
             IObservableCache<LocateSummary, string> value;
+            CompositeDisposable disposables;
 
             lock (query)
             {
@@ -89,6 +90,7 @@ namespace Client.Providers.DataProviders
                 // added to the key's disposables so none outlives the key.
                 value = postChanges.Select(state => state.CaptureChanges()).AsObservableCache();
                 postChanges.DisposeWith (queryDisposable[queryKey]);
+                disposables = queryDisposable[queryKey];
 
                 // An existing key returns early and never sends a second request to the server.
                 if (query.ContainsKey(queryKey))
@@ -107,7 +109,7 @@ namespace Client.Providers.DataProviders
             // Updates are moved onto a single event-loop thread before reaching the cache, so
             // changes arrive in order. The stream subscription ends when the key's composite is
             // disposed.
-            endPoint.Send (request).ObserveOn (scheduler).Scan (new ChangeAwareCache<LocateSummary, string>(), (state, update) => { mapper.Map<List<LocateSummary>>(update.EventData?.Value).ForEach(locate => state.AddOrUpdate(locate, locate.ID)); return state; }).Do (state => postChanges.OnNext (state)).Subscribe().DisposeWith (queryDisposable[key: queryKey]);
+            endPoint.Send (request).ObserveOn (scheduler).Scan (new ChangeAwareCache<LocateSummary, string>(), (state, update) => { mapper.Map<List<LocateSummary>>(update.EventData?.Value).ForEach(locate => state.AddOrUpdate(locate, locate.ID)); return state; }).Do (state => postChanges.OnNext (state)).Subscribe().DisposeWith (disposables);
             return value;
         }
 

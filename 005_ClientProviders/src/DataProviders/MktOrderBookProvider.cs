@@ -80,6 +80,7 @@ namespace Client.Providers.DataProviders
             // A new subject is made on every call, but it is only used when this call creates the
             // cache for the key.
             var postChanges = new Subject<ChangeAwareCache<L2Data, string>>();
+            CompositeDisposable disposables;
             
             lock (query)
             {
@@ -109,6 +110,7 @@ namespace Client.Providers.DataProviders
                 retValObserverCache = postChanges.Select(postChanges => postChanges.CaptureChanges()).AsObservableCache();
 
                 postChanges.DisposeWith(queryDisposable[queryKey]);
+                disposables = queryDisposable[queryKey];
 
                 _logger.Debug("{Class} : {Method}, Adding {reqQuery} data in Cache.", nameof(MktOrderBookProvider), nameof(GetData), queryKey);
 
@@ -131,7 +133,7 @@ namespace Client.Providers.DataProviders
                 {
                     _logger.Warn("{Class} : {Method}, stream was disposed.", nameof(MktOrderBookProvider), nameof(GetData));
                 }
-            }).Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, Data stream for {reqQuery} ended with an error.", nameof(MktOrderBookProvider), nameof(GetData), queryKey)).DisposeWith(queryDisposable[queryKey]);
+            }).Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, Data stream for {reqQuery} ended with an error.", nameof(MktOrderBookProvider), nameof(GetData), queryKey)).DisposeWith(disposables);
             
             // filter and return only the channels associated with the subscription ID passed by the user
             return retValObserverCache;

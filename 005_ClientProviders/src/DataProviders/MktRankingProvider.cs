@@ -78,6 +78,7 @@ namespace Client.Providers.DataProviders
             var dict = new Dictionary<uint, string> { { 1, reqQuery } };
 
             IObservableCache<L1QuoteData, int> x;
+            CompositeDisposable disposables;
             lock (query)
             {
                 // A request with no count yet starts from zero.
@@ -120,6 +121,7 @@ namespace Client.Providers.DataProviders
                 // Completing the subject through the composite ends the cache's input when the
                 // request is torn down.
                 postChanges.DisposeWith(queryDisposable[reqQuery]);
+                disposables = queryDisposable[reqQuery];
 
                 _logger.Info("{Class} : {Method}, Adding Data for {reqQuery}.", nameof(MktRankingProvider), nameof(GetData), reqQuery);
                 query.Add(reqQuery, x);
@@ -184,7 +186,7 @@ namespace Client.Providers.DataProviders
                     })
                     .Do(state => postChanges.OnNext(state))
                     .Subscribe()
-                    .DisposeWith(queryDisposable[reqQuery]);
+                    .DisposeWith(disposables);
             return x;
         }
 

@@ -82,6 +82,7 @@ namespace Client.Providers.DataProviders
              */
 
             Subject<ChangeAwareList<OptionMktData>> postChanges;
+            CompositeDisposable disposables;
 
             // The lock makes the counter update and the cache check one step, so two concurrent
             // first requests for a key cannot both build a stream.
@@ -118,6 +119,7 @@ namespace Client.Providers.DataProviders
                 {
                     queryDisposables.AddOrUpdate(reqQuery, new CompositeDisposable());
                 }
+                disposables = queryDisposables[reqQuery];
 
                 _logger.Debug("{Class} : {Method},  Adding {reqQuery} data in Cache.", nameof(OptionMarketWindowDataProvider), nameof(GetData), reqQuery);
                 // The list is cached before the upstream subscription exists, so a subscriber
@@ -150,7 +152,7 @@ namespace Client.Providers.DataProviders
 
                 return state;
 
-            }).Subscribe(x => postChanges.OnNext(x), ex => postChanges.OnError(ex), () => postChanges.OnCompleted()).DisposeWith(queryDisposables[reqQuery]);
+            }).Subscribe(x => postChanges.OnNext(x), ex => postChanges.OnError(ex), () => postChanges.OnCompleted()).DisposeWith(disposables);
 
             return eventDataLists;
         }

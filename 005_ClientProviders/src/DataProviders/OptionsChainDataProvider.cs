@@ -68,6 +68,7 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
         // Each emitted state is turned into its captured change set so the observable cache
         // applies only the differences since the previous emission.
         IObservableCache<OptionChainData, string> clientObservableCache = queryResponseSubject.Select(static state => state.CaptureChanges()).AsObservableCache();
+        CompositeDisposable disposables;
         if (permissions == null)
         {
             // A missing permissions list faults the returned cache at once and never registers it
@@ -86,6 +87,7 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
             }//If Query Already has reqQuery
             if (!queryDisposables.ContainsKey(reqQuery))
                 queryDisposables.Add(reqQuery, []);
+            disposables = queryDisposables[reqQuery];
             _logger.Debug("{Class} : {Method}, Adding {reqQuery} data in Cache.", nameof(OptionsChainDataProvider), nameof(GetData), reqQuery);
             query.AddOrUpdate(reqQuery, clientObservableCache);
             _logger.Info("{Class} : {Method}, Added {reqQuery} data in Cache.", nameof(OptionsChainDataProvider), nameof(GetData), reqQuery);
@@ -151,7 +153,7 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
 											// client cache; completion of the symbol query stream
 											// is not passed on.
 											queryResponseSubject.OnCompleted();
-										}).DisposeWith(queryDisposables[reqQuery]);
+										}).DisposeWith(disposables);
 						  }
 						  else
 						  {
@@ -160,7 +162,7 @@ public class OptionsChainDataProvider : IDataProvider, IDataProvider<ExpandoObje
 						  return state;
 					  }).Subscribe(
 									  x => queryResponseSubject.OnNext(x)
-								  ).DisposeWith(queryDisposables[reqQuery]); //add all disposable to reqQuery key so that when reqQuery key remove from provider, release all references to itself.
+								  ).DisposeWith(disposables); //add all disposable to reqQuery key so that when reqQuery key remove from provider, release all references to itself.
         return clientObservableCache;
     }
 

@@ -74,6 +74,7 @@ namespace Client.Providers.DataProviders
 
             var postChanges = new Subject<ChangeAwareCache<AuditTrail, string>>();
             IObservableCache<AuditTrail, string> sharedObservableCache;
+            CompositeDisposable disposables;
 
             //Lock in multithread.
             lock (query)
@@ -108,6 +109,7 @@ namespace Client.Providers.DataProviders
 
                 // Added before the server subscription so disposing the composite tears down both.
                 postChanges.DisposeWith(queryDisposable[reqQuery]);
+                disposables = queryDisposable[reqQuery];
                 //else add new observable of query in cache.
                 _logger.Info("{Class} : {Method}, Adding {reqQuery} data in Cache.", nameof(OrderAuditTrailProvider), nameof(GetData), reqQuery);
 
@@ -153,7 +155,7 @@ namespace Client.Providers.DataProviders
                     {
                         _logger.Error(ex, "{Class} : {Method}, Stream error for query {reqQuery}.", nameof(OrderAuditTrailProvider), nameof(GetData), reqQuery);
                         postChanges.OnError(ex);
-                    }).DisposeWith(queryDisposable[reqQuery]);
+                    }).DisposeWith(disposables);
 
             // Return observableCache, the caller could watch it and apply various rx operators e.g. filtering.
             return sharedObservableCache;

@@ -54,6 +54,7 @@ namespace Client.Providers.DataProviders
 
             var postChanges = new Subject<ChangeAwareCache<Position, string>>();
             IObservableCache<Position, string> dataObservable;
+            CompositeDisposable disposables;
 
             lock (query)
             {
@@ -85,6 +86,7 @@ namespace Client.Providers.DataProviders
                 dataObservable =
                     postChanges.Select(state => state.CaptureChanges()).AsObservableCache();
                 postChanges.DisposeWith(queryDisposable[reqQuery]);
+                disposables = queryDisposable[reqQuery];
 
                 _logger.Info("{Class} : {Method}, Adding {reqQuery} data in Cache.", nameof(PositionProviderDTO), nameof(GetData), reqQuery);
                 query.Add(reqQuery, dataObservable);
@@ -128,7 +130,7 @@ namespace Client.Providers.DataProviders
                 })
                 .Do(state => postChanges.OnNext(state), () => postChanges.OnCompleted())
                 .Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, Data stream for {reqQuery} ended with an error.", nameof(PositionProviderDTO), nameof(GetData), reqQuery))
-                .DisposeWith(queryDisposable[reqQuery]);
+                .DisposeWith(disposables);
 
             return dataObservable;
         }

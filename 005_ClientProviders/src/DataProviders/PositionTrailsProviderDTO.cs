@@ -74,6 +74,7 @@ namespace Client.Providers.DataProviders
             var postChanges = new Subject<ChangeAwareCache<PositionTrail, string>>();
 
             IObservableCache<PositionTrail, string> observableList;
+            CompositeDisposable disposables;
 
             lock (query)
             {
@@ -111,6 +112,7 @@ namespace Client.Providers.DataProviders
                     .AsObservableCache(true);
 
                 postChanges.DisposeWith(queryDisposable[reqQuery]);
+                disposables = queryDisposable[reqQuery];
 
                 _logger.Info($"{nameof(PositionTrailsProviderDTO)} : {nameof(GetData)}, Adding {reqQuery} data in Cache.");
 
@@ -175,7 +177,7 @@ namespace Client.Providers.DataProviders
                 })
                 .Do(state => postChanges.OnNext(state), ex => postChanges.OnError(ex), () => postChanges.OnCompleted())
                 .Subscribe(_ => { }, ex => _logger.Error($"{nameof(PositionTrailsProviderDTO)} : {nameof(GetData)}, Data stream failed for {reqQuery}: {ex}"))
-                .DisposeWith(queryDisposable[reqQuery])
+                .DisposeWith(disposables)
                 ;
 
             return observableList;

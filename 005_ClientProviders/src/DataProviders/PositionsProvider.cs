@@ -74,6 +74,7 @@ namespace Client.Providers.DataProviders
 
             var postChanges = new Subject<ChangeAwareCache<Position, string>>();
             IObservableCache<Position, string> dataObservable;
+            CompositeDisposable disposables;
 
             lock (query)
             {
@@ -107,6 +108,7 @@ namespace Client.Providers.DataProviders
                 dataObservable =
                      postChanges.Select(state => state.CaptureChanges()).AsObservableCache();
                 postChanges.DisposeWith(queryDisposable[reqQuery]);
+                disposables = queryDisposable[reqQuery];
 
                 _logger.Info("{Class} : {Method}, Adding {reqQuery} data in Cache.", nameof(PositionsProvider), nameof(GetData), reqQuery);
                 query.Add(reqQuery, dataObservable);
@@ -160,7 +162,7 @@ namespace Client.Providers.DataProviders
                 })
                 .Do(state => postChanges.OnNext(state))
                 .Subscribe(_ => { }, ex => _logger.Error(ex, "{Class} : {Method}, Data stream for {reqQuery} ended with an error.", nameof(PositionsProvider), nameof(GetData), reqQuery))
-                .DisposeWith(queryDisposable[reqQuery]);
+                .DisposeWith(disposables);
 
             return dataObservable;
         }

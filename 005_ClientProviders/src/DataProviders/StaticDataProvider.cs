@@ -64,6 +64,7 @@ namespace Client.Providers.DataProviders
             Subject<ChangeAwareCache<ExpandoObject, string>> postChanges = new Subject<ChangeAwareCache<ExpandoObject, string>>();
 
             IObservableCache<ExpandoObject, string> source;
+            CompositeDisposable disposables;
 
             // The counter is incremented before the cache check, so every caller, including those
             // handed an existing cache, must call UnSubscribe once.
@@ -93,6 +94,7 @@ namespace Client.Providers.DataProviders
                 // Registered before query.Add, so a cached entry always has a disposable to clean
                 // up.
                 postChanges.DisposeWith(queryDisposable[reqQuery]);
+                disposables = queryDisposable[reqQuery];
                 query.Add(reqQuery, source);
             }
 
@@ -174,7 +176,7 @@ namespace Client.Providers.DataProviders
                                    ex => postChanges.OnError(ex),
                                    () => postChanges.OnCompleted());
 
-            sub.DisposeWith(queryDisposable[reqQuery]);
+            sub.DisposeWith(disposables);
 
             return source;
         }

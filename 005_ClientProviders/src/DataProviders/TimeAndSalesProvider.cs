@@ -70,6 +70,7 @@ namespace Client.Providers.DataProviders
             Subject<ChangeAwareList<TradeAndSalesData>> postChanges = new Subject<ChangeAwareList<TradeAndSalesData>>();
 
             IObservableList<TradeAndSalesData>? observableData;
+            CompositeDisposable disposables;
 
             lock (query)
             {
@@ -99,6 +100,7 @@ namespace Client.Providers.DataProviders
                 // Tying the subject to the query's disposables completes it when the last
                 // subscriber leaves.
                 postChanges.DisposeWith(queryDisposable[reqQuery]);
+                disposables = queryDisposable[reqQuery];
 
                 query.Add(reqQuery, observableData);
             }
@@ -191,10 +193,10 @@ namespace Client.Providers.DataProviders
                                         }
                                     }).Do(state => postChanges.OnNext(state))
                                     .Subscribe()
-                                    .DisposeWith(queryDisposable[reqQuery]);
+                                    .DisposeWith(disposables);
                             },
                             ex => _logger.Error(ex, "{Class} : {Method}, ProviderID: {ProviderID} - Symbol lookup failed for {reqQuery}.", nameof(TimeAndSalesProvider), nameof(GetData), ProviderID, reqQuery))
-                            .DisposeWith(queryDisposable[reqQuery]);
+                            .DisposeWith(disposables);
 
             return observableData;
         }
