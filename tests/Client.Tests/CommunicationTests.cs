@@ -118,6 +118,19 @@ public partial class CommunicationTests : IDisposable
         Assert.Equal("kicked", unsolicited.Reason);
     }
 
+    // The order channel's settings, saved and loaded again as the configuration's XML, keep their encoding.
+    [Fact]
+    public void An_order_channel_configuration_saved_and_loaded_again_keeps_its_encoding()
+    {
+        var serializer = new System.Xml.Serialization.XmlSerializer(typeof(ProtocolChannelConfiguration), new[] { typeof(OEChannelConfiguration) });
+        var saved = new StringWriter();
+        serializer.Serialize(saved, new OEChannelConfiguration { ProtocolTypeName = "Client.Communication.ProtocolChannel.OEChannel", Name = "OEChannel", EncodingName = "ASCII" });
+
+        var loaded = (OEChannelConfiguration)serializer.Deserialize(new StringReader(saved.ToString()));
+
+        Assert.Equal(("ASCII", System.Text.Encoding.ASCII), (loaded.EncodingName, loaded.Encoding));
+    }
+
     private static ResponseDTO PositionsReply(string queryKey, long seek, EventType eventType, string id) => new()
     {
         QueryKey = queryKey, SeekInfo = seek, Status = Status.Success,

@@ -43,6 +43,8 @@ public class OEChannelConfiguration : ProtocolChannelConfiguration
     [EditorBrowsable(EditorBrowsableState.Never)]
     private string protocolMetaFileName;
 
+    private string encodingName;
+
     [XmlIgnore]
     public Encoding Encoding { get; private set; }
 
@@ -50,13 +52,13 @@ public class OEChannelConfiguration : ProtocolChannelConfiguration
     [EditorBrowsable(EditorBrowsableState.Never)]
     public string EncodingName
     {
-        // Writes the display name, such as "Unicode (UTF-8)", which the setter below does not
-        // recognise. It also throws if no encoding was ever set.
-        get => Encoding.EncodingName;
+        // Writes back the name that set Encoding, so a saved configuration loads with the same
+        // encoding. It is null if no encoding was ever set.
+        get => encodingName;
         set
         {
             // Only these six exact, case-sensitive names are accepted. Any other value leaves
-            // Encoding unchanged, which stays null if nothing was set before.
+            // Encoding and the name unchanged, and Encoding stays null if nothing was set before.
             switch (value)
             {
                 case "ASCII":
@@ -77,7 +79,10 @@ public class OEChannelConfiguration : ProtocolChannelConfiguration
                 case "UTF7":
                     Encoding = Encoding.UTF7;
                     break;
+                default:
+                    return;
             }
+            encodingName = value;
         }
     }
 
