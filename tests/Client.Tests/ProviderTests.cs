@@ -393,6 +393,29 @@ public class ProviderTests(ProviderServers servers) : IClassFixture<ProviderServ
         }
     }
 
+    // The last positions window to close releases the locate summary query its positions were joined to.
+    [Fact]
+    public void A_positions_query_left_by_its_last_window_releases_its_locate_summary_query()
+    {
+        var (locates, positions) = (Provider<IStreamableDataProvider<QueryDetail>>("LocateSummaryProviderDTO"), Provider<IStreamableDataProvider<QueryDetail>>("PositionsWithMktDataDTO"));
+        QueryDetail Positions(int requestType)
+        {
+            var (request, locate) = (Query("Positions", requestType), Query("LocateSummary", requestType));
+            (request.QueryKey, locate.QueryKey) = (request.QueryKey + "-closed", locate.QueryKey + "-closed");
+            request.InnerQuery = new QueryRequest { Provider = "LocateSummaryProviderDTO", QueryObject = locate };
+            return request;
+        }
+        var summary = Positions(2).InnerQuery.QueryObject;
+        positions.GetData<IObservableCache<PositionWithMKTDataObject, string>>(Positions(2));
+        var joined = locates.GetData<IObservableCache<LocateSummary, string>>(summary);
+        locates.UnSubscribe(summary);
+
+        positions.UnSubscribe(Positions(4));
+
+        Assert.NotSame(joined, locates.GetData<IObservableCache<LocateSummary, string>>(summary));
+        locates.UnSubscribe(summary);
+    }
+
     [Fact]
     public void Position_trails_follow_the_event_type_of_each_message()
     {

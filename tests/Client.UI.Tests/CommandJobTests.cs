@@ -162,6 +162,9 @@ public class CommandJobTests
             var positions = generator.GetContinousQueryRequest(QueryType.EquityPositions);
             Assert.Equal(("PositionsWithMktDataDTO", "PositionProviderDTO", "LocateSummaryProviderDTO"),
                 (positions.Provider, positions.QueryObject.InnerQuery.Provider, positions.QueryObject.InnerQuery.QueryObject.InnerQuery.Provider));
+            // Unsubscribing positions unsubscribes their locate summary query too, and does not ask for it again.
+            var locates = generator.GetUnsubscribeQueryRequest(QueryType.EquityPositions).QueryObject.InnerQuery.QueryObject.InnerQuery.QueryObject;
+            Assert.Equal(("u1_B1_LocateSummary", (int)RequestType.Unsubscribe), (locates.QueryKey, locates.RequestType));
             Assert.Equal("u1_B1_AuditTrail", generator.GetUnsubscribeQueryRequest(QueryType.AuditTrail).QueryObject.QueryKey);
             Assert.Null(generator.GetContinousQueryRequest(QueryType.Orders, fallback: true));
         }

@@ -187,10 +187,11 @@ namespace Client.Providers.DataProviders
                 _logger.Debug("{Class} : {Method}, Subscription count of {queryKey} is {count}.", nameof(PositionDataProviderDTO), nameof(UnSubscribe), queryKey, subscriberCount);
                 if (subscriberCount <= 1)
                 {
-                    // The upstream position query is released first. The cached items are then
-                    // walked to drop their quote subscriptions, and last the cache and its
-                    // disposables are disposed.
+                    // The upstream position query and its inner locate query are released first.
+                    // The cached items are then walked to drop their quote subscriptions, and last
+                    // the cache and its disposables are disposed.
                     dataProvider.UnSubscribe(requestInfo);
+                    GlobalProvider.Instance.GetProvider<IStreamableDataProvider<QueryDetail>>(requestInfo.InnerQuery.Provider).UnSubscribe(requestInfo.InnerQuery.QueryObject);
 
                     if (queries.ContainsKey(queryKey))
                     {

@@ -404,7 +404,9 @@ namespace Client.UI.Data
                     || queryType == QueryType.FilteredPortfolioSummaryPositionRecords || queryType == QueryType.PaginationPortfolioSummaryPositions
                     || queryType == QueryType.PaginationFilterPortfolioSummaryPositions || queryType == QueryType.Positions)
             {
-                newQueryRequest.QueryObject.InnerQuery = GetContinousQueryRequest(QueryType.LocateSummary, false, "", "", "");
+                // An unsubscribe request carries an unsubscribe of its locate query, which the
+                // position provider sends on when the last subscriber leaves.
+                newQueryRequest.QueryObject.InnerQuery = reqType == (int)RequestType.Unsubscribe ? GetUnsubscribeQueryRequest(QueryType.LocateSummary) : GetContinousQueryRequest(QueryType.LocateSummary, false, "", "", "");
                 newQueryRequest.QueryObject.MarketDataAggrements = StaticData.Instance.MarketDataAggrementsAccepted;
                 QueryRequest updatedQueryRequest = new()
                 {
