@@ -71,6 +71,9 @@ namespace Client.UI.ViewModels.Complex
         {
             _logger.Info("{Class} : {Method}, Loading Complex Order Audit Trail View.", nameof(ComplexAuditTrailViewModel), nameof(ComplexAuditTrailViewModel));
             EntityType = ENEntityType.General;
+            // This view model's own subscriptions are released when the window's dispatcher shuts
+            // down, as the base class releases its own.
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.ShutdownStarted += (sender, e) => { connectionStateSubscription?.Dispose(); gridDataSubscription?.Dispose(); };
         }
 
         /* Methods */
