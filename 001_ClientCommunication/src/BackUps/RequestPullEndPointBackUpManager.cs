@@ -7,7 +7,8 @@ using NetMQ;
 namespace Client.Communication.BackUps;
 
 /// <summary>
-/// Fails over a request/pull socket in the same way as the batch manager.
+/// Watches a request/pull socket like the batch manager, but is given no state subject: the
+/// endpoint itself moves to the backup when a reply is missed.
 /// </summary>
 public class RequestPullEndPointBackUpManager<TKey, TRequest, TResponse> : EndPointBackUpManager
 {
